@@ -1,0 +1,15 @@
+namespace Calmeno.Editor.Commands
+{
+    public class OpenProject : CommandBase
+    {
+        public OpenProject()
+        {
+            
+
+        }
+
+
+
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calmeno.Editor.Commands
+{
+	public class VideoPrevFrame : CommandBase
+	{
+		public VideoPrevFrame()
+		{
+		}
+	}
+}

@@ -1,0 +1,19 @@
+#region Using Directives
+
+using System.Windows.Forms;
+using Calmeno.Api;
+using Calmeno.Editor.ViewModel;
+using Calmeno.Markup;
+
+#endregion
+
+namespace Calmeno.Editor.Controls.Wpf.Html {
+	internal class ShowHtmlDialog : IHtmlEditor {
+
+		public void ShowHtmlEditor(ContentType contentType, object dataContext) {
+			var t = new Calmeno.Editor.Controls.Wpf.Html.HtmlDialog { ContentType = contentType, DataContext = dataContext };
+			// Blocks until the editor window closes.
+			t.ShowDialog();
+		}
+	}
+}

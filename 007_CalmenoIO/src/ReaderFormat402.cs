@@ -1,0 +1,611 @@
+namespace Calmeno.IO
+{
+    using Calmeno.Api.ApiHelper;
+    using Calmeno.Editor.ViewModel;
+    using Calmeno.Markup;
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Text;
+    using System.Windows.Media;
+
+    /// <summary>
+    /// класс загрузки файлов формата 4.02
+    /// </summary>
+    public class ReaderFormat402
+    {
+        public static AvsProject Reader(Stream stream)
+        {
+            return Reader(stream, new Editor.ViewModel.ProjectInfo());
+        }
+        public static AvsProject Reader(Stream stream, ProjectInfo projInfo)
+        {
+            if (projInfo != null) projInfo.ProcessLoadOrSave = 0;
+
+            AvsProject avs = new AvsProject();
+
+            BinaryReader wr = new BinaryReader(stream);
+            uint id_current_scenario = 0;
+            HeaderBlockType type;
+            uint len;
+            uint len1;
+            uint len2;
+            uint len3;
+            long pos1 = 0;
+            long pos2 = 0;
+            List<IdBuffer> activeObjectsIDbuffer = new List<IdBuffer>();
+            List<IdBuffer> scenarioIDbuffer = new List<IdBuffer>();
+            wr.ReadByte(); wr.ReadByte(); wr.ReadInt32();
+            byte[] dataversion = new byte[3];
+            dataversion = wr.ReadBytes(3);
+            wr.ReadInt32();
+            byte[] arrAuthors = new byte[64];
+            arrAuthors = wr.ReadBytes(64);
+            avs.Authors = ToString(arrAuthors);
+            byte[] arrDescriptions = new byte[256];
+            arrDescriptions = wr.ReadBytes(256);
+            avs.Descriptions = ToString(arrDescriptions);
+            id_current_scenario = wr.ReadUInt32();
+            int projID = wr.ReadInt32();
+            if (projID != 0)
+                avs.WebProjectId = projID.ToString();
+            wr.ReadBytes(12);
+
+            #region Создание AO
+            type = (HeaderBlockType)wr.ReadUInt16();
+            len = wr.ReadUInt32();
+            int num = wr.ReadInt32();
+            for (int j = 0; j < num; j++)
+            {
+                ActiveObject ao = null;
+                uint lenmax = wr.ReadUInt32();
+                uint lentemp = 0;
+                uint lenbytes = 0;
+
+                while (lentemp < lenmax)
+                {
+                    type = (HeaderBlockType)wr.ReadUInt16();
+                    lenbytes = wr.ReadUInt32();
+                    lentemp += lenbytes;
+
+                    switch (type)
+                    {
+                        case HeaderBlockType.AciveObject_ID:
+                            uint id = wr.ReadUInt32();
+                            ao = ActiveObject.CreateSingle(id);
+                            break;
+                        case HeaderBlockType.AciveObject_NAME:
+                            byte[] name = ReadBlock(wr, lenbytes);
+                            ao.Title = ToString(name);
+                            break;
+                        case HeaderBlockType.AciveObject_DESCRIPTION:
+                            byte[] description = ReadBlock(wr, lenbytes);
+                            ao.Description = ToString(description);
+                            break;
+                        case HeaderBlockType.AciveObject_LINK_TYPE:
+                            ao.Type = (ActiveObjectLinkType)wr.ReadInt16();
+                            break;
+                        case HeaderBlockType.AciveObject_LINK_OPTIONS:
+                            wr.ReadUInt16();
+                            break;
+                        case HeaderBlockType.AciveObject_LINK_VALUE:
+                            byte[] value = ReadBlock(wr, lenbytes);
+                            string strvalue = ToString(value);
+                            switch (ao.Type)
+                            {
+                                case ActiveObjectLinkType.None:
+                                    break;
+
+                                case ActiveObjectLinkType.URL:
+                                case ActiveObjectLinkType.HTML:
+                                    ao.URL = strvalue;
+                                    break;
+
+                                case ActiveObjectLinkType.Scenario:
+                                    try
+                                    {
+                                        id = Convert.ToUInt32(strvalue);
+                                    }
+                                    catch (FormatException error)
+                                    {
+                                        id = 0;
+                                    }
+                                    // Записать в буфер связь с ID сценария
+                                    activeObjectsIDbuffer.Add(new IdBuffer(ao, id));
+                                    break;
+
+                                case ActiveObjectLinkType.Link:
+                                    break;
+
+                                case ActiveObjectLinkType.Frame:
+                                    uint value2 = 0;
+                                    try
+                                    {
+                                        value2 = Convert.ToUInt32(strvalue);
+                                    }
+                                    catch (FormatException error)
+                                    {
+                                        value2 = 0;
+                                    }
+                                    ao.ToFrameNumber = value2;
+                                    break;
+                            }
+                            break;
+                        case HeaderBlockType.AciveObject_IsEternal:
+                            ao.IsEternal = wr.ReadBoolean();
+                            break;
+                        case HeaderBlockType.AciveObject_POPUP:
+                            byte[] popup = ReadBlock(wr, lenbytes);
+                            ao.PopupContent = ToString(popup);
+                            break;
+                        case HeaderBlockType.AciveObject_SIDEBAR:
+                            byte[] sidebar = ReadBlock(wr, lenbytes);
+                            ao.SidebarContent = ToString(sidebar);
+                            break;
+                        case HeaderBlockType.AciveObject_Pause:
+                            ao.PauseMouseBehaviour = (EnableBehaviour)wr.ReadByte();
+                            break;
+                        case HeaderBlockType.AciveObject_POPUP_ShowType:
+                            ao.PopupBehaviour = (EnableBehaviour)wr.ReadByte();
+                            break;
+                        case HeaderBlockType.AciveObject_POPUP_Type:
+                            ao.PopupType = (Editor.ViewModel.ActiveObjectPopupType)wr.ReadByte();
+                            break;
+                        case HeaderBlockType.AciveObject_POPUP_LeftTop_X:
+                            ao.PopupLeftTopX = wr.ReadUInt16();
+                            break;
+                        case HeaderBlockType.AciveObject_POPUP_LeftTop_Y:
+                            ao.PopupLeftTopY = wr.ReadUInt16();
+                            break;
+                        case HeaderBlockType.AciveObject_POPUP_Width:
+                            ao.PopupWidth = wr.ReadUInt16();
+                            break;
+                        case HeaderBlockType.AciveObject_POPUP_Height:
+                            ao.PopupHeight = wr.ReadUInt16();
+                            break;
+                        case HeaderBlockType.AciveObject_POPUP_Anchor_X:
+                            ao.PopupAnchorX = wr.ReadUInt16();
+                            break;
+                        case HeaderBlockType.AciveObject_POPUP_Anchor_Y:
+                            ao.PopupAnchorY = wr.ReadUInt16();
+                            break;
+                        case HeaderBlockType.AciveObject_POPUP_CloseButtom:
+                            ao.PopupСloseButton = wr.ReadBoolean();
+                            break;
+                        case HeaderBlockType.AciveObject_SIDEBAR_ShowType:
+                            ao.SidebarBehaviour = (Editor.ViewModel.EnableBehaviour)wr.ReadByte();
+                            break;
+                        case HeaderBlockType.AciveObject_SIDEBAR_SidebarLocation:
+                            ao.SidebarLocation = (ActiveObjectSidebarLocation)wr.ReadByte();
+                            break;
+                        case HeaderBlockType.AciveObject_SIDEBAR_SidebarSize:
+                            ao.SidebarSize = wr.ReadUInt16();
+                            break;
+                        case HeaderBlockType.AciveObject_SIDEBAR_SidebarSizeType:
+                            ao.SidebarSizeType = (Editor.ViewModel.VisualObjectSizeType)wr.ReadByte();
+                            break;
+                        case HeaderBlockType.AciveObject_SIDEBAR_SidebarTransparency:
+                            ao.SidebarTransparency = wr.ReadByte();
+                            break;
+                        case HeaderBlockType.AciveObject_SIDEBAR_CloseButtom:
+                            ao.SidebarСloseButton = wr.ReadBoolean();
+                            break;
+                        case HeaderBlockType.AciveObject_SIDEBAR_Splitter:
+                            ao.SidebarSplitter = wr.ReadBoolean();
+                            break;
+                        case HeaderBlockType.AciveObject_PICTURE:
+                            byte[] picture = ReadBlock(wr, lenbytes);
+                            ao.PictureContent = ToString(picture);
+                            break;
+                        case HeaderBlockType.AciveObject_PICTURE_ShowType:
+                            ao.PictureBehaviour = (EnableBehaviour)wr.ReadByte();
+                            break;
+                        case HeaderBlockType.AciveObject_PICTURE_Width:
+                            ao.PictureWidth = wr.ReadUInt16();
+                            break;
+                        case HeaderBlockType.AciveObject_PICTURE_Height:
+                            ao.PictureHeight = wr.ReadUInt16();
+                            break;
+                        case HeaderBlockType.AciveObject_PICTURE_Position_X:
+                            ao.PicturePosX = wr.ReadUInt16();
+                            break;
+                        case HeaderBlockType.AciveObject_PICTURE_Position_Y:
+                            ao.PicturePosY = wr.ReadUInt16();
+                            break;
+                        case HeaderBlockType.AciveObject_MousePicture:
+                            byte[] mousrpicture = ReadBlock(wr, lenbytes);
+                            ao.MousePicture = ToString(mousrpicture);
+                            break;
+                        case HeaderBlockType.AciveObject_MousePicture_HotShotX:
+                            ao.MousePictureHotShotX = wr.ReadByte();
+                            break;
+                        case HeaderBlockType.AciveObject_MousePicture_HotShotY:
+                            ao.MousePictureHotShotY = wr.ReadByte();
+                            break;
+                        case HeaderBlockType.AciveObject_LinkInPopup:
+                            ao.LinkInPopup = wr.ReadBoolean();
+                            if (ao.LinkInPopup)
+                                ao.LinkInPopupType = ContentLinkType.URL;
+                            else
+                                ao.LinkInPopupType = ContentLinkType.None;
+                            break;
+                        case HeaderBlockType.AciveObject_LinkInSidebar:
+                            ao.LinkInSidebar = wr.ReadBoolean();
+                            if (ao.LinkInSidebar)
+                                ao.LinkInSidebarType = ContentLinkType.HTML;
+                            else
+                                ao.LinkInSidebarType = ContentLinkType.None;
+                            break;
+                        case HeaderBlockType.AciveObject_POPUP_SizeType:
+                            ao.PopupSizeType = (Editor.ViewModel.VisualObjectSizeType)wr.ReadByte();
+                            break;
+                        case HeaderBlockType.AciveObject_POPUP_Color:
+                            byte R_popup = wr.ReadByte();
+                            byte G_popup = wr.ReadByte();
+                            byte B_popup = wr.ReadByte();
+                            ao.PopupColor = new Color() { R = R_popup, G = G_popup, B = B_popup, A = (byte)255 };
+                            break;
+                        case HeaderBlockType.AciveObject_SIDEBAR_Color:
+                            byte R_sidebar = wr.ReadByte();
+                            byte G_sidebar = wr.ReadByte();
+                            byte B_sidebar = wr.ReadByte();
+                            ao.SidebarColor = new Color() { R = R_sidebar, G = G_sidebar, B = B_sidebar, A = (byte)255 };
+                            break;
+                        default:
+                            break;
+                    }
+                }
+                avs.ActiveObjects.Add(ao);
+            }
+            #endregion
+
+            #region Прогресс 0,2
+            if (projInfo != null) projInfo.ProcessLoadOrSave = 0.2f;
+            #endregion
+
+            #region Создание Скенариев
+            type = (HeaderBlockType)wr.ReadUInt16();
+            len1 = wr.ReadUInt32();
+            pos1 = wr.BaseStream.Position;
+            // пропу скание блока скенариев
+            wr.BaseStream.Position = wr.BaseStream.Position + len1;
+            #endregion
+
+            #region Создание Видеофайлов
+            type = (HeaderBlockType)wr.ReadUInt16();
+            len2 = wr.ReadUInt32();
+            wr.BaseStream.Position = wr.BaseStream.Position + len2;
+            #endregion
+
+            #region Создание Разметки
+            type = (HeaderBlockType)wr.ReadUInt16();
+            len3 = wr.ReadUInt32();
+            int numvideo = wr.ReadInt32();
+            for (int jj = 0; jj < numvideo; jj++)
+            {
+                VideoFile video = null;
+                uint lenmax = wr.ReadUInt32();
+                uint lentemp = 0;
+                uint lenbytes = 0;
+                while (lentemp < lenmax)
+                {
+                    try
+                    {
+                        type = (HeaderBlockType)wr.ReadUInt16();
+                    }
+                    catch
+                    {
+                        break;
+                    }
+                    lenbytes = wr.ReadUInt32();
+                    lentemp += lenbytes;
+                    switch (type)
+                    {
+                        case HeaderBlockType.Video_ID:
+                            uint id = wr.ReadUInt32();
+                            video = new VideoFile(id);
+                            break;
+                        case HeaderBlockType.Video_URL:
+                            byte[] url = ReadBlock(wr, lenbytes);
+                            video.Uri = UriResolver.ResolveUri(ToString(url));
+                            break;
+                        case HeaderBlockType.Video_DURATION_FRAMES:
+                            video.DurationFrames = wr.ReadUInt32();
+                            break;
+                        case HeaderBlockType.Video_DURATION_TIME:
+                            UInt32 dur = wr.ReadUInt32();
+                            video.Duration = new TimeSpan(dur);
+                            break;
+                        case HeaderBlockType.Video_FRAME_RATE:
+                            video.FrameRate = (double)wr.ReadSingle();
+                            break;
+                        case HeaderBlockType.Video_WIDTH_PIX:
+                            video.VideoWidth = wr.ReadUInt32();
+                            break;
+                        case HeaderBlockType.Video_HEIGHT_PIX:
+                            video.VideoHeight = wr.ReadUInt32();
+                            break;
+                        case HeaderBlockType.Video_GRID_WIDTH:
+                            UInt16 gridw = wr.ReadUInt16();
+                            break;
+                        case HeaderBlockType.Video_GRID_HEIGHT:
+                            UInt16 gridh = wr.ReadUInt16();
+                            break;
+                        case HeaderBlockType.Video_GRID_SIZE_CALL:
+                            video.CellSize = wr.ReadByte();
+                            break;
+                        case HeaderBlockType.Video_FRAME_RLE_CODE:
+                            int numframedata = wr.ReadInt32();
+                            FrameList coderframes = new FrameList();
+
+                            #region Прогресс 0.3
+                            if (projInfo != null) projInfo.ProcessLoadOrSave = 0.3f;
+                            #endregion
+
+                            #region Чтения RLE кадров
+                            for (int i = 0; i < numframedata; i++)
+                            {
+                                Frame frame = new Frame();
+                                frame.StartVideoFrame = wr.ReadUInt32();
+                                frame.CountVideoFrames = (uint)wr.ReadInt32();
+                                #region Кодирование отдельного кадра
+                                int nummarkers = wr.ReadInt32();
+                                for (int j = 0; j < nummarkers; j++)
+                                {
+                                    Marker marker = new Marker();
+                                    marker.X = wr.ReadUInt16();
+                                    marker.Y = wr.ReadUInt16();
+                                    marker.IdActiveObject = wr.ReadInt16();
+                                    frame.ObjectMapList.Markers.Add(marker);
+                                }
+                                #endregion
+                                int num1 = wr.ReadInt32();
+                                for (int j = 0; j < num1; j++)
+                                {
+                                    ObjectMap map1 = new ObjectMap();
+                                    map1.ObjectId = wr.ReadUInt32();
+                                    map1.StartX = wr.ReadUInt16();
+                                    map1.StartY = wr.ReadUInt16();
+                                    map1.MinX = wr.ReadUInt16();
+                                    map1.MinY = wr.ReadUInt16();
+                                    map1.MaxX = wr.ReadUInt16();
+                                    map1.MaxY = wr.ReadUInt16();
+                                    int num2 = wr.ReadInt32();
+                                    for (int k = 0; k < num2; k++)
+                                    {
+                                        MarkupBlock temp = new MarkupBlock();
+                                        temp.Start = wr.ReadUInt16();
+                                        if (temp.Start != 0xFFFE)
+                                        {
+                                            temp.End = wr.ReadUInt16();
+                                        }
+                                        map1.Map.Add(temp);
+                                    }
+                                    frame.ObjectMapList.Add(map1.ObjectId, map1);
+                                }
+                                coderframes.Add(frame);
+                            }
+                            #endregion
+
+                            #region Прогресс 0.4
+                            if (projInfo != null) projInfo.ProcessLoadOrSave = 0.4f;
+                            #endregion
+
+                            video.Frames = CodingMarkupFrames.DeCoding(coderframes);
+
+                            #region Прогресс 0.8
+                            if (projInfo != null) projInfo.ProcessLoadOrSave = 0.8f;
+                            #endregion
+
+                            if (video.Frames.Count > 0)
+                            {
+                                video.Frames.SelectedItem = video.Frames[0];
+                            }
+                            break;
+                    }
+                }
+                if (video != null)
+                    avs.Videos.Add(video);
+            }
+            #endregion
+
+            #region Создание Скенариев
+            pos2 = wr.BaseStream.Position;
+            // позиция на начало скенариев
+            wr.BaseStream.Position = pos1;
+            int numScenario = wr.ReadInt32();
+            for (int ii = 0; ii < numScenario; ii++)
+            {
+                Scenario scenario = null;
+                uint lenmax = wr.ReadUInt32();
+                uint lentemp = 0;
+                uint lenbytes = 0;
+                while (lentemp < lenmax)
+                {
+                    type = (HeaderBlockType)wr.ReadUInt16();
+                    lenbytes = wr.ReadUInt32();
+                    lentemp += lenbytes;
+                    switch (type)
+                    {
+                        case HeaderBlockType.Scenario_ID:
+                            uint id = wr.ReadUInt32();
+                            scenario = new Scenario(id);
+                            break;
+                        case HeaderBlockType.Scenario_NAME:
+                            byte[] name = ReadBlock(wr, lenbytes);
+                            scenario.Name = ToString(name);
+                            break;
+                        case HeaderBlockType.Scenario_DESCRIPTION:
+                            byte[] description = ReadBlock(wr, lenbytes);
+                            scenario.Description = ToString(description);
+                            break;
+                        case HeaderBlockType.Scenario_STARTVIDEOFILE_ID:
+                            uint idv = wr.ReadUInt32();
+                            scenario.FirstFile = GetVideo(idv, avs);
+                            break;
+                        case HeaderBlockType.Scenario_STARTFRAME:
+                            scenario.FirstFrame = wr.ReadUInt32();
+                            break;
+                        case HeaderBlockType.Scenario_COMMANDS:
+                            int numCommands = wr.ReadInt32();
+                            for (int jj = 0; jj < numCommands; jj++)
+                            {
+                                ScenarioCommands.ScenarioCommand command = null;
+                                uint lenmaxCom = wr.ReadUInt16();
+                                uint lentempCom = 0;
+                                uint lenbytesCom = 0;
+                                while (lentempCom < lenmaxCom)
+                                {
+                                    HeaderBlockType typeCom = (HeaderBlockType)wr.ReadUInt16();
+                                    lenbytesCom = wr.ReadUInt32();
+                                    lentempCom += lenbytesCom;
+                                    switch (typeCom)
+                                    {
+                                        case HeaderBlockType.ScenarioCommand_TYPE:
+                                            switch ((ScenarioCommands.ScenarioCommandType)wr.ReadByte())
+                                            {
+                                                case ScenarioCommands.ScenarioCommandType.PlayFile:
+                                                    command = new ScenarioCommands.PlayFileCommand(scenario);
+                                                    break;
+                                                case ScenarioCommands.ScenarioCommandType.PlayCycle:
+                                                    command = new ScenarioCommands.PlayCycleCommand(scenario);
+                                                    break;
+                                                case ScenarioCommands.ScenarioCommandType.Pause:
+                                                    command = new ScenarioCommands.PauseCommand(scenario);
+                                                    break;
+                                                case ScenarioCommands.ScenarioCommandType.ExecuteScenario:
+                                                    command = new ScenarioCommands.ExecuteScenarioCommand(scenario);
+                                                    break;
+                                                case ScenarioCommands.ScenarioCommandType.PlaySpeed:
+                                                    command = new ScenarioCommands.PlaySpeedCommand(scenario);
+                                                    break;
+                                                case ScenarioCommands.ScenarioCommandType.PlayStoop:
+                                                    command = new ScenarioCommands.PlayStopCommand(scenario);
+                                                    break;
+                                                case ScenarioCommands.ScenarioCommandType.SoundOff:
+                                                    command = new ScenarioCommands.SoundOffCommand(scenario);
+                                                    break;
+                                                case ScenarioCommands.ScenarioCommandType.SoundOn:
+                                                    command = new ScenarioCommands.SoundOnCommand(scenario);
+                                                    break;
+                                            }
+                                            break;
+                                        case HeaderBlockType.ScenarioCommand_FROM_VIDEOFILE_ID:
+                                            uint idfromvideos = wr.ReadUInt32();
+                                            command.VideoFile = GetVideo(idfromvideos, avs);
+                                            break;
+                                        case HeaderBlockType.ScenarioCommand_FROM_FRAME:
+                                            command.ExecuteFrame = wr.ReadUInt32();
+                                            break;
+                                        case HeaderBlockType.ScenarioCommand_TO_VIDEOFILE_ID:
+                                            uint idtovideos = wr.ReadUInt32();
+                                            if (command.Type == ScenarioCommands.ScenarioCommandType.PlayFile)
+                                            {
+                                                ((ScenarioCommands.PlayFileCommand)command).ToFile = GetVideo(idtovideos, avs);
+                                            }
+                                            if (command.Type == ScenarioCommands.ScenarioCommandType.PlayCycle)
+                                            {
+                                                ((ScenarioCommands.PlayCycleCommand)command).ToFile = GetVideo(idtovideos, avs);
+                                            }
+                                            break;
+                                        case HeaderBlockType.ScenarioCommand_TO_FRAME:
+                                            uint toframe = wr.ReadUInt32();
+                                            if (command.Type == ScenarioCommands.ScenarioCommandType.PlayFile)
+                                            {
+                                                ((ScenarioCommands.PlayFileCommand)command).ToFrame = toframe;
+                                            }
+                                            if (command.Type == ScenarioCommands.ScenarioCommandType.PlayCycle)
+                                            {
+                                                ((ScenarioCommands.PlayCycleCommand)command).ToFrame = toframe;
+                                            }
+                                            break;
+                                        case HeaderBlockType.ScenarioCommand_TO_SPEED:
+                                            float tospeed = wr.ReadSingle();
+                                            if (command.Type == ScenarioCommands.ScenarioCommandType.PlaySpeed)
+                                            {
+                                                ((ScenarioCommands.PlaySpeedCommand)command).ToSpeed = tospeed;
+                                            }
+                                            break;
+                                        case HeaderBlockType.ScenarioCommand_TO_DELEY:
+                                            if (command.Type == ScenarioCommands.ScenarioCommandType.Pause)
+                                            {
+                                                ((ScenarioCommands.PauseCommand)command).Delay = wr.ReadUInt16();
+                                            }
+                                            break;
+                                        case HeaderBlockType.ScenarioCommand_TO_SCENARIO_ID:
+                                            if (command.Type == ScenarioCommands.ScenarioCommandType.ExecuteScenario)
+                                            {
+                                                uint idscenario = wr.ReadUInt32();
+                                                scenarioIDbuffer.Add(new IdBuffer(command, idscenario));
+                                            }
+                                            break;
+                                    }
+                                }
+                                scenario.Commands.Add(command);
+                            }
+                            break;
+                    }
+                }
+                if (id_current_scenario == scenario.ID)
+                {
+                    avs.StartScenario = scenario;
+                }
+                else
+                {
+                    avs.Scenarios.Add(scenario);
+                }
+            }
+            #endregion
+
+            wr.BaseStream.Position = pos2;
+            foreach (IdBuffer item in activeObjectsIDbuffer)
+            {
+                ((ActiveObject)item.Object).Scenario = GetScenario(item.Id, avs);
+            }
+            foreach (IdBuffer item in scenarioIDbuffer)
+            {
+                if (item.Object is ScenarioCommands.ExecuteScenarioCommand)
+                {
+                    ((ScenarioCommands.ExecuteScenarioCommand)item.Object).ToScenario = GetScenario(item.Id, avs);
+                }
+            }
+            if (projInfo != null) projInfo.ProcessLoadOrSave = 1f;
+            return avs;
+        }
+
+        private static string ToString(byte[] inArray)
+        {
+            return Encoding.GetEncoding("utf-8").GetString(inArray, 0, inArray.Length);
+        }
+
+        private static byte[] ReadBlock(BinaryReader reader, uint count)
+        {
+            if (count > int.MaxValue)
+                throw new ArgumentOutOfRangeException("count");
+            long available = reader.BaseStream.Length - reader.BaseStream.Position;
+            if (available < 0) available = 0;
+            return reader.ReadBytes((int)Math.Min((long)count, available));
+        }
+
+        private static VideoFile GetVideo(uint id, AvsProject avs)
+        {
+            IEnumerable<VideoFile> videos = avs.Videos.Where(videofile => videofile.ID == id);
+            foreach (VideoFile video in videos)
+            {
+                return video;
+            }
+            return null;
+        }
+
+        private static Scenario GetScenario(uint id, AvsProject avs)
+        {
+            IEnumerable<Scenario> scenarios = avs.Scenarios.Where(scenario => scenario.ID == id);
+            foreach (Scenario scenario in scenarios)
+            {
+                return scenario;
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Calmeno.Player
+{
+    /// <summary>
+    /// Four corner directions for an arc.
+    /// </summary>
+    public enum ArcDirection
+    {
+        LeftTop,
+        RightTop,
+        RightBottom,
+        LeftBottom
+    }
+}

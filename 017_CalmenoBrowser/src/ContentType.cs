@@ -1,0 +1,8 @@
+namespace Calmeno.Browser
+{
+    public enum ContentType
+    {
+        Url,
+        Html
+    }
+}

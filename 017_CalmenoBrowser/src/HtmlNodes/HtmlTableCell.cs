@@ -1,0 +1,135 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace Calmeno.Browser.HtmlNodes
+{
+    /// <summary>
+    /// Table cell whose border falls back to its row's border settings and whose spans are clamped
+    /// to fixed bounds.
+    /// </summary>
+    public class HtmlTableCell : HtmlTableNode
+    {
+        private const int MaxRowSpan = 65534;
+
+        private const int MaxColumnSpan = 1000;
+
+        private int? _rowSpan;
+
+        private int? _colSpan;
+
+        private readonly Calmeno.Utilities.Lazy<HorizontalAlignment?> _align;
+
+        private readonly Calmeno.Utilities.Lazy<VerticalAlignment?> _valign;
+
+        public HtmlTableCell()
+        {
+            this._align = Calmeno.Utilities.Lazy.Create<HorizontalAlignment?>(() => GetAttribute(HtmlMetaAttributes.HorizontalAlign, Parse.HorizontalAlignment));
+            this._valign = Calmeno.Utilities.Lazy.Create<VerticalAlignment?>(() => GetAttribute(HtmlMetaAttributes.VerticalAlign, Parse.VerticalAlignment));
+            // Reading the value here forces the attribute lookup now; without a valign the cell
+            // content is centred vertically.
+            if (this._valign.Value == null)
+                this._valign = new Calmeno.Utilities.Lazy<VerticalAlignment?>(() => VerticalAlignment.Center);
+        }
+
+        public HtmlTableRow ParentRow { get; set; }
+
+        public int? Margin { get; set; }
+
+        public int? Padding { get; set; }
+
+        public int RowSpan
+        {
+            get
+            {
+                if (this._rowSpan == null)
+                {
+                    ProcessAttribute(HtmlMetaAttributes.RowSpan, (Action<string>)(value =>
+                    {
+                        int result;
+                        // Spans that are not numbers become 1; others are clamped to 1 through
+                        // 65534.
+                        this._rowSpan = new int?(int.TryParse(value, out result) ? Math.Max(1, Math.Min(result, MaxRowSpan)) : 1);
+                    }));
+                }
+                // If the attribute is missing, the callback is expected never to run, leaving
+                // _rowSpan null.
+                return this._rowSpan.Value;
+            }
+        }
+
+        public int ColumnSpan
+        {
+            get
+            {
+                if (this._colSpan == null)
+                    this._colSpan = new int?(GetAttribute(HtmlMetaAttributes.ColumnSpan, (Func<string, int>)(value => Math.Max(1, Math.Min(Parse.Int(value, 1), MaxColumnSpan)))));
+                return this._colSpan.Value;
+            }
+        }
+
+        public override Color? BorderColor
+        {
+            get
+            {
+                Color? borderColor = base.BorderColor;
+                if (!borderColor.HasValue)
+                    return this.ParentRow.BorderColor;
+                else
+                    return borderColor.GetValueOrDefault();
+            }
+        }
+
+        public override int? BorderWidth
+        {
+            get
+            {
+                int? borderWidth = base.BorderWidth;
+                if (!borderWidth.HasValue)
+                    return this.ParentRow.BorderWidth;
+                else
+                    return borderWidth.GetValueOrDefault();
+            }
+        }
+
+        public override UIElement Render()
+        {
+            Border border = new Border();
+            if (this.BorderColor.HasValue)
+                border.BorderBrush = (Brush)new SolidColorBrush(this.BorderColor.Value);
+            else
+                border.BorderBrush = (Brush)new SolidColorBrush(Colors.Black);
+            int? borderWidth1 = this.BorderWidth;
+            if (borderWidth1.HasValue)
+                border.BorderThickness = new Thickness((double)this.BorderWidth.Value);
+            int? margin = this.Margin;
+            if (margin.HasValue)
+                border.Margin = new Thickness((double)this.Margin.Value);
+            int? padding = this.Padding;
+            if (padding.HasValue)
+                border.Padding = new Thickness((double)this.Padding.Value);
+            Color? backgroundColor = this.BackgroundColor;
+            if (backgroundColor.HasValue)
+                border.Background = (Brush)new SolidColorBrush(this.BackgroundColor.Value);
+            UIElement uiElement = base.Render();
+            if (uiElement is FrameworkElement frameworkElement)
+            {
+                VerticalAlignment? nullable = this._valign.Value;
+                if (nullable.HasValue)
+                    frameworkElement.VerticalAlignment = this._valign.Value.Value;
+                HorizontalAlignment? align = this._align.Value;
+                if (align.HasValue)
+                    frameworkElement.HorizontalAlignment = this._align.Value.Value;
+                GridLength? height = this.Height;
+                if (height.HasValue)
+                    frameworkElement.Height = this.Height.Value.Value;
+                GridLength? width = this.Width;
+                if (width.HasValue)
+                    frameworkElement.Width = this.Width.Value.Value;
+            }
+            border.Child = uiElement;
+            return (UIElement)border;
+        }
+    }
+}

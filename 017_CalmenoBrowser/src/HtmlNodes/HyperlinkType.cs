@@ -1,0 +1,10 @@
+namespace Calmeno.Browser.HtmlNodes
+{
+    public enum HyperlinkType
+    {
+        Href,
+        Frame,
+        ActiveObject,
+        Avs
+    }
+}
