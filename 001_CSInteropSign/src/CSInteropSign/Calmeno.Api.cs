@@ -101,6 +101,62 @@ namespace CSInteropSign
 			info.AddValue("Position", m_position);
 		}
 	}
+
+	/// <summary>
+	///     Reads a DER encoded SEQUENCE of INTEGERs, such as a DSA signature (r, s).
+	/// </summary>
+	public class AsnParser
+	{
+		private readonly byte[] m_data;
+		private int m_position;
+
+		public AsnParser(byte[] data)
+		{
+			m_data = data;
+			m_position = 0;
+		}
+
+		/// <summary>
+		///     Reads the header of a SEQUENCE and returns the length of its content.
+		/// </summary>
+		public int NextSequence()
+		{
+			return ReadHeader(0x30);
+		}
+
+		/// <summary>
+		///     Reads an INTEGER and returns its content bytes, big-endian as encoded.
+		/// </summary>
+		public byte[] NextInteger()
+		{
+			int length = ReadHeader(0x02);
+			if (m_position + length > m_data.Length)
+				throw new BerDecodeException("Integer longer than the data", m_position);
+			byte[] value = new byte[length];
+			Array.Copy(m_data, m_position, value, 0, length);
+			m_position += length;
+			return value;
+		}
+
+		private int ReadHeader(byte tag)
+		{
+			if (m_position >= m_data.Length || m_data[m_position] != tag)
+				throw new BerDecodeException(string.Format("Expected tag 0x{0:X2}", tag), m_position);
+			m_position++;
+			if (m_position >= m_data.Length)
+				throw new BerDecodeException("Missing length", m_position);
+			int length = m_data[m_position++];
+			if ((length & 0x80) != 0) {
+				int count = length & 0x7F;
+				if (count == 0 || count > 4 || m_position + count > m_data.Length)
+					throw new BerDecodeException("Bad length", m_position);
+				length = 0;
+				for (int i = 0; i < count; i++)
+					length = (length << 8) | m_data[m_position++];
+			}
+			return length;
+		}
+	}
 }
 
 namespace Calmeno.Api
