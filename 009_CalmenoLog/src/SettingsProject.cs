@@ -8,12 +8,13 @@ using System.Windows;
 using System.IO;
 namespace Calmeno.Log
 {
+    // The values are days: the launcher reads UpdateFrequency as a number of days.
     public enum EnumUpdateFrequency
     {
-        UpdateFrequencyOnEveryLaunch,
-        UpdateFrequencyDaily,
-        UpdateFrequencyWeekly,
-        UpdateFrequencyMonthly
+        UpdateFrequencyOnEveryLaunch = 0,
+        UpdateFrequencyDaily = 1,
+        UpdateFrequencyWeekly = 7,
+        UpdateFrequencyMonthly = 30
     }
 
     public enum Language
@@ -180,7 +181,7 @@ namespace Calmeno.Log
 
             XmlSettingsProgram.WriteParameters("MainSettings", "Language", _language, "MediaElementType", _mediaElementType.ToString(), "ShowIntroWindow", ShowIntroWindow.ToString(),
                                                                  "ErrorClosingApp", ErrorClosingApp.ToString(), "MaximizedWindow", MaximizedWindow.ToString());
-            XmlSettingsProgram.WriteParameters("LauncherSettings", "UpdateFrequency", _launcherFrequency.ToString());
+            XmlSettingsProgram.WriteParameters("LauncherSettings", "UpdateFrequency", ((int)_launcherFrequency).ToString(CultureInfo.InvariantCulture));
             XmlSettingsProgram.WriteParameters("Interface", "LeftPanelSize", _leftPanelSize.ToString(CultureInfo.InvariantCulture));
 
 
