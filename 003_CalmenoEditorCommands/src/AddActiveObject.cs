@@ -34,15 +34,15 @@ namespace Calmeno.Editor.Commands
                     break;
                 case ActiveObjectType.StaticSidebar:
                     caption = AvsProject.ActiveObjects.CreateSidebarUniqueName("Sidebar {0}");
-                    _activeObject.SidebarBehaviour = EnableBehaviour.Always;
+                    _activeObject.SidebarBehaviour = EnableBehaviour.Static;
                     break;
                 case ActiveObjectType.StaticPopup:
                     caption = AvsProject.ActiveObjects.CreatePopupUniqueName("Popup {0}");
-                    _activeObject.PopupBehaviour = EnableBehaviour.Always;
+                    _activeObject.PopupBehaviour = EnableBehaviour.Static;
                     break;
                 case ActiveObjectType.StaticPicture:
                     caption = AvsProject.ActiveObjects.CreatePictureUniqueName("Picture {0}");
-                    _activeObject.PictureBehaviour = EnableBehaviour.Always;
+                    _activeObject.PictureBehaviour = EnableBehaviour.Static;
                     break;
 
             }

@@ -91,7 +91,7 @@ namespace Calmeno.Editor.Commands
 
             // Keyed on the new picture behaviour. Undo and Redo test the same field, so
             // _processMarkupCommand exists whenever they use it.
-            if (_newPictureEnableBehaviour == EnableBehaviour.Markup)
+            if (_newPictureEnableBehaviour == EnableBehaviour.Static)
             {
                 _processMarkupCommand = new ProcessMarkup();
                 _processMarkupCommand._isNotVisibleToHistory = true;
@@ -101,7 +101,7 @@ namespace Calmeno.Editor.Commands
             base.Execute(parameter);
             ExecuteInternal();
 
-            if (_newPictureEnableBehaviour == EnableBehaviour.Markup)
+            if (_newPictureEnableBehaviour == EnableBehaviour.Static)
             {
                 // processMarkupCommand is undoable
                 _processMarkupCommand.Execute(ObjectMapList);
@@ -139,7 +139,7 @@ namespace Calmeno.Editor.Commands
 
             // Nested markup is undone after the picture values are restored and before the
             // selection refresh.
-            if (_newPictureEnableBehaviour == EnableBehaviour.Markup)
+            if (_newPictureEnableBehaviour == EnableBehaviour.Static)
             {
                 _processMarkupCommand.Undo();
             }
@@ -153,7 +153,7 @@ namespace Calmeno.Editor.Commands
             // Same order as Execute: values first, then the nested markup.
             ExecuteInternal();
 
-            if (_newPictureEnableBehaviour == EnableBehaviour.Markup)
+            if (_newPictureEnableBehaviour == EnableBehaviour.Static)
             {
                 _processMarkupCommand.Redo();
             }

@@ -102,7 +102,7 @@ namespace Calmeno.Editor.Commands
 
             // Created before base.Execute and hidden from history, so only this command is
             // recorded and it drives the nested Undo and Redo.
-            if (activeObject.PopupBehaviour == EnableBehaviour.Markup)
+            if (activeObject.PopupBehaviour == EnableBehaviour.Static)
             {
                 _processMarkupCommand = new ProcessMarkup();
                 _processMarkupCommand._isNotVisibleToHistory = true;
@@ -113,7 +113,7 @@ namespace Calmeno.Editor.Commands
             ExecuteInternal();
             // Markup processing runs after the new values are applied, so it sees the updated
             // popup.
-            if (activeObject.PopupBehaviour == EnableBehaviour.Markup)
+            if (activeObject.PopupBehaviour == EnableBehaviour.Static)
             {
                 _processMarkupCommand.Execute(ObjectMapList);
             }
@@ -156,7 +156,7 @@ namespace Calmeno.Editor.Commands
 
             // Keyed on the new behaviour, the same test that created _processMarkupCommand, so the
             // nested command exists here. It is undone after the popup values are restored.
-            if (_newPopupBehaviour == EnableBehaviour.Markup)
+            if (_newPopupBehaviour == EnableBehaviour.Static)
             {
                 _processMarkupCommand.Undo();
             }
@@ -167,7 +167,7 @@ namespace Calmeno.Editor.Commands
         {
             // Same order as Execute: values first, then the nested markup.
             ExecuteInternal();
-            if (_newPopupBehaviour == EnableBehaviour.Markup)
+            if (_newPopupBehaviour == EnableBehaviour.Static)
             {
                 _processMarkupCommand.Redo();
             }

@@ -52,7 +52,7 @@ namespace Calmeno.Editor.Commands
             
             // The nested command is created before base.Execute and hidden from history, so only
             // this command shows up as one undo step.
-            if (_newSidebarEnableBehaviour == EnableBehaviour.Always)
+            if (_newSidebarEnableBehaviour == EnableBehaviour.Static)
             {
                 _processMarkupCommand = new ProcessMarkup();
                 _processMarkupCommand._isNotVisibleToHistory = true;
@@ -61,7 +61,7 @@ namespace Calmeno.Editor.Commands
             ExecuteInternal();
             // The markup pass runs after the new settings are applied, so it sees the sidebar
             // already set to Always.
-            if (_newSidebarEnableBehaviour == EnableBehaviour.Always)
+            if (_newSidebarEnableBehaviour == EnableBehaviour.Static)
             {
                _processMarkupCommand.Execute(ObjectMapList);
             }
@@ -94,7 +94,7 @@ namespace Calmeno.Editor.Commands
 
             // Keyed on the new behaviour, matching Execute: the nested command exists only when
             // the new value was Always.
-            if (_newSidebarEnableBehaviour == EnableBehaviour.Always)
+            if (_newSidebarEnableBehaviour == EnableBehaviour.Static)
             {
                 // Runs after the old settings are restored, reversing the order used in Execute.
                 _processMarkupCommand.Undo();
@@ -106,7 +106,7 @@ namespace Calmeno.Editor.Commands
         public override void Redo()
         {
             ExecuteInternal();
-            if (_newSidebarEnableBehaviour == EnableBehaviour.Always)
+            if (_newSidebarEnableBehaviour == EnableBehaviour.Static)
             {
                 _processMarkupCommand.Redo();
             }

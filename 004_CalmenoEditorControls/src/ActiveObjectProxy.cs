@@ -320,9 +320,9 @@ namespace Calmeno.Editor.Controls
             _activeObject.SidebarContent = string.Empty;
             _activeObject.Type = ActiveObjectLinkType.Script;
             _activeObject.URL = string.Empty;
-            _activeObject.PauseMouseBehaviour = EnableBehaviour.Active;
-            _activeObject.PopupBehaviour = EnableBehaviour.Active;
-            _activeObject.SidebarBehaviour = EnableBehaviour.Active;
+            _activeObject.PauseMouseBehaviour = EnableBehaviour.None;
+            _activeObject.PopupBehaviour = EnableBehaviour.None;
+            _activeObject.SidebarBehaviour = EnableBehaviour.None;
             _activeObject.PopupType = ActiveObjectPopupType.TopLeft;
             _activeObject.PopupLeftTopX = 0;
             _activeObject.PopupLeftTopY = 0;
@@ -335,7 +335,7 @@ namespace Calmeno.Editor.Controls
             _activeObject.SidebarLocation = ActiveObjectSidebarLocation.Right;
             _activeObject.SidebarSizeType = VisualObjectSizeType.FramePercent;
             _activeObject.SidebarSize = 0;
-            _activeObject.PictureBehaviour = EnableBehaviour.Active;
+            _activeObject.PictureBehaviour = EnableBehaviour.None;
             _activeObject.PictureContent = string.Empty;
             _activeObject.PictureWidth = 0;
             _activeObject.PictureHeight = 0;

@@ -74,7 +74,7 @@ namespace Calmeno.Editor.Controls.Wpf
                 {
                     if (temp.Key == _activeObjectProxy.ActiveObject.PauseMouseBehaviour)
                     {
-                        if (temp.Key == EnableBehaviour.Disable)
+                        if (temp.Key == EnableBehaviour.None)
                             break;
                         this.ExpanderPause.IsExpanded = true;
                         break;
@@ -85,10 +85,10 @@ namespace Calmeno.Editor.Controls.Wpf
             if (this.ActiveObjectPropertyPopup.FlagExpanded)
             {
                 this.ExpanderPopup.IsExpanded = false;
-                // CustomPopup opens the section without consulting the list. Any other value opens
-                // it only if it is listed and is not Disable; for example, Disable leaves it
+                // Static opens the section without consulting the list. Any other value opens
+                // it only if it is listed and is not None; for example, None leaves it
                 // collapsed.
-                if (_activeObjectProxy.ActiveObject.PopupBehaviour == EnableBehaviour.CustomPopup)
+                if (_activeObjectProxy.ActiveObject.PopupBehaviour == EnableBehaviour.Static)
                 {
                     this.ExpanderPopup.IsExpanded = true;
                 }
@@ -100,7 +100,7 @@ namespace Calmeno.Editor.Controls.Wpf
                     {
                         if (temp.Key == _activeObjectProxy.ActiveObject.PopupBehaviour)
                         {
-                            if (temp.Key != EnableBehaviour.Disable)
+                            if (temp.Key != EnableBehaviour.None)
                             {
                                 this.ExpanderPopup.IsExpanded = true;
                             }
@@ -112,7 +112,7 @@ namespace Calmeno.Editor.Controls.Wpf
             if (this.ActiveObjectPropertySidebar.FlagExpanded)
             {
                 this.ExpanderSidebar.IsExpanded = false;
-                if (_activeObjectProxy.ActiveObject.SidebarBehaviour == EnableBehaviour.CustomPopup)
+                if (_activeObjectProxy.ActiveObject.SidebarBehaviour == EnableBehaviour.Static)
                 {
                     this.ExpanderSidebar.IsExpanded = true;
                 }
@@ -122,7 +122,7 @@ namespace Calmeno.Editor.Controls.Wpf
                     {
                         if (temp.Key == _activeObjectProxy.ActiveObject.SidebarBehaviour)
                         {
-                            if (temp.Key != EnableBehaviour.Disable)
+                            if (temp.Key != EnableBehaviour.None)
                             {
                                 this.ExpanderSidebar.IsExpanded = true;
                             }
@@ -134,11 +134,11 @@ namespace Calmeno.Editor.Controls.Wpf
             if (this.ActiveObjectPropertyPicture.FlagExpanded)
             {
                 this.ExpanderPicture.IsExpanded = false;
-                if (_activeObjectProxy.ActiveObject.PictureBehaviour == EnableBehaviour.CustomPopup)
+                if (_activeObjectProxy.ActiveObject.PictureBehaviour == EnableBehaviour.Static)
                 {
                     this.ExpanderPicture.IsExpanded = true;
                     // Ends the whole handler. Any section check added after this one would be
-                    // skipped whenever PictureBehaviour is CustomPopup. The cursor section is
+                    // skipped whenever PictureBehaviour is Static. The cursor section is
                     // never opened or closed here.
                     return;
                 }
@@ -146,7 +146,7 @@ namespace Calmeno.Editor.Controls.Wpf
                 {
                     if (temp.Key == _activeObjectProxy.ActiveObject.PictureBehaviour)
                     {
-                        if (temp.Key != EnableBehaviour.Disable)
+                        if (temp.Key != EnableBehaviour.None)
                         {
                             this.ExpanderPicture.IsExpanded = true;
                         }

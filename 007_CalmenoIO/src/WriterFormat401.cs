@@ -209,27 +209,27 @@ namespace Calmeno.IO
                 UpdateOption(ref options, ActiveObjectLinkOptions.LinkInSidebar, activeObject.LinkInSidebar);
                 // Each behaviour is a single enum value, so at most one of the Click and Hover
                 // flags is set for pause, popup and sidebar.
-                if (activeObject.PauseMouseBehaviour == EnableBehaviour.Click)
+                if (activeObject.PauseMouseBehaviour == EnableBehaviour.OnClick)
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.PauseOnClick, true);
                 }
-                if (activeObject.PauseMouseBehaviour == EnableBehaviour.Hover)
+                if (activeObject.PauseMouseBehaviour == EnableBehaviour.OnHover)
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.PauseOnHover, true);
                 }
-                if (activeObject.PopupBehaviour == EnableBehaviour.Click)
+                if (activeObject.PopupBehaviour == EnableBehaviour.OnClick)
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.PopupOnClick, true);
                 }
-                if (activeObject.PopupBehaviour == EnableBehaviour.Hover)
+                if (activeObject.PopupBehaviour == EnableBehaviour.OnHover)
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.PopupOnHover, true);
                 }
-                if (activeObject.SidebarBehaviour == EnableBehaviour.Click)
+                if (activeObject.SidebarBehaviour == EnableBehaviour.OnClick)
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.SidebarOnClick, true);
                 }
-                if (activeObject.SidebarBehaviour == EnableBehaviour.Hover)
+                if (activeObject.SidebarBehaviour == EnableBehaviour.OnHover)
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.SidebarOnHover, true);
                 }

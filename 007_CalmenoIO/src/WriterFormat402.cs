@@ -335,29 +335,29 @@ namespace Calmeno.IO
                 // The pause, popup and sidebar behaviours each map to either a click flag or a
                 // hover flag. At most one of each pair is set, because a behaviour has a single
                 // value.
-                if (activeObject.PauseMouseBehaviour == EnableBehaviour.Click)
+                if (activeObject.PauseMouseBehaviour == EnableBehaviour.OnClick)
                 {
                     UpdateOption(ref actObjectOptions, ActiveObjectLinkOptions.PauseOnClick, true);
                 }
-                if (activeObject.PauseMouseBehaviour == EnableBehaviour.Over)
+                if (activeObject.PauseMouseBehaviour == EnableBehaviour.OnHover)
                 {
                     UpdateOption(ref actObjectOptions, ActiveObjectLinkOptions.PauseOnHover, true);
                 }
 
-                if (activeObject.PopupBehaviour == EnableBehaviour.Click)
+                if (activeObject.PopupBehaviour == EnableBehaviour.OnClick)
                 {
                     UpdateOption(ref actObjectOptions, ActiveObjectLinkOptions.PopupOnClick, true);
                 }
-                if (activeObject.PopupBehaviour == EnableBehaviour.Over)
+                if (activeObject.PopupBehaviour == EnableBehaviour.OnHover)
                 {
                     UpdateOption(ref actObjectOptions, ActiveObjectLinkOptions.PopupOnHover, true);
                 }
 
-                if (activeObject.SidebarBehaviour == EnableBehaviour.Click)
+                if (activeObject.SidebarBehaviour == EnableBehaviour.OnClick)
                 {
                     UpdateOption(ref actObjectOptions, ActiveObjectLinkOptions.SidebarOnClick, true);
                 }
-                if (activeObject.SidebarBehaviour == EnableBehaviour.Over)
+                if (activeObject.SidebarBehaviour == EnableBehaviour.OnHover)
                 {
                     UpdateOption(ref actObjectOptions, ActiveObjectLinkOptions.SidebarOnHover, true);
                 }

@@ -142,13 +142,13 @@ namespace Calmeno.IO
                 UInt32 lenLinkInPopup = activeObject.LinkInPopup ? (UInt32)1 : 0;
                 UInt32 lenLinkInSidebar = activeObject.LinkInSidebar ? (UInt32)1 : 0;
                 UInt32 lenIsEternal = activeObject.IsEternal ? (UInt32)1 : 0;
-                UInt32 lenBehavPause = activeObject.PauseMouseBehaviour != EnableBehaviour.NotUsed ? (UInt32)1 : 0;
+                UInt32 lenBehavPause = activeObject.PauseMouseBehaviour != EnableBehaviour.None ? (UInt32)1 : 0;
                 UInt32 lenPopupContent = (UInt32)bPopup.Length;
                 UInt32 lenBehavPopup, lenTypeBeh, lenPopupLTX, lenPopupLTY, lenPopupWidth, lenPopupHeight, lenPopupAnX, lenPopupAnY, lenPopupClsBtn, lenPopupSzType, lenPopupColor;
                 // Popup fields are written only when the popup is used. Even then, zero
                 // coordinates and sizes, a black color and a false close button are left out, so a
                 // reader has to assume those values when a field is absent.
-                if (activeObject.PopupBehaviour != EnableBehaviour.NotUsed)
+                if (activeObject.PopupBehaviour != EnableBehaviour.None)
                 {
                     lenBehavPopup = 1;
                     lenTypeBeh = activeObject.PopupType != ActiveObjectPopupType.Null ? (UInt32)1 : 0;
@@ -180,7 +180,7 @@ namespace Calmeno.IO
                 }
                 UInt32 lenSideBarContent = (UInt32)bSideBar.Length;
                 UInt32 lenBehavSidebar, lenEdgeSidebar, lenSidebarSize, lenTypeSidebar, lenSidebartrans, lenSidebarClsBtn, lenSidebarSplit, lenSidebarColor;
-                if (activeObject.SidebarBehaviour != EnableBehaviour.NotUsed)
+                if (activeObject.SidebarBehaviour != EnableBehaviour.None)
                 {
                     lenBehavSidebar = 1;
                     lenEdgeSidebar = activeObject.SidebarLocation != ActiveObjectSidebarLocation.Null ? (UInt32)1 : 0;
@@ -214,7 +214,7 @@ namespace Calmeno.IO
                 byte[] bPictureContent = ToBytes(activeObject.PictureContent);
                 UInt32 lenPictureContent = (UInt32)bPictureContent.Length;
                 UInt32 lenBehavPicture, lenPicWidth, lenPicHeight, lenPoxX, lenPosY;
-                if (activeObject.PictureBehaviour != EnableBehaviour.NotUsed)
+                if (activeObject.PictureBehaviour != EnableBehaviour.None)
                 {
                     lenBehavPicture = 1;
                     lenPicWidth = activeObject.PictureWidth != 0 ? (UInt32)4 : 0;
@@ -276,7 +276,7 @@ namespace Calmeno.IO
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.PauseOnClick, true);
                 }
-                if (activeObject.PauseMouseBehaviour == EnableBehaviour.OnOver)
+                if (activeObject.PauseMouseBehaviour == EnableBehaviour.OnHover)
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.PauseOnHover, true);
                 }
@@ -284,7 +284,7 @@ namespace Calmeno.IO
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.PopupOnClick, true);
                 }
-                if (activeObject.PopupBehaviour == EnableBehaviour.OnOver)
+                if (activeObject.PopupBehaviour == EnableBehaviour.OnHover)
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.PopupOnHover, true);
                 }
@@ -292,7 +292,7 @@ namespace Calmeno.IO
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.SidebarOnClick, true);
                 }
-                if (activeObject.SidebarBehaviour == EnableBehaviour.OnOver)
+                if (activeObject.SidebarBehaviour == EnableBehaviour.OnHover)
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.SidebarOnHover, true);
                 }

@@ -64,7 +64,7 @@ namespace Calmeno.IO
                     WriteElement(xmlStream, "ObjectType", (ushort) activeObject.Type);
 
                     //Popup
-                    if (activeObject.PopupBehaviour != EnableBehaviour.Default)
+                    if (activeObject.PopupBehaviour != EnableBehaviour.None)
                     {
                         xmlStream.WriteStartElement("Popup");
 
@@ -87,7 +87,7 @@ namespace Calmeno.IO
                     }
 
                     //Sidebar
-                    if (activeObject.SidebarBehaviour != EnableBehaviour.Default)
+                    if (activeObject.SidebarBehaviour != EnableBehaviour.None)
                     {
                         xmlStream.WriteStartElement("Sidebar");
 
@@ -107,7 +107,7 @@ namespace Calmeno.IO
                     }
 
                     // Picture
-                    if (activeObject.PictureBehaviour != EnableBehaviour.Default)
+                    if (activeObject.PictureBehaviour != EnableBehaviour.None)
                     {
                         xmlStream.WriteStartElement("Picture");
 

@@ -92,7 +92,7 @@ namespace Calmeno.Player
             MouseMove += new MouseEventHandler(CalmenoPicture_MouseMove);
 
             //Send Popup open event
-            if (_activeObject.PopupBehaviour == EnableBehaviour.OnceAppreciable)
+            if (_activeObject.PopupBehaviour == EnableBehaviour.OnClick)
             {
                 // The player's shared statistics builder is cleared first so fields from a
                 // previously reported object do not leak into this event.

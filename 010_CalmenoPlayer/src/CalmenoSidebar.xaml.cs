@@ -161,7 +161,7 @@ namespace Calmeno.Player
             InitializeAnimation();
 
             // Send Sidebar open event
-            if (_activeObject.SidebarBehaviour == EnableBehaviour.OnceAppreciable)
+            if (_activeObject.SidebarBehaviour == EnableBehaviour.OnClick)
             {
                 _player._statisticsStringBuilder.Clear();
                 // Sidebar openings are reported with the Popup object type.
@@ -197,12 +197,12 @@ namespace Calmeno.Player
         #endregion
 
         /// <summary>
-        /// A OnceVisible sidebar is collapsed immediately; all other sidebars play the hide
+        /// A Static sidebar is collapsed immediately; all other sidebars play the hide
         /// animation, which collapses them when it completes.
         /// </summary>
         private void ButtonClose_Click(object sender, RoutedEventArgs e)
         {
-            if (_activeObject.SidebarBehaviour != EnableBehaviour.OnceVisible)
+            if (_activeObject.SidebarBehaviour != EnableBehaviour.Static)
             {
                 Hide();
             }
@@ -300,9 +300,9 @@ namespace Calmeno.Player
                         // edge.
                         this.RenderTransformOrigin = new Point(1, 0);
 
-                        // Unless the sidebar is OnceVisible it starts collapsed and at zero scale,
+                        // Unless the sidebar is Static it starts collapsed and at zero scale,
                         // so Show can animate it open from nothing.
-                        if (_activeObject.SidebarBehaviour != EnableBehaviour.OnceVisible)
+                        if (_activeObject.SidebarBehaviour != EnableBehaviour.Static)
                         {
                             this.ScaleTransformSidebar.ScaleX = 0;
                             this.Visibility = Visibility.Collapsed;
@@ -315,7 +315,7 @@ namespace Calmeno.Player
                         Storyboard.SetTargetProperty(storyboardShow_da_scale, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleY)"));
                         Storyboard.SetTargetProperty(storyboardHide_da_scale, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleY)"));
 
-                        if (_activeObject.SidebarBehaviour != EnableBehaviour.OnceVisible)
+                        if (_activeObject.SidebarBehaviour != EnableBehaviour.Static)
                         {
                             this.ScaleTransformSidebar.ScaleY = 0;
                             this.Visibility = Visibility.Collapsed;
@@ -328,7 +328,7 @@ namespace Calmeno.Player
                         Storyboard.SetTargetProperty(storyboardShow_da_scale, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleX)"));
                         Storyboard.SetTargetProperty(storyboardHide_da_scale, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleX)"));
 
-                        if (_activeObject.SidebarBehaviour != EnableBehaviour.OnceVisible)
+                        if (_activeObject.SidebarBehaviour != EnableBehaviour.Static)
                         {
                             this.ScaleTransformSidebar.ScaleX = 0;
                             this.Visibility = Visibility.Collapsed;
@@ -343,7 +343,7 @@ namespace Calmeno.Player
 
                         this.RenderTransformOrigin = new Point(0, 1);
 
-                        if (_activeObject.SidebarBehaviour != EnableBehaviour.OnceVisible)
+                        if (_activeObject.SidebarBehaviour != EnableBehaviour.Static)
                         {
                             this.ScaleTransformSidebar.ScaleY = 0;
                             this.Visibility = Visibility.Collapsed;

@@ -33,10 +33,10 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
                 if (_activeObjectProxy.ActiveObject == null)
                     return;
 
-                // Any one of the three behaviours set to DontSet collapses the panel.
-                if (_activeObjectProxy.ActiveObject.PopupBehaviour == EnableBehaviour.DontSet ||
-                    _activeObjectProxy.ActiveObject.SidebarBehaviour == EnableBehaviour.DontSet ||
-                    _activeObjectProxy.ActiveObject.PictureBehaviour == EnableBehaviour.DontSet)
+                // Any one of the three behaviours set to Static collapses the panel.
+                if (_activeObjectProxy.ActiveObject.PopupBehaviour == EnableBehaviour.Static ||
+                    _activeObjectProxy.ActiveObject.SidebarBehaviour == EnableBehaviour.Static ||
+                    _activeObjectProxy.ActiveObject.PictureBehaviour == EnableBehaviour.Static)
                 {
                     Visibility = System.Windows.Visibility.Collapsed;
                 }

@@ -80,11 +80,11 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
                         break;
                     }
 
-                // The panel is hidden if any one of the three behaviours is DoNotUse; all three
+                // The panel is hidden if any one of the three behaviours is Static; all three
                 // must be usable for it to show.
-                if (_activeObjectProxy.ActiveObject.PopupBehaviour == EnableBehaviour.DoNotUse
-                    || _activeObjectProxy.ActiveObject.SidebarBehaviour == EnableBehaviour.DoNotUse
-                    || _activeObjectProxy.ActiveObject.PictureBehaviour == EnableBehaviour.DoNotUse)
+                if (_activeObjectProxy.ActiveObject.PopupBehaviour == EnableBehaviour.Static
+                    || _activeObjectProxy.ActiveObject.SidebarBehaviour == EnableBehaviour.Static
+                    || _activeObjectProxy.ActiveObject.PictureBehaviour == EnableBehaviour.Static)
                     this.Visibility = System.Windows.Visibility.Collapsed;
                 else
                     this.Visibility = System.Windows.Visibility.Visible;

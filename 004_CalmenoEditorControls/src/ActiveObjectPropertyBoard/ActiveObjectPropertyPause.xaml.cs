@@ -24,7 +24,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
             _mouseBehaviourPause = new ItemList<KeyValueViewModel<EnableBehaviour, string>>();
             _mouseBehaviourPause.Add(new KeyValueViewModel<EnableBehaviour, string>(EnableBehaviour.None, Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourNone));
             _mouseBehaviourPause.Add(new KeyValueViewModel<EnableBehaviour, string>(EnableBehaviour.OnClick, Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourOnClick));
-            _mouseBehaviourPause.Add(new KeyValueViewModel<EnableBehaviour, string>(EnableBehaviour.OnMouseOver, Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourOnHover));
+            _mouseBehaviourPause.Add(new KeyValueViewModel<EnableBehaviour, string>(EnableBehaviour.OnHover, Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourOnHover));
             ComboBoxPauseMouseBehaviour.ItemsSource = _mouseBehaviourPause;
 
             // On a culture change the texts are updated in place, so ItemsSource and the current
@@ -54,7 +54,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
                     case EnableBehaviour.OnClick:
                         item.Value = Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourOnClick;
                         break;
-                    case EnableBehaviour.OnMouseOver:
+                    case EnableBehaviour.OnHover:
                         item.Value = Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourOnHover;
                         break;
                 }
@@ -94,9 +94,9 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
                     }
                 }
 
-                if (_activeObjectProxy.ActiveObject.PopupBehaviour == EnableBehaviour.Custom ||
-                    _activeObjectProxy.ActiveObject.SidebarBehaviour == EnableBehaviour.Custom ||
-                    _activeObjectProxy.ActiveObject.PictureBehaviour == EnableBehaviour.Custom)
+                if (_activeObjectProxy.ActiveObject.PopupBehaviour == EnableBehaviour.Static ||
+                    _activeObjectProxy.ActiveObject.SidebarBehaviour == EnableBehaviour.Static ||
+                    _activeObjectProxy.ActiveObject.PictureBehaviour == EnableBehaviour.Static)
                 {
                     // Если хотя бы одно поле имеет состояние "настраивается" - активный объект невизуальный,
                     // панель свойств не показывается.

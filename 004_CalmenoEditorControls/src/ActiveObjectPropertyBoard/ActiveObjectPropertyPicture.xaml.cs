@@ -26,9 +26,9 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
         {
             InitializeComponent();
             _mouseBehaviourPicture = new ItemList<KeyValueViewModel<EnableBehaviour, string>>();
-            _mouseBehaviourPicture.Add(new KeyValueViewModel<EnableBehaviour, string>(EnableBehaviour.NONE, Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourNone));
-            _mouseBehaviourPicture.Add(new KeyValueViewModel<EnableBehaviour, string>(EnableBehaviour.ON_CLICK, Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourOnClick));
-            _mouseBehaviourPicture.Add(new KeyValueViewModel<EnableBehaviour, string>(EnableBehaviour.ON_MOUSE_HOVER, Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourOnHover));
+            _mouseBehaviourPicture.Add(new KeyValueViewModel<EnableBehaviour, string>(EnableBehaviour.None, Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourNone));
+            _mouseBehaviourPicture.Add(new KeyValueViewModel<EnableBehaviour, string>(EnableBehaviour.OnClick, Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourOnClick));
+            _mouseBehaviourPicture.Add(new KeyValueViewModel<EnableBehaviour, string>(EnableBehaviour.OnHover, Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourOnHover));
             ComboBoxPictureMouseBehaviour.ItemsSource = _mouseBehaviourPicture;
             CultureChanger.CurrentCultureChanged += new EventHandler(CultureChanger_CurrentCultureChanged);
             this.Loaded += new RoutedEventHandler(ActiveObjectPropertyPicture_Loaded);
@@ -70,13 +70,13 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
             foreach (KeyValueViewModel<EnableBehaviour, String> item in _mouseBehaviourPicture)
                 switch (item.Key)
                 {
-                    case EnableBehaviour.NONE:
+                    case EnableBehaviour.None:
                         item.Value = Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourNone;
                         break;
-                    case EnableBehaviour.ON_CLICK:
+                    case EnableBehaviour.OnClick:
                         item.Value = Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourOnClick;
                         break;
-                    case EnableBehaviour.ON_MOUSE_HOVER:
+                    case EnableBehaviour.OnHover:
                         item.Value = Calmeno.Editor.Controls.Resources.LocalizedStrings.BehaviourOnHover;
                         break;
                     default:
@@ -106,7 +106,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
             if (e.PropertyName == "ActiveObject")
             {
                 if (_activeObjectProxy.ActiveObject == null) return;
-                if (_activeObjectProxy.ActiveObject.PictureBehaviour == EnableBehaviour.OFF) {
+                if (_activeObjectProxy.ActiveObject.PictureBehaviour == EnableBehaviour.Static) {
                     TextBlockLeftTopPoint.Visibility = Visibility.Collapsed;
                     StackPanelLocation.Visibility = Visibility.Collapsed;
                     TextBlockPicture.Visibility = Visibility.Collapsed;
@@ -124,17 +124,17 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
                     if (item.Key == _activeObjectProxy.ActiveObject.PictureBehaviour)
                         ComboBoxPictureMouseBehaviour.SelectedItem = item;
 
-                // NONE collapses the link, size and position grid while keeping the behaviour
+                // None collapses the link, size and position grid while keeping the behaviour
                 // selector visible.
-                if (_activeObjectProxy.ActiveObject.PictureBehaviour == EnableBehaviour.NONE)
+                if (_activeObjectProxy.ActiveObject.PictureBehaviour == EnableBehaviour.None)
                     PropertyPicture.Visibility = Visibility.Collapsed;
                 else
                     PropertyPicture.Visibility = Visibility.Visible;
 
                 // The whole control is hidden when either the popup or the sidebar behaviour is
-                // OFF, whatever the picture behaviour is.
-                if (_activeObjectProxy.ActiveObject.PopupBehaviour == EnableBehaviour.OFF ||
-                    _activeObjectProxy.ActiveObject.SidebarBehaviour == EnableBehaviour.OFF)
+                // Static, whatever the picture behaviour is.
+                if (_activeObjectProxy.ActiveObject.PopupBehaviour == EnableBehaviour.Static ||
+                    _activeObjectProxy.ActiveObject.SidebarBehaviour == EnableBehaviour.Static)
                 {
                     this.Visibility = Visibility.Collapsed;
                 }

@@ -187,7 +187,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
 
             // An Always popup has no mouse trigger and no position to set, so the trigger,
             // position and start point controls are hidden.
-            if (activeObject.PopupBehaviour == EnableBehaviour.Always)
+            if (activeObject.PopupBehaviour == EnableBehaviour.Static)
             {
                 TextBlockLeftTopPopup.Visibility = Visibility.Collapsed;
                 StackPanelLeftTopPopup.Visibility = Visibility.Collapsed;
@@ -249,7 +249,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
 
             // The whole panel is hidden while the sidebar or picture of the object is set to
             // Always.
-            Visibility = activeObject.SidebarBehaviour == EnableBehaviour.Always || activeObject.PictureBehaviour == EnableBehaviour.Always
+            Visibility = activeObject.SidebarBehaviour == EnableBehaviour.Static || activeObject.PictureBehaviour == EnableBehaviour.Static
                 ? Visibility.Collapsed
                 : Visibility.Visible;
         }

@@ -219,9 +219,9 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
                 SidebarServiceControlList.RefreshSelectService();
                 _isContentTypeChangingInPropertyChanged = false;
 
-                // MarkAsRemoved is not one of the three trigger entries. It hides the trigger
+                // Static is not one of the three trigger entries. It hides the trigger
                 // selector and the position button instead, and no combo item matches it below.
-                if (_activeObjectProxy.ActiveObject.SidebarBehaviour == EnableBehaviour.MarkAsRemoved)
+                if (_activeObjectProxy.ActiveObject.SidebarBehaviour == EnableBehaviour.Static)
                 {
                     TextBlockTypeSidebar.Visibility = Visibility.Collapsed;
                     ComboBoxSidebarMouseBehaviour.Visibility = Visibility.Collapsed;
@@ -259,7 +259,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
 
                 // The whole panel is hidden when the object's popup or picture behaviour is marked
                 // as removed, whatever the sidebar settings are.
-                if (_activeObjectProxy.ActiveObject.PopupBehaviour == EnableBehaviour.MarkAsRemoved || _activeObjectProxy.ActiveObject.PictureBehaviour == EnableBehaviour.MarkAsRemoved)
+                if (_activeObjectProxy.ActiveObject.PopupBehaviour == EnableBehaviour.Static || _activeObjectProxy.ActiveObject.PictureBehaviour == EnableBehaviour.Static)
                 {
                     Visibility = Visibility.Collapsed;
                 }

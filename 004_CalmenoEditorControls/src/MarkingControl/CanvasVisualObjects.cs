@@ -28,7 +28,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
 
 		private MarkingControl _markingControl;
 		/// <summary>
-		/// Holds one path per active object that has at least one behaviour other than UseTemplate.
+		/// Holds one path per active object that has at least one behaviour other than None.
 		/// Every draw call indexes this dictionary directly, so it must be refreshed before
 		/// drawing.
 		/// </summary>
@@ -207,9 +207,9 @@ namespace Calmeno.Editor.Controls.MarkingControl
 		private void UpdateVisualObjects()
 		{
 			ActiveObject[] activeObjects = (from ActiveObject obj in AvsProject.CurrentProject.ActiveObjects
-				where (obj.SidebarBehaviour != EnableBehaviour.UseTemplate ||
-				       obj.PopupBehaviour != EnableBehaviour.UseTemplate) ||
-				      obj.PictureBehaviour != EnableBehaviour.UseTemplate
+				where (obj.SidebarBehaviour != EnableBehaviour.None ||
+				       obj.PopupBehaviour != EnableBehaviour.None) ||
+				      obj.PictureBehaviour != EnableBehaviour.None
 				select obj).ToArray();
 			UpdatePathList(_visualObjects, activeObjects);
 		}
@@ -265,10 +265,10 @@ namespace Calmeno.Editor.Controls.MarkingControl
 					DrawStaticPopup(activeObject);
 				}
 
-				// Line and Enabled shapes are drawn only for the selected object, and only while
+				// OnClick and OnHover shapes are drawn only for the selected object, and only while
 				// the matching selection tool is active; Static shapes are drawn whenever a marker
 				// exists.
-				if ((activeObject.PopupBehaviour == EnableBehaviour.Line || activeObject.PopupBehaviour == EnableBehaviour.Enabled)
+				if ((activeObject.PopupBehaviour == EnableBehaviour.OnClick || activeObject.PopupBehaviour == EnableBehaviour.OnHover)
 						&& _markingControl.CurrentMarkupTool is PopupSelectionTool && _selectedObject == activeObject)
 				{
 					Point position = VideoToScreen(new Point(activeObject.PopupLeftTopX, activeObject.PopupLeftTopY));
@@ -283,7 +283,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
 					DrawStaticSidebar(activeObject);
 				}
 
-				if ((activeObject.SidebarBehaviour == EnableBehaviour.Line || activeObject.SidebarBehaviour == EnableBehaviour.Enabled)
+				if ((activeObject.SidebarBehaviour == EnableBehaviour.OnClick || activeObject.SidebarBehaviour == EnableBehaviour.OnHover)
 						 && _markingControl.CurrentMarkupTool is SidebarSelectionTool && _selectedObject == activeObject)
 				{
 					DrawSidebar(activeObject);
@@ -293,7 +293,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
 				{
 					DrawStaticPicture(activeObject);
 				}
-				if ((activeObject.PictureBehaviour == EnableBehaviour.Line || activeObject.PictureBehaviour == EnableBehaviour.Enabled)
+				if ((activeObject.PictureBehaviour == EnableBehaviour.OnClick || activeObject.PictureBehaviour == EnableBehaviour.OnHover)
 						&& _markingControl.CurrentMarkupTool is PictureSelectionTool && _selectedObject == activeObject)
 				{
 					Point location = VideoToScreen(new Point(activeObject.PicturePosX, activeObject.PicturePosY));

@@ -308,21 +308,21 @@ namespace Calmeno.Editor.Controls.MarkingControl
             else
             {
 
-                // With no selected object, or none of its behaviours set to XEdit, the tool stays
+                // With no selected object, or none of its behaviours set to Static, the tool stays
                 // null.
                 if(markControl.SelectedActiveObject != null)
                 {
-                    if (markControl.SelectedActiveObject.PopupBehaviour == EnableBehaviour.XEdit)
+                    if (markControl.SelectedActiveObject.PopupBehaviour == EnableBehaviour.Static)
                     {
                         markControl.CurrentMarkupTool = markControl._defaultPopupSelectionTool;
                         markControl._defaultPopupSelectionTool.MarkingControl = markControl;
                     }
-                    else if (markControl.SelectedActiveObject.SidebarBehaviour == EnableBehaviour.XEdit)
+                    else if (markControl.SelectedActiveObject.SidebarBehaviour == EnableBehaviour.Static)
                     {
                         markControl.CurrentMarkupTool = markControl._defaultSidebarSelectionTool;
                         markControl._defaultSidebarSelectionTool.MarkingControl = markControl;
                     }
-                    else if (markControl.SelectedActiveObject.PictureBehaviour == EnableBehaviour.XEdit)
+                    else if (markControl.SelectedActiveObject.PictureBehaviour == EnableBehaviour.Static)
                     {
                         markControl.CurrentMarkupTool = markControl._defaultPictureSelectionTool;
                         markControl._defaultPictureSelectionTool.MarkingControl = markControl;
@@ -340,7 +340,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
 
         /// <summary>
         /// Selecting an object replaces whatever tool is current, using the same popup, sidebar,
-        /// picture priority. A null object or one without XEdit leaves the tool unchanged. The
+        /// picture priority. A null object or one without Static leaves the tool unchanged. The
         /// event is raised after the switch, so listeners see the new tool.
         /// </summary>
         static void SelectedActiveObjectPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -350,17 +350,17 @@ namespace Calmeno.Editor.Controls.MarkingControl
 
             if (activeObject != null)
             {
-                if (activeObject.PopupBehaviour == EnableBehaviour.XEdit)
+                if (activeObject.PopupBehaviour == EnableBehaviour.Static)
                 {
                     markControl.CurrentMarkupTool = markControl._defaultPopupSelectionTool;
                     markControl._defaultPopupSelectionTool.MarkingControl = markControl;
                 }
-                else if (activeObject.SidebarBehaviour == EnableBehaviour.XEdit)
+                else if (activeObject.SidebarBehaviour == EnableBehaviour.Static)
                 {
                     markControl.CurrentMarkupTool = markControl._defaultSidebarSelectionTool;
                     markControl._defaultSidebarSelectionTool.MarkingControl = markControl;
                 }
-                else if (activeObject.PictureBehaviour == EnableBehaviour.XEdit)
+                else if (activeObject.PictureBehaviour == EnableBehaviour.Static)
                 {
                     markControl.CurrentMarkupTool = markControl._defaultPictureSelectionTool;
                     markControl._defaultPictureSelectionTool.MarkingControl = markControl;

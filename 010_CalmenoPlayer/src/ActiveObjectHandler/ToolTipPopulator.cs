@@ -26,10 +26,10 @@ namespace Calmeno.Player.ActiveObjectHandler
             var tooltip = new ActiveObjectToolTip { Text = activeObject.Title };
             tooltip.IsTransition = (activeObject.Type == Editor.ViewModel.ActiveObjectLinkType.StateTransfer ||
                                     activeObject.Type == Editor.ViewModel.ActiveObjectLinkType.StateTransferLinkTimecode);
-            tooltip.IsPopup = (activeObject.PopupBehaviour == Editor.ViewModel.EnableBehaviour.OnMouseHover ||
-                               activeObject.PopupBehaviour == Editor.ViewModel.EnableBehaviour.OnMouseClick);
-            tooltip.IsSidebar = (activeObject.SidebarBehaviour == Editor.ViewModel.EnableBehaviour.OnMouseHover ||
-                                 activeObject.SidebarBehaviour == Editor.ViewModel.EnableBehaviour.OnMouseClick);
+            tooltip.IsPopup = (activeObject.PopupBehaviour == Editor.ViewModel.EnableBehaviour.OnHover ||
+                               activeObject.PopupBehaviour == Editor.ViewModel.EnableBehaviour.OnClick);
+            tooltip.IsSidebar = (activeObject.SidebarBehaviour == Editor.ViewModel.EnableBehaviour.OnHover ||
+                                 activeObject.SidebarBehaviour == Editor.ViewModel.EnableBehaviour.OnClick);
             tooltip.IsLink = (activeObject.Type == Editor.ViewModel.ActiveObjectLinkType.Link);
 
             _popup.Child = tooltip;

@@ -68,9 +68,9 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
             ActiveObject activeObject = _markingControl.SelectedActiveObject;
 
             //Disable and hide all other layers of manual marking as it it mode ManualTracking
-            if (!(activeObject.SidebarBehaviour == EnableBehaviour.ForceMarking ||
-                activeObject.PopupBehaviour == EnableBehaviour.ForceMarking ||
-                activeObject.PictureBehaviour == EnableBehaviour.ForceMarking))
+            if (!(activeObject.SidebarBehaviour == EnableBehaviour.Static ||
+                activeObject.PopupBehaviour == EnableBehaviour.Static ||
+                activeObject.PictureBehaviour == EnableBehaviour.Static))
             {
                 // No area forces marking, so manual-tracking selection tools are hidden and
                 // disabled, and every other tool is enabled and shown.
@@ -95,7 +95,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
                     keyValuePair.Value.Visibility = Visibility.Visible;
                 }
             }
-            else if (activeObject.SidebarBehaviour == EnableBehaviour.ForceMarking)
+            else if (activeObject.SidebarBehaviour == EnableBehaviour.Static)
             {
                 //Disable and hide all other layers of manual marking as it it mode ManualTracking
                 foreach (KeyValuePair<ToolBase, ToolPresenter> keyValuePair in Tools)
@@ -141,7 +141,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
 
                 }
             }
-            else if (activeObject.PopupBehaviour == EnableBehaviour.ForceMarking)
+            else if (activeObject.PopupBehaviour == EnableBehaviour.Static)
             {
                 //Disable and hide all other layers of manual marking as it it mode ManualTracking
                 foreach (KeyValuePair<ToolBase, ToolPresenter> keyValuePair in Tools)
@@ -181,7 +181,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
 
                 }
             }
-            else if (activeObject.PictureBehaviour == EnableBehaviour.ForceMarking)
+            else if (activeObject.PictureBehaviour == EnableBehaviour.Static)
             {
                 //Disable and hide all other layers of manual marking as it it mode ManualTracking
                 foreach (KeyValuePair<ToolBase, ToolPresenter> keyValuePair in Tools)

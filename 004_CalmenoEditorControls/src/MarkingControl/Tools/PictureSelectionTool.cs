@@ -149,7 +149,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 // the start state instead of finding the object already edited.
                 _selectedObject.PictureWidth = _startPictureSize.Width;
                 _selectedObject.PictureHeight = _startPictureSize.Height;
-                if (_selectedObject.PictureBehaviour == EnableBehaviour.InFrame)
+                if (_selectedObject.PictureBehaviour == EnableBehaviour.Static)
                 {
                     _batchCommand.Execute(new object[] {_markingControl.CanvasMarkup.Matrix.Encode(), dictionary});
                 }
@@ -177,7 +177,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
         protected override void UpdatePivots()
         {
             Point location;
-            if (_selectedObject.PictureBehaviour == EnableBehaviour.InFrame)
+            if (_selectedObject.PictureBehaviour == EnableBehaviour.Static)
             {
                 // In-frame pictures are located by their marker; with no marker there is nothing
                 // to attach handles to.
@@ -230,9 +230,9 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
                 // The tracking handle is collapsed only for pictures not placed in frame; for
                 // in-frame pictures it is shown in every tool mode.
-                if (pivot.GrabType == GrabType.ManualTracking && (VisualObjectToolMode != VisualObjectToolMode.ManualTracking || _selectedObject.PictureBehaviour != EnableBehaviour.InFrame))
+                if (pivot.GrabType == GrabType.ManualTracking && (VisualObjectToolMode != VisualObjectToolMode.ManualTracking || _selectedObject.PictureBehaviour != EnableBehaviour.Static))
                 {
-                    if (_selectedObject.PictureBehaviour != EnableBehaviour.InFrame)
+                    if (_selectedObject.PictureBehaviour != EnableBehaviour.Static)
                     {
                         pivot.Visibility = Visibility.Collapsed;
                         continue;
@@ -283,7 +283,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             _selectedObject.PictureHeight = 200;
             // For pictures in video coordinates the new size is only set on the object; no command
             // runs.
-            if (_selectedObject.PictureBehaviour == EnableBehaviour.InFrame)
+            if (_selectedObject.PictureBehaviour == EnableBehaviour.Static)
             {
                 _batchCommand.Execute(new object[] {_markingControl.CanvasMarkup.Matrix.Encode(), d});
             }
@@ -359,7 +359,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             _selectedObject.PictureWidth = (int) (rect.Width * MarkingControl.SelectedVideo.VideoWidth / MarkingControl.MediaElement.ActualWidth);
             _selectedObject.PictureHeight = (int) (rect.Height * MarkingControl.SelectedVideo.VideoHeight / MarkingControl.MediaElement.ActualHeight);
 
-            if (_selectedObject.PictureBehaviour == EnableBehaviour.InFrame)
+            if (_selectedObject.PictureBehaviour == EnableBehaviour.Static)
             {
                 // In-frame pictures are placed by marker, so the corner is moved into
                 // markup-canvas space and cut to whole cells before the marker moves.
@@ -398,7 +398,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
                 _selectedObject.PictureWidth = _startPictureSize.Width;
                 _selectedObject.PictureHeight = _startPictureSize.Height;
-                if (_selectedObject.PictureBehaviour == EnableBehaviour.InFrame)
+                if (_selectedObject.PictureBehaviour == EnableBehaviour.Static)
                 {
                     _batchCommand.Execute(new object[] {_markingControl.CanvasMarkup.Matrix.Encode(), dictionary});
                 }
@@ -515,7 +515,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
         {
             if (_selectedObject != null && !_selectedObject.IsNotBlocked) return;
             CaptureMouse(_pathWrapper.Path);
-            if (_selectedObject.PictureBehaviour == EnableBehaviour.InFrame)
+            if (_selectedObject.PictureBehaviour == EnableBehaviour.Static)
             {
                 _dragStartPointMatrix = GetMatrixPosition(e);
                 _mouseDeltaMatrix = new PointT<int>(_locationMarker.X - _dragStartPointMatrix.X, _locationMarker.Y - _dragStartPointMatrix.Y);
@@ -536,7 +536,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
         {
             if (_mouseCaptureControl == _pathWrapper.Path)
             {
-                if (_selectedObject.PictureBehaviour == EnableBehaviour.InFrame)
+                if (_selectedObject.PictureBehaviour == EnableBehaviour.Static)
                 {
                     Point position = new Point();
                     var newLocation = GetMatrixPosition(e);
@@ -589,7 +589,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     _markingControl.HideCursorImage();
                     _isNeedHideCursorImage = false;
                 }
-                if (_selectedObject.PictureBehaviour == EnableBehaviour.InFrame)
+                if (_selectedObject.PictureBehaviour == EnableBehaviour.Static)
                 {
                     // In-frame moves change only the marker, so the encoded matrix is all that is
                     // committed.
@@ -630,10 +630,10 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             {
                 // A disabled picture is switched to video coordinates at 160 by 120 when the tool
                 // attaches.
-                if (_selectedObject.PictureBehaviour == EnableBehaviour.Disabled)
+                if (_selectedObject.PictureBehaviour == EnableBehaviour.None)
                 {
                     var dictionary = new Dictionary<string, object>();
-                    dictionary.Add("PictureBehaviour", EnableBehaviour.InVideo);
+                    dictionary.Add("PictureBehaviour", EnableBehaviour.OnClick);
                     dictionary.Add("PictureWidth", 160);
                     dictionary.Add("PictureHeight", 120);
                     _changeActiveObjectProperties.Execute(dictionary);
@@ -659,7 +659,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             {
                 case "PictureBehaviour":
                     // Disabling the picture detaches this tool from the marking control.
-                    if (_selectedObject.PictureBehaviour == EnableBehaviour.Disabled)
+                    if (_selectedObject.PictureBehaviour == EnableBehaviour.None)
                     {
                         _markingControl.CurrentMarkupTool = null;
                     }

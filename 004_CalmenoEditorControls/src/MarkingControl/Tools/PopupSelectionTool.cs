@@ -262,9 +262,9 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 						BuildPopup(ref rect);
 						break;
 					case GrabType.Anchor:
-						// In OverMask the anchor is a marker moved in matrix coordinates.
+						// In Static the anchor is a marker moved in matrix coordinates.
 						// Otherwise it is stored as video coordinates on the object.
-						if (_selectedObject.PopupBehaviour == EnableBehaviour.OverMask)
+						if (_selectedObject.PopupBehaviour == EnableBehaviour.Static)
 						{
 							var anchorMatrixPoint = new Point(location.X, location.Y);
 							MoveMarker(ref anchorMatrixPoint, _anchorMarker);
@@ -292,9 +292,9 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 			_selectedObject.PopupWidth = (int)(rect.Width * MarkingControl.SelectedVideo.VideoWidth / MarkingControl.MediaElement.ActualWidth);
 			_selectedObject.PopupHeight = (int)(rect.Height * MarkingControl.SelectedVideo.VideoHeight / MarkingControl.MediaElement.ActualHeight);
 
-			if (_selectedObject.PopupBehaviour == EnableBehaviour.OverMask)
+			if (_selectedObject.PopupBehaviour == EnableBehaviour.Static)
 			{
-				// In OverMask the popup's position is a marker in markup-canvas coordinates. The
+				// In Static the popup's position is a marker in markup-canvas coordinates. The
 				// point is mapped there and truncated to whole matrix cells before the marker is
 				// moved.
 				var transform = _markingControl.CanvasVisualObjects.TransformToVisual(_markingControl.CanvasMarkup);
@@ -342,7 +342,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 					_selectedObject.PopupHeight = _startPopupSize.Height;
 				}
 
-				if (_selectedObject.PopupBehaviour == EnableBehaviour.OverMask)
+				if (_selectedObject.PopupBehaviour == EnableBehaviour.Static)
 				{
 					// The matrix encoding and the size changes are submitted together in one batch
 					// command.
@@ -408,10 +408,10 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 		{
 			Point location;
 
-			// Split and Parallel popups keep their position as video coordinates on the object,
-			// while OverMask popups take it from the markers in the matrix.
-			if (_selectedObject.PopupBehaviour == EnableBehaviour.Split ||
-				_selectedObject.PopupBehaviour == EnableBehaviour.Parallel)
+			// OnClick and OnHover popups keep their position as video coordinates on the object,
+			// while Static popups take it from the markers in the matrix.
+			if (_selectedObject.PopupBehaviour == EnableBehaviour.OnHover ||
+				_selectedObject.PopupBehaviour == EnableBehaviour.OnClick)
 			{
 				/* split/parallel functionality */
 
@@ -433,7 +433,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 				location = _markingControl.CanvasVisualObjects.VideoToScreen(location);
 				UpdatePivotsToRectangle(location);
 			}
-			else if (_selectedObject.PopupBehaviour == EnableBehaviour.OverMask)
+			else if (_selectedObject.PopupBehaviour == EnableBehaviour.Static)
 			{
 				/* over mask functionality */
 
@@ -556,7 +556,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
 			// The anchor pivot's visibility is decided in UpdatePivots and is left alone here.
 			// Taken together, the branches show the manual-tracking pivot exactly when
-			// PopupBehaviour is OverMask, whatever the tool mode.
+			// PopupBehaviour is Static, whatever the tool mode.
 			foreach (var p in _pivots.Values)
 			{
 				if (p.GrabType == GrabType.Anchor)
@@ -564,10 +564,10 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 					/* ничего не делаем */
 				}
 				else if (p.GrabType == GrabType.ManualTracking &&
-					(_selectedObject.PopupBehaviour != EnableBehaviour.OverMask ||
+					(_selectedObject.PopupBehaviour != EnableBehaviour.Static ||
 					VisualObjectToolMode != VisualObjectToolMode.ManualTracking))
 				{
-					if (_selectedObject.PopupBehaviour != EnableBehaviour.OverMask)
+					if (_selectedObject.PopupBehaviour != EnableBehaviour.Static)
 					{
 						p.Visibility = Visibility.Collapsed;
 					}
@@ -692,10 +692,10 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 			popupSettings.Add("PopupWidth", 30);
 			popupSettings.Add("PopupHeight", 40);
 			// The object is given the 30 by 40 default size directly; the matrix and size are
-			// submitted together through the batch command only in OverMask.
+			// submitted together through the batch command only in Static.
 			_selectedObject.PopupWidth = 30;
 			_selectedObject.PopupHeight = 40;
-			if (_selectedObject.PopupBehaviour == EnableBehaviour.OverMask)
+			if (_selectedObject.PopupBehaviour == EnableBehaviour.Static)
 			{
 				_batchCommand.Execute(new object[]
 				{
@@ -735,7 +735,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 					// While the popup is being drawn, the arrow anchor sits in the location
 					// marker's column, 10 matrix rows below the pointer. Without mask tracking, it
 					// sits on the popup's top-left.
-					if (_selectedObject.PopupBehaviour == EnableBehaviour.OverMask)
+					if (_selectedObject.PopupBehaviour == EnableBehaviour.Static)
 					{
 					var anchorMatrixPoint = new Point(_locationMarker.X, location.Y + 10);
 					MoveMarker(ref anchorMatrixPoint, _anchorMarker);
@@ -763,7 +763,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 				_selectedObject.PopupWidth = _startPopupSize.Width;
 				_selectedObject.PopupHeight = _startPopupSize.Height;
 
-				if (_selectedObject.PopupBehaviour == EnableBehaviour.OverMask)
+				if (_selectedObject.PopupBehaviour == EnableBehaviour.Static)
 				{
 					_batchCommand.Execute(new object[]
 					{
@@ -836,7 +836,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 			if (_selectedObject != null && !_selectedObject.IsNotBlocked) return;
 			CaptureMouse(_pathWrapper.Path);
 
-			if (_selectedObject.PopupBehaviour == EnableBehaviour.OverMask)
+			if (_selectedObject.PopupBehaviour == EnableBehaviour.Static)
 			{
 				_dragStartPointMatrix = GetMatrixPosition(e);
 				// The offset from the pointer to the marker is stored so that moving the popup
@@ -880,7 +880,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 		{
 			if (_mouseCaptureControl == _pathWrapper.Path)
 			{
-				if (_selectedObject.PopupBehaviour == EnableBehaviour.OverMask)
+				if (_selectedObject.PopupBehaviour == EnableBehaviour.Static)
 				{
 					var location = GetMatrixPosition(e);
 
@@ -953,9 +953,9 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 					_isNeedHideCursorImage = false;
 				}
 
-				if (_selectedObject.PopupBehaviour == EnableBehaviour.OverMask)
+				if (_selectedObject.PopupBehaviour == EnableBehaviour.Static)
 				{
-					// In OverMask the popup's position lives only in the marker matrix, so the
+					// In Static the popup's position lives only in the marker matrix, so the
 					// encoded matrix is all that is submitted.
 					_processMarkup.Execute(_markingControl.CanvasMarkup.Matrix.Encode());
 				}
@@ -1060,12 +1060,12 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 			}
 			if (_markingControl != null)
 			{
-				// A popup that is Disabled is given defaults through the command: Parallel
+				// A popup that is None is given defaults through the command: OnClick
 				// behaviour, relative size, 30 by 30.
-				if (_selectedObject.PopupBehaviour == EnableBehaviour.Disabled)
+				if (_selectedObject.PopupBehaviour == EnableBehaviour.None)
 				{
 					var args = new Dictionary<string, object>();
-					args.Add("PopupBehaviour", EnableBehaviour.Parallel);
+					args.Add("PopupBehaviour", EnableBehaviour.OnClick);
 					args.Add("PopupSizeType", VisualObjectSizeType.Relative);
 					args.Add("PopupWidth", 30);
 					args.Add("PopupHeight", 30);
@@ -1093,9 +1093,9 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
 			switch (e.PropertyName)
 			{
-				// Switching the popup to Disabled drops this tool from the marking control.
+				// Switching the popup to None drops this tool from the marking control.
 				case "PopupBehaviour":
-					if (_selectedObject.PopupBehaviour == EnableBehaviour.Disabled)
+					if (_selectedObject.PopupBehaviour == EnableBehaviour.None)
 					{
 						_markingControl.CurrentMarkupTool = null;
 					}

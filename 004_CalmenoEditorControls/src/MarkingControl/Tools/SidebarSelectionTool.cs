@@ -30,14 +30,14 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
         /// <summary>
         /// The size is saved before the drag so that button-up can restore it and let the command
-        /// apply the whole change in one step. In InTime mode the marker list is rebuilt first, so
+        /// apply the whole change in one step. In Static mode the marker list is rebuilt first, so
         /// the drag edits a single marker for this object.
         /// </summary>
         protected override void PivotMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             _startSidebarSize = _selectedObject.SidebarSize;
 
-            if (_selectedObject.SidebarBehaviour == EnableBehaviour.InTime)
+            if (_selectedObject.SidebarBehaviour == EnableBehaviour.Static)
             {
                 SetMarker();
             }
@@ -68,9 +68,9 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 properties.Add("SidebarSize", _selectedObject.SidebarSize);
                 _selectedObject.SidebarSize = _startSidebarSize;
 
-                if (_selectedObject.SidebarBehaviour == EnableBehaviour.InTime)
+                if (_selectedObject.SidebarBehaviour == EnableBehaviour.Static)
                 {
-                    // InTime sidebars also carry the encoded marker matrix, so the marker position
+                    // Static sidebars also carry the encoded marker matrix, so the marker position
                     // and the size are committed together.
                     _batchCommand.Execute(new object[] { _markingControl.CanvasMarkup.Matrix.Encode(), properties });
                 }
@@ -94,12 +94,12 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 SetCurrentPivot();
             }
 
-            // Only a marker whose ID matches exactly counts here. With none, an InTime sidebar has
+            // Only a marker whose ID matches exactly counts here. With none, an Static sidebar has
             // no band at the current time.
             _locationMarker = _markingControl.CanvasMarkup.Matrix.Markers.FirstOrDefault(
                     m => m.IdActiveObject == _selectedObject.ID);
 
-            if ((_selectedObject.SidebarBehaviour == EnableBehaviour.InTime) && _locationMarker == null)
+            if ((_selectedObject.SidebarBehaviour == EnableBehaviour.Static) && _locationMarker == null)
             {
                 _currentPivot.Visibility = Visibility.Collapsed;
                 _manualTracking.Visibility = Visibility.Collapsed;
@@ -199,16 +199,16 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     break;
             }
 
-            // The tracking handle is shown only in ManualTracking mode for InTime sidebars. For
-            // other InTime modes it keeps whatever state it had.
+            // The tracking handle is shown only in ManualTracking mode for Static sidebars. For
+            // other Static modes it keeps whatever state it had.
             _currentPivot.Visibility = Visibility.Visible;
 
             if (VisualObjectToolMode == VisualObjectToolMode.ManualTracking
-                && _selectedObject.SidebarBehaviour == EnableBehaviour.InTime)
+                && _selectedObject.SidebarBehaviour == EnableBehaviour.Static)
             {
                 _manualTracking.Visibility = Visibility.Visible;
             }
-            else if (_selectedObject.SidebarBehaviour != EnableBehaviour.InTime)
+            else if (_selectedObject.SidebarBehaviour != EnableBehaviour.Static)
             {
                 _manualTracking.Visibility = Visibility.Collapsed;
             }
@@ -233,7 +233,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 case "SidebarBehaviour":
 
                     // Disabling the sidebar also clears the markup tool.
-                    if (_selectedObject.SidebarBehaviour == EnableBehaviour.Disabled)
+                    if (_selectedObject.SidebarBehaviour == EnableBehaviour.None)
                     {
                         _markingControl.CurrentMarkupTool = null;
                     }
@@ -510,7 +510,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 properties.Add("SidebarSize", _selectedObject.SidebarSize);
                 _selectedObject.SidebarSize = _startSidebarSize;
 
-                if (_selectedObject.SidebarBehaviour == EnableBehaviour.InTime)
+                if (_selectedObject.SidebarBehaviour == EnableBehaviour.Static)
                 {
                     _batchCommand.Execute(new object[] { _markingControl.CanvasMarkup.Matrix.Encode(), properties });
                 }
@@ -522,7 +522,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
         }
 
         /// <summary>
-        /// Converts the cursor position into a sidebar size, clamps it, stores it, and in InTime
+        /// Converts the cursor position into a sidebar size, clamps it, stores it, and in Static
         /// mode moves the object's marker to match.
         /// </summary>
         private void BuildSidebar(MouseEventArgs e)
@@ -627,7 +627,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 _selectedObject.SidebarSize = (int) size;
             }
 
-            if (_selectedObject.SidebarBehaviour == EnableBehaviour.InTime)
+            if (_selectedObject.SidebarBehaviour == EnableBehaviour.Static)
             {
                 // The coordinate along the edge is zeroed, so the marker records only the offset
                 // across the band.
@@ -730,7 +730,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
             _selectedObject.SidebarSize = (int) size;
 
-            if (_selectedObject.SidebarBehaviour == EnableBehaviour.InTime)
+            if (_selectedObject.SidebarBehaviour == EnableBehaviour.Static)
             {
                 var abspos = new PointT<int>((int) position.X, (int) position.Y);
 
@@ -806,10 +806,10 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
                 // Opening the tool on a disabled sidebar turns it on at 30 percent through a
                 // command, so it can be undone.
-                if (_selectedObject.SidebarBehaviour == EnableBehaviour.Disabled)
+                if (_selectedObject.SidebarBehaviour == EnableBehaviour.None)
                 {
                     var properties = new Dictionary<string, object>();
-                    properties.Add("SidebarBehaviour", EnableBehaviour.TurnedOn);
+                    properties.Add("SidebarBehaviour", EnableBehaviour.OnClick);
                     properties.Add("SidebarSizeType", VisualObjectSizeType.Percentage);
                     properties.Add("SidebarSize", 30);
                     _changeActiveObjectProperties.Execute(properties);

@@ -409,7 +409,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 FrameMarkers.Add(VirtualEndFrame, _locationMarker);
             }
 
-            if ((_selectedObject.SidebarBehaviour == EnableBehaviour.IncludeInVisualMarkupAndReport) && (FrameMarkers.Count == 0))
+            if ((_selectedObject.SidebarBehaviour == EnableBehaviour.Static) && (FrameMarkers.Count == 0))
             {
                 FrameMarkers.Add(VirtualStartFrame, _locationMarker);
             }
