@@ -21,8 +21,8 @@ namespace Calmeno.Editor.Commands
         {
             _activeObject = ActiveObject.CreateSingle();
             // Popup and sidebar sizes start out as percentages, whatever the object type.
-            _activeObject.PopupSizeType = VisualObjectSizeType.Percentage;
-            _activeObject.SidebarSizeType = VisualObjectSizeType.Percentage;
+            _activeObject.PopupSizeType = VisualObjectSizeType.Percent;
+            _activeObject.SidebarSizeType = VisualObjectSizeType.Percent;
             string caption = String.Empty;
             // Each static type gets its own numbered name pattern and has its matching behaviour
             // set to Always; Default keeps the behaviours from CreateSingle.

@@ -330,10 +330,10 @@ namespace Calmeno.Editor.Controls
             _activeObject.PopupHeight = 0;
             _activeObject.PopupAnchorX = 0;
             _activeObject.PopupAnchorY = 0;
-            _activeObject.PopupSizeType = VisualObjectSizeType.FramePercent;
+            _activeObject.PopupSizeType = VisualObjectSizeType.Percent;
             _activeObject.PopupColor = System.Windows.Media.Colors.Black;
             _activeObject.SidebarLocation = ActiveObjectSidebarLocation.Right;
-            _activeObject.SidebarSizeType = VisualObjectSizeType.FramePercent;
+            _activeObject.SidebarSizeType = VisualObjectSizeType.Percent;
             _activeObject.SidebarSize = 0;
             _activeObject.PictureBehaviour = EnableBehaviour.None;
             _activeObject.PictureContent = string.Empty;

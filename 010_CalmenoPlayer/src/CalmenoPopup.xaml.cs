@@ -229,7 +229,7 @@ namespace Calmeno.Player
 
             switch (_activeObject.PopupSizeType)
             {
-                case VisualObjectSizeType.Absolute:
+                case VisualObjectSizeType.Pixel:
                     {
                         if (_activeObject.PopupWidth > 0)
                         {
@@ -242,7 +242,7 @@ namespace Calmeno.Player
                         }
                     } break;
 
-                case VisualObjectSizeType.Relative:
+                case VisualObjectSizeType.Percent:
                     {
                         // A relative size is a percentage of the player. For example, 50 against a
                         // player 800 wide gives 400.
@@ -279,7 +279,7 @@ namespace Calmeno.Player
 
             switch (_activeObject.PopupSizeType)
             {
-                case VisualObjectSizeType.Absolute:
+                case VisualObjectSizeType.Pixel:
                     {
                         if (_activeObject.PopupWidth > 0)
                         {
@@ -292,7 +292,7 @@ namespace Calmeno.Player
                         }
                     } break;
 
-                case VisualObjectSizeType.Relative:
+                case VisualObjectSizeType.Percent:
                     {
                         if (_activeObject.PopupWidth > 0 && _activeObject.PopupHeight > 0)
                         {
@@ -553,7 +553,7 @@ namespace Calmeno.Player
 
             switch (_activeObject.PopupSizeType)
             {
-                case VisualObjectSizeType.Absolute:
+                case VisualObjectSizeType.Pixel:
                     {
                         if (_activeObject.PopupWidth > 0)
                         {
@@ -566,7 +566,7 @@ namespace Calmeno.Player
                         }
                     } break;
 
-                case VisualObjectSizeType.Relative:
+                case VisualObjectSizeType.Percent:
                     {
                         if (_activeObject.PopupWidth > 0 && _activeObject.PopupHeight > 0)
                         {

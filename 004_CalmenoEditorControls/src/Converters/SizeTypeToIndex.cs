@@ -6,7 +6,7 @@ using System.Windows.Data;
 namespace Calmeno.Editor.Controls.Converters
 {
     /// <summary>
-    /// Maps VisualObjectSizeType to a selector index: PanToBottomRight is 0 and FullPane is 1. Any
+    /// Maps VisualObjectSizeType to a selector index: Pixel is 0 and Percent is 1. Any
     /// other size type becomes 0.
     /// </summary>
     public class SizeTypeToIndex : IValueConverter
@@ -17,9 +17,9 @@ namespace Calmeno.Editor.Controls.Converters
         {
             switch((VisualObjectSizeType)value)
             {
-                case VisualObjectSizeType.PanToBottomRight:
+                case VisualObjectSizeType.Pixel:
                     return 0;
-                case VisualObjectSizeType.FullPane:
+                case VisualObjectSizeType.Percent:
                     return 1;
                 default:
                     return 0;
@@ -29,15 +29,15 @@ namespace Calmeno.Editor.Controls.Converters
         object IValueConverter.ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // The value must be a boxed int. Any index other than 0 or 1, such as -1, maps back to
-            // PanToBottomRight.
+            // Pixel.
             switch ((int)value)
             {
                 case 0:
-                    return VisualObjectSizeType.PanToBottomRight;
+                    return VisualObjectSizeType.Pixel;
                 case 1:
-                    return VisualObjectSizeType.FullPane;
+                    return VisualObjectSizeType.Percent;
                 default:
-                    return VisualObjectSizeType.PanToBottomRight;
+                    return VisualObjectSizeType.Pixel;
             }
         }
 

@@ -434,7 +434,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
 					// A percent size is taken from the screen width. For example, 25% of 800 gives
 					// 200. A pixel size is scaled by screen/video width, so 100 on 1920 video
 					// shown at 960 gives 50.
-					if (activeObject.SidebarSizeType == VisualObjectSizeType.Percents)
+					if (activeObject.SidebarSizeType == VisualObjectSizeType.Percent)
 					{
 						width = MediaElementWidth * (activeObject.SidebarSize / 100f);
 					}
@@ -452,7 +452,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
 					path.Location = new Point(MediaElementWidth - width, 0);
 					break;
 				case ActiveObjectSidebarLocation.Left:
-					if (activeObject.SidebarSizeType == VisualObjectSizeType.Percents)
+					if (activeObject.SidebarSizeType == VisualObjectSizeType.Percent)
 					{
 						width = MediaElementWidth * (activeObject.SidebarSize / 100f);
 					}
@@ -468,7 +468,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
 					path.Location = new Point(0, 0);
 					break;
 				case ActiveObjectSidebarLocation.Top:
-					if (activeObject.SidebarSizeType == VisualObjectSizeType.Percents)
+					if (activeObject.SidebarSizeType == VisualObjectSizeType.Percent)
 					{
 						height = MediaElementHeight * (activeObject.SidebarSize / 100f);
 					}
@@ -484,7 +484,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
 					path.Location = new Point(0, 0);
 					break;
 				case ActiveObjectSidebarLocation.Bottom:
-					if (activeObject.SidebarSizeType == VisualObjectSizeType.Percents)
+					if (activeObject.SidebarSizeType == VisualObjectSizeType.Percent)
 					{
 						height = MediaElementHeight * (activeObject.SidebarSize / 100f);
 					}
@@ -591,7 +591,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
 			var rectGeometry = new RectangleGeometry();
 
 			double width, height;
-			if (activeObject.PopupSizeType == VisualObjectSizeType.Percents)
+			if (activeObject.PopupSizeType == VisualObjectSizeType.Percent)
 			{
 				width = activeObject.ConvertSizePercentsToPixels(activeObject.PopupWidth, Orientation.Horizontal);
 				height = activeObject.ConvertSizePercentsToPixels(activeObject.PopupHeight, Orientation.Vertical);
@@ -624,7 +624,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
 			}
 
 			double width, height;
-			if (activeObject.PopupSizeType == VisualObjectSizeType.Percents)
+			if (activeObject.PopupSizeType == VisualObjectSizeType.Percent)
 			{
 				width = activeObject.ConvertSizePercentsToPixels(activeObject.PopupWidth, Orientation.Horizontal);
 				height = activeObject.ConvertSizePercentsToPixels(activeObject.PopupHeight, Orientation.Vertical);
@@ -777,7 +777,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
 			}
 
 			double width, height;
-			if (activeObject.PopupSizeType == VisualObjectSizeType.Percents)
+			if (activeObject.PopupSizeType == VisualObjectSizeType.Percent)
 			{
 				width = activeObject.ConvertSizePercentsToPixels(activeObject.PopupWidth, Orientation.Horizontal);
 				height = activeObject.ConvertSizePercentsToPixels(activeObject.PopupHeight, Orientation.Vertical);
@@ -950,7 +950,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
 			}
 
 			double width, height;
-			if (activeObject.PopupSizeType == VisualObjectSizeType.Percents)
+			if (activeObject.PopupSizeType == VisualObjectSizeType.Percent)
 			{
 				width = activeObject.ConvertSizePercentsToPixels(activeObject.PopupWidth, Orientation.Horizontal);
 				height = activeObject.ConvertSizePercentsToPixels(activeObject.PopupHeight, Orientation.Vertical);

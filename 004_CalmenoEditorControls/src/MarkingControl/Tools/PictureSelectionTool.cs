@@ -570,13 +570,13 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             // CheckPictureSize runs on them, and the values are read back and turned into a matrix
             // point again, so any change CheckPictureSize makes to the position reaches the
             // marker.
-            var result = ConvertPointFromMatrixToValue(location, VisualObjectSizeType.Location);
+            var result = ConvertPointFromMatrixToValue(location, VisualObjectSizeType.Pixel);
             _selectedObject.PicturePosX = (int) result.X;
             _selectedObject.PicturePosY = (int) result.Y;
             _selectedObject.CheckPictureSize();
             result.X = _selectedObject.PicturePosX;
             result.Y = _selectedObject.PicturePosY;
-            location = ConvertPointFromValueToMatrix(result, VisualObjectSizeType.Location);
+            location = ConvertPointFromValueToMatrix(result, VisualObjectSizeType.Pixel);
         }
 
         private void PathMouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -65,7 +65,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 			// The start size is stored in pixels in both size modes, and the start point is stored
 			// for whichever handle is being dragged. The release handler restores both before
 			// running the command.
-			if (_selectedObject != null && _selectedObject.PopupSizeType == VisualObjectSizeType.Relative)
+			if (_selectedObject != null && _selectedObject.PopupSizeType == VisualObjectSizeType.Percent)
 			{
 				_startPopupSize = new Markup.SizeT<int>(
 					_selectedObject.ConvertSizePercentsToPixels(_selectedObject.PopupWidth, Orientation.Horizontal),
@@ -167,7 +167,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 					case GrabType.LeftTop:
 						rect = new Rect(_flipPointCanvasVisualObjects, point);
 
-						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Relative)
+						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Percent)
 						{
 							rect.Width = _selectedObject.ConvertSizePixelsToPercents(rect.Width, Orientation.Horizontal);
 							rect.Height = _selectedObject.ConvertSizePixelsToPercents(rect.Height, Orientation.Vertical);
@@ -183,7 +183,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 							(_markingControl.SelectedActiveObject.PopupWidth * MarkingControl.MediaElement.ActualWidth / MarkingControl.SelectedVideo.VideoWidth),
 							Math.Max(_flipPointCanvasVisualObjects.Y, point.Y) - topY);
 
-						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Relative)
+						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Percent)
 						{
 							rect.Height = _selectedObject.ConvertSizePixelsToPercents(rect.Height, Orientation.Vertical);
 						}
@@ -192,7 +192,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 					case GrabType.RightTop:
 						rect = new Rect(_flipPointCanvasVisualObjects, point);
 
-						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Relative)
+						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Percent)
 						{
 							rect.Width = _selectedObject.ConvertSizePixelsToPercents(rect.Width, Orientation.Horizontal);
 							rect.Height = _selectedObject.ConvertSizePixelsToPercents(rect.Height, Orientation.Vertical);
@@ -207,7 +207,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 							Math.Max(_flipPointCanvasVisualObjects.X, point.X) - leftX,
 							(_markingControl.SelectedActiveObject.PopupHeight * MarkingControl.MediaElement.ActualHeight / MarkingControl.SelectedVideo.VideoHeight));
 
-						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Relative)
+						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Percent)
 						{
 							rect.Width = _selectedObject.ConvertSizePixelsToPercents(rect.Width, Orientation.Horizontal);
 						}
@@ -216,7 +216,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 					case GrabType.RightBottom:
 						rect = new Rect(_flipPointCanvasVisualObjects, point);
 
-						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Relative)
+						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Percent)
 						{
 							rect.Width = _selectedObject.ConvertSizePixelsToPercents(rect.Width, Orientation.Horizontal);
 							rect.Height = _selectedObject.ConvertSizePixelsToPercents(rect.Height, Orientation.Vertical);
@@ -231,7 +231,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 							(_markingControl.SelectedActiveObject.PopupWidth * MarkingControl.MediaElement.ActualWidth / MarkingControl.SelectedVideo.VideoWidth),
 							Math.Max(_flipPointCanvasVisualObjects.Y, point.Y) - leftPointY);
 
-						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Relative)
+						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Percent)
 						{
 							rect.Height = _selectedObject.ConvertSizePixelsToPercents(rect.Height, Orientation.Vertical);
 						}
@@ -240,7 +240,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 					case GrabType.LeftBottom:
 						rect = new Rect(_flipPointCanvasVisualObjects, point);
 
-						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Relative)
+						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Percent)
 						{
 							rect.Width = _selectedObject.ConvertSizePixelsToPercents(rect.Width, Orientation.Horizontal);
 							rect.Height = _selectedObject.ConvertSizePixelsToPercents(rect.Height, Orientation.Vertical);
@@ -255,7 +255,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 							Math.Max(_flipPointCanvasVisualObjects.X, point.X) - topPointX,
 							(_markingControl.SelectedActiveObject.PopupHeight * MarkingControl.MediaElement.ActualHeight / MarkingControl.SelectedVideo.VideoHeight));
 
-						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Relative)
+						if (_selectedObject.PopupSizeType == VisualObjectSizeType.Percent)
 						{
 							rect.Width = _selectedObject.ConvertSizePixelsToPercents(rect.Width, Orientation.Horizontal);
 						}
@@ -329,7 +329,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 				args.Add("PopupWidth", _selectedObject.PopupWidth);
 				args.Add("PopupHeight", _selectedObject.PopupHeight);
 
-				if (_selectedObject.PopupSizeType == VisualObjectSizeType.Relative)
+				if (_selectedObject.PopupSizeType == VisualObjectSizeType.Percent)
 				{
 					// _startPopupSize is held in pixels even in relative mode, so it is turned
 					// back into percents before being restored.
@@ -523,7 +523,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 			double width;
 			double height;
 
-			if (_selectedObject.PopupSizeType == VisualObjectSizeType.Relative)
+			if (_selectedObject.PopupSizeType == VisualObjectSizeType.Percent)
 			{
 				width = _selectedObject.ConvertSizePercentsToPixels(_selectedObject.PopupWidth, Orientation.Horizontal);
 				height = _selectedObject.ConvertSizePercentsToPixels(_selectedObject.PopupHeight, Orientation.Vertical);
@@ -719,7 +719,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
 				rect = new Rect(_flipPointCanvasVisualObjects, point);
 
-				if (_selectedObject.PopupSizeType == VisualObjectSizeType.Relative)
+				if (_selectedObject.PopupSizeType == VisualObjectSizeType.Percent)
 				{
 					// Screen pixels are converted to percent of the element. A width of 160 on a
 					// 640-wide element gives 25.
@@ -930,7 +930,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 		/// </summary>
 		private void CheckLocation(ref Point location)
 		{
-			var point = ConvertPointFromMatrixToValue(location, VisualObjectSizeType.Absolute);
+			var point = ConvertPointFromMatrixToValue(location, VisualObjectSizeType.Pixel);
 			var topX = _selectedObject.PopupLeftTopX;
 			var topY = _selectedObject.PopupLeftTopY;
 			_selectedObject.PopupLeftTopX = (int)point.X;
@@ -940,7 +940,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 			point.Y = _selectedObject.PopupLeftTopY;
 			_selectedObject.PopupLeftTopX = topX;
 			_selectedObject.PopupLeftTopY = topY;
-			location = ConvertPointFromValueToMatrix(point, VisualObjectSizeType.Absolute);
+			location = ConvertPointFromValueToMatrix(point, VisualObjectSizeType.Pixel);
 		}
 
 		private void PathMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -1066,7 +1066,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 				{
 					var args = new Dictionary<string, object>();
 					args.Add("PopupBehaviour", EnableBehaviour.OnClick);
-					args.Add("PopupSizeType", VisualObjectSizeType.Relative);
+					args.Add("PopupSizeType", VisualObjectSizeType.Percent);
 					args.Add("PopupWidth", 30);
 					args.Add("PopupHeight", 30);
 					_changeActiveObjectProperties.Execute(args);

@@ -116,7 +116,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
                     // Percentage sizes are a share of the displayed width. For example, width 800
                     // at 25 gives 800 / 100 * 25 = 200 px.
-                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percentage)
+                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percent)
                     {
                         size = _markingControl.CanvasVisualObjects.MediaElementWidth / 100 * size;
                     }
@@ -143,7 +143,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
                 case ActiveObjectSidebarLocation.Right:
 
-                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percentage)
+                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percent)
                     {
                         size = _markingControl.CanvasVisualObjects.MediaElementWidth / 100 * size;
                     }
@@ -165,7 +165,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
                 case ActiveObjectSidebarLocation.Top:
 
-                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percentage)
+                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percent)
                     {
                         size = _markingControl.CanvasVisualObjects.MediaElementHeight / 100 * size;
                     }
@@ -181,7 +181,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
                 case ActiveObjectSidebarLocation.Bottom:
 
-                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percentage)
+                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percent)
                     {
                         size = _markingControl.CanvasVisualObjects.MediaElementHeight / 100 * size;
                     }
@@ -537,7 +537,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     // which is 200 / (800 / 100) = 25 in Percentage mode.
                     size = _markingControl.CanvasVisualObjects.MediaElementWidth - position.X;
 
-                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percentage)
+                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percent)
                     {
                         size /= _markingControl.CanvasVisualObjects.MediaElementWidth / 100;
                     }
@@ -547,7 +547,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 case ActiveObjectSidebarLocation.Right:
                     size = position.X;
 
-                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percentage)
+                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percent)
                     {
                         size /= _markingControl.CanvasVisualObjects.MediaElementWidth / 100;
                     }
@@ -557,7 +557,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 case ActiveObjectSidebarLocation.Top:
                     size = position.Y;
 
-                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percentage)
+                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percent)
                     {
                         size /= _markingControl.CanvasVisualObjects.MediaElementHeight / 100;
                     }
@@ -567,7 +567,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 case ActiveObjectSidebarLocation.Bottom:
                     size = _markingControl.CanvasVisualObjects.MediaElementHeight - position.Y;
 
-                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percentage)
+                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percent)
                     {
                         size /= _markingControl.CanvasVisualObjects.MediaElementHeight / 100;
                     }
@@ -616,7 +616,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     break;
             }
 
-            if (_selectedObject.SidebarSizeType != VisualObjectSizeType.Percentage)
+            if (_selectedObject.SidebarSizeType != VisualObjectSizeType.Percent)
             {
                 // Pixel sizes are stored in video pixels. For example, 200 px * 1920 / 960 = 400.
                 // The cast truncates.
@@ -685,7 +685,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 case ActiveObjectSidebarLocation.Left:
                     size = _markingControl.CanvasVisualObjects.MediaElementWidth - pos.X;
 
-                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percentage)
+                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percent)
                     {
                         size /= _markingControl.CanvasVisualObjects.MediaElementWidth / 100;
                     }
@@ -695,7 +695,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 case ActiveObjectSidebarLocation.Right:
                     size = pos.X;
 
-                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percentage)
+                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percent)
                     {
                         size /= _markingControl.CanvasVisualObjects.MediaElementWidth / 100;
                     }
@@ -705,7 +705,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 case ActiveObjectSidebarLocation.Top:
                     size = pos.Y;
 
-                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percentage)
+                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percent)
                     {
                         size /= _markingControl.CanvasVisualObjects.MediaElementHeight / 100;
                     }
@@ -715,7 +715,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 case ActiveObjectSidebarLocation.Bottom:
                     size = _markingControl.CanvasVisualObjects.MediaElementHeight - pos.Y;
 
-                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percentage)
+                    if (_selectedObject.SidebarSizeType == VisualObjectSizeType.Percent)
                     {
                         size /= _markingControl.CanvasVisualObjects.MediaElementHeight / 100;
                     }
@@ -810,7 +810,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 {
                     var properties = new Dictionary<string, object>();
                     properties.Add("SidebarBehaviour", EnableBehaviour.OnClick);
-                    properties.Add("SidebarSizeType", VisualObjectSizeType.Percentage);
+                    properties.Add("SidebarSizeType", VisualObjectSizeType.Percent);
                     properties.Add("SidebarSize", 30);
                     _changeActiveObjectProperties.Execute(properties);
                 }

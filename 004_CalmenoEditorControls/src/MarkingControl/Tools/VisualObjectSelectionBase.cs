@@ -551,13 +551,13 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
         /// <summary>
         /// Converts matrix cells to the object's video-side pixels, then to percents when the size
-        /// type is Proportional.
+        /// type is Percent.
         /// </summary>
         protected Point ConvertPointFromMatrixToValue(Point matrixPoint, VisualObjectSizeType sizeType)
         {
             var result = new Point(matrixPoint.X / _markingControl.CanvasMarkup.Matrix.Width * _selectedObject.GetVideoSideSize(Orientation.Horizontal),
                                    matrixPoint.Y / _markingControl.CanvasMarkup.Matrix.Height * _selectedObject.GetVideoSideSize(Orientation.Vertical));
-            if (sizeType == VisualObjectSizeType.Proportional)
+            if (sizeType == VisualObjectSizeType.Percent)
             {
                 result.X = _selectedObject.ConvertSizePixelsToPercents(result.X, Orientation.Horizontal);
                 result.Y = _selectedObject.ConvertSizePixelsToPercents(result.Y, Orientation.Vertical);
@@ -572,7 +572,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
         protected Point ConvertPointFromValueToMatrix(Point valuePoint, VisualObjectSizeType sizeType)
         {
             var result = new Point(valuePoint.X, valuePoint.Y);
-            if (sizeType == VisualObjectSizeType.Proportional)
+            if (sizeType == VisualObjectSizeType.Percent)
             {
                 result.X = _selectedObject.ConvertSizePercentsToPixels(result.X, Orientation.Horizontal);
                 result.Y = _selectedObject.ConvertSizePercentsToPixels(result.Y, Orientation.Vertical);
