@@ -290,11 +290,11 @@ namespace Calmeno.Editor.Commands
                         dst.SidebarBehaviour = (EnableBehaviour)source;
                         break;
                     case "PopupType":
-                        // Changing the popup type also sets the close button: on for Text or
-                        // Image, off for every other type. If the same batch also holds a
+                        // Changing the popup type also sets the close button: on for Default or
+                        // Transparent, off for every other type. If the same batch also holds a
                         // PopupСloseButton key, whichever is applied later wins.
                         dst.PopupType = (ActiveObjectPopupType)source;
-                        if (dst.PopupType == ActiveObjectPopupType.Text || dst.PopupType == ActiveObjectPopupType.Image)
+                        if (dst.PopupType == ActiveObjectPopupType.Default || dst.PopupType == ActiveObjectPopupType.Transparent)
                         {
                             dst.PopupСloseButton = true;
                         }

@@ -323,7 +323,7 @@ namespace Calmeno.Editor.Controls
             _activeObject.PauseMouseBehaviour = EnableBehaviour.None;
             _activeObject.PopupBehaviour = EnableBehaviour.None;
             _activeObject.SidebarBehaviour = EnableBehaviour.None;
-            _activeObject.PopupType = ActiveObjectPopupType.TopLeft;
+            _activeObject.PopupType = ActiveObjectPopupType.Default;
             _activeObject.PopupLeftTopX = 0;
             _activeObject.PopupLeftTopY = 0;
             _activeObject.PopupWidth = 0;

@@ -176,7 +176,7 @@ namespace Calmeno.IO
                 if (activeObject.PopupBehaviour != EnableBehaviour.None)
                 {
                     sizeBlockPopupBehaviour = 1;
-                    if (activeObject.PopupType != ActiveObjectPopupType.Classic)
+                    if (activeObject.PopupType != ActiveObjectPopupType.Default)
                     {
                         sizeBlockPopupType = 1;
                     }

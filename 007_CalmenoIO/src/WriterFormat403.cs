@@ -151,7 +151,7 @@ namespace Calmeno.IO
                 if (activeObject.PopupBehaviour != EnableBehaviour.None)
                 {
                     lenBehavPopup = 1;
-                    lenTypeBeh = activeObject.PopupType != ActiveObjectPopupType.Null ? (UInt32)1 : 0;
+                    lenTypeBeh = activeObject.PopupType != ActiveObjectPopupType.Default ? (UInt32)1 : 0;
                     lenPopupLTX = activeObject.PopupLeftTopX != 0 ? (UInt32)4 : 0;
                     lenPopupLTY = activeObject.PopupLeftTopY != 0 ? (UInt32)4 : 0;
                     lenPopupWidth = activeObject.PopupWidth != 0 ? (UInt32)4 : 0;

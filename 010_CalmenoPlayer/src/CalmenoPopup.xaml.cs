@@ -213,7 +213,7 @@ namespace Calmeno.Player
                         this.BuildPopupThink(ref anchorPoint);
                     } break;
 
-                case ActiveObjectPopupType.Cloud:
+                case ActiveObjectPopupType.Transparent:
                     break;
             }
         }

@@ -572,7 +572,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
 				case ActiveObjectPopupType.Dialog:
 					BuildPopupDialog(activeObject, path, ref anchorPoint);
 					break;
-				case ActiveObjectPopupType.Thinking:
+				case ActiveObjectPopupType.Think:
 					BuildPopupThink(activeObject, path, ref anchorPoint);
 					break;
 				default:

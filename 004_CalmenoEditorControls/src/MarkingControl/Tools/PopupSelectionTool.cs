@@ -417,12 +417,12 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
 				switch (_selectedObject.PopupType)
 				{
-					case ActiveObjectPopupType.NoArrow:
-					case ActiveObjectPopupType.BackgroundColor:
+					case ActiveObjectPopupType.Default:
+					case ActiveObjectPopupType.Transparent:
 						_pivots[GrabType.Anchor].Visibility = Visibility.Collapsed;
 						break;
-					case ActiveObjectPopupType.BlackArrow:
-					case ActiveObjectPopupType.WhiteArrow:
+					case ActiveObjectPopupType.Dialog:
+					case ActiveObjectPopupType.Think:
 						location = new Point(_selectedObject.PopupAnchorX, _selectedObject.PopupAnchorY);
 						_pivots[GrabType.Anchor].Location = _markingControl.CanvasVisualObjects.VideoToScreen(location);
 						_pivots[GrabType.Anchor].Visibility = Visibility.Visible;
@@ -451,12 +451,12 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
 				switch (_selectedObject.PopupType)
 				{
-					case ActiveObjectPopupType.NoArrow:
-					case ActiveObjectPopupType.BackgroundColor:
+					case ActiveObjectPopupType.Default:
+					case ActiveObjectPopupType.Transparent:
 						_pivots[GrabType.Anchor].Visibility = Visibility.Collapsed;
 						break;
-					case ActiveObjectPopupType.BlackArrow:
-					case ActiveObjectPopupType.WhiteArrow:
+					case ActiveObjectPopupType.Dialog:
+					case ActiveObjectPopupType.Think:
 						_pivots[GrabType.Anchor].Visibility = Visibility.Visible;
 						if (_anchorMarker == null)
 						{
@@ -496,8 +496,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 				}
 			};
 
-			if (_selectedObject.PopupType == ActiveObjectPopupType.BlackArrow ||
-				_selectedObject.PopupType == ActiveObjectPopupType.WhiteArrow)
+			if (_selectedObject.PopupType == ActiveObjectPopupType.Dialog ||
+				_selectedObject.PopupType == ActiveObjectPopupType.Think)
 			{
 				// Convert.ToUInt16 throws OverflowException for values below 0 or above 65535.
 				// Math.Abs removes the negative case only. The location marker above uses an
@@ -663,8 +663,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 			_locationMarker.X = 1;
 			_locationMarker.Y = 1;
 			_markingControl.CanvasMarkup.Matrix.Markers.Add(_locationMarker);
-			if (_selectedObject.PopupType == ActiveObjectPopupType.BlackArrow ||
-				_selectedObject.PopupType == ActiveObjectPopupType.WhiteArrow)
+			if (_selectedObject.PopupType == ActiveObjectPopupType.Dialog ||
+				_selectedObject.PopupType == ActiveObjectPopupType.Think)
 			{
 				_anchorMarker = new Markup.Marker();
 				_anchorMarker.IdActiveObject = (short)-_selectedObject.ID;
@@ -729,8 +729,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
 				BuildPopup(ref rect);
 
-				if (_selectedObject.PopupType == ActiveObjectPopupType.WhiteArrow ||
-					_selectedObject.PopupType == ActiveObjectPopupType.BlackArrow)
+				if (_selectedObject.PopupType == ActiveObjectPopupType.Think ||
+					_selectedObject.PopupType == ActiveObjectPopupType.Dialog)
 				{
 					// While the popup is being drawn, the arrow anchor sits in the location
 					// marker's column, 10 matrix rows below the pointer. Without mask tracking, it
@@ -778,8 +778,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 					_selectedObject.PopupLeftTopX = (int)_dragStartPointVideo.X;
 					_selectedObject.PopupLeftTopY = (int)_dragStartPointVideo.Y;
 
-					if (_selectedObject.PopupType == ActiveObjectPopupType.BlackArrow ||
-						_selectedObject.PopupType == ActiveObjectPopupType.WhiteArrow)
+					if (_selectedObject.PopupType == ActiveObjectPopupType.Dialog ||
+						_selectedObject.PopupType == ActiveObjectPopupType.Think)
 					{
 						args.Add("PopupAnchorX", _selectedObject.PopupAnchorX);
 						args.Add("PopupAnchorY", _selectedObject.PopupAnchorY);
@@ -865,8 +865,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
 				_dragStartPointVideo = new Point(_selectedObject.PopupLeftTopX, _selectedObject.PopupLeftTopY);
 
-				if (_selectedObject.PopupType == ActiveObjectPopupType.BlackArrow ||
-					_selectedObject.PopupType == ActiveObjectPopupType.WhiteArrow)
+				if (_selectedObject.PopupType == ActiveObjectPopupType.Dialog ||
+					_selectedObject.PopupType == ActiveObjectPopupType.Think)
 				{
 					_anchorDeltaVideo = new Point(
 						_selectedObject.PopupAnchorX - _selectedObject.PopupLeftTopX,
@@ -907,8 +907,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 					_selectedObject.PopupLeftTopX = (int)point.X + (int)_mouseDeltaVideo.X;
 					_selectedObject.PopupLeftTopY = (int)point.Y + (int)_mouseDeltaVideo.Y;
 
-					if (_selectedObject.PopupType == ActiveObjectPopupType.BlackArrow ||
-						_selectedObject.PopupType == ActiveObjectPopupType.WhiteArrow)
+					if (_selectedObject.PopupType == ActiveObjectPopupType.Dialog ||
+						_selectedObject.PopupType == ActiveObjectPopupType.Think)
 					{
 						_selectedObject.PopupAnchorX = _selectedObject.PopupLeftTopX + (int)_anchorDeltaVideo.X;
 						_selectedObject.PopupAnchorY = _selectedObject.PopupLeftTopY + (int)_anchorDeltaVideo.Y;
@@ -1121,8 +1121,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 			}
 			switch (_markingControl.SelectedActiveObject.PopupType)
 			{
-				case ActiveObjectPopupType.BlackArrow:
-				case ActiveObjectPopupType.WhiteArrow:
+				case ActiveObjectPopupType.Dialog:
+				case ActiveObjectPopupType.Think:
 					_anchorMarker = _markingControl.CanvasMarkup.Matrix.Markers.FirstOrDefault(
 						(m) => m.IdActiveObject == -_selectedObject.ID);
 					break;
