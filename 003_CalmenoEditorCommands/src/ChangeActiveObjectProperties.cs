@@ -479,9 +479,9 @@ namespace Calmeno.Editor.Commands
                 {
                     int size = activeObject.SidebarSize;
 
-                    // Run and Up scale against the video width.
-                    if (activeObject.SidebarLocation == ActiveObjectSidebarLocation.Run
-                        || activeObject.SidebarLocation == ActiveObjectSidebarLocation.Up)
+                    // Right and Left scale against the video width.
+                    if (activeObject.SidebarLocation == ActiveObjectSidebarLocation.Right
+                        || activeObject.SidebarLocation == ActiveObjectSidebarLocation.Left)
                     {
 
                         if (activeObject.SidebarSizeType == VisualObjectSizeType.Percent)
@@ -490,9 +490,9 @@ namespace Calmeno.Editor.Commands
                             activeObject.SidebarSize = (int)(size * file.VideoWidth * 1.0 / 100);
                     }
 
-                    // Dwon and Left scale against the video height.
-                    if (activeObject.SidebarLocation == ActiveObjectSidebarLocation.Dwon
-                        || activeObject.SidebarLocation == ActiveObjectSidebarLocation.Left)
+                    // Bottom and Top scale against the video height.
+                    if (activeObject.SidebarLocation == ActiveObjectSidebarLocation.Bottom
+                        || activeObject.SidebarLocation == ActiveObjectSidebarLocation.Top)
                     {
                         if (activeObject.SidebarSizeType == VisualObjectSizeType.Percent)
                             activeObject.SidebarSize = (int)(size * 100.0 / file.VideoHeight);

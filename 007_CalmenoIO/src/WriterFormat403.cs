@@ -183,7 +183,7 @@ namespace Calmeno.IO
                 if (activeObject.SidebarBehaviour != EnableBehaviour.None)
                 {
                     lenBehavSidebar = 1;
-                    lenEdgeSidebar = activeObject.SidebarLocation != ActiveObjectSidebarLocation.Null ? (UInt32)1 : 0;
+                    lenEdgeSidebar = activeObject.SidebarLocation != ActiveObjectSidebarLocation.Right ? (UInt32)1 : 0;
                     // The size and the size type are written together, or both are left out.
                     if (activeObject.SidebarSize != 0)
                     {

@@ -49,7 +49,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
             ComboBoxSidebarMouseBehaviour.ItemsSource = _mouseBehaviourSidebar;
 
             _sidebarLocation = new ItemList<KeyValueViewModel<ActiveObjectSidebarLocation, string>>();
-            _sidebarLocation.Add(new KeyValueViewModel<ActiveObjectSidebarLocation, string>(ActiveObjectSidebarLocation.Button, LocalizedStrings.SidebarLocationButton));
+            _sidebarLocation.Add(new KeyValueViewModel<ActiveObjectSidebarLocation, string>(ActiveObjectSidebarLocation.Bottom, LocalizedStrings.SidebarLocationButton));
             _sidebarLocation.Add(new KeyValueViewModel<ActiveObjectSidebarLocation, string>(ActiveObjectSidebarLocation.Left, LocalizedStrings.SidebarLocationLeft));
             _sidebarLocation.Add(new KeyValueViewModel<ActiveObjectSidebarLocation, string>(ActiveObjectSidebarLocation.Right, LocalizedStrings.SidebarLocationRight));
             _sidebarLocation.Add(new KeyValueViewModel<ActiveObjectSidebarLocation, string>(ActiveObjectSidebarLocation.Top, LocalizedStrings.SidebarLocationTop));
@@ -143,7 +143,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
                             kvp.Value = LocalizedStrings.SidebarLocationTop;
                             break;
                         }
-                    case ActiveObjectSidebarLocation.Button:
+                    case ActiveObjectSidebarLocation.Bottom:
                         {
                             kvp.Value = LocalizedStrings.SidebarLocationButton;
                             break;
