@@ -407,7 +407,7 @@ namespace Calmeno.Editor.Commands
         }
 
         /// <summary>
-        /// Toggles the object's scenario. With none and type OpenNextLocation, it creates one,
+        /// Toggles the object's scenario. With none and type Frame, it creates one,
         /// registers it in the project and attaches it. With one already attached, it removes it
         /// from the project and detaches it.
         /// </summary>
@@ -415,7 +415,7 @@ namespace Calmeno.Editor.Commands
         {
             if (activeObject.Scenario == null)
             {
-                if (activeObject.Type == ActiveObjectLinkType.OpenNextLocation)
+                if (activeObject.Type == ActiveObjectLinkType.Frame)
                 {
                     _scenario = new Scenario();
                     ActiveObject obj = AvsProject.ActiveObjects.SelectedItem;

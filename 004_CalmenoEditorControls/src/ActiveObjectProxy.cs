@@ -318,7 +318,7 @@ namespace Calmeno.Editor.Controls
             _activeObject.PopupContent = string.Empty;
             _activeObject.Scenario = null;
             _activeObject.SidebarContent = string.Empty;
-            _activeObject.Type = ActiveObjectLinkType.Script;
+            _activeObject.Type = ActiveObjectLinkType.Empty;
             _activeObject.URL = string.Empty;
             _activeObject.PauseMouseBehaviour = EnableBehaviour.None;
             _activeObject.PopupBehaviour = EnableBehaviour.None;

@@ -59,7 +59,7 @@ namespace Calmeno.Editor.Controls.Wpf
                 {
                     if (temp.Key == _activeObjectProxy.ActiveObject.Type)
                     {
-                        if (temp.Key == ActiveObjectLinkType.Undefined)
+                        if (temp.Key == ActiveObjectLinkType.Empty)
                             break;
                         this.ExpanderLink.IsExpanded = true;
                         break;

@@ -94,11 +94,11 @@ namespace Calmeno.IO
                             string strvalue = ToString(value);
                             switch (ao.Type)
                             {
-                                case ActiveObjectLinkType.None:
+                                case ActiveObjectLinkType.Empty:
                                     break;
 
-                                case ActiveObjectLinkType.URL:
-                                case ActiveObjectLinkType.HTML:
+                                case ActiveObjectLinkType.Web:
+                                case ActiveObjectLinkType.Avs:
                                     ao.URL = strvalue;
                                     break;
 
@@ -115,7 +115,7 @@ namespace Calmeno.IO
                                     activeObjectsIDbuffer.Add(new IdBuffer(ao, id));
                                     break;
 
-                                case ActiveObjectLinkType.Link:
+                                case ActiveObjectLinkType.Streaming:
                                     break;
 
                                 case ActiveObjectLinkType.Frame:

@@ -112,21 +112,21 @@ namespace Calmeno.IO
                 byte[] Description = ToBytes(activeObject.Description);
                 String lurl = "";
 
-                // Must run before the switch below. For PlayInfoAndScenario it creates the
+                // Must run before the switch below. For Frame it creates the
                 // automatic scenario and assigns activeObject.Scenario, whose ID is then written
                 // as the link target.
                 AutoCreateScenario(avsProject, activeObject);
 
-                // Only the scenario link types and NavigateToUrl carry a target. All other types
+                // Only the scenario link types and Web carry a target. All other types
                 // give an empty string, so the URL field is skipped.
                 switch (activeObject.Type)
                 {
-                    case ActiveObjectLinkType.None:  lurl = ""; break;
-                    case ActiveObjectLinkType.DoNothing: lurl = ""; break;
-                    case ActiveObjectLinkType.NavigateToUrl:  lurl = activeObject.URL; break;
-                    case ActiveObjectLinkType.PlayScenario:  lurl = activeObject.Scenario.ID.ToString(); break;
-                    case ActiveObjectLinkType.PlayInfo:  lurl = ""; break;
-                    case ActiveObjectLinkType.PlayInfoAndScenario:  lurl = activeObject.Scenario.ID.ToString(); break;
+                    case ActiveObjectLinkType.Empty:  lurl = ""; break;
+                    case ActiveObjectLinkType.Avs: lurl = ""; break;
+                    case ActiveObjectLinkType.Web:  lurl = activeObject.URL; break;
+                    case ActiveObjectLinkType.Scenario:  lurl = activeObject.Scenario.ID.ToString(); break;
+                    case ActiveObjectLinkType.Streaming:  lurl = ""; break;
+                    case ActiveObjectLinkType.Frame:  lurl = activeObject.Scenario.ID.ToString(); break;
                     default: lurl = ""; break;
                 }
                 
@@ -187,9 +187,9 @@ namespace Calmeno.IO
                 // AVS_ACTIVE_OBJECT_TYPE
                 bw.Write((UInt16)1004);
                 bw.Write(fieldTypeSize);
-                // PlayInfoAndScenario is always stored as type 3, whatever its enum value. Every
+                // Frame is always stored as type 3, whatever its enum value. Every
                 // other type is stored as its enum value in 2 bytes.
-                if (activeObject.Type == ActiveObjectLinkType.PlayInfoAndScenario)
+                if (activeObject.Type == ActiveObjectLinkType.Frame)
                 {
                     bw.Write((Int16)3);
                     chunkSize += chunkHeaderSize + fieldTypeSize;
@@ -233,7 +233,7 @@ namespace Calmeno.IO
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.SidebarOnHover, true);
                 }
-                if (activeObject.Type == ActiveObjectLinkType.None)
+                if (activeObject.Type == ActiveObjectLinkType.Empty)
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.None, true);
                 }
@@ -838,10 +838,10 @@ namespace Calmeno.IO
         /// <param name="activeObject">Текущий активный обьект</param>
         private static void AutoCreateScenario(AvsProject avsProject, ActiveObject activeObject)
         {
-            // Only PlayInfoAndScenario objects get a scenario, and a new one is created on every
+            // Only Frame objects get a scenario, and a new one is created on every
             // save. It starts in the start scenario's first file at the object's ToFrameNumber,
             // and ClearScenario finds it again by its "Automatic" description.
-            if (activeObject.Type == ActiveObjectLinkType.PlayInfoAndScenario)
+            if (activeObject.Type == ActiveObjectLinkType.Frame)
             {
                 Scenario tempScenario = new Scenario();
                 tempScenario.Name = activeObject.Title + " Scenario";

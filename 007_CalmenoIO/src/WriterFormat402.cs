@@ -132,20 +132,20 @@ namespace Calmeno.IO
                 // Other types store an empty string, which gives a link length of 0.
                 switch (activeObject.Type)
                 {
-                    case ActiveObjectLinkType.None:
+                    case ActiveObjectLinkType.Empty:
                         linkUri = "";
                         break;
-                    case ActiveObjectLinkType.PageExternal:
-                    case ActiveObjectLinkType.PageInternal:
+                    case ActiveObjectLinkType.Web:
+                    case ActiveObjectLinkType.Avs:
                         linkUri = activeObject.URL;
                         break;
                     case ActiveObjectLinkType.Scenario:
                         linkUri = activeObject.Scenario.ID.ToString();
                         break;
-                    case ActiveObjectLinkType.Reserved:
+                    case ActiveObjectLinkType.Streaming:
                         linkUri = "";
                         break;
-                    case ActiveObjectLinkType.FileFrameNumber:
+                    case ActiveObjectLinkType.Frame:
                         linkUri = activeObject.ToFrameNumber.ToString();
                         break;
                     default:
@@ -362,7 +362,7 @@ namespace Calmeno.IO
                     UpdateOption(ref actObjectOptions, ActiveObjectLinkOptions.SidebarOnHover, true);
                 }
 
-                if (activeObject.Type == ActiveObjectLinkType.None)
+                if (activeObject.Type == ActiveObjectLinkType.Empty)
                 {
                     UpdateOption(ref actObjectOptions, ActiveObjectLinkOptions.None, true);
                 }

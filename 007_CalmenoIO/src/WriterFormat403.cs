@@ -113,17 +113,17 @@ namespace Calmeno.IO
                     default:
                         linkIn = "";
                         break;
-                    case ActiveObjectLinkType.Internal:
-                    case ActiveObjectLinkType.External:
+                    case ActiveObjectLinkType.Avs:
+                    case ActiveObjectLinkType.Web:
                         linkIn = activeObject.URL;
                         break;
-                    case ActiveObjectLinkType.Movie:
+                    case ActiveObjectLinkType.Scenario:
                         linkIn = activeObject.Scenario.ID.ToString();
                         break;
-                    case ActiveObjectLinkType.Up:
+                    case ActiveObjectLinkType.Empty:
                         linkIn = "";
                         break;
-                    case ActiveObjectLinkType.To:
+                    case ActiveObjectLinkType.Frame:
                         linkIn = activeObject.ToFrameNumber.ToString();
                         break;
                 }
@@ -296,7 +296,7 @@ namespace Calmeno.IO
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.SidebarOnHover, true);
                 }
-                if (activeObject.Type == ActiveObjectLinkType.Up)
+                if (activeObject.Type == ActiveObjectLinkType.Empty)
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.None, true);
                 }

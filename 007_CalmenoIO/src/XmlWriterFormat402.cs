@@ -412,7 +412,7 @@ namespace Calmeno.IO
         }
 
         /// <summary>
-        /// Returns the link target as text: the URL for Website or File, the scenario id for
+        /// Returns the link target as text: the URL for Web or Avs, the scenario id for
         /// Scenario, the frame number for Frame, and an empty string for every other type.
         /// </summary>
         private static string GetLinkValue(ActiveObject activeObject)
@@ -423,15 +423,15 @@ namespace Calmeno.IO
                 case ActiveObjectLinkType.Empty:
                     result = "";
                     break;
-                case ActiveObjectLinkType.Website:
-                case ActiveObjectLinkType.File:
+                case ActiveObjectLinkType.Web:
+                case ActiveObjectLinkType.Avs:
                     result = activeObject.URL;
                     break;
                 case ActiveObjectLinkType.Scenario:
                     // A Scenario link needs its Scenario set; a null one throws here.
                     result = activeObject.Scenario.ID.ToString();
                     break;
-                case ActiveObjectLinkType.Marker:
+                case ActiveObjectLinkType.Streaming:
                     result = "";
                     break;
                 case ActiveObjectLinkType.Frame:

@@ -17,8 +17,8 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
             // The order of these entries is the order shown in the combo box.
             _linkType = new ItemList<KeyValueViewModel<ActiveObjectLinkType, string>>();
             _linkType.Add(new KeyValueViewModel<ActiveObjectLinkType, string>(ActiveObjectLinkType.Empty, LocalizedStrings.LinkTypeEmpty));
-            _linkType.Add(new KeyValueViewModel<ActiveObjectLinkType, string>(ActiveObjectLinkType.URL, LocalizedStrings.LinkTypeURL));
-            _linkType.Add(new KeyValueViewModel<ActiveObjectLinkType, string>(ActiveObjectLinkType.Link, LocalizedStrings.LinkTypeLink));
+            _linkType.Add(new KeyValueViewModel<ActiveObjectLinkType, string>(ActiveObjectLinkType.Web, LocalizedStrings.LinkTypeURL));
+            _linkType.Add(new KeyValueViewModel<ActiveObjectLinkType, string>(ActiveObjectLinkType.Frame, LocalizedStrings.LinkTypeLink));
             // The AVS label is a fixed string, so SetLocalization leaves it unchanged when the
             // language changes.
             _linkType.Add(new KeyValueViewModel<ActiveObjectLinkType, string>(ActiveObjectLinkType.Avs, "AVS"));
@@ -46,11 +46,11 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
                 {
                     case ActiveObjectLinkType.Empty:
                         v.Value = LocalizedStrings.LinkTypeEmpty; break;
-                    case ActiveObjectLinkType.URL:
+                    case ActiveObjectLinkType.Web:
                         v.Value = LocalizedStrings.LinkTypeURL; break;
                     case ActiveObjectLinkType.Avs: break;
-                    case ActiveObjectLinkType.Stream: break;
-                    case ActiveObjectLinkType.Link:
+                    case ActiveObjectLinkType.Streaming: break;
+                    case ActiveObjectLinkType.Frame:
                         v.Value = LocalizedStrings.LinkTypeLink; break;
                 }
         }
@@ -112,22 +112,22 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
                         this.TextBlockFrame.Visibility = System.Windows.Visibility.Collapsed;
                         this.TextBoxFrame.Visibility = System.Windows.Visibility.Collapsed;
                         break;
-                    // Avs uses the same URL input as URL.
+                    // Avs uses the same URL input as Web.
                     case ActiveObjectLinkType.Avs:
-                    case ActiveObjectLinkType.URL:
+                    case ActiveObjectLinkType.Web:
                         this.TextBlockURL.Visibility = System.Windows.Visibility.Visible;
                         this.TextBoxURL.Visibility = System.Windows.Visibility.Visible;
                         this.TextBlockFrame.Visibility = System.Windows.Visibility.Collapsed;
                         this.TextBoxFrame.Visibility = System.Windows.Visibility.Collapsed;
                             break;
-                    case ActiveObjectLinkType.Stream:
+                    case ActiveObjectLinkType.Streaming:
                         this.TextBlockURL.Visibility = System.Windows.Visibility.Collapsed;
                         this.TextBoxURL.Visibility = System.Windows.Visibility.Collapsed;
                         this.TextBlockFrame.Visibility = System.Windows.Visibility.Visible;
                         this.TextBoxFrame.Visibility = System.Windows.Visibility.Visible;
                         break;
-                    // Link shows the frame input instead of the URL input.
-                    case ActiveObjectLinkType.Link:
+                    // Frame shows the frame input instead of the URL input.
+                    case ActiveObjectLinkType.Frame:
                         this.TextBlockURL.Visibility = System.Windows.Visibility.Collapsed;
                         this.TextBoxURL.Visibility = System.Windows.Visibility.Collapsed;
                         this.TextBlockFrame.Visibility = System.Windows.Visibility.Visible;

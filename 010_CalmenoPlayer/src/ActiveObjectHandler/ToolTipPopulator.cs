@@ -24,13 +24,13 @@ namespace Calmeno.Player.ActiveObjectHandler
             }
             _popup.Visibility = Visibility.Visible;
             var tooltip = new ActiveObjectToolTip { Text = activeObject.Title };
-            tooltip.IsTransition = (activeObject.Type == Editor.ViewModel.ActiveObjectLinkType.StateTransfer ||
-                                    activeObject.Type == Editor.ViewModel.ActiveObjectLinkType.StateTransferLinkTimecode);
+            tooltip.IsTransition = (activeObject.Type == Editor.ViewModel.ActiveObjectLinkType.Scenario ||
+                                    activeObject.Type == Editor.ViewModel.ActiveObjectLinkType.Frame);
             tooltip.IsPopup = (activeObject.PopupBehaviour == Editor.ViewModel.EnableBehaviour.OnHover ||
                                activeObject.PopupBehaviour == Editor.ViewModel.EnableBehaviour.OnClick);
             tooltip.IsSidebar = (activeObject.SidebarBehaviour == Editor.ViewModel.EnableBehaviour.OnHover ||
                                  activeObject.SidebarBehaviour == Editor.ViewModel.EnableBehaviour.OnClick);
-            tooltip.IsLink = (activeObject.Type == Editor.ViewModel.ActiveObjectLinkType.Link);
+            tooltip.IsLink = (activeObject.Type == Editor.ViewModel.ActiveObjectLinkType.Web);
 
             _popup.Child = tooltip;
             // UpdateLayout forces a measure pass so tooltip.ActualWidth and ActualHeight are real
