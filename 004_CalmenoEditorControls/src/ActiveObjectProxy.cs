@@ -108,18 +108,18 @@ namespace Calmeno.Editor.Controls
                     break;
                 case "LinkInPopupType":
                     dictArguments.Add("LinkInPopupType", _activeObject.LinkInPopupType);
-                    // Changing the link type also sets the matching flag in the same command: Text
-                    // gives false, Picture and PictureAndText give true. Any other type sends the
+                    // Changing the link type also sets the matching flag in the same command: Content
+                    // gives false, Link and Service give true. Any other type sends the
                     // type alone.
                     switch (_activeObject.LinkInPopupType)
                     {
-                        case ContentLinkType.Text:
+                        case ContentLinkType.Content:
                             dictArguments.Add("LinkInPopup",false);
                             break;
-                        case ContentLinkType.Picture:
+                        case ContentLinkType.Link:
                             dictArguments.Add("LinkInPopup",true);
                             break;
-                        case ContentLinkType.PictureAndText:
+                        case ContentLinkType.Service:
                             dictArguments.Add("LinkInPopup", true );
                             break;
                     }
@@ -132,13 +132,13 @@ namespace Calmeno.Editor.Controls
                      // Same mapping as for LinkInPopupType.
                      switch (_activeObject.LinkInSidebarType)
                      {
-                        case ContentLinkType.Text:
+                        case ContentLinkType.Content:
                              dictArguments.Add("LinkInSidebar", false);
                             break;
-                        case ContentLinkType.Picture:
+                        case ContentLinkType.Link:
                             dictArguments.Add("LinkInSidebar", true);
                             break;
-                        case ContentLinkType.PictureAndText:
+                        case ContentLinkType.Service:
                             dictArguments.Add("LinkInSidebar", true);
                             break;
                      }

@@ -226,16 +226,16 @@ namespace Calmeno.IO
                         case HeaderBlockType.AciveObject_LinkInPopup:
                             ao.LinkInPopup = wr.ReadBoolean();
                             if (ao.LinkInPopup)
-                                ao.LinkInPopupType = ContentLinkType.URL;
+                                ao.LinkInPopupType = ContentLinkType.Link;
                             else
-                                ao.LinkInPopupType = ContentLinkType.None;
+                                ao.LinkInPopupType = ContentLinkType.Content;
                             break;
                         case HeaderBlockType.AciveObject_LinkInSidebar:
                             ao.LinkInSidebar = wr.ReadBoolean();
                             if (ao.LinkInSidebar)
-                                ao.LinkInSidebarType = ContentLinkType.HTML;
+                                ao.LinkInSidebarType = ContentLinkType.Link;
                             else
-                                ao.LinkInSidebarType = ContentLinkType.None;
+                                ao.LinkInSidebarType = ContentLinkType.Content;
                             break;
                         case HeaderBlockType.AciveObject_POPUP_SizeType:
                             ao.PopupSizeType = (Editor.ViewModel.VisualObjectSizeType)wr.ReadByte();
