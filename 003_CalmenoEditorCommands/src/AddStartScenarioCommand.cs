@@ -39,9 +39,9 @@ namespace Calmeno.Editor.Commands
 
             switch (ScenarioCommandType)
             {
-                case ScenarioCommandType.Play:
-                    // Every new command targets the start scenario's first file, so Play and
-                    // Cycling play from executeFrame to that same frame.
+                case ScenarioCommandType.PlayFile:
+                    // Every new command targets the start scenario's first file, so PlayFile and
+                    // PlayCycle play from executeFrame to that same frame.
                     PlayFileCommand playCommand = new PlayFileCommand(AvsProject.StartScenario);
                     playCommand.VideoFile = AvsProject.StartScenario.FirstFile;
                     playCommand.ToFile = AvsProject.StartScenario.FirstFile;
@@ -57,7 +57,7 @@ namespace Calmeno.Editor.Commands
                     pauseCommand.ExecuteFrame = executeFrame;
                     _scenarioCommand = pauseCommand;
                     break;
-                case ScenarioCommandType.Cycling:
+                case ScenarioCommandType.PlayCycle:
                     PlayCycleCommand cycle = new PlayCycleCommand(AvsProject.StartScenario);
                     cycle.VideoFile = AvsProject.StartScenario.FirstFile;
                     cycle.ToFile = AvsProject.StartScenario.FirstFile;

@@ -51,18 +51,6 @@ namespace Calmeno.Editor.Commands
                     _oldToFrame = cf.ToFrame;
 
                     break;
-                case ScenarioCommandType.OpenSite:
-                    break;
-                case ScenarioCommandType.RunShell:
-                    break;
-                case ScenarioCommandType.GoToMarkup:
-                    break;
-                case ScenarioCommandType.Return:
-                    break;
-                case ScenarioCommandType.SwfCommand:
-                    break;
-                case ScenarioCommandType.ControlPoint:
-                    break;
             }
             base.Execute(parameter);
             ExecuteInternal();
@@ -84,18 +72,6 @@ namespace Calmeno.Editor.Commands
                     var cf = (PlayCycleCommand)_scenarioCommand;
                     cf.ExecuteFrame = ExecuteFrame;
                     cf.ToFrame = ToFrame;
-                    break;
-                case ScenarioCommandType.OpenSite:
-                    break;
-                case ScenarioCommandType.RunShell:
-                    break;
-                case ScenarioCommandType.GoToMarkup:
-                    break;
-                case ScenarioCommandType.Return:
-                    break;
-                case ScenarioCommandType.SwfCommand:
-                    break;
-                case ScenarioCommandType.ControlPoint:
                     break;
             }
         }
@@ -119,18 +95,6 @@ namespace Calmeno.Editor.Commands
                     var cf = (PlayCycleCommand)_scenarioCommand;
                     cf.ExecuteFrame = _oldExecuteFrame;
                     cf.ToFrame = _oldToFrame;
-                    break;
-                case ScenarioCommandType.OpenSite:
-                    break;
-                case ScenarioCommandType.RunShell:
-                    break;
-                case ScenarioCommandType.GoToMarkup:
-                    break;
-                case ScenarioCommandType.Return:
-                    break;
-                case ScenarioCommandType.SwfCommand:
-                    break;
-                case ScenarioCommandType.ControlPoint:
                     break;
             }
         }

@@ -474,13 +474,13 @@ namespace Calmeno.IO
                                                 case ScenarioCommands.ScenarioCommandType.Pause:
                                                     command = new ScenarioCommands.PauseCommand(scenario);
                                                     break;
-                                                case ScenarioCommands.ScenarioCommandType.ExecuteScenario:
+                                                case ScenarioCommands.ScenarioCommandType.ExecScenario:
                                                     command = new ScenarioCommands.ExecuteScenarioCommand(scenario);
                                                     break;
                                                 case ScenarioCommands.ScenarioCommandType.PlaySpeed:
                                                     command = new ScenarioCommands.PlaySpeedCommand(scenario);
                                                     break;
-                                                case ScenarioCommands.ScenarioCommandType.PlayStoop:
+                                                case ScenarioCommands.ScenarioCommandType.PlayStop:
                                                     command = new ScenarioCommands.PlayStopCommand(scenario);
                                                     break;
                                                 case ScenarioCommands.ScenarioCommandType.SoundOff:
@@ -534,7 +534,7 @@ namespace Calmeno.IO
                                             }
                                             break;
                                         case HeaderBlockType.ScenarioCommand_TO_SCENARIO_ID:
-                                            if (command.Type == ScenarioCommands.ScenarioCommandType.ExecuteScenario)
+                                            if (command.Type == ScenarioCommands.ScenarioCommandType.ExecScenario)
                                             {
                                                 uint idscenario = wr.ReadUInt32();
                                                 scenarioIDbuffer.Add(new IdBuffer(command, idscenario));

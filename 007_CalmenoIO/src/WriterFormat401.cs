@@ -449,7 +449,7 @@ namespace Calmeno.IO
 
                     UInt32 commandElementScenario;
 
-                    if (command.Type == ScenarioCommandType.ExecuteScenario)
+                    if (command.Type == ScenarioCommandType.ExecScenario)
                     {
                         commandElementScenario = 4;    // целевой сценарий команды
                     }
@@ -918,7 +918,7 @@ namespace Calmeno.IO
                             cmd1.Delay = ((PauseCommand)allBuffcmd[i]).Delay;
                             updateAutomaticScenario.Commands.Add(cmd1);
                             break;
-                        case ScenarioCommandType.ExecuteScenario:
+                        case ScenarioCommandType.ExecScenario:
                             ExecuteScenarioCommand cmd2 = new ExecuteScenarioCommand(updateAutomaticScenario);
                             cmd2.ExecuteFrame = allBuffcmd[i].ExecuteFrame;
                             cmd2.VideoFile = allBuffcmd[i].VideoFile;

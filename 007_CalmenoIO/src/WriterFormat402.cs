@@ -628,8 +628,8 @@ namespace Calmeno.IO
                     var sizeBlockExecuteFrame = 4u;
                     uint sizeBlockToFileId, sizeBlockToFrame, sizeBlockToSpeed, sizeBlockIdScenario, sizeBlockPauseDelay;
 
-                    if (sc.Type == ScenarioCommandType.PlayFileCommand ||
-                        sc.Type == ScenarioCommandType.PlayCycleCommand)
+                    if (sc.Type == ScenarioCommandType.PlayFile ||
+                        sc.Type == ScenarioCommandType.PlayCycle)
                     {
                         sizeBlockToFileId = 4u;
                         sizeBlockToFrame = 4u;
@@ -640,19 +640,19 @@ namespace Calmeno.IO
                         sizeBlockToFrame = 0u;
                     }
 
-                    if (sc.Type == ScenarioCommandType.PlaySpeedCommand)
+                    if (sc.Type == ScenarioCommandType.PlaySpeed)
                     {
                         sizeBlockToSpeed = 4;
                     }
                     else sizeBlockToSpeed = 0;
 
-                    if (sc.Type == ScenarioCommandType.PauseCommand)
+                    if (sc.Type == ScenarioCommandType.Pause)
                     {
                         sizeBlockPauseDelay = 2;
                     }
                     else sizeBlockPauseDelay = 0;
 
-                    if (sc.Type == ScenarioCommandType.ExecuteScenarioCommand)
+                    if (sc.Type == ScenarioCommandType.ExecScenario)
                     {
                         sizeBlockIdScenario = 4;
                     }
@@ -706,8 +706,8 @@ namespace Calmeno.IO
                     {
                         writer.Write((ushort)HeaderBlockType.CommandToVideoId);
                         writer.Write(sizeBlockToFileId);
-                        if (sc.Type == ScenarioCommandType.PlayFileCommand) writer.Write(((PlayFileCommand)sc).ToFile.ID);
-                        if (sc.Type == ScenarioCommandType.PlayCycleCommand) writer.Write(((PlayCycleCommand)sc).ToFile.ID);
+                        if (sc.Type == ScenarioCommandType.PlayFile) writer.Write(((PlayFileCommand)sc).ToFile.ID);
+                        if (sc.Type == ScenarioCommandType.PlayCycle) writer.Write(((PlayCycleCommand)sc).ToFile.ID);
                         blocksize += minSizeEmptyBlock + sizeBlockToFileId;
                         blocksizechild += minSizeEmptyBlock + sizeBlockToFileId;
                     }
@@ -717,8 +717,8 @@ namespace Calmeno.IO
                     {
                         writer.Write((ushort)HeaderBlockType.CommandToFrame);
                         writer.Write(sizeBlockToFrame);
-                        if (sc.Type == ScenarioCommandType.PlayFileCommand) writer.Write(toFrame);
-                        if (sc.Type == ScenarioCommandType.PlayCycleCommand) writer.Write(toFrame);
+                        if (sc.Type == ScenarioCommandType.PlayFile) writer.Write(toFrame);
+                        if (sc.Type == ScenarioCommandType.PlayCycle) writer.Write(toFrame);
                         blocksize += minSizeEmptyBlock + sizeBlockToFrame;
                         blocksizechild += minSizeEmptyBlock + sizeBlockToFrame;
                     }

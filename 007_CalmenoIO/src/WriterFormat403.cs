@@ -559,7 +559,7 @@ namespace Calmeno.IO
                     }
                     else
                         lenSubSix = 0;
-                    if (command.Type == ScenarioCommandType.Scenario)
+                    if (command.Type == ScenarioCommandType.ExecScenario)
                     {
                         lenSubSeven = 4;
                     }

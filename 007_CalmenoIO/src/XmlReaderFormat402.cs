@@ -530,7 +530,7 @@ namespace Calmeno.IO
                                 ((PauseCommand) p2).Delay = p;
                             }
                         }
-                        if (p2.Type == ScenarioCommandType.ExecuteScenario)
+                        if (p2.Type == ScenarioCommandType.ExecScenario)
                         {
                             nn = n[@"ToScenarioId"];
                             if (nn != null)
@@ -797,19 +797,19 @@ namespace Calmeno.IO
                 case ScenarioCommandType.Pause:
                     command = new PauseCommand(scenario);
                     break;
-                case ScenarioCommandType.ExecuteScenario:
+                case ScenarioCommandType.ExecScenario:
                     command = new ExecuteScenarioCommand(scenario);
                     break;
                 case ScenarioCommandType.PlaySpeed:
                     command = new PlaySpeedCommand(scenario);
                     break;
-                case ScenarioCommandType.Stop:
+                case ScenarioCommandType.PlayStop:
                     command = new PlayStopCommand(scenario);
                     break;
-                case ScenarioCommandType.Sound_Off:
+                case ScenarioCommandType.SoundOff:
                     command = new SoundOffCommand(scenario);
                     break;
-                case ScenarioCommandType.Sound_On:
+                case ScenarioCommandType.SoundOn:
                     command = new SoundOnCommand(scenario);
                     break;
             }

@@ -217,7 +217,7 @@ namespace Calmeno.IO
                         }
                         // Only these five command types write extra elements; any other type is
                         // saved with just VideoFileId and StartFrame.
-                        if (command.Type == ScenarioCommandType.ExecyteScenario)
+                        if (command.Type == ScenarioCommandType.ExecScenario)
                         {
                             WriteElement(xmlStream, "ToScenarioId", ((ExecuteScenarioCommand)command).ToScenario.ID);
                         }

@@ -81,7 +81,7 @@ namespace Calmeno.Player
                     var playFileCommand = (PlayFileCommand)scenarioCommand;
                     _player.Position = _player.ConvertToPosition(playFileCommand.ToFrame);
                     break;
-                case ScenarioCommandType.Stop:
+                case ScenarioCommandType.PlayStop:
                     _player.Pause();
                     break;
                 case ScenarioCommandType.PlayCycle:

@@ -130,11 +130,11 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
 
       void ScenarioThumb_Loaded(object sender, RoutedEventArgs e)
       {
-         // Types other than Link, Pause and CycleStart leave both images null, so the thumb shows
-         // no image. For Link, _isSecondLink picks the stop images over the start images.
+         // Types other than PlayFile, Pause and PlayCycle leave both images null, so the thumb shows
+         // no image. For PlayFile, _isSecondLink picks the stop images over the start images.
          switch (ScenarioCommand.Type)
          {
-            case ScenarioCommandType.Link:
+            case ScenarioCommandType.PlayFile:
                if (_isSecondLink)
                {
                   _standardImage = new BitmapImage(ApiHelper.ResourceUri.GetUri("Assets/ActiveObjectBoard/LinkStop.png", "Calmeno.Editor.Controls"));
@@ -150,7 +150,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
                _standardImage = new BitmapImage(ApiHelper.ResourceUri.GetUri("Assets/ActiveObjectBoard/Pause.png", "Calmeno.Editor.Controls"));
                _selectedImage = new BitmapImage(ApiHelper.ResourceUri.GetUri("Assets/ActiveObjectBoard/PauseSelected.png", "Calmeno.Editor.Controls"));
                break;
-            case ScenarioCommandType.CycleStart:
+            case ScenarioCommandType.PlayCycle:
                _standardImage = new BitmapImage(ApiHelper.ResourceUri.GetUri("Assets/ActiveObjectBoard/CycleStart.png", "Calmeno.Editor.Controls"));
                _selectedImage = new BitmapImage(ApiHelper.ResourceUri.GetUri("Assets/ActiveObjectBoard/CycleStartSelected.png", "Calmeno.Editor.Controls"));
                break;

@@ -10,7 +10,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard.Tools
         /// </summary>
         public override void CreateScenarioCommand(uint frameNumber)
         {
-            _addStartScenarioCommand.ScenarioCommandType = ScenarioCommandType.Cycle;
+            _addStartScenarioCommand.ScenarioCommandType = ScenarioCommandType.PlayCycle;
             _addStartScenarioCommand.Execute(frameNumber);
         }
     }

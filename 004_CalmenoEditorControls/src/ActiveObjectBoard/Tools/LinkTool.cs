@@ -14,7 +14,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard.Tools
         {
             // The type is set before every Execute, so the step added at frameNumber is always a
             // start-scenario step.
-            _addStartScenarioCommand.ScenarioCommandType = ScenarioCommandType.StartScenario;
+            _addStartScenarioCommand.ScenarioCommandType = ScenarioCommandType.PlayFile;
             _addStartScenarioCommand.Execute(frameNumber);
         }
     }

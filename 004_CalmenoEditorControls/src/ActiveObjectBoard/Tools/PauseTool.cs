@@ -7,7 +7,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard.Tools
         public override void CreateScenarioCommand(uint frameNumber)
         {
             // The type must be set on every call because the command instance is shared.
-            _addStartScenarioCommand.ScenarioCommandType = ScenarioCommandType.PAUSE_VIDEO;
+            _addStartScenarioCommand.ScenarioCommandType = ScenarioCommandType.Pause;
             _addStartScenarioCommand.Execute(frameNumber);
         }
     }
