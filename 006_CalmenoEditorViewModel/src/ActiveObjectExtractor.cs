@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Calmeno.Editor.ViewModel
+{
+    /// <summary>
+    /// Выбирает из активных объектов те, что несут собственную разметку.
+    /// </summary>
+    public static class ActiveObjectExtractor
+    {
+        /// <summary>
+        /// Returns the single objects among the given ones, in their order.
+        /// </summary>
+        public static IEnumerable<ActiveObject> Extract(params ActiveObject[] activeObjects)
+        {
+            return Extract((IEnumerable<ActiveObject>)activeObjects);
+        }
+
+        public static IEnumerable<ActiveObject> Extract(IEnumerable<ActiveObject> activeObjects)
+        {
+            return activeObjects.Where(activeObject => activeObject.Kind == ActiveObjectKind.Single);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calmeno.Editor.ViewModel
+{
+    /// <summary>
+    /// Список сценариев проекта.
+    /// </summary>
+    public class ScenarioList : ItemList<Scenario>
+    {
+    }
+}
