@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Media.Imaging;
 using Calmeno.AutoTracking.ComputerVision;
 using Calmeno.Markup;
-using Calmeno.Api.ApiHelper;
+using static Calmeno.Api.ApiHelper;
 
 namespace Calmeno.AutoTracking
 {
@@ -46,6 +46,15 @@ namespace Calmeno.AutoTracking
                 }
                 return true;
             }
+        }
+
+        /// <summary>
+        /// True once a frame was tracked and no pixel of the object's colour was left in the search
+        /// window, so the region was lost.
+        /// </summary>
+        public override bool IsNeedStop
+        {
+            get { return _camShiftTracker.TargetHistogram != null && _camShiftTracker.Moment.ZerothMoment < float.Epsilon; }
         }
 
         public Rect SelectionRect
