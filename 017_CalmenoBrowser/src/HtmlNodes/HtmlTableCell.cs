@@ -53,9 +53,8 @@ namespace Calmeno.Browser.HtmlNodes
                         this._rowSpan = new int?(int.TryParse(value, out result) ? Math.Max(1, Math.Min(result, MaxRowSpan)) : 1);
                     }));
                 }
-                // If the attribute is missing, the callback is expected never to run, leaving
-                // _rowSpan null.
-                return this._rowSpan.Value;
+                // If the attribute is missing, the callback never runs and the span is 1.
+                return this._rowSpan ?? 1;
             }
         }
 
@@ -64,7 +63,7 @@ namespace Calmeno.Browser.HtmlNodes
             get
             {
                 if (this._colSpan == null)
-                    this._colSpan = new int?(GetAttribute(HtmlMetaAttributes.ColumnSpan, (Func<string, int>)(value => Math.Max(1, Math.Min(Parse.Int(value, 1), MaxColumnSpan)))));
+                    this._colSpan = new int?(Math.Max(1, GetAttribute(HtmlMetaAttributes.ColumnSpan, (Func<string, int>)(value => Math.Max(1, Math.Min(Parse.Int(value, 1), MaxColumnSpan))))));
                 return this._colSpan.Value;
             }
         }
