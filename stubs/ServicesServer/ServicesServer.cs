@@ -10,7 +10,6 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -21,12 +20,11 @@ namespace Calmeno.Stubs.ServicesServer
     /// of ServiceData's server URLs may point at the same prefix. get_user_info opens a session (a cookie);
     /// every other operation works on the session's user.
     /// </summary>
-    public class ServicesServer : IDisposable
+    public class ServicesServer : LoopbackServer
     {
         private const string SessionCookie = "CALMENO_SERVICES_SESSION";
         private static readonly string[] FixedVars = { "id", "type", "name", "directory", "current_url" };
 
-        private readonly HttpListener _listener = new HttpListener();
         private readonly string _passConst;
         private readonly List<XElement> _users;
         private readonly List<XElement> _directories;
@@ -34,7 +32,6 @@ namespace Calmeno.Stubs.ServicesServer
         private readonly List<StoredService> _services = new List<StoredService>();
         private readonly Dictionary<string, string> _sessions = new Dictionary<string, string>();
         private int _lastId;
-        private Thread _thread;
 
         /// <summary>
         /// seed holds &lt;user login password name language/&gt;, &lt;directory id name/&gt; and
@@ -43,89 +40,38 @@ namespace Calmeno.Stubs.ServicesServer
         /// to the password before hashing (ServiceData.PassConst).
         /// </summary>
         public ServicesServer(string prefix, XElement seed)
+            : base(prefix)
         {
-            _listener.Prefixes.Add(prefix);
             _passConst = (string)seed.Attribute("pass_const") ?? "";
             _users = seed.Elements("user").ToList();
             _directories = seed.Elements("directory").ToList();
             _types = seed.Elements("service_type").ToList();
         }
 
-        public void Start()
-        {
-            _listener.Start();
-            _thread = new Thread(Listen) { IsBackground = true };
-            _thread.Start();
-        }
-
-        public void Stop()
-        {
-            if (_listener.IsListening)
-            {
-                _listener.Stop();
-            }
-            _listener.Close();
-            if (_thread != null)
-            {
-                _thread.Join();
-            }
-        }
-
-        public void Dispose()
-        {
-            Stop();
-        }
-
-        private void Listen()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    // Stop() ends the wait with an exception.
-                    return;
-                }
-                try
-                {
-                    Answer(context);
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine(e);
-                    context.Response.Abort();
-                }
-            }
-        }
-
-        private void Answer(HttpListenerContext context)
+        protected override void Answer(HttpListenerRequest request, HttpListenerResponse response)
         {
             string body;
-            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
             {
                 body = reader.ReadToEnd();
             }
             XElement answer;
             try
             {
-                answer = Dispatch(XElement.Parse(body), context);
+                answer = Dispatch(XElement.Parse(body), request, response);
             }
             catch (XmlException)
             {
                 answer = Error("Malformed request");
             }
             var bytes = Encoding.UTF8.GetBytes(answer.ToString(SaveOptions.DisableFormatting));
-            context.Response.ContentType = "application/xml; charset=utf-8";
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            response.ContentType = "application/xml; charset=utf-8";
+            response.ContentLength64 = bytes.Length;
+            response.OutputStream.Write(bytes, 0, bytes.Length);
+            response.Close();
         }
 
-        private XElement Dispatch(XElement request, HttpListenerContext context)
+        private XElement Dispatch(XElement request, HttpListenerRequest httpRequest, HttpListenerResponse response)
         {
             var op = request.Element("struct");
             if (op == null)
@@ -134,14 +80,14 @@ namespace Calmeno.Stubs.ServicesServer
             }
             var operation = (string)op.Attribute("id");
             var language = (string)request.Element("language") ?? "en";
-            var cookie = context.Request.Cookies[SessionCookie];
+            var cookie = httpRequest.Cookies[SessionCookie];
             if (operation == "get_user_info")
             {
                 if (cookie != null)
                 {
                     _sessions.Remove(cookie.Value);
                 }
-                return GetUserInfo(request.Element("user"), context.Response);
+                return GetUserInfo(request.Element("user"), response);
             }
 
             string login;
