@@ -137,19 +137,13 @@ namespace Calmeno.Editor.Controls.Wpf {
 			VideoState mediaState = (VideoState)value;
 			Visibility result = Visibility.Visible;
 			switch (mediaState) {
-				case VideoState.Idle:
+				case VideoState.Stopped:
 					result = Visibility.Visible;
 					break;
-				case VideoState.Play:
+				case VideoState.Playing:
 					result = Visibility.Collapsed;
 					break;
-				case VideoState.Pause:
-					result = Visibility.Visible;
-					break;
-				case VideoState.PrevFrame:
-					result = Visibility.Visible;
-					break;
-				case VideoState.NextFrame:
+				case VideoState.Paused:
 					result = Visibility.Visible;
 					break;
 			}
@@ -175,19 +169,13 @@ namespace Calmeno.Editor.Controls.Wpf {
 			VideoState mediaState = (VideoState)value;
 			Visibility result = Visibility.Visible;
 			switch (mediaState) {
-				case VideoState.Idle:
+				case VideoState.Stopped:
 					result = Visibility.Collapsed;
 					break;
-				case VideoState.Play:
+				case VideoState.Playing:
 					result = Visibility.Visible;
 					break;
-				case VideoState.Pause:
-					result = Visibility.Collapsed;
-					break;
-				case VideoState.PrevFrame:
-					result = Visibility.Collapsed;
-					break;
-				case VideoState.NextFrame:
+				case VideoState.Paused:
 					result = Visibility.Collapsed;
 					break;
 

@@ -4,7 +4,7 @@ using Calmeno.Editor.ViewModel;
 namespace Calmeno.Editor.Controls.Converters
 {
     /// <summary>
-    /// True while the video is Closed, Opening or Paused, false while Playing or Tracking; Inverse
+    /// True while the video is Stopped or Paused, false while Playing or AutoTracking; Inverse
     /// flips the result.
     /// </summary>
     public class MediaStateToBoolConverter : ValueConverterBase<VideoState, bool>
@@ -19,10 +19,7 @@ namespace Calmeno.Editor.Controls.Converters
             bool b = true;
             switch (value)
             {
-                case VideoState.Closed:
-                    b = true;
-                    break;
-                case VideoState.Opening:
+                case VideoState.Stopped:
                     b = true;
                     break;
                 case VideoState.Paused:
@@ -31,7 +28,7 @@ namespace Calmeno.Editor.Controls.Converters
                 case VideoState.Playing:
                     b = false;
                     break;
-                case VideoState.Tracking:
+                case VideoState.AutoTracking:
                     b = false;
                     break;
             }

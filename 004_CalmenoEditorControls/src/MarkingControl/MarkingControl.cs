@@ -64,10 +64,10 @@ namespace Calmeno.Editor.Controls.MarkingControl
         public static readonly DependencyProperty SelectedVideoProperty = DependencyProperty.Register("SelectedVideo",
            typeof(VideoFile), typeof(MarkingControl), new PropertyMetadata(null, SelectedVideoPropertyChanged));
         /// <summary>
-        /// Leaving the Tracking state stops an auto tracking tool, if one is current.
+        /// Leaving the AutoTracking state stops an auto tracking tool, if one is current.
         /// </summary>
         public static readonly DependencyProperty CurrentStateProperty = DependencyProperty.Register("CurrentState",
-            typeof(VideoState), typeof(MarkingControl), new PropertyMetadata(VideoState.None, CurrentStatePropertyChanged));
+            typeof(VideoState), typeof(MarkingControl), new PropertyMetadata(VideoState.Stopped, CurrentStatePropertyChanged));
         #endregion
         #region Private/Backing Properties
 
@@ -226,7 +226,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
         }
 
         /// <summary>
-        /// Only the move away from Tracking acts, and it does so whatever the new state is.
+        /// Only the move away from AutoTracking acts, and it does so whatever the new state is.
         /// </summary>
         static void CurrentStatePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -237,7 +237,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
             VideoState _newValue = (VideoState)e.NewValue;
 
 
-            if (_oldValue == VideoState.Tracking)
+            if (_oldValue == VideoState.AutoTracking)
             {
                 if (MC.CurrentMarkupTool is AutoTrackingToolBase)
                 {

@@ -163,11 +163,11 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                     if (!ReadCaptureFrame(skippedCounter == nextFrame))
                     {
                         // During playback a failed read counts as the end of the video: the timer
-                        // stops, the state becomes Pause and the position returns to frame 0.
-                        if (CurrentState == ViewModel.VideoState.Play)
+                        // stops, the state becomes Paused and the position returns to frame 0.
+                        if (CurrentState == ViewModel.VideoState.Playing)
                         {
                             _timer.Stop();
-                            CurrentState = ViewModel.VideoState.Pause;
+                            CurrentState = ViewModel.VideoState.Paused;
                             CurrentFrame = 0;
                             // если достигли конца плейлиста уничтожаем и создаем заново _capture, чтобы сбросить кеш видео энджина 
                             if (_capture.GetCaptureProperty(CAP_PROP.CV_CAP_PROP_POS_MSEC) > 0)
@@ -275,7 +275,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
             if (_capture != null)
             {
                 _timer.Start();
-                CurrentState = ViewModel.VideoState.Play;
+                CurrentState = ViewModel.VideoState.Playing;
             }
         }
 
@@ -283,16 +283,16 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
         public void Pause()
         {
             _timer.Stop();
-            CurrentState = ViewModel.VideoState.Pause;
+            CurrentState = ViewModel.VideoState.Paused;
         }
 
         // Метод останавливает воспроизведение видео.
         public void Stop()
         {
             _timer.Stop();
-            // Stop resets the position to 0 and reports Close, but the capture stays open.
+            // Stop resets the position to 0 and reports Stopped, but the capture stays open.
             CurrentFrame = 0;
-            CurrentState = ViewModel.VideoState.Close;
+            CurrentState = ViewModel.VideoState.Stopped;
         }
 
         # region Seek

@@ -433,18 +433,6 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                         wrapper.Stop();
                     }
                     break;
-                case VideoState.Buffering:
-                    if (oldState == VideoState.Playing)
-                    {
-                        wrapper.Pause();
-                    }
-                    break;
-                case VideoState.Closed:
-                    if (oldState == VideoState.Playing)
-                    {
-                        wrapper.Pause();
-                    }
-                    break;
             }
             if (wrapper.CurrentStateChanged != null)
                 wrapper.CurrentStateChanged(wrapper, EventArgs.Empty);

@@ -133,7 +133,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
         public static readonly DependencyProperty CurrentStateProperty =
             DependencyProperty.Register("CurrentState",
             typeof(VideoState), typeof(MediaElementWrapper),
-            new PropertyMetadata(VideoState.Closed, CurrentStatePropertyChanged));
+            new PropertyMetadata(VideoState.Stopped, CurrentStatePropertyChanged));
 
         // Проперти.
         public override uint VideoHeight
@@ -378,23 +378,17 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
             MediaElementWrapper po = (MediaElementWrapper)d;
             VideoState newState = (VideoState)(e.NewValue);
             VideoState oldState = (VideoState)(e.OldValue);
-            // Closed stops only when coming from Playing or Paused. Buffering and Opening pause
-            // only when coming from Playing. Playing seeks to CurrentFrame before playing.
+            // Stopped stops only when coming from Playing or Paused. Playing seeks to CurrentFrame
+            // before playing.
             // CurrentStateChanged is raised for every change, including states with no case here.
             switch (newState)
             {
-                case VideoState.Closed:
+                case VideoState.Stopped:
                     if (oldState == VideoState.Playing || oldState == VideoState.Paused)
                         po.Stop();
                     break;
                 case VideoState.Playing:
                     po.UpdatePositionAndPlay();
-                    break;
-                case VideoState.Buffering:
-                    if (oldState == VideoState.Playing) { po.Pause(); }
-                    break;
-                case VideoState.Opening:
-                    if (oldState == VideoState.Playing) { po.Pause(); }
                     break;
             }
             if(po.CurrentStateChanged != null)
@@ -424,7 +418,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
         public override void Stop()
         {
             _media.Stop();
-            CurrentState = VideoState.Closed;
+            CurrentState = VideoState.Stopped;
             _timer.Stop();
         }
         /// <summary>

@@ -35,7 +35,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
             // the view is switched back to the still image.
             AutoTrackingToolBase AutoTrackingToolBaseToBe = (AutoTrackingToolBase)markingControlAsMarkingControl.CurrentMarkupTool;
 
-            markingControlAsMarkingControl.CurrentState = VideoState.ShowingImage;
+            markingControlAsMarkingControl.CurrentState = VideoState.Paused;
 
             AutoTrackingToolBaseToBe.StopMarking();
         }

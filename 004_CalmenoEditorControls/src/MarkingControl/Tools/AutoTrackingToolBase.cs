@@ -67,7 +67,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             if (_tracker.CanDoAutomarking)
             {
                 _tracker.Begin();
-                _markingControl.CurrentState = VideoState.Tracking;
+                _markingControl.CurrentState = VideoState.AutoTracking;
                 // Setting the speed here sets the timer interval before Timer.Start.
                 TrackingSpeed = _markingControl.TrackingSpeed;
                 // The current frame is tracked at once, before the first tick moves on.

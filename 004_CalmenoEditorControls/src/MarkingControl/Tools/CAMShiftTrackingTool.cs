@@ -52,7 +52,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
                     // Selection changes during playback are ignored. The tracker is only reseeded
                     // while the video is not playing.
-                    if (_markingControl.CurrentState != VideoState.Play)
+                    if (_markingControl.CurrentState != VideoState.Playing)
                     {
                         // Multiplying by CellSize converts the selection from matrix cells to
                         // canvas units. For example, CellSize 4 and cells (10, 5, 3×2) give (40,

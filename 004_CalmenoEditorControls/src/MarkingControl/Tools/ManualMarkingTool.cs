@@ -105,7 +105,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             _prevSelectedRect = SelectionRect;
             _markingControl.CursorImage.Source = _cursors[SelectionCursorType.HandDrag];
             _isManualMarking = true;
-            _markingControl.CurrentState = VideoState.MARKUP_TOOL_MANUAL_TRACKING;
+            _markingControl.CurrentState = VideoState.ManualTracking;
             // The setter always raises PropertyChanged, so the timer interval follows the current
             // speed even when the value is unchanged.
             TrackingSpeed = _markingControl.TrackingSpeed;
@@ -181,7 +181,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             _markingControl.CursorImageOffset.X = -12;
             _markingControl.CursorImageOffset.Y = -1;
             e.Handled = true;
-            _markingControl.CurrentState = VideoState.MARKUP_TOOL;
+            _markingControl.CurrentState = VideoState.Paused;
             Timer.Stop();
             StopVirtualMarking();
             _isManualMarking = false;
@@ -318,7 +318,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             _markingControl.CursorImage.Source = _cursors[SelectionCursorType.HandFree];
             _markingControl.CursorImageOffset.X = -12;
             _markingControl.CursorImageOffset.Y = -1;
-            _markingControl.CurrentState = VideoState.MARKUP_TOOL;
+            _markingControl.CurrentState = VideoState.Paused;
             Timer.Stop();
             _isManualMarking = false;
             FillBackgroundBuffer();

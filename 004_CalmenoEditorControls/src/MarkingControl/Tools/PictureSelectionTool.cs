@@ -452,7 +452,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             _mouseDeltaMatrix = new PointT<int>(_locationMarker.X - _dragStartPointMatrix.X, _locationMarker.Y - _dragStartPointMatrix.Y);
             e.Handled = true;
             _markingControl.CursorImage.Source = _cursors[SelectionCursorType.HandDrag];
-            _markingControl.CurrentState = VideoState.Tracking;
+            _markingControl.CurrentState = VideoState.ManualTracking;
             TrackingSpeed = _markingControl.TrackingSpeed;
             CaptureMouse(_manualTracking);
             VirtualMarkupInit();

@@ -307,7 +307,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
             e.Handled = true;
             _markingControl.CursorImage.Source = _cursors[SelectionCursorType.HandDrag];
-            _markingControl.CurrentState = VideoState.MarkupMode;
+            _markingControl.CurrentState = VideoState.ManualTracking;
             // Assigning TrackingSpeed raises PropertyChanged, which recomputes the timer interval
             // before Start.
             TrackingSpeed = _markingControl.TrackingSpeed;
@@ -342,7 +342,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             _markingControl.CursorImageOffset.X = -12;
             _markingControl.CursorImageOffset.Y = -1;
             e.Handled = true;
-            _markingControl.CurrentState = VideoState.VideoPlaying;
+            _markingControl.CurrentState = VideoState.Paused;
             // The timer is already stopped if the video end was reached during the drag. That end
             // of marking has run, so it is not repeated here.
             if (Timer.IsEnabled)

@@ -46,7 +46,7 @@ namespace Calmeno.Editor.Controls.Wpf.MarkingControl.Tools {
 			switch (e.PropertyName) {
 				case "SelectionRect":
 					// While stepping to the next frame, the rectangle is not sent to the tracker.
-					if (_markingControl.CurrentState != VideoState.NextFrame) {
+					if (_markingControl.CurrentState != VideoState.AutoTracking) {
 						Rect rect = new Rect();
 						rect.X = _markingControl.CanvasMarkup.Matrix.CellSize * SelectionRect.X;
 						rect.Y = _markingControl.CanvasMarkup.Matrix.CellSize * SelectionRect.Y;

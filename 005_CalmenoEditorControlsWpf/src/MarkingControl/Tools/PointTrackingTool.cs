@@ -60,7 +60,7 @@ namespace Calmeno.Editor.Controls.Wpf.MarkingControl.Tools
                     // Skipped during tracking, because Timer_Tick assigns SelectionRect from the
                     // tracker's output each frame. Feeding that back would reset the tracker's
                     // input.
-                    if (_markingControl.CurrentState != VideoState.Tracking)
+                    if (_markingControl.CurrentState != VideoState.AutoTracking)
                     {
                         // The rectangle is given in matrix cells. The point is its centre in
                         // pixels. Example: CellSize 4, X 10, Width 5 gives 40 + 10.0 = 50.0. The
@@ -128,10 +128,10 @@ namespace Calmeno.Editor.Controls.Wpf.MarkingControl.Tools
 
         public override void StopMarking()
         {
-            // The state is set to Pause first. Then the SelectionRect assignment below passes
+            // The state is set to Paused first. Then the SelectionRect assignment below passes
             // through the PropertyChanged handler and becomes the tracker's new user input.
             if (_markingControl != null)
-                _markingControl.CurrentState = VideoState.Pause;
+                _markingControl.CurrentState = VideoState.Paused;
 
             _tracker.End();
             Timer.Stop();
