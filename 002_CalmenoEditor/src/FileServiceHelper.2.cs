@@ -93,10 +93,10 @@ namespace Calmeno.Editor
                 {
                     // Only the 401 writer is called without ProjectInfo, so it receives no
                     // progress or status information.
-                    case AvsFormatType.FormatELMO401:
+                    case AvsFormatType.Format401:
                          Calmeno.IO.WriterFormat401.Writer(fsOut, AvsProject.CurrentProject);
                         break;
-                    case AvsFormatType.FormatAll:
+                    case AvsFormatType.Format402:
                         Calmeno.IO.WriterFormat402.Writer(fsOut, AvsProject.CurrentProject,ProjectInfo);
                         break;
                     default:
@@ -219,7 +219,7 @@ namespace Calmeno.Editor
             _intervalTimer.Stop();
             // The caller's UI culture is passed along because pool threads do not take it on, and
             // LocalizedStrings would otherwise show status text in the default language.
-            InfoSaveAvs info = new InfoSaveAvs(_currentFileName, AvsFormatType.FormatAll, this,Thread.CurrentThread.CurrentUICulture);
+            InfoSaveAvs info = new InfoSaveAvs(_currentFileName, AvsFormatType.Format402, this,Thread.CurrentThread.CurrentUICulture);
             try
             {
                 ThreadPool.QueueUserWorkItem(new WaitCallback(OpenProcess), info);
@@ -295,7 +295,7 @@ namespace Calmeno.Editor
                     }
                 }
                 _intervalTimer.Stop();
-                InfoSaveAvs info = new InfoSaveAvs(_currentFileName, AvsFormatType.FormatAll, this, Thread.CurrentThread.CurrentUICulture);
+                InfoSaveAvs info = new InfoSaveAvs(_currentFileName, AvsFormatType.Format402, this, Thread.CurrentThread.CurrentUICulture);
                 try
                 {
                     ThreadPool.QueueUserWorkItem(new WaitCallback(SaveProcess), info);
@@ -331,10 +331,10 @@ namespace Calmeno.Editor
             {
                 switch (info.TypeFormat)
                 {
-                    case AvsFormatType.FormatELMO401:
+                    case AvsFormatType.Format401:
                         Calmeno.IO.WriterFormat401.Writer(fsOut, AvsProject.CurrentProject);
                         break;
-                    case AvsFormatType.FormatAll:
+                    case AvsFormatType.Format402:
                         Calmeno.IO.WriterFormat402.Writer(fsOut, AvsProject.CurrentProject, info.FileService.ProjectInfo);
                         break;
                     default:

@@ -106,13 +106,13 @@ namespace Calmeno.Editor
                     {
                         switch (format)
                         {
-                            case AvsFormatType.AvsFormat401:
+                            case AvsFormatType.Format401:
                                 WriterFormat401.Writer(stream, AvsProject.CurrentProject);
                                 break;
-                            case AvsFormatType.AvsFormat402:
+                            case AvsFormatType.Format402:
                                 WriterFormat402.Writer(stream, AvsProject.CurrentProject, ProjectInfo);
                                 break;
-                            case AvsFormatType.AvsFormat403:
+                            case AvsFormatType.Format403:
                                 WriterFormat403.Writer(stream, AvsProject.CurrentProject, ProjectInfo);
                                 break;
                             default:
@@ -246,7 +246,7 @@ namespace Calmeno.Editor
 
                 _intervalTimer.Stop();
 
-                InfoSaveAvs infoFileOpen = new InfoSaveAvs(_currentFileName, AvsFormatType.AvsFormat402, this, Thread.CurrentThread.CurrentUICulture);
+                InfoSaveAvs infoFileOpen = new InfoSaveAvs(_currentFileName, AvsFormatType.Format402, this, Thread.CurrentThread.CurrentUICulture);
 
                 try
                 {
@@ -318,7 +318,7 @@ namespace Calmeno.Editor
                     }
 
                     _intervalTimer.Stop();
-                    InfoSaveAvs infoFileSave = new InfoSaveAvs(_currentFileName, AvsFormatType.AvsFormat402, this, Thread.CurrentThread.CurrentUICulture);
+                    InfoSaveAvs infoFileSave = new InfoSaveAvs(_currentFileName, AvsFormatType.Format402, this, Thread.CurrentThread.CurrentUICulture);
 
                     try
                     {
@@ -349,13 +349,13 @@ namespace Calmeno.Editor
                 {
                     switch (infoFileSave.TypeFormat)
                     {
-                        case AvsFormatType.AvsFormat401:
+                        case AvsFormatType.Format401:
                             WriterFormat401.Writer(stream, AvsProject.CurrentProject);
                             break;
-                        case AvsFormatType.AvsFormat402:
+                        case AvsFormatType.Format402:
                             WriterFormat402.Writer(stream, AvsProject.CurrentProject, infoFileSave.FileService.ProjectInfo);
                             break;
-                        case AvsFormatType.AvsFormat403:
+                        case AvsFormatType.Format403:
                             WriterFormat403.Writer(stream, AvsProject.CurrentProject, infoFileSave.FileService.ProjectInfo);
                             break;
                         default:
@@ -444,7 +444,7 @@ namespace Calmeno.Editor
                     sw.Close();
                 }
 
-                SaveTempProject(fName, AvsFormatType.AvsFormat402);
+                SaveTempProject(fName, AvsFormatType.Format402);
             }
 
             public bool CheckTempFileExists()
@@ -496,7 +496,7 @@ namespace Calmeno.Editor
                     fName = tempdir + "temp.avs";
                 }
 
-                SaveTempProject(fName, AvsFormatType.AvsFormat402);
+                SaveTempProject(fName, AvsFormatType.Format402);
 
                 if (fName != "" && AvsProject.CurrentProject.Videos.SelectedItem != null)
                 {
@@ -542,13 +542,13 @@ namespace Calmeno.Editor
                     {
                         switch (format)
                         {
-                            case AvsFormatType.AvsFormat401:
+                            case AvsFormatType.Format401:
                                 WriterFormat401.Writer(stream, AvsProject.CurrentProject);
                                 break;
-                            case AvsFormatType.AvsFormat402:
+                            case AvsFormatType.Format402:
                                 WriterFormat402.Writer(stream, AvsProject.CurrentProject, ProjectInfo);
                                 break;
-                            case AvsFormatType.AvsFormat403:
+                            case AvsFormatType.Format403:
                                 WriterFormat403.Writer(stream, AvsProject.CurrentProject, ProjectInfo);
                                 break;
                             default:
