@@ -46,10 +46,10 @@ namespace Calmeno.Editor
 
             Title = LocalizedStrings.Setting_Program;
 
-            comboFrequency.Items.Add(new UpdateFrequencyType { UpdateFrequency = EnumUpdateFrequency.OnEveryLaunch, UpdateFrequencyName = LocalizedStrings.UpdateFrequencyOnEveryLaunch });
-            comboFrequency.Items.Add(new UpdateFrequencyType { UpdateFrequency = EnumUpdateFrequency.Daily, UpdateFrequencyName = LocalizedStrings.UpdateFrequencyDaily });
-            comboFrequency.Items.Add(new UpdateFrequencyType { UpdateFrequency = EnumUpdateFrequency.Weekly, UpdateFrequencyName = LocalizedStrings.UpdateFrequencyWeekly });
-            comboFrequency.Items.Add(new UpdateFrequencyType { UpdateFrequency = EnumUpdateFrequency.Monthly, UpdateFrequencyName = LocalizedStrings.UpdateFrequencyMonthly });
+            comboFrequency.Items.Add(new UpdateFrequencyType { UpdateFrequency = EnumUpdateFrequency.UpdateFrequencyOnEveryLaunch, UpdateFrequencyName = LocalizedStrings.UpdateFrequencyOnEveryLaunch });
+            comboFrequency.Items.Add(new UpdateFrequencyType { UpdateFrequency = EnumUpdateFrequency.UpdateFrequencyDaily, UpdateFrequencyName = LocalizedStrings.UpdateFrequencyDaily });
+            comboFrequency.Items.Add(new UpdateFrequencyType { UpdateFrequency = EnumUpdateFrequency.UpdateFrequencyWeekly, UpdateFrequencyName = LocalizedStrings.UpdateFrequencyWeekly });
+            comboFrequency.Items.Add(new UpdateFrequencyType { UpdateFrequency = EnumUpdateFrequency.UpdateFrequencyMonthly, UpdateFrequencyName = LocalizedStrings.UpdateFrequencyMonthly });
         }
 
         void CultureChanger_CurrentCultureChanged(object sender, EventArgs e)

@@ -360,7 +360,7 @@ namespace Calmeno.Editor
                             DateTime lastUpdate = DateTime.Parse(xLastUpdate.Value, CultureInfo.InvariantCulture);
 
                             // проверим временной интервал
-                            EnumUpdateFrequency efq = EnumUpdateFrequency.Week;
+                            EnumUpdateFrequency efq = EnumUpdateFrequency.UpdateFrequencyWeekly;
                             Enum.TryParse(xFreqUpdate.Value, out efq);
 
                             var diff = DateTime.Now - lastUpdate;
@@ -373,7 +373,7 @@ namespace Calmeno.Editor
                             }
                             double totalDay = diff.TotalDays;
 
-                            if (efq == EnumUpdateFrequency.Never || (efq == EnumUpdateFrequency.Everyday && totalDay > (int)EnumUpdateFrequency.Everyday) || (efq == EnumUpdateFrequency.Week && totalDay > 7) || (efq == EnumUpdateFrequency.Month && totalDay > 30) || newDay < totalDay)
+                            if (efq == EnumUpdateFrequency.UpdateFrequencyOnEveryLaunch || (efq == EnumUpdateFrequency.UpdateFrequencyDaily && totalDay > (int)EnumUpdateFrequency.UpdateFrequencyDaily) || (efq == EnumUpdateFrequency.UpdateFrequencyWeekly && totalDay > 7) || (efq == EnumUpdateFrequency.UpdateFrequencyMonthly && totalDay > 30) || newDay < totalDay)
                             {
                                 // мы должны проверить обновления
                                 result = true;
@@ -418,7 +418,7 @@ namespace Calmeno.Editor
                     // create node
                     xNode = new XElement("LauncherSettings");
                     xNode.Add(new XElement("LastUpdate"));
-                    xNode.Add(new XElement("UpdateFrequency") { Value = ((int)EnumUpdateFrequency.Everyday).ToString(CultureInfo.InvariantCulture) });
+                    xNode.Add(new XElement("UpdateFrequency") { Value = ((int)EnumUpdateFrequency.UpdateFrequencyDaily).ToString(CultureInfo.InvariantCulture) });
                     xdoc.Add(xNode);
                 }
 
