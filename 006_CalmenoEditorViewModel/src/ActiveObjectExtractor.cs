@@ -8,15 +8,15 @@ namespace Calmeno.Editor.ViewModel
     /// </summary>
     public static class ActiveObjectExtractor
     {
+        public static IEnumerable<ActiveObject> Extract(ActiveObject activeObject)
+        {
+            return Extract(new[] { activeObject });
+        }
+
         /// <summary>
         /// Returns the single objects among the given ones, in their order.
         /// </summary>
-        public static IEnumerable<ActiveObject> Extract(params ActiveObject[] activeObjects)
-        {
-            return Extract((IEnumerable<ActiveObject>)activeObjects);
-        }
-
-        public static IEnumerable<ActiveObject> Extract(IEnumerable<ActiveObject> activeObjects)
+        public static IEnumerable<ActiveObject> Extract(this IEnumerable<ActiveObject> activeObjects)
         {
             return activeObjects.Where(activeObject => activeObject.Kind == ActiveObjectKind.Single);
         }

@@ -7,7 +7,7 @@ namespace Calmeno.Editor.ViewModel
     /// </summary>
     public class Frame : ModelBase
     {
-        private uint _startVideoFrame;
+        private ulong _startVideoFrame;
 
         private uint _countVideoFrames = 1;
 
@@ -32,7 +32,7 @@ namespace Calmeno.Editor.ViewModel
         /// <summary>
         /// Первый кадр видео, к которому относится разметка.
         /// </summary>
-        public uint StartVideoFrame
+        public ulong StartVideoFrame
         {
             get { return _startVideoFrame; }
             set

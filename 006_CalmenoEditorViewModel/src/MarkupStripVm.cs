@@ -96,7 +96,7 @@ namespace Calmeno.Editor.ViewModel
                                 .OrderBy(frame => frame.StartVideoFrame);
 
             bool isBlock = false;
-            uint start = 0, end = 0;
+            ulong start = 0, end = 0;
             foreach (Frame frame in frames)
             {
                 if (isBlock && frame.StartVideoFrame <= end)
@@ -114,9 +114,9 @@ namespace Calmeno.Editor.ViewModel
                 AddBlock(start, end);
         }
 
-        private void AddBlock(uint start, uint end)
+        private void AddBlock(ulong start, ulong end)
         {
-            var block = new MarkupBlockVm(_activeObject, start, end);
+            var block = new MarkupBlockVm(_activeObject, (uint)start, (uint)end);
             block.PropertyChanged += Block_PropertyChanged;
             _markupBlockVmCollection.Add(block);
         }
