@@ -7,7 +7,7 @@
 //     write time; the launcher fetches each changed one from beside the manifest.
 //   Update.xml (editor): <Update><Version/><Url/><Sum/></Update> for the first *.exe or *.msi in
 //     the folder: its file version, its address and its length (the Sum the editor checks).
-// Start: mono UpdateServer.exe <folder> [port]   (port 8080 when none is given)
+// Start: mono Calmeno.Stubs.UpdateServer.exe <folder> [prefix, default http://127.0.0.1:8083/]
 using System;
 using System.Diagnostics;
 using System.Globalization;
@@ -19,121 +19,105 @@ using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 
-namespace UpdateServer
+namespace Calmeno.Stubs.UpdateServer
 {
-	public class UpdateServer : IDisposable
-	{
-		readonly string _folder;
-		readonly HttpListener _listener = new HttpListener();
+    public class UpdateServer : LoopbackServer
+    {
+        private readonly string _folder;
 
-		public UpdateServer(string folder, int port)
-		{
-			_folder = Path.GetFullPath(folder);
-			Prefix = "http://127.0.0.1:" + port + "/";
-			_listener.Prefixes.Add(Prefix);
-		}
+        public UpdateServer(string prefix, string folder) : base(prefix)
+        {
+            _folder = Path.GetFullPath(folder);
+        }
 
-		public string Prefix { get; private set; }
+        protected override void Answer(HttpListenerRequest request, HttpListenerResponse response)
+        {
+            using (response)
+            {
+                var path = Path.Combine(_folder, Uri.UnescapeDataString(request.Url.AbsolutePath).TrimStart('/').Replace('/', Path.DirectorySeparatorChar));
+                var body = File.Exists(path) ? File.ReadAllBytes(path) : MakeManifest(path, request.Url);
+                if (body == null)
+                {
+                    response.StatusCode = 404;
+                    return;
+                }
 
-		public void Start()
-		{
-			_listener.Start();
-			_listener.BeginGetContext(OnRequest, null);
-		}
+                response.ContentLength64 = body.Length;
+                if (request.HttpMethod != "HEAD")
+                {
+                    response.OutputStream.Write(body, 0, body.Length);
+                }
+            }
+        }
 
-		public void Dispose()
-		{
-			_listener.Close();
-		}
+        private static byte[] MakeManifest(string path, Uri url)
+        {
+            var dir = Path.GetDirectoryName(path);
+            if (!Directory.Exists(dir))
+            {
+                return null;
+            }
 
-		void OnRequest(IAsyncResult ar)
-		{
-			HttpListenerContext context;
-			try
-			{
-				context = _listener.EndGetContext(ar);
-				_listener.BeginGetContext(OnRequest, null);
-			}
-			catch (Exception) // the listener was closed
-			{
-				return;
-			}
+            XElement manifest = null;
+            if (Path.GetFileName(path) == "UpdateInfo.xml")
+            {
+                manifest = MakeLauncherManifest(dir);
+            }
+            else if (Path.GetFileName(path) == "Update.xml")
+            {
+                manifest = MakeEditorManifest(dir, url);
+            }
+            return manifest == null ? null : Encoding.UTF8.GetBytes(manifest.ToString());
+        }
 
-			using (HttpListenerResponse response = context.Response)
-			{
-				Uri url = context.Request.Url;
-				string path = Path.Combine(_folder, Uri.UnescapeDataString(url.AbsolutePath).TrimStart('/').Replace('/', Path.DirectorySeparatorChar));
-				byte[] body = File.Exists(path) ? File.ReadAllBytes(path) : MakeManifest(path, url);
-				if (body == null)
-				{
-					response.StatusCode = 404;
-					return;
-				}
+        private static XElement MakeLauncherManifest(string dir)
+        {
+            var assemblies = new XElement("Assemblies");
+            var resources = new XElement("Resources");
+            foreach (var file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+            {
+                var name = file.Substring(dir.Length + 1).Replace(Path.DirectorySeparatorChar, '/');
+                try
+                {
+                    assemblies.Add(new XElement("Assembly", new XAttribute("Name", name), new XAttribute("Version", AssemblyName.GetAssemblyName(file).Version)));
+                }
+                catch (BadImageFormatException)
+                {
+                    resources.Add(new XElement("File", new XAttribute("Name", name), new XAttribute("LastWriteTime", File.GetLastWriteTime(file).ToString(CultureInfo.InvariantCulture))));
+                }
+            }
+            return new XElement("UpdateInfo", assemblies, resources);
+        }
 
-				response.ContentLength64 = body.Length;
-				if (context.Request.HttpMethod != "HEAD")
-					response.OutputStream.Write(body, 0, body.Length);
-			}
-		}
+        private static XElement MakeEditorManifest(string dir, Uri url)
+        {
+            var setup = Directory.GetFiles(dir).Where(f => f.EndsWith(".exe") || f.EndsWith(".msi")).OrderBy(f => f).FirstOrDefault();
+            if (setup == null)
+            {
+                return null;
+            }
 
-		static byte[] MakeManifest(string path, Uri url)
-		{
-			string dir = Path.GetDirectoryName(path);
-			if (!Directory.Exists(dir))
-				return null;
+            return new XElement("Update",
+                new XElement("Version", FileVersionInfo.GetVersionInfo(setup).FileVersion),
+                new XElement("Url", new Uri(url, Uri.EscapeDataString(Path.GetFileName(setup)))),
+                new XElement("Sum", new FileInfo(setup).Length));
+        }
 
-			XElement manifest = null;
-			if (Path.GetFileName(path) == "UpdateInfo.xml")
-				manifest = MakeLauncherManifest(dir);
-			else if (Path.GetFileName(path) == "Update.xml")
-				manifest = MakeEditorManifest(dir, url);
+        public static void Main(string[] args)
+        {
+            if (args.Length < 1)
+            {
+                Console.WriteLine("usage: mono Calmeno.Stubs.UpdateServer.exe <folder> [prefix, default http://127.0.0.1:8083/]");
+                return;
+            }
 
-			return manifest == null ? null : Encoding.UTF8.GetBytes(manifest.ToString());
-		}
-
-		static XElement MakeLauncherManifest(string dir)
-		{
-			XElement assemblies = new XElement("Assemblies");
-			XElement resources = new XElement("Resources");
-			foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
-			{
-				string name = file.Substring(dir.Length + 1).Replace(Path.DirectorySeparatorChar, '/');
-				try
-				{
-					assemblies.Add(new XElement("Assembly", new XAttribute("Name", name), new XAttribute("Version", AssemblyName.GetAssemblyName(file).Version)));
-				}
-				catch (BadImageFormatException)
-				{
-					resources.Add(new XElement("File", new XAttribute("Name", name), new XAttribute("LastWriteTime", File.GetLastWriteTime(file).ToString(CultureInfo.InvariantCulture))));
-				}
-			}
-			return new XElement("UpdateInfo", assemblies, resources);
-		}
-
-		static XElement MakeEditorManifest(string dir, Uri url)
-		{
-			string setup = Directory.GetFiles(dir).Where(f => f.EndsWith(".exe") || f.EndsWith(".msi")).OrderBy(f => f).FirstOrDefault();
-			if (setup == null)
-				return null;
-
-			return new XElement("Update",
-				new XElement("Version", FileVersionInfo.GetVersionInfo(setup).FileVersion),
-				new XElement("Url", new Uri(url, Uri.EscapeDataString(Path.GetFileName(setup)))),
-				new XElement("Sum", new FileInfo(setup).Length));
-		}
-
-		static void Main(string[] args)
-		{
-			if (args.Length < 1)
-			{
-				Console.WriteLine("usage: UpdateServer.exe <folder> [port]");
-				return;
-			}
-
-			UpdateServer server = new UpdateServer(args[0], args.Length > 1 ? int.Parse(args[1]) : 8080);
-			server.Start();
-			Console.WriteLine("Serving {0} at {1}", server._folder, server.Prefix);
-			Thread.Sleep(Timeout.Infinite);
-		}
-	}
+            var prefix = args.Length > 1 ? args[1] : "http://127.0.0.1:8083/";
+            using (var server = new UpdateServer(prefix, args[0]))
+            {
+                server.Start();
+                Console.WriteLine("Update server stand-in serving " + Path.GetFullPath(args[0]) + " at " + prefix);
+                Thread.Sleep(Timeout.Infinite);
+            }
+        }
+    }
 }
