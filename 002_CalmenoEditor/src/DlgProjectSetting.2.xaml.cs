@@ -2,6 +2,7 @@ namespace Calmeno.Editor
 {
     using Calmeno.Editor.Controls.Wpf.Resources;
     using Calmeno.Editor.Controls.Wpf.VideoControl;
+    using MediaElementType = Calmeno.Log.MediaElementType;
     using Calmeno.Editor.ViewModel;
 
     using System;
@@ -43,7 +44,7 @@ namespace Calmeno.Editor
         /// </summary>
         private void DlgProjectSettingLoaded(object sender, RoutedEventArgs e)
         {
-            if (((SettingsProject)this.DataContext).MediaElementTypeIndex == MediaElementType.WMP)
+            if (((SettingsProject)this.DataContext).MediaElementTypeIndex == MediaElementType.MediaElement)
             {
                 this.CheckedMediaElement.IsChecked = true;
             }
@@ -80,9 +81,9 @@ namespace Calmeno.Editor
                 this.LinkVideoViewControl.SetRendering(MediaElementType.DirectShow);
             }
 
-            if (settingsProject.MediaElementTypeIndex == MediaElementType.WMP)
+            if (settingsProject.MediaElementTypeIndex == MediaElementType.MediaElement)
             {
-                this.LinkVideoViewControl.SetRendering(MediaElementType.WMP);
+                this.LinkVideoViewControl.SetRendering(MediaElementType.MediaElement);
             }
 
             settingsProject.SetCulture();
@@ -95,8 +96,8 @@ namespace Calmeno.Editor
         /// </summary>
         private void RadioButtonChecked(object sender, RoutedEventArgs e)
         {
-            ((SettingsProject)this.DataContext).MediaElementTypeIndex = MediaElementType.WMP;
-            this.LinkVideoViewControl.SetRendering(MediaElementType.WMP);    
+            ((SettingsProject)this.DataContext).MediaElementTypeIndex = MediaElementType.MediaElement;
+            this.LinkVideoViewControl.SetRendering(MediaElementType.MediaElement);    
         }
 
         private void RadioButtonCheckedInShowHistory(object sender, RoutedEventArgs e)

@@ -7,6 +7,7 @@ using Calmeno.Editor.ViewModel;
 using Microsoft.Win32;
 using Calmeno.Editor.Controls.Wpf;
 using Calmeno.Editor.Controls.Wpf.VideoControl;
+using MediaElementType = Calmeno.Log.MediaElementType;
 
 namespace Calmeno.Editor
 {
@@ -178,11 +179,11 @@ namespace Calmeno.Editor
       val = XmlSettingsProgram.GetValueParameter( "MainSettings", "MediaElementType" );
       if ( val != null )
       {
-        // Any stored value other than DirectShow selects WMP.
+        // Any stored value other than DirectShow selects MediaElement.
         if ( (string)val == "DirectShow" )
           _mediaElementType = MediaElementType.DirectShow;
         else
-          _mediaElementType = MediaElementType.WMP;
+          _mediaElementType = MediaElementType.MediaElement;
       }
 
       val = XmlSettingsProgram.GetValueParameter( "LauncherSettings", "UpdateFrequency" );

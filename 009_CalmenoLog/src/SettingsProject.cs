@@ -49,7 +49,11 @@ namespace Calmeno.Log
         /// <summary>
         /// Использовать MPlayer.
         /// </summary>
-        MPlayer
+        MPlayer,
+        /// <summary>
+        /// No engine chosen yet: the player factory's starting value.
+        /// </summary>
+        None
         
     }
 

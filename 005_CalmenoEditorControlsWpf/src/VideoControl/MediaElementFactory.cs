@@ -64,7 +64,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                         element.SetBinding(MediaElementEmguWrapper.SourceProperty, new System.Windows.Data.Binding("Uri"));
                         break;
 
-                    case MediaElementType.Default:
+                    case MediaElementType.MediaElement:
                         element = new MediaElementWrapper();
                         element.SetBinding(MediaElementWrapper.DurationProperty, new System.Windows.Data.Binding("Duration") { Mode = System.Windows.Data.BindingMode.TwoWay });
                         element.SetBinding(MediaElementWrapper.VideoWidthProperty, new System.Windows.Data.Binding("VideoWidth") { Mode = System.Windows.Data.BindingMode.TwoWay });
