@@ -369,7 +369,7 @@ namespace Calmeno.Editor
                 culture = "en";
 
             var resKey = ServerInteraction.ServerInteractionModule.Instance.BeginInvokeRegisterKeyOnServer(key, email);
-            if (resKey == ServerInteraction.StatusRegisterKeyResult.Ok)
+            if (resKey == ServerInteraction.StatusRegisterKeyResult.RegisterSuccess)
             {
                 return true;
             }
@@ -399,7 +399,7 @@ namespace Calmeno.Editor
              if (resUser == ServerInteraction.RegisterUserResult.RegisterSuccess)
                 {
                     resKey = ServerInteraction.ServerInteractionModule.Instance.BeginInvokeRegisterKeyOnServer(key, email);
-                if (resKey == ServerInteraction.StatusRegisterKeyResult.Ok)
+                if (resKey == ServerInteraction.StatusRegisterKeyResult.RegisterSuccess)
                 {
                     // The e-mail is saved to settings only on this retry path.
                     SettingsProject.Instance.LastUserName = email;
