@@ -55,9 +55,12 @@ namespace Calmeno.Launcher
 			if (Directory.Exists(UpdateDirName))
 			{
 				if (MessageBox.Show(LocalizedStrings.DoYouWantToInstall, LocalizedStrings.NewUpdatesAvailable, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
-					Install();
-				TryStartMainApplication();
-				Application.Current.Shutdown();
+					Install(); // OnInstallComplete starts the editor once the files are copied
+				else
+				{
+					TryStartMainApplication();
+					Application.Current.Shutdown();
+				}
 			}
 			else
 			{
