@@ -854,7 +854,7 @@ namespace Calmeno.Editor
                                                                            filename,
                                                                            _userLogin, _userPwd, AvsProject.CurrentProject.WebProjectId);
 
-                if (SendResult == AddProjectResult.Send)
+                if (SendResult == AddProjectResult.UploadSuccess)
                 {
                     AvsProject.CurrentProject.WebProjectId = ServerInteractionModule.Instance.ProjectId;
                     SaveProject();
@@ -900,7 +900,7 @@ namespace Calmeno.Editor
                 MarkupResizer.Show("Uploading project...", false);
                 action.EndInvoke(result);
 
-                if (SendResult == AddProjectResult.Send)
+                if (SendResult == AddProjectResult.UploadSuccess)
                 {
                     ErrorWindow.ShowStaticMessage("Upload successfully complete!", Application.Current.MainWindow);
                     return;
