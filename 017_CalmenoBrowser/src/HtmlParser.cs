@@ -47,7 +47,7 @@ namespace Calmeno.Browser
                 // Precedence runs from low to high: inherited parent attributes, then tag-implied
                 // ones, then the element's own attributes. So <b> inside a bold="0" parent is
                 // still bold.
-                HtmlAttributeCollection attributes = parentAttributes.Inherite().Combine(implicitAttrs.Combine(ParseAttributes(xmlElement)));
+                HtmlAttributeCollection attributes = ParseAttributes(xmlElement).Combine(implicitAttrs).Combine(parentAttributes.Inherite());
                 HtmlNode n = CreateNode(xmlElement);
                 n.Attributes = attributes;
                 n.Children =
@@ -128,7 +128,7 @@ namespace Calmeno.Browser
                     yield return new Inline
                                      {
                                          Text = inline.Text, 
-                                         Attributes = parentAttributes.Combine(inline.Attributes)
+                                         Attributes = inline.Attributes.Combine(parentAttributes)
                                      };
                 }
                 if (inline.Children == null)
@@ -137,7 +137,7 @@ namespace Calmeno.Browser
                 }
                 // Descendants see this inline's attributes merged over the accumulated ones, so
                 // the inner tag's value takes precedence.
-                foreach (HtmlNode child in inline.Children.SelectMany<HtmlNode, HtmlNode>(i => FlattenInlines(i, parentAttributes.Combine(inline.Attributes))))
+                foreach (HtmlNode child in inline.Children.SelectMany<HtmlNode, HtmlNode>(i => FlattenInlines(i, inline.Attributes.Combine(parentAttributes))))
                 {
                     yield return child;
                 }
@@ -145,7 +145,7 @@ namespace Calmeno.Browser
             else
             {
                 node.Children =
-                    node.Children.SelectMany(n => FlattenInlines(n, parentAttributes.Combine(node.Attributes)))
+                    node.Children.SelectMany(n => FlattenInlines(n, node.Attributes.Combine(parentAttributes)))
                         .ToList();
 
                 yield return node;
