@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Calmeno.Editor.Commands.Resources;
-using Calmeno.Editor.Commands.Tools;
 using Calmeno.Log;
 using Calmeno.Utilities;
 using Calmeno.Editor.ViewModel;

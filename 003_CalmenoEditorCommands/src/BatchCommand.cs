@@ -9,7 +9,7 @@ namespace Calmeno.Editor.Commands
    {
        private List<AvsProjectUndoableCommandBase> _commands = null;
 
-       public BatchCommand(AvsProjectUndoableCommandBase[] commands)
+       public BatchCommand(params AvsProjectUndoableCommandBase[] commands)
        {
            _commands = new List<AvsProjectUndoableCommandBase>();
 

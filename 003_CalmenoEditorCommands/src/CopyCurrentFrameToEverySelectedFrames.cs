@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Calmeno.Editor.Commands.Resources;
-using Calmeno.Editor.ModelViewAdapters;
 using Calmeno.Editor.ViewModel;
-using Calmeno.Editor.ViewModel.ERMarkerToolTip;
 using Calmeno.Markup;
-using Calmeno.Utilities.Extensions;
 using Calmeno.Log;
 
 namespace Calmeno.Editor.Commands

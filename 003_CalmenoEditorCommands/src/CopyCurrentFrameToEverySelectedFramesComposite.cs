@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Calmeno.Editor.Commands.Resources;
-using Calmeno.Editor.ModelViewAdapters;
 using Calmeno.Editor.ViewModel;
 
 namespace Calmeno.Editor.Commands

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Calmeno.Editor.Commands.Resources;
-using Calmeno.Editor.Commands.Tools;
 using Calmeno.Log;
 using Calmeno.Utilities;
 using Calmeno.Editor.ViewModel;

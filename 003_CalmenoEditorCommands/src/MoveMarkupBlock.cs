@@ -1,6 +1,5 @@
 using System;
 using Calmeno.Editor.Commands.Resources;
-using Calmeno.Editor.ModelViewAdapters;
 using Calmeno.Editor.ViewModel;
 
 namespace Calmeno.Editor.Commands

@@ -1,5 +1,4 @@
 using Calmeno.Editor.Commands.Resources;
-using Calmeno.Editor.ModelViewAdapters;
 using Calmeno.Editor.ViewModel;
 
 namespace Calmeno.Editor.Commands

@@ -92,7 +92,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
             // The paste lands at the frame the video is currently showing.
             _pasteMarking.Position = video.CurrentVideoFrame;
 
-            _pasteMarking.Execute(this.DataContext);
+            _pasteMarking.Execute(new System.Tuple<ActiveObject, int>((ActiveObject)this.DataContext, 0));
         }
 
         private void CopyCurrentFrameToEverySelectedFrames_Click(object sender, RoutedEventArgs e)
