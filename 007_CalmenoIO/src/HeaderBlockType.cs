@@ -6,6 +6,8 @@ namespace Calmeno.IO
     /// </summary>
     public enum HeaderBlockType : ushort
     {
+        ///<summary>Нет такой ячейки: the code HeaderBlockConverter gives for an unknown byte.</summary>
+        NaN = 0x00,
         ///<summary>Определяет следующую ячейку как HEADER_FILE.</summary>
         HeaderFile = 0x01,
         ///<summary>Определяет следующую ячейку как BLOCK_ACTIVEOBJECTS.</summary>

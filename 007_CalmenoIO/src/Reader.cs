@@ -62,13 +62,8 @@ namespace Calmeno.IO
 
                 if (vers[0] == 4 && vers[1] == 0 && vers[2] == 0)
                 {
-                    projInfo.ProcessLoadOrSave = (float)0.0;
-
-                    Calmeno.Editor.ViewModel.AvsProject avsProject = ReaderFormat400.Reader(stream);
-
-                    projInfo.ProcessLoadOrSave = (float)1.0;
-
-                    return avsProject;
+                    // No reader of the 4.0.0 layout exists, so such a file can't be opened.
+                    return null;
                 }
                 else if (vers[0] == 4 && vers[1] == 0 && vers[2] == 1)
                 {
@@ -92,23 +87,13 @@ namespace Calmeno.IO
                 }
                 else if (vers[0] == 2 && vers[1] == 0 && vers[2] == 0)
                 {
-                    projInfo.ProcessLoadOrSave = (float)0.0;
-
-                    Calmeno.Editor.ViewModel.AvsProject avsProject = ReaderFormat200.Reader(stream);
-
-                    projInfo.ProcessLoadOrSave = (float)1.0;
-
-                    return avsProject;
+                    // No reader of the 2.0.0 layout exists.
+                    return null;
                 }
                 else
                 {
-                    projInfo.ProcessLoadOrSave = (float)0.0;
-
-                    Calmeno.Editor.ViewModel.AvsProject avsProject = ReaderFormat100.Reader(stream);
-
-                    projInfo.ProcessLoadOrSave = (float)1.0;
-
-                    return avsProject;
+                    // Format 1.0.0 and unknown versions: no reader exists.
+                    return null;
                 }
 
             

@@ -1,6 +1,6 @@
 namespace Calmeno.IO
 {
-    using Calmeno.Api.ApiHelper;
+    using static Calmeno.Api.ApiHelper;
     using Calmeno.Editor.ViewModel;
     using Calmeno.Markup;
     using System;
@@ -9,6 +9,7 @@ namespace Calmeno.IO
     using System.Linq;
     using System.Text;
     using System.Windows.Media;
+    using ScenarioCommands = Calmeno.Editor.ViewModel.ScenarioCommands;
 
     /// <summary>
     /// класс загрузки файлов формата 4.02
@@ -20,6 +21,16 @@ namespace Calmeno.IO
             return Reader(stream, new Editor.ViewModel.ProjectInfo());
         }
         public static AvsProject Reader(Stream stream, ProjectInfo projInfo)
+        {
+            return Reader(stream, projInfo, AvsFormatType.Format402);
+        }
+
+        /// <summary>
+        /// Formats 4.0.1 and 4.0.3 share this layout. 4.0.1 keeps the pause, popup and sidebar
+        /// behaviours only in the options flags and stores a marker without its object id; 4.0.3
+        /// adds fields and stores sizes and positions as 4-byte floats.
+        /// </summary>
+        internal static AvsProject Reader(Stream stream, ProjectInfo projInfo, AvsFormatType format)
         {
             if (projInfo != null) projInfo.ProcessLoadOrSave = 0;
 
@@ -42,10 +53,10 @@ namespace Calmeno.IO
             wr.ReadInt32();
             byte[] arrAuthors = new byte[64];
             arrAuthors = wr.ReadBytes(64);
-            avs.Authors = ToString(arrAuthors);
+            avs.Authors = ToString(arrAuthors).TrimEnd('\0');
             byte[] arrDescriptions = new byte[256];
             arrDescriptions = wr.ReadBytes(256);
-            avs.Descriptions = ToString(arrDescriptions);
+            avs.Descriptions = ToString(arrDescriptions).TrimEnd('\0');
             id_current_scenario = wr.ReadUInt32();
             int projID = wr.ReadInt32();
             if (projID != 0)
@@ -87,7 +98,9 @@ namespace Calmeno.IO
                             ao.Type = (ActiveObjectLinkType)wr.ReadInt16();
                             break;
                         case HeaderBlockType.AciveObject_LINK_OPTIONS:
-                            wr.ReadUInt16();
+                            ActiveObjectLinkOptions options = (ActiveObjectLinkOptions)wr.ReadUInt16();
+                            if (format == AvsFormatType.Format401)
+                                SetBehaviours(ao, options);
                             break;
                         case HeaderBlockType.AciveObject_LINK_VALUE:
                             byte[] value = ReadBlock(wr, lenbytes);
@@ -153,22 +166,22 @@ namespace Calmeno.IO
                             ao.PopupType = (Editor.ViewModel.ActiveObjectPopupType)wr.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_POPUP_LeftTop_X:
-                            ao.PopupLeftTopX = wr.ReadUInt16();
+                            ao.PopupLeftTopX = ReadSize(wr, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_POPUP_LeftTop_Y:
-                            ao.PopupLeftTopY = wr.ReadUInt16();
+                            ao.PopupLeftTopY = ReadSize(wr, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_POPUP_Width:
-                            ao.PopupWidth = wr.ReadUInt16();
+                            ao.PopupWidth = ReadSize(wr, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_POPUP_Height:
-                            ao.PopupHeight = wr.ReadUInt16();
+                            ao.PopupHeight = ReadSize(wr, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_POPUP_Anchor_X:
-                            ao.PopupAnchorX = wr.ReadUInt16();
+                            ao.PopupAnchorX = ReadSize(wr, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_POPUP_Anchor_Y:
-                            ao.PopupAnchorY = wr.ReadUInt16();
+                            ao.PopupAnchorY = ReadSize(wr, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_POPUP_CloseButtom:
                             ao.PopupСloseButton = wr.ReadBoolean();
@@ -180,7 +193,7 @@ namespace Calmeno.IO
                             ao.SidebarLocation = (ActiveObjectSidebarLocation)wr.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_SIDEBAR_SidebarSize:
-                            ao.SidebarSize = wr.ReadUInt16();
+                            ao.SidebarSize = ReadSize(wr, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_SIDEBAR_SidebarSizeType:
                             ao.SidebarSizeType = (Editor.ViewModel.VisualObjectSizeType)wr.ReadByte();
@@ -202,16 +215,16 @@ namespace Calmeno.IO
                             ao.PictureBehaviour = (EnableBehaviour)wr.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_PICTURE_Width:
-                            ao.PictureWidth = wr.ReadUInt16();
+                            ao.PictureWidth = ReadSize(wr, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_PICTURE_Height:
-                            ao.PictureHeight = wr.ReadUInt16();
+                            ao.PictureHeight = ReadSize(wr, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_PICTURE_Position_X:
-                            ao.PicturePosX = wr.ReadUInt16();
+                            ao.PicturePosX = ReadSize(wr, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_PICTURE_Position_Y:
-                            ao.PicturePosY = wr.ReadUInt16();
+                            ao.PicturePosY = ReadSize(wr, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_MousePicture:
                             byte[] mousrpicture = ReadBlock(wr, lenbytes);
@@ -252,7 +265,33 @@ namespace Calmeno.IO
                             byte B_sidebar = wr.ReadByte();
                             ao.SidebarColor = new Color() { R = R_sidebar, G = G_sidebar, B = B_sidebar, A = (byte)255 };
                             break;
+                        case HeaderBlockType.AciveObject_HIDDEN_OBJECT:
+                            ao.IsHiddenObject = wr.ReadBoolean();
+                            break;
+                        case HeaderBlockType.AciveObject_HIDE_TOOLTIP:
+                            ao.HideTooltip = wr.ReadBoolean();
+                            break;
+                        case HeaderBlockType.AciveObject_POPUP_NoScrolling:
+                            ao.PopupNoScrolling = wr.ReadBoolean();
+                            break;
+                        case HeaderBlockType.AciveObject_POPUP_DisplayTime:
+                            ao.PopupDisplayTime = wr.ReadByte();
+                            break;
+                        case HeaderBlockType.AciveObject_SIDEBAR_NoScrolling:
+                            ao.SidebarNoScrolling = wr.ReadBoolean();
+                            break;
+                        case HeaderBlockType.AciveObject_SIDEBAR_DisplayTime:
+                            ao.SidebarDisplayTime = wr.ReadByte();
+                            break;
+                        case HeaderBlockType.AciveObject_PICTURE_DisplayTime:
+                            ao.PictureDisplayTime = wr.ReadByte();
+                            break;
+                        case HeaderBlockType.AciveObject_PICTURE_CloseButton:
+                            ao.PictureСloseButton = wr.ReadBoolean();
+                            break;
                         default:
+                            // A field this reader doesn't know: skip it by its length.
+                            wr.BaseStream.Position += lenbytes;
                             break;
                     }
                 }
@@ -356,7 +395,9 @@ namespace Calmeno.IO
                                     Marker marker = new Marker();
                                     marker.X = wr.ReadUInt16();
                                     marker.Y = wr.ReadUInt16();
-                                    marker.IdActiveObject = wr.ReadInt16();
+                                    // 4.0.1 stores a marker without the id of its object.
+                                    if (format != AvsFormatType.Format401)
+                                        marker.IdActiveObject = wr.ReadInt16();
                                     frame.ObjectMapList.Markers.Add(marker);
                                 }
                                 #endregion
@@ -402,6 +443,9 @@ namespace Calmeno.IO
                             {
                                 video.Frames.SelectedItem = video.Frames[0];
                             }
+                            break;
+                        default:
+                            wr.BaseStream.Position += lenbytes;
                             break;
                     }
                 }
@@ -540,10 +584,16 @@ namespace Calmeno.IO
                                                 scenarioIDbuffer.Add(new IdBuffer(command, idscenario));
                                             }
                                             break;
+                                        default:
+                                            wr.BaseStream.Position += lenbytesCom;
+                                            break;
                                     }
                                 }
                                 scenario.Commands.Add(command);
                             }
+                            break;
+                        default:
+                            wr.BaseStream.Position += lenbytes;
                             break;
                     }
                 }
@@ -577,6 +627,34 @@ namespace Calmeno.IO
         private static string ToString(byte[] inArray)
         {
             return Encoding.GetEncoding("utf-8").GetString(inArray, 0, inArray.Length);
+        }
+
+        /// <summary>
+        /// Sizes and positions take 2 bytes (an integer) up to 4.0.2 and 4 bytes (a float) in 4.0.3.
+        /// </summary>
+        private static int ReadSize(BinaryReader reader, uint count)
+        {
+            if (count == 4)
+                return (int)reader.ReadSingle();
+            return reader.ReadUInt16();
+        }
+
+        /// <summary>
+        /// Takes the pause, popup and sidebar behaviours and the link places from the options
+        /// flags, the only place 4.0.1 keeps them.
+        /// </summary>
+        private static void SetBehaviours(ActiveObject ao, ActiveObjectLinkOptions options)
+        {
+            if (options.HasFlag(ActiveObjectLinkOptions.PauseOnClick)) ao.PauseMouseBehaviour = EnableBehaviour.OnClick;
+            if (options.HasFlag(ActiveObjectLinkOptions.PauseOnHover)) ao.PauseMouseBehaviour = EnableBehaviour.OnHover;
+            if (options.HasFlag(ActiveObjectLinkOptions.PopupOnClick)) ao.PopupBehaviour = EnableBehaviour.OnClick;
+            if (options.HasFlag(ActiveObjectLinkOptions.PopupOnHover)) ao.PopupBehaviour = EnableBehaviour.OnHover;
+            if (options.HasFlag(ActiveObjectLinkOptions.SidebarOnClick)) ao.SidebarBehaviour = EnableBehaviour.OnClick;
+            if (options.HasFlag(ActiveObjectLinkOptions.SidebarOnHover)) ao.SidebarBehaviour = EnableBehaviour.OnHover;
+            ao.LinkInPopup = options.HasFlag(ActiveObjectLinkOptions.LinkInPopup);
+            ao.LinkInPopupType = ao.LinkInPopup ? ContentLinkType.Link : ContentLinkType.Content;
+            ao.LinkInSidebar = options.HasFlag(ActiveObjectLinkOptions.LinkInSidebar);
+            ao.LinkInSidebarType = ao.LinkInSidebar ? ContentLinkType.Link : ContentLinkType.Content;
         }
 
         private static byte[] ReadBlock(BinaryReader reader, uint count)

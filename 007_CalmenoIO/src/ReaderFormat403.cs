@@ -1,6 +1,6 @@
 namespace Calmeno.IO
 {
-    using Calmeno.Api.ApiHelper;
+    using static Calmeno.Api.ApiHelper;
     using Calmeno.Editor.ViewModel;
     using System.Collections.Generic;
     using System.IO;
@@ -16,11 +16,12 @@ namespace Calmeno.IO
         {
             return Reader(stream, new Editor.ViewModel.ProjectInfo());
         }
+        /// <summary>
+        /// 4.0.3 keeps 4.0.2's layout and adds fields, which the 4.0.2 reader reads too.
+        /// </summary>
         public static AvsProject Reader(Stream stream, ProjectInfo projInfo)
         {
-            if (projInfo != null) projInfo.ProcessLoadOrSave = 0;
-            AvsProject avs = new AvsProject();
-            return avs;
+            return ReaderFormat402.Reader(stream, projInfo, AvsFormatType.Format403);
         }
 
         private static string ToString(byte[] inArray)

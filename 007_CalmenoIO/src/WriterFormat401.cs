@@ -6,6 +6,7 @@ using System.IO;
 using Calmeno.Editor.ViewModel;
 using Calmeno.Api;
 using Calmeno.Editor.ViewModel.ScenarioCommands;
+using ScenarioCommands = Calmeno.Editor.ViewModel.ScenarioCommands;
 using Calmeno.Markup;
 
 namespace Calmeno.IO
@@ -82,7 +83,7 @@ namespace Calmeno.IO
             // The same rule applies here with 256 bytes: shorter text is zero-padded, and longer
             // text leaves the field empty.
             byte[] fieldName = new byte[256];
-            byte[] fieldNameTemp = ToBytes(avsProject.Authors);
+            byte[] fieldNameTemp = ToBytes(avsProject.Descriptions);
             if (fieldNameTemp.Length <= fieldName.Length)
                 for (int i = 0; i < fieldNameTemp.Length; i++) fieldName[i] = fieldNameTemp[i];
             bw.Write(fieldName);

@@ -79,7 +79,7 @@ namespace Calmeno.IO
 
             //запишем описание
             byte[] bDescription = new byte[256];
-            byte[] temp256 = ToBytes(avsProject.Authors);  //фиксированной длины
+            byte[] temp256 = ToBytes(avsProject.Descriptions);  //фиксированной длины
 
             // As with the author field, text longer than 256 bytes leaves the field zeroed rather
             // than being cut.
@@ -109,7 +109,7 @@ namespace Calmeno.IO
 
             //блоки проекта
             //запишем данные по размеру активных объектов блока
-            writer.Write((ushort)HeaderFileFormat.BlockProjects);
+            writer.Write((ushort)HeaderBlockType.AciveObject);
 
             // Block sizes are written as a zero placeholder and patched later by seeking back to
             // this saved position. The stream must therefore be seekable, and every byte written
@@ -218,7 +218,7 @@ namespace Calmeno.IO
                 if (activeObject.SidebarBehaviour != EnableBehaviour.None)
                 {
                     sizeBlockSidebarBehaviour = 1;
-                    if (activeObject.SidebarLocation != ActiveObjectSidebarLocation.Left)
+                    if (activeObject.SidebarLocation != ActiveObjectSidebarLocation.Right)
                     {
                         sizeBlockSidebarLocation = 1;
                     }
@@ -309,17 +309,17 @@ namespace Calmeno.IO
                 blocksize += 4;
 
                 // id активного объекта
-                PropertyWriter.Write(activeObject.ID, writer, HeaderBlockType.Id, sizeblockID, ref blocksize);
+                PropertyWriter.Write(activeObject.ID, writer, HeaderBlockType.AciveObject_ID, sizeblockID, ref blocksize);
 
                 // заголовок
-                PropertyWriter.Write(title, writer, HeaderBlockType.Title, sizeblockTitle, ref blocksize);
+                PropertyWriter.Write(title, writer, HeaderBlockType.AciveObject_NAME, sizeblockTitle, ref blocksize);
 
                 // описание
-                PropertyWriter.Write(description, writer, HeaderBlockType.Description, sizeblockDescrip, ref blocksize);
+                PropertyWriter.Write(description, writer, HeaderBlockType.AciveObject_DESCRIPTION, sizeblockDescrip, ref blocksize);
 
 
                 //запись типа гиперссылки 1004
-                writer.Write((ushort)HeaderBlockType.Type);
+                writer.Write((ushort)HeaderBlockType.AciveObject_LINK_TYPE);
                 writer.Write(sizeblockType);
                 writer.Write((short)activeObject.Type);
                 blocksize += minSizeEmptyBlock + sizeblockType;
@@ -368,116 +368,116 @@ namespace Calmeno.IO
                 }
 
                 // записывается параметры
-                writer.Write((ushort)HeaderBlockType.Options);
+                writer.Write((ushort)HeaderBlockType.AciveObject_LINK_OPTIONS);
                 writer.Write(sizeblockOptions);
                 writer.Write((ushort)actObjectOptions);
                 blocksize += minSizeEmptyBlock + sizeblockOptions;
 
                 // запись Гиперссылки ?
-                PropertyWriter.Write(link, writer, HeaderBlockType.Link, sizeblockLink, ref blocksize);
+                PropertyWriter.Write(link, writer, HeaderBlockType.AciveObject_LINK_VALUE, sizeblockLink, ref blocksize);
 
                 // записывается PopupContent
-                PropertyWriter.Write(popupContent, writer, HeaderBlockType.PopupContent, sizeblockPopupParametres, ref blocksize);
+                PropertyWriter.Write(popupContent, writer, HeaderBlockType.AciveObject_POPUP, sizeblockPopupParametres, ref blocksize);
 
                 // записывается SidebarContent
-                PropertyWriter.Write(sidebarContent, writer, HeaderBlockType.SidebarContent, sizeblockSideBarParametres, ref blocksize);
+                PropertyWriter.Write(sidebarContent, writer, HeaderBlockType.AciveObject_SIDEBAR, sizeblockSideBarParametres, ref blocksize);
 
                 // записывается IsEternal
-                PropertyWriter.Write(activeObject.IsEternal, writer, HeaderBlockType.IsEternal, sizeblockIsEternal, ref blocksize);
+                PropertyWriter.Write(activeObject.IsEternal, writer, HeaderBlockType.AciveObject_IsEternal, sizeblockIsEternal, ref blocksize);
 
                 // записывается PauseMouseBehaviour
-                PropertyWriter.Write((byte)activeObject.PauseMouseBehaviour, writer, HeaderBlockType.PauseMouseBehaviour, sizeblockPauseMouseBehaviour, ref blocksize);
+                PropertyWriter.Write((byte)activeObject.PauseMouseBehaviour, writer, HeaderBlockType.AciveObject_Pause, sizeblockPauseMouseBehaviour, ref blocksize);
 
                 // записывается PopupBehaviour
-                PropertyWriter.Write((byte)activeObject.PopupBehaviour, writer, HeaderBlockType.PopupBehaviour, sizeBlockPopupBehaviour, ref blocksize);
+                PropertyWriter.Write((byte)activeObject.PopupBehaviour, writer, HeaderBlockType.AciveObject_POPUP_ShowType, sizeBlockPopupBehaviour, ref blocksize);
 
                 // записывается PopupType
-                PropertyWriter.Write((byte)activeObject.PopupType, writer, HeaderBlockType.PopupType, sizeBlockPopupType, ref blocksize);
+                PropertyWriter.Write((byte)activeObject.PopupType, writer, HeaderBlockType.AciveObject_POPUP_Type, sizeBlockPopupType, ref blocksize);
 
                 // записывается PopupLeftTopX
-                PropertyWriter.Write((UInt16)activeObject.PopupLeftTopX, writer, HeaderBlockType.PopupLeftTopX, sizeBlockPopupLeftTopX, ref blocksize);
+                PropertyWriter.Write((UInt16)activeObject.PopupLeftTopX, writer, HeaderBlockType.AciveObject_POPUP_LeftTop_X, sizeBlockPopupLeftTopX, ref blocksize);
 
                 // записывается PopupLeftTopY
-                PropertyWriter.Write((UInt16)activeObject.PopupLeftTopY, writer, HeaderBlockType.PopupLeftTopY, sizeBlockPopupLeftTopY, ref blocksize);
+                PropertyWriter.Write((UInt16)activeObject.PopupLeftTopY, writer, HeaderBlockType.AciveObject_POPUP_LeftTop_Y, sizeBlockPopupLeftTopY, ref blocksize);
 
                 // записывается PopupWidth
-                PropertyWriter.Write((UInt16)activeObject.PopupWidth, writer, HeaderBlockType.PopupWidth, sizeBlockPopupWidth, ref blocksize);
+                PropertyWriter.Write((UInt16)activeObject.PopupWidth, writer, HeaderBlockType.AciveObject_POPUP_Width, sizeBlockPopupWidth, ref blocksize);
 
                 // записывается PopupHeight
-                PropertyWriter.Write((UInt16)activeObject.PopupHeight, writer, HeaderBlockType.PopupHeight, sizeBlockPopupHeight, ref blocksize);
+                PropertyWriter.Write((UInt16)activeObject.PopupHeight, writer, HeaderBlockType.AciveObject_POPUP_Height, sizeBlockPopupHeight, ref blocksize);
 
                 // записывается PopupAnchorX
-                PropertyWriter.Write((UInt16)activeObject.PopupAnchorX, writer, HeaderBlockType.PopupAnchorX, sizeBlockPopupAnchorX, ref blocksize);
+                PropertyWriter.Write((UInt16)activeObject.PopupAnchorX, writer, HeaderBlockType.AciveObject_POPUP_Anchor_X, sizeBlockPopupAnchorX, ref blocksize);
 
                 // записывается PopupAnchorY
-                PropertyWriter.Write((UInt16)activeObject.PopupAnchorY, writer, HeaderBlockType.PopupAnchorY, sizeBlockPopupAnchorY, ref blocksize);
+                PropertyWriter.Write((UInt16)activeObject.PopupAnchorY, writer, HeaderBlockType.AciveObject_POPUP_Anchor_Y, sizeBlockPopupAnchorY, ref blocksize);
 
                 // записывается PopupСloseButton
-                PropertyWriter.Write(activeObject.PopupСloseButton, writer, HeaderBlockType.PopupСloseButton, sizeBlockPopupСloseButton, ref blocksize);
+                PropertyWriter.Write(activeObject.PopupСloseButton, writer, HeaderBlockType.AciveObject_POPUP_CloseButtom, sizeBlockPopupСloseButton, ref blocksize);
 
                 // записывается PopupSizeType
-                PropertyWriter.Write((byte)activeObject.PopupSizeType, writer, HeaderBlockType.PopupSizeType, sizeBlockPopupSizeType, ref blocksize);
+                PropertyWriter.Write((byte)activeObject.PopupSizeType, writer, HeaderBlockType.AciveObject_POPUP_SizeType, sizeBlockPopupSizeType, ref blocksize);
 
                 // записывается PopupColor
-                PropertyWriter.Write(activeObject.PopupColor, writer, HeaderBlockType.PopupColor, sizeBlockPopupColor, ref blocksize);
+                PropertyWriter.Write(activeObject.PopupColor, writer, HeaderBlockType.AciveObject_POPUP_Color, sizeBlockPopupColor, ref blocksize);
 
                 // записывается SidebarBehaviour
-                PropertyWriter.Write((byte)activeObject.SidebarBehaviour, writer, HeaderBlockType.SidebarBehaviour, sizeBlockSidebarBehaviour, ref blocksize);
+                PropertyWriter.Write((byte)activeObject.SidebarBehaviour, writer, HeaderBlockType.AciveObject_SIDEBAR_ShowType, sizeBlockSidebarBehaviour, ref blocksize);
 
                 // записывается SidebarLocation
-                PropertyWriter.Write((byte)activeObject.SidebarLocation, writer, HeaderBlockType.SidebarLocation, sizeBlockSidebarLocation, ref blocksize);
+                PropertyWriter.Write((byte)activeObject.SidebarLocation, writer, HeaderBlockType.AciveObject_SIDEBAR_SidebarLocation, sizeBlockSidebarLocation, ref blocksize);
 
                 // записывается SidebarSize
-                PropertyWriter.Write((UInt16)activeObject.SidebarSize, writer, HeaderBlockType.SidebarSize, sizeBlockSidebarSize, ref blocksize);
+                PropertyWriter.Write((UInt16)activeObject.SidebarSize, writer, HeaderBlockType.AciveObject_SIDEBAR_SidebarSize, sizeBlockSidebarSize, ref blocksize);
 
                 // записывается SidebarSizeType
-                PropertyWriter.Write((byte)activeObject.SidebarSizeType, writer, HeaderBlockType.SidebarSizeType, sizeBlockSidebarSizeType, ref blocksize);
+                PropertyWriter.Write((byte)activeObject.SidebarSizeType, writer, HeaderBlockType.AciveObject_SIDEBAR_SidebarSizeType, sizeBlockSidebarSizeType, ref blocksize);
 
                 // записывается SidebarTransparency
-                PropertyWriter.Write((byte)activeObject.SidebarTransparency, writer, HeaderBlockType.SidebarTransparency, sizeBlockSidebarTransparency, ref blocksize);
+                PropertyWriter.Write((byte)activeObject.SidebarTransparency, writer, HeaderBlockType.AciveObject_SIDEBAR_SidebarTransparency, sizeBlockSidebarTransparency, ref blocksize);
 
                 // записывается SidebarСloseButton
-                PropertyWriter.Write(activeObject.SidebarСloseButton, writer, HeaderBlockType.SidebarСloseButton, sizeBlockSidebarСloseButton, ref blocksize);
+                PropertyWriter.Write(activeObject.SidebarСloseButton, writer, HeaderBlockType.AciveObject_SIDEBAR_CloseButtom, sizeBlockSidebarСloseButton, ref blocksize);
 
                 // записывается SidebarSplitter
-                PropertyWriter.Write(activeObject.SidebarSplitter, writer, HeaderBlockType.SidebarSplitter, sizeBlockSidebarSplitter, ref blocksize);
+                PropertyWriter.Write(activeObject.SidebarSplitter, writer, HeaderBlockType.AciveObject_SIDEBAR_Splitter, sizeBlockSidebarSplitter, ref blocksize);
 
                 // записывается SidebarColor
-                PropertyWriter.Write(activeObject.SidebarColor, writer, HeaderBlockType.SidebarColor, sizeBlockSidebarColor, ref blocksize);
+                PropertyWriter.Write(activeObject.SidebarColor, writer, HeaderBlockType.AciveObject_SIDEBAR_Color, sizeBlockSidebarColor, ref blocksize);
 
                 // записывается PictureContent
-                PropertyWriter.Write(pictureContent, writer, HeaderBlockType.PictureContent, sizeblockPictureContent, ref blocksize);
+                PropertyWriter.Write(pictureContent, writer, HeaderBlockType.AciveObject_PICTURE, sizeblockPictureContent, ref blocksize);
 
                 // записывается PictureBehaviour
-                PropertyWriter.Write((byte)activeObject.PictureBehaviour, writer, HeaderBlockType.PictureBehaviour, sizeBlockPictureBehaviour, ref blocksize);
+                PropertyWriter.Write((byte)activeObject.PictureBehaviour, writer, HeaderBlockType.AciveObject_PICTURE_ShowType, sizeBlockPictureBehaviour, ref blocksize);
 
                 // записывается PictureWidth
-                PropertyWriter.Write((UInt16)activeObject.PictureWidth, writer, HeaderBlockType.PictureWidth, sizeBlockPictureWidth, ref blocksize);
+                PropertyWriter.Write((UInt16)activeObject.PictureWidth, writer, HeaderBlockType.AciveObject_PICTURE_Width, sizeBlockPictureWidth, ref blocksize);
 
                 // записывается PictureHeight
-                PropertyWriter.Write((UInt16)activeObject.PictureHeight, writer, HeaderBlockType.PictureHeight, sizeBlockPictureHeight, ref blocksize);
+                PropertyWriter.Write((UInt16)activeObject.PictureHeight, writer, HeaderBlockType.AciveObject_PICTURE_Height, sizeBlockPictureHeight, ref blocksize);
 
                 // записывается PicturePosX
-                PropertyWriter.Write((UInt16)activeObject.PicturePosX, writer, HeaderBlockType.PicturePosX, sizeBlockPicturePosX, ref blocksize);
+                PropertyWriter.Write((UInt16)activeObject.PicturePosX, writer, HeaderBlockType.AciveObject_PICTURE_Position_X, sizeBlockPicturePosX, ref blocksize);
 
                 // записывается PicturePosY
-                PropertyWriter.Write((UInt16)activeObject.PicturePosY, writer, HeaderBlockType.PicturePosY, sizeBlockPicturePosY, ref blocksize);
+                PropertyWriter.Write((UInt16)activeObject.PicturePosY, writer, HeaderBlockType.AciveObject_PICTURE_Position_Y, sizeBlockPicturePosY, ref blocksize);
 
                 // записывается MousePicture
-                PropertyWriter.Write(mousePicture, writer, HeaderBlockType.MousePicture, sizeblockMousePictureParametrs, ref blocksize);
+                PropertyWriter.Write(mousePicture, writer, HeaderBlockType.AciveObject_MousePicture, sizeblockMousePictureParametrs, ref blocksize);
 
                 // записывается MousePictureHotShotX
-                PropertyWriter.Write(activeObject.MousePictureHotShotX, writer, HeaderBlockType.MousePictureHotShotX, sizeBlockMousePictureHotShotX, ref blocksize);
+                PropertyWriter.Write(activeObject.MousePictureHotShotX, writer, HeaderBlockType.AciveObject_MousePicture_HotShotX, sizeBlockMousePictureHotShotX, ref blocksize);
 
                 // записывается MousePictureHotShotY
-                PropertyWriter.Write(activeObject.MousePictureHotShotY, writer, HeaderBlockType.MousePictureHotShotY, sizeBlockMousePictureHotShotY, ref blocksize);
+                PropertyWriter.Write(activeObject.MousePictureHotShotY, writer, HeaderBlockType.AciveObject_MousePicture_HotShotY, sizeBlockMousePictureHotShotY, ref blocksize);
 
                 // записывается LinkInPopup
-                PropertyWriter.Write(activeObject.LinkInPopup, writer, HeaderBlockType.LinkInPopup, sizeblockLinkInPopup, ref blocksize);
+                PropertyWriter.Write(activeObject.LinkInPopup, writer, HeaderBlockType.AciveObject_LinkInPopup, sizeblockLinkInPopup, ref blocksize);
 
 
                 // записывается LinkInSidebar
-                PropertyWriter.Write(activeObject.LinkInSidebar, writer, HeaderBlockType.LinkInSidebar, sizeblockLinkInSidebar, ref blocksize);
+                PropertyWriter.Write(activeObject.LinkInSidebar, writer, HeaderBlockType.AciveObject_LinkInSidebar, sizeblockLinkInSidebar, ref blocksize);
 
 
             }
@@ -492,7 +492,7 @@ namespace Calmeno.IO
 
             //запись данных по размеру сценариев блока
 
-            writer.Write((ushort)(HeaderFileFormat.BlockScenarios));
+            writer.Write((ushort)(HeaderBlockType.Scenario));
             positionSizeBlock = writer.BaseStream.Position;
 
             blocksize = 0;  // размер блока будет записан после записи всех его элементов, обнуляем размер блока
@@ -542,7 +542,7 @@ namespace Calmeno.IO
                 blocksize += 4;
 
                 // запись id сценария
-                writer.Write((ushort)HeaderBlockType.IdScenario);
+                writer.Write((ushort)HeaderBlockType.Scenario_ID);
                 writer.Write(sizeBlockID);
                 writer.Write(scenario.ID);
                 blocksize += minSizeEmptyBlock + sizeBlockID;
@@ -561,7 +561,7 @@ namespace Calmeno.IO
                 // запись описания сценария
                 if (sizeBlockDescr != 0)
                 {
-                    writer.Write((ushort)HeaderBlockType.TextDescrip);
+                    writer.Write((ushort)HeaderBlockType.Scenario_DESCRIPTION);
                     writer.Write(sizeBlockDescr);
                     writer.Write(description);
                     blocksize += minSizeEmptyBlock + sizeBlockDescr;
@@ -569,7 +569,7 @@ namespace Calmeno.IO
                 }
 
                 //запись первого видеофайла, если не задан первый файл, берётся выбранный в окне
-                writer.Write((ushort)HeaderBlockType.FirstView);
+                writer.Write((ushort)HeaderBlockType.Scenario_STARTVIDEOFILE_ID);
                 writer.Write(sizeBlckFirstFileId);
                 // Saving mutates the project. A scenario without a first file is given the
                 // currently selected video of AvsProject.CurrentProject. If nothing is selected,
@@ -584,14 +584,14 @@ namespace Calmeno.IO
                 blocksizeChild += sizeBlckFirstFileId;
 
                 //запись кадра
-                writer.Write((ushort)HeaderBlockType.FirstFrame);
+                writer.Write((ushort)HeaderBlockType.Scenario_STARTFRAME);
                 writer.Write(sizeBlockFirstFrame);
                 writer.Write(scenario.FirstFrame);
                 blocksize += minSizeEmptyBlock + sizeBlockFirstFrame;
                 blocksizeChild += sizeBlockFirstFrame;
 
                 //запись команд 3006, блок со списком команд
-                writer.Write((ushort)HeaderBlockType.Command);
+                writer.Write((ushort)HeaderBlockType.Scenario_COMMANDS);
                 uint blocksizechild = 0;
 
                 long positionSizeBlockSrvdblock = writer.BaseStream.Position;
@@ -670,21 +670,21 @@ namespace Calmeno.IO
                     blocksizechild += 2;
 
                     //запись типа команды
-                    writer.Write((ushort)HeaderBlockType.CommandType);
+                    writer.Write((ushort)HeaderBlockType.ScenarioCommand_TYPE);
                     writer.Write(sizeBlockType);
                     writer.Write((byte)sc.Type);
                     blocksize += minSizeEmptyBlock + sizeBlockType;
                     blocksizechild += minSizeEmptyBlock + sizeBlockType;
 
                     //запись id видеофайла к которой производится запись
-                    writer.Write((ushort)HeaderBlockType.CommandVideoId);
+                    writer.Write((ushort)HeaderBlockType.ScenarioCommand_FROM_VIDEOFILE_ID);
                     writer.Write(sizeBlockVideoFileId);
                     writer.Write(sc.VideoFile.ID);
                     blocksize += minSizeEmptyBlock + sizeBlockVideoFileId;
                     blocksizechild += minSizeEmptyBlock + sizeBlockVideoFileId;
 
                     //запись кадра исполнения
-                    writer.Write((ushort)HeaderBlockType.CommandExecFrame);
+                    writer.Write((ushort)HeaderBlockType.ScenarioCommand_FROM_FRAME);
                     writer.Write(sizeBlockExecuteFrame);
                     var executeFrame = sc.ExecuteFrame;
                     // toFrame stays 0 unless the command is a PlayCycleCommand or a
@@ -704,7 +704,7 @@ namespace Calmeno.IO
                     //запись id видео-файла к которому выполняется команда
                     if (sizeBlockToFileId != 0)
                     {
-                        writer.Write((ushort)HeaderBlockType.CommandToVideoId);
+                        writer.Write((ushort)HeaderBlockType.ScenarioCommand_TO_VIDEOFILE_ID);
                         writer.Write(sizeBlockToFileId);
                         if (sc.Type == ScenarioCommandType.PlayFile) writer.Write(((PlayFileCommand)sc).ToFile.ID);
                         if (sc.Type == ScenarioCommandType.PlayCycle) writer.Write(((PlayCycleCommand)sc).ToFile.ID);
@@ -715,7 +715,7 @@ namespace Calmeno.IO
                     //запись кадра к которому выполняется команда
                     if (sizeBlockToFrame != 0)
                     {
-                        writer.Write((ushort)HeaderBlockType.CommandToFrame);
+                        writer.Write((ushort)HeaderBlockType.ScenarioCommand_TO_FRAME);
                         writer.Write(sizeBlockToFrame);
                         if (sc.Type == ScenarioCommandType.PlayFile) writer.Write(toFrame);
                         if (sc.Type == ScenarioCommandType.PlayCycle) writer.Write(toFrame);
@@ -726,7 +726,7 @@ namespace Calmeno.IO
                     //скорость воспроизведения
                     if (sizeBlockToSpeed != 0)
                     {
-                        writer.Write((ushort)HeaderBlockType.CommandSpeed);
+                        writer.Write((ushort)HeaderBlockType.ScenarioCommand_TO_SPEED);
                         writer.Write(sizeBlockToSpeed);
                         writer.Write((float)((PlaySpeedCommand)sc).ToSpeed);
                         blocksize += minSizeEmptyBlock + sizeBlockToSpeed;
@@ -736,7 +736,7 @@ namespace Calmeno.IO
                     //задержка паузы
                     if (sizeBlockPauseDelay != 0)
                     {
-                        writer.Write((ushort)HeaderBlockType.CommandDelay);
+                        writer.Write((ushort)HeaderBlockType.ScenarioCommand_TO_DELEY);
                         writer.Write(sizeBlockPauseDelay);
                         writer.Write((ushort)((PauseCommand)sc).Delay);
                         blocksize += minSizeEmptyBlock + sizeBlockPauseDelay;
@@ -745,7 +745,7 @@ namespace Calmeno.IO
 
                     if (sizeBlockIdScenario != 0)
                     {
-                        writer.Write((ushort)HeaderBlockType.CommandToScenario);
+                        writer.Write((ushort)HeaderBlockType.ScenarioCommand_TO_SCENARIO_ID);
                         writer.Write(sizeBlockIdScenario);
                         writer.Write(((ExecuteScenarioCommand)sc).ToScenario.ID);
                         blocksize += minSizeEmptyBlock + sizeBlockIdScenario;
@@ -776,14 +776,14 @@ namespace Calmeno.IO
             projInfo.ProcessLoadOrSave = 0.1f;
 
             // The file block carries a fixed size of 4 and a single int 0.
-            writer.Write((ushort)HeaderFileFormat.BlockFile);
+            writer.Write((ushort)HeaderBlockType.OtherData);
             blocksize = 4;
             writer.Write(blocksize);
             writer.Write(0);
             blocksize += 4;
 
             //запись видеофайлов
-            writer.Write((ushort)HeaderFileFormat.BlockVideoFiles);
+            writer.Write((ushort)HeaderBlockType.Video);
             positionSizeBlock = writer.BaseStream.Position;
 
             blocksize = 0;  // размер блока будет записан после записи всех его элементов,  обнуляем размер блока
@@ -822,7 +822,7 @@ namespace Calmeno.IO
                 blocksize += 4;
 
                 //id - текущий совпадает с заголовком
-                writer.Write((ushort)HeaderBlockType.IdVideo);
+                writer.Write((ushort)HeaderBlockType.Video_ID);
                 writer.Write(sizeBlockID);
                 writer.Write(item.ID);
                 blocksize += minSizeEmptyBlock + sizeBlockID;
@@ -831,20 +831,20 @@ namespace Calmeno.IO
                 //запись пути видеофайла
                 if (sizeBlockUri != 0)
                 {
-                    writer.Write((ushort)HeaderBlockType.Uri);
+                    writer.Write((ushort)HeaderBlockType.Video_URL);
                     writer.Write(sizeBlockUri);
                     writer.Write(uri);
                     blocksize += minSizeEmptyBlock + sizeBlockUri;
                     blocksizeChild += sizeBlockUri;
                 }
 
-                writer.Write((ushort)HeaderBlockType.Frames);
+                writer.Write((ushort)HeaderBlockType.Video_DURATION_FRAMES);
                 writer.Write(sizeBlockFrames);
                 writer.Write((uint)item.DurationFrames);
                 blocksize += minSizeEmptyBlock + sizeBlockFrames;
                 blocksizeChild += sizeBlockFrames;
 
-                writer.Write((ushort)HeaderBlockType.Duration);
+                writer.Write((ushort)HeaderBlockType.Video_DURATION_TIME);
                 writer.Write(sizeBlockDuration);
                 writer.Write((uint)item.Duration.Value.Ticks);
                 blocksize += minSizeEmptyBlock + sizeBlockDuration;
@@ -856,31 +856,31 @@ namespace Calmeno.IO
                 blocksize += minSizeEmptyBlock + sizeBlockFrameRate;
                 blocksizeChild += sizeBlockFrameRate;
 
-                writer.Write((ushort)HeaderBlockType.VieoW);
+                writer.Write((ushort)HeaderBlockType.Video_WIDTH_PIX);
                 writer.Write(sizeBlockVideoWidth);
                 writer.Write(item.VideoWidth);
                 blocksize += minSizeEmptyBlock + sizeBlockVideoWidth;
                 blocksizeChild += sizeBlockVideoWidth;
 
-                writer.Write((ushort)HeaderBlockType.VideoH);
+                writer.Write((ushort)HeaderBlockType.Video_HEIGHT_PIX);
                 writer.Write(sizeBlockVideoHeight);
                 writer.Write(item.VideoHeight);
                 blocksize += minSizeEmptyBlock + sizeBlockVideoHeight;
                 blocksizeChild += sizeBlockVideoHeight;
 
-                writer.Write((ushort)HeaderBlockType.GridSizeX);
+                writer.Write((ushort)HeaderBlockType.Video_GRID_WIDTH);
                 writer.Write(sizeBlockGridSizeX);
                 writer.Write((ushort)item.GridSizeX);
                 blocksize += minSizeEmptyBlock + sizeBlockGridSizeX;
                 blocksizeChild += sizeBlockGridSizeX;
 
-                writer.Write((ushort)HeaderBlockType.GridSizeY);
+                writer.Write((ushort)HeaderBlockType.Video_GRID_HEIGHT);
                 writer.Write(sizeBlockGridSizeX);
                 writer.Write((UInt16)item.GridSizeY);
                 blocksize += minSizeEmptyBlock + sizeBlockGridSizeX;
                 blocksizeChild += sizeBlockGridSizeX;
 
-                writer.Write((ushort)HeaderBlockType.CellSize);
+                writer.Write((ushort)HeaderBlockType.Video_GRID_SIZE_CALL);
                 writer.Write(sizeBlockGridSizeX);
                 writer.Write((byte)item.CellSize);
                 blocksize += minSizeEmptyBlock + sizeBlockGridSizeX;

@@ -69,7 +69,7 @@ namespace Calmeno.IO
             bw.Write(name);
             // 77-332: описание проекта
             byte[] desc = new byte[256];
-            byte[] bm = ToBytes(avsProject.Authors);
+            byte[] bm = ToBytes(avsProject.Descriptions);
             // The same rule applies here with a 256-byte limit: text that is too long leaves the
             // field blank.
             if (bm.Length <= desc.Length)
@@ -90,7 +90,7 @@ namespace Calmeno.IO
             byte[] va = new byte[12];
             bw.Write(va);
             //353-354: _countHeadBlocksNext (2)
-            bw.Write((ushort)FormatVectorAppBlocks.BlocksCount);
+            bw.Write((ushort)HeaderBlockType.AciveObject);
 
             // 355-358: *** записываем только после полной записи
             oldPos = bw.BaseStream.Position;
@@ -247,19 +247,22 @@ namespace Calmeno.IO
                    + lenBehavSidebar + lenEdgeSidebar + lenSidebarSize + lenTypeSidebar + lenSidebartrans + lenSidebarClsBtn
                    + lenSidebarSplit + lenSidebarColor
                    + lenBehavPicture + lenPicWidth + lenPicHeight + lenPoxX + lenPosY
-                   + lenmousePicture + lenmHotShotX + lenmHotShotY + lenLinkInPopup + lenLinkInSidebar;
+                   + lenmousePicture + lenmHotShotX + lenmHotShotY + lenLinkInPopup + lenLinkInSidebar
+                   // the 1-byte fields written below: hidden object, hide tooltip, the popup, sidebar and
+                   // picture display times, the picture close button, and the no-scroll flags when set
+                   + 6 + (activeObject.PopupNoScrolling ? (UInt32)1 : 0) + (activeObject.SidebarNoScrolling ? (UInt32)1 : 0);
 
                 // тип данных, размер, длина
                 bw.Write(lenBlockAll);
                 lengthAll += 4;
                 // id
-                PropertyWriter.Write(activeObject.ID, bw, ActiveObjectHeadBlocks.GetID, lenId, ref lengthAll);
+                PropertyWriter.Write(activeObject.ID, bw, HeaderBlockType.AciveObject_ID, lenId, ref lengthAll);
                 // title
-                PropertyWriter.Write(title, bw, ActiveObjectHeadBlocks.GetTitle, lenTitle, ref lengthAll);
+                PropertyWriter.Write(title, bw, HeaderBlockType.AciveObject_NAME, lenTitle, ref lengthAll);
                 // description
-                PropertyWriter.Write(description, bw, ActiveObjectHeadBlocks.GetDescription, lenDescr, ref lengthAll);
+                PropertyWriter.Write(description, bw, HeaderBlockType.AciveObject_DESCRIPTION, lenDescr, ref lengthAll);
                 // option
-                bw.Write((ushort)ActiveObjectHeadBlocks.OpionIn);
+                bw.Write((ushort)HeaderBlockType.AciveObject_LINK_TYPE);
                 bw.Write(lenActOpt);
                 bw.Write((short)activeObject.Type);
                 // The link type is written as a 2-byte short, which matches lenActOpt.
@@ -303,102 +306,104 @@ namespace Calmeno.IO
                 
 
                 // The link option flags are stored as 2 bytes.
-                bw.Write((ushort)ActiveObjectHeadBlocks.OptionInLoc);
+                bw.Write((ushort)HeaderBlockType.AciveObject_LINK_OPTIONS);
                 bw.Write(lenActOpt);
                 bw.Write((ushort)options);
                 lengthAll = lengthAll + sizeSize + lenActOpt;
                 // linkIn
-                PropertyWriter.Write(linkInButes, bw, ActiveObjectHeadBlocks.In, lenLinkInButes, ref lengthAll);
+                PropertyWriter.Write(linkInButes, bw, HeaderBlockType.AciveObject_LINK_VALUE, lenLinkInButes, ref lengthAll);
                 // popup
-                PropertyWriter.Write(bPopup, bw, ActiveObjectHeadBlocks.Popup, lenPopupContent, ref lengthAll);
+                PropertyWriter.Write(bPopup, bw, HeaderBlockType.AciveObject_POPUP, lenPopupContent, ref lengthAll);
                 // sideBar
-                PropertyWriter.Write(bSideBar, bw, ActiveObjectHeadBlocks.SideBar, lenSideBarContent, ref lengthAll);
+                PropertyWriter.Write(bSideBar, bw, HeaderBlockType.AciveObject_SIDEBAR, lenSideBarContent, ref lengthAll);
                 // скрытие объекта в просмотре
-                PropertyWriter.Write(isHidObj, bw, ActiveObjectHeadBlocks.HiddenObject, 1, ref lengthAll);
+                PropertyWriter.Write(isHidObj, bw, HeaderBlockType.AciveObject_HIDDEN_OBJECT, 1, ref lengthAll);
                 // скрытие всплывающих подсказок на объекте
-                PropertyWriter.Write(isHideTip, bw, ActiveObjectHeadBlocks.HideTooltip, 1, ref lengthAll);
+                PropertyWriter.Write(isHideTip, bw, HeaderBlockType.AciveObject_HIDE_TOOLTIP, 1, ref lengthAll);
                 // присутствие объекта
-                PropertyWriter.Write(activeObject.IsEternal, bw, ActiveObjectHeadBlocks.ObjectEternal, lenIsEternal, ref lengthAll);
+                PropertyWriter.Write(activeObject.IsEternal, bw, HeaderBlockType.AciveObject_IsEternal, lenIsEternal, ref lengthAll);
                 // паузка
-                PropertyWriter.Write((Byte)activeObject.PauseMouseBehaviour, bw, ActiveObjectHeadBlocks.PauseMouseBehaviour, lenBehavPause, ref lengthAll);
+                PropertyWriter.Write((Byte)activeObject.PauseMouseBehaviour, bw, HeaderBlockType.AciveObject_Pause, lenBehavPause, ref lengthAll);
                 // поведение всплывашки
-                PropertyWriter.Write((byte)activeObject.PopupBehaviour, bw, ActiveObjectHeadBlocks.PopupBehaviour, lenBehavPopup, ref lengthAll);
+                PropertyWriter.Write((byte)activeObject.PopupBehaviour, bw, HeaderBlockType.AciveObject_POPUP_ShowType, lenBehavPopup, ref lengthAll);
                 // тип поведения
-                PropertyWriter.Write((byte)activeObject.PopupType, bw, ActiveObjectHeadBlocks.PopupType, lenTypeBeh, ref lengthAll);
+                PropertyWriter.Write((byte)activeObject.PopupType, bw, HeaderBlockType.AciveObject_POPUP_Type, lenTypeBeh, ref lengthAll);
                 // левый верхний угол X во вспл.
-                PropertyWriter.Write((float)activeObject.PopupLeftTopX, bw, ActiveObjectHeadBlocks.PopupLeftTopX, lenPopupLTX, ref lengthAll);
+                PropertyWriter.Write((float)activeObject.PopupLeftTopX, bw, HeaderBlockType.AciveObject_POPUP_LeftTop_X, lenPopupLTX, ref lengthAll);
                 // левый верхний угол Y во вспл.
-                PropertyWriter.Write((float)activeObject.PopupLeftTopY, bw, ActiveObjectHeadBlocks.PopupLeftTopY, lenPopupLTY, ref lengthAll);
+                PropertyWriter.Write((float)activeObject.PopupLeftTopY, bw, HeaderBlockType.AciveObject_POPUP_LeftTop_Y, lenPopupLTY, ref lengthAll);
                 // размер шир во вспл.
-                PropertyWriter.Write((float)activeObject.PopupWidth, bw, ActiveObjectHeadBlocks.PopupWidth, lenPopupWidth, ref lengthAll);
+                PropertyWriter.Write((float)activeObject.PopupWidth, bw, HeaderBlockType.AciveObject_POPUP_Width, lenPopupWidth, ref lengthAll);
                 // размер высот во вспл.
-                PropertyWriter.Write((float)activeObject.PopupHeight, bw, ActiveObjectHeadBlocks.PopupHeight, lenPopupHeight, ref lengthAll);
+                PropertyWriter.Write((float)activeObject.PopupHeight, bw, HeaderBlockType.AciveObject_POPUP_Height, lenPopupHeight, ref lengthAll);
                 // длина якоря
-                PropertyWriter.Write((float)activeObject.PopupAnchorX, bw, ActiveObjectHeadBlocks.PopupAnchorX, lenPopupAnX, ref lengthAll);
+                PropertyWriter.Write((float)activeObject.PopupAnchorX, bw, HeaderBlockType.AciveObject_POPUP_Anchor_X, lenPopupAnX, ref lengthAll);
                 // высота якоря
-                PropertyWriter.Write((float)activeObject.PopupAnchorY, bw, ActiveObjectHeadBlocks.PopupAnchorY, lenPopupAnY, ref lengthAll);
+                PropertyWriter.Write((float)activeObject.PopupAnchorY, bw, HeaderBlockType.AciveObject_POPUP_Anchor_Y, lenPopupAnY, ref lengthAll);
                 // кнопка закрытия
-                PropertyWriter.Write(activeObject.PopupСloseButton, bw, ActiveObjectHeadBlocks.PopupСloseButton, lenPopupClsBtn, ref lengthAll);
+                PropertyWriter.Write(activeObject.PopupСloseButton, bw, HeaderBlockType.AciveObject_POPUP_CloseButtom, lenPopupClsBtn, ref lengthAll);
+                // тип размера
+                PropertyWriter.Write((byte)activeObject.PopupSizeType, bw, HeaderBlockType.AciveObject_POPUP_SizeType, lenPopupSzType, ref lengthAll);
                 // цвет слоя
-                PropertyWriter.Write(activeObject.PopupColor, bw, ActiveObjectHeadBlocks.PopupColor, lenPopupColor, ref lengthAll);
+                PropertyWriter.Write(activeObject.PopupColor, bw, HeaderBlockType.AciveObject_POPUP_Color, lenPopupColor, ref lengthAll);
                 // блокирует прокрутку
                 if (activeObject.PopupNoScrolling)
-                    PropertyWriter.Write((Byte)1, bw, ActiveObjectHeadBlocks.PopupNoScroll, 1, ref lengthAll);
+                    PropertyWriter.Write((Byte)1, bw, HeaderBlockType.AciveObject_POPUP_NoScrolling, 1, ref lengthAll);
                 // длит. всплыв.
                 if (activeObject.PopupDisplayTime != 0)
-                    PropertyWriter.Write(activeObject.PopupDisplayTime, bw, ActiveObjectHeadBlocks.PopupDisplayTime, 1, ref lengthAll);
+                    PropertyWriter.Write(activeObject.PopupDisplayTime, bw, HeaderBlockType.AciveObject_POPUP_DisplayTime, 1, ref lengthAll);
                 else
-                    PropertyWriter.Write((Byte)3, bw, ActiveObjectHeadBlocks.PopupDisplayTime, 1, ref lengthAll);
+                    PropertyWriter.Write((Byte)3, bw, HeaderBlockType.AciveObject_POPUP_DisplayTime, 1, ref lengthAll);
                 // поведение сайдбара
-                PropertyWriter.Write((byte)activeObject.SidebarBehaviour, bw, ActiveObjectHeadBlocks.SidebarBehaviour, lenBehavSidebar, ref lengthAll);
+                PropertyWriter.Write((byte)activeObject.SidebarBehaviour, bw, HeaderBlockType.AciveObject_SIDEBAR_ShowType, lenBehavSidebar, ref lengthAll);
                 // положение сайдбара
-                PropertyWriter.Write((byte)activeObject.SidebarLocation, bw, ActiveObjectHeadBlocks.SidebarLocation, lenEdgeSidebar, ref lengthAll);
+                PropertyWriter.Write((byte)activeObject.SidebarLocation, bw, HeaderBlockType.AciveObject_SIDEBAR_SidebarLocation, lenEdgeSidebar, ref lengthAll);
                 // размер сайдбара
-                PropertyWriter.Write((float)activeObject.SidebarSize, bw, ActiveObjectHeadBlocks.SidebarSize, lenSidebarSize, ref lengthAll);
+                PropertyWriter.Write((float)activeObject.SidebarSize, bw, HeaderBlockType.AciveObject_SIDEBAR_SidebarSize, lenSidebarSize, ref lengthAll);
                 // тип размера
-                PropertyWriter.Write((byte)activeObject.SidebarSizeType, bw, ActiveObjectHeadBlocks.SidebarSizeType, lenTypeSidebar, ref lengthAll);
+                PropertyWriter.Write((byte)activeObject.SidebarSizeType, bw, HeaderBlockType.AciveObject_SIDEBAR_SidebarSizeType, lenTypeSidebar, ref lengthAll);
                 // трансп сайдбара
-                PropertyWriter.Write((byte)activeObject.SidebarTransparency, bw, ActiveObjectHeadBlocks.SidebarTransparency, lenSidebartrans, ref lengthAll);
+                PropertyWriter.Write((byte)activeObject.SidebarTransparency, bw, HeaderBlockType.AciveObject_SIDEBAR_SidebarTransparency, lenSidebartrans, ref lengthAll);
                 // кнопка закрытия
-                PropertyWriter.Write(activeObject.SidebarСloseButton, bw, ActiveObjectHeadBlocks.SidebarСloseButton, lenSidebarClsBtn, ref lengthAll);
+                PropertyWriter.Write(activeObject.SidebarСloseButton, bw, HeaderBlockType.AciveObject_SIDEBAR_CloseButtom, lenSidebarClsBtn, ref lengthAll);
                 // разделитель
-                PropertyWriter.Write(activeObject.SidebarSplitter, bw, ActiveObjectHeadBlocks.SidebarSplitter, lenSidebarSplit, ref lengthAll);
+                PropertyWriter.Write(activeObject.SidebarSplitter, bw, HeaderBlockType.AciveObject_SIDEBAR_Splitter, lenSidebarSplit, ref lengthAll);
                 // цвет
-                PropertyWriter.Write(activeObject.SidebarColor, bw, ActiveObjectHeadBlocks.SidebarColor, lenSidebarColor, ref lengthAll);
+                PropertyWriter.Write(activeObject.SidebarColor, bw, HeaderBlockType.AciveObject_SIDEBAR_Color, lenSidebarColor, ref lengthAll);
                 // блокирует прокрутку
                 if (activeObject.SidebarNoScrolling)
-                    PropertyWriter.Write((Byte)1, bw, ActiveObjectHeadBlocks.SidebarNoScroll, 1, ref lengthAll);
+                    PropertyWriter.Write((Byte)1, bw, HeaderBlockType.AciveObject_SIDEBAR_NoScrolling, 1, ref lengthAll);
                 // длит. сайдбара
-                PropertyWriter.Write(activeObject.SidebarDisplayTime, bw, ActiveObjectHeadBlocks.SidebarDisplayTime, 1, ref lengthAll);
+                PropertyWriter.Write(activeObject.SidebarDisplayTime, bw, HeaderBlockType.AciveObject_SIDEBAR_DisplayTime, 1, ref lengthAll);
 
                 // контент картинки как шаблон
-                PropertyWriter.Write(bPictureContent, bw, ActiveObjectHeadBlocks.PictureContent, lenPictureContent, ref lengthAll);
+                PropertyWriter.Write(bPictureContent, bw, HeaderBlockType.AciveObject_PICTURE, lenPictureContent, ref lengthAll);
                 // поведение картинки
-                PropertyWriter.Write((byte)activeObject.PictureBehaviour, bw, ActiveObjectHeadBlocks.PictureBehaviour, lenBehavPicture, ref lengthAll);
+                PropertyWriter.Write((byte)activeObject.PictureBehaviour, bw, HeaderBlockType.AciveObject_PICTURE_ShowType, lenBehavPicture, ref lengthAll);
                 // размер шир
-                PropertyWriter.Write((float)activeObject.PictureWidth, bw, ActiveObjectHeadBlocks.PictureWidth, lenPicWidth, ref lengthAll);
+                PropertyWriter.Write((float)activeObject.PictureWidth, bw, HeaderBlockType.AciveObject_PICTURE_Width, lenPicWidth, ref lengthAll);
                 // размер выш
-                PropertyWriter.Write((float)activeObject.PictureHeight, bw, ActiveObjectHeadBlocks.PictureHeight, lenPicHeight, ref lengthAll);
+                PropertyWriter.Write((float)activeObject.PictureHeight, bw, HeaderBlockType.AciveObject_PICTURE_Height, lenPicHeight, ref lengthAll);
                 // позиция X
-                PropertyWriter.Write((float)activeObject.PicturePosX, bw, ActiveObjectHeadBlocks.PicturePosX, lenPoxX, ref lengthAll);
+                PropertyWriter.Write((float)activeObject.PicturePosX, bw, HeaderBlockType.AciveObject_PICTURE_Position_X, lenPoxX, ref lengthAll);
                 // позиция У
-                PropertyWriter.Write((float)activeObject.PicturePosY, bw, ActiveObjectHeadBlocks.PicturePosY, lenPosY, ref lengthAll);
+                PropertyWriter.Write((float)activeObject.PicturePosY, bw, HeaderBlockType.AciveObject_PICTURE_Position_Y, lenPosY, ref lengthAll);
                 // длит. картинки
-                PropertyWriter.Write(activeObject.PictureDisplayTime, bw, ActiveObjectHeadBlocks.PictureDisplayTime, 1, ref lengthAll);
+                PropertyWriter.Write(activeObject.PictureDisplayTime, bw, HeaderBlockType.AciveObject_PICTURE_DisplayTime, 1, ref lengthAll);
                 // кнопка закрытия
-                PropertyWriter.Write(activeObject.PictureСloseButton, bw, ActiveObjectHeadBlocks.PictureСloseButton, 1, ref lengthAll);
+                PropertyWriter.Write(activeObject.PictureСloseButton, bw, HeaderBlockType.AciveObject_PICTURE_CloseButton, 1, ref lengthAll);
 
                 // иконка мыши
-                PropertyWriter.Write(mousePicture, bw, ActiveObjectHeadBlocks.MousePicture, lenmousePicture, ref lengthAll);
+                PropertyWriter.Write(mousePicture, bw, HeaderBlockType.AciveObject_MousePicture, lenmousePicture, ref lengthAll);
                 // поз иконки
                 // X
-                PropertyWriter.Write(activeObject.MousePictureHotShotX, bw, ActiveObjectHeadBlocks.MousePictureHotShotX, lenmHotShotX, ref lengthAll);
+                PropertyWriter.Write(activeObject.MousePictureHotShotX, bw, HeaderBlockType.AciveObject_MousePicture_HotShotX, lenmHotShotX, ref lengthAll);
                 // У
-                PropertyWriter.Write(activeObject.MousePictureHotShotY, bw, ActiveObjectHeadBlocks.MousePictureHotShotY, lenmHotShotY, ref lengthAll);
+                PropertyWriter.Write(activeObject.MousePictureHotShotY, bw, HeaderBlockType.AciveObject_MousePicture_HotShotY, lenmHotShotY, ref lengthAll);
 
                 // ссылка в попапе и ссылка в сайдбаре
-                PropertyWriter.Write(activeObject.LinkInPopup, bw, ActiveObjectHeadBlocks.LinkInPopup, lenLinkInPopup, ref lengthAll);
-                PropertyWriter.Write(activeObject.LinkInSidebar, bw, ActiveObjectHeadBlocks.LinkInSidebar, lenLinkInSidebar, ref lengthAll);
+                PropertyWriter.Write(activeObject.LinkInPopup, bw, HeaderBlockType.AciveObject_LinkInPopup, lenLinkInPopup, ref lengthAll);
+                PropertyWriter.Write(activeObject.LinkInSidebar, bw, HeaderBlockType.AciveObject_LinkInSidebar, lenLinkInSidebar, ref lengthAll);
             }
 
             // Go back, fill in the object section length, then return to the end of the stream so
@@ -413,7 +418,7 @@ namespace Calmeno.IO
             projInfo.ProcessLoadOrSave = 0.05f;
 
             /// сценарии
-            bw.Write((ushort)FormatVectorAppBlocks.CodingScenario);
+            bw.Write((ushort)HeaderBlockType.Scenario);
             /// записываем только после полной записи
             oldPos = bw.BaseStream.Position;
             lengthAll = 0;
@@ -453,14 +458,14 @@ namespace Calmeno.IO
                 bw.Write(lenAddBlocs);
                 lengthAll += 4;
 
-                bw.Write((ushort)ScenarioHeaderBlocks.Id);
+                bw.Write((ushort)HeaderBlockType.Scenario_ID);
                 bw.Write(lenId);
                 bw.Write(scAdd.ID);
                 lengthAll = lengthAll + sizeSize + lenId;
                 lenAddBlocs += lenId;
                 if (lenNa != 0)
                 {
-                    bw.Write((ushort)ScenarioHeaderBlocks.Name);
+                    bw.Write((ushort)HeaderBlockType.Scenario_NAME);
                     bw.Write(lenNa);
                     bw.Write(na);
                     lengthAll = lengthAll + sizeSize + lenNa;
@@ -468,13 +473,13 @@ namespace Calmeno.IO
                 }
                 if (lenDe != 0)
                 {
-                    bw.Write((ushort)ScenarioHeaderBlocks.Descrpt);
+                    bw.Write((ushort)HeaderBlockType.Scenario_DESCRIPTION);
                     bw.Write(lenDe);
                     bw.Write(bd);
                     lengthAll = lengthAll + sizeSize + lenDe;
                     lenAddBlocs += lenDe;
                 }
-                bw.Write((ushort)ScenarioHeaderBlocks.FirstFile);
+                bw.Write((ushort)HeaderBlockType.Scenario_STARTVIDEOFILE_ID);
                 bw.Write(lenFirstFile);
 
                 // This changes the project in memory, not just the file. A scenario without a
@@ -493,7 +498,7 @@ namespace Calmeno.IO
                 lengthAll = lengthAll + sizeSize + lenFirstFile;
                 lenAddBlocs += lenFirstFile;
 
-                bw.Write((ushort)ScenarioHeaderBlocks.FirstFrame);
+                bw.Write((ushort)HeaderBlockType.Scenario_STARTFRAME);
                 bw.Write(lenFirstFrame);
                 bw.Write(scAdd.FirstFrame);
                 lengthAll = lengthAll + sizeSize + lenFirstFrame;
@@ -504,7 +509,7 @@ namespace Calmeno.IO
                 /// то все блоки, которые не поддерживаются структсурой записываются как доп блок (lenAddBlocs)
                 /// впоследствии при переходе на след версию можно будет считать эти блоки и с прочесть их
 
-                bw.Write((ushort)ScenarioHeaderBlocks.Commands);
+                bw.Write((ushort)HeaderBlockType.Scenario_COMMANDS);
                 UInt32 lenCommands = 0;
                 // Position of the command block length. It is patched at 609 once the commands
                 // have been written.
@@ -574,19 +579,19 @@ namespace Calmeno.IO
                     bw.Write(szListBlock);
                     lengthAll += 2;
                     lenCommands += 2;
-                    bw.Write((ushort)ScenarioCommandHeaderBlocks.Type);
+                    bw.Write((ushort)HeaderBlockType.ScenarioCommand_TYPE);
                     bw.Write(lenSub);
                     bw.Write((Byte)command.Type);
                     lengthAll = lengthAll + sizeSize + lenSub;
                     lenCommands = lenCommands + sizeSize + lenSub;
 
-                    bw.Write((ushort)ScenarioCommandHeaderBlocks.VideoFile);
+                    bw.Write((ushort)HeaderBlockType.ScenarioCommand_FROM_VIDEOFILE_ID);
                     bw.Write(lenSubOne);
                     bw.Write(command.VideoFile.ID);
                     lengthAll = lengthAll + sizeSize + lenSubOne;
                     lenCommands = lenCommands + sizeSize + lenSubOne;
 
-                    bw.Write((ushort)ScenarioCommandHeaderBlocks.ExecuteFrame);
+                    bw.Write((ushort)HeaderBlockType.ScenarioCommand_FROM_FRAME);
                     bw.Write(lenSubTwo);
                     var exFrameEx = command.ExecuteFrame;
                     UInt32 exFrameTo = 0;
@@ -609,7 +614,7 @@ namespace Calmeno.IO
 
                     if (lenSubThree != 0)
                     {
-                        bw.Write((ushort)ScenarioCommandHeaderBlocks.AdVideoFile);
+                        bw.Write((ushort)HeaderBlockType.ScenarioCommand_TO_VIDEOFILE_ID);
                         bw.Write(lenSubThree);
                         if (command.Type == ScenarioCommandType.PlayFile)
                             bw.Write((command as PlayFileCommand).ToFile.ID);
@@ -620,7 +625,7 @@ namespace Calmeno.IO
                     }
                     if (lenSubFour != 0)
                     {
-                        bw.Write((ushort)ScenarioCommandHeaderBlocks.AdExecuteFrame);
+                        bw.Write((ushort)HeaderBlockType.ScenarioCommand_TO_FRAME);
                         bw.Write(lenSubFour);
                         if (command.Type == ScenarioCommandType.PlayFile)
                             bw.Write(exFrameTo);
@@ -631,7 +636,7 @@ namespace Calmeno.IO
                     }
                     if (lenSubFive != 0)
                     {
-                        bw.Write((ushort)ScenarioCommandHeaderBlocks.Speed);
+                        bw.Write((ushort)HeaderBlockType.ScenarioCommand_TO_SPEED);
                         bw.Write(lenSubFive);
                         bw.Write((float)(command as PlaySpeedCommand).ToSpeed);
                         lengthAll = lengthAll + sizeSize + lenSubFive;
@@ -639,7 +644,7 @@ namespace Calmeno.IO
                     }
                     if (lenSubSix != 0)
                     {
-                        bw.Write((ushort)ScenarioCommandHeaderBlocks.Time);
+                        bw.Write((ushort)HeaderBlockType.ScenarioCommand_TO_DELEY);
                         bw.Write(lenSubSix);
                         // The delay is truncated to 16 bits, so values above 65535 wrap.
                         bw.Write((ushort)(command as PauseCommand).Delay);
@@ -648,7 +653,7 @@ namespace Calmeno.IO
                     }
                     if (lenSubSeven != 0)
                     {
-                        bw.Write((ushort)ScenarioCommandHeaderBlocks.Direction);
+                        bw.Write((ushort)HeaderBlockType.ScenarioCommand_TO_SCENARIO_ID);
                         bw.Write(lenSubSeven);
                         bw.Write((command as ExecuteScenarioCommand).ToScenario.ID);
                         lengthAll = lengthAll + sizeSize + lenSubSeven;
@@ -677,7 +682,7 @@ namespace Calmeno.IO
             projInfo.ProcessLoadOrSave = 0.1f;
 
             /// здесь была диалоговая инф-я
-            bw.Write((ushort)FormatVectorAppBlocks.DialogInfo);
+            bw.Write((ushort)HeaderBlockType.OtherData);
             // The dialog block is kept in the layout with a fixed length of 4 and a single zero
             // value.
             lengthAll = 4;
@@ -685,7 +690,7 @@ namespace Calmeno.IO
             bw.Write(0);
             lengthAll += 4;
 
-            bw.Write((ushort)FormatVectorAppBlocks.VideoFile);
+            bw.Write((ushort)HeaderBlockType.Video);
             /// записываем только после полной записи
             oldPos = bw.BaseStream.Position;
             lengthAll = 0;
@@ -721,7 +726,7 @@ namespace Calmeno.IO
                 bw.Write(lenAddBlocs);
                 lengthAll += 4;
 
-                bw.Write((ushort)VideoFileHeaderBlocks.Id);
+                bw.Write((ushort)HeaderBlockType.Video_ID);
                 bw.Write(lenId);
                 bw.Write(vfile.ID);
                 lengthAll = lengthAll + sizeSize + lenId;
@@ -729,60 +734,60 @@ namespace Calmeno.IO
 
                 if (lenFU != 0)
                 {
-                    bw.Write((ushort)VideoFileHeaderBlocks.Uri);
+                    bw.Write((ushort)HeaderBlockType.Video_URL);
                     bw.Write(lenFU);
                     bw.Write(Uri);
                     lengthAll = lengthAll + sizeSize + lenFU;
                     lenAddBlocs += lenFU;
                 }
-                bw.Write((ushort)VideoFileHeaderBlocks.NumbFrames);
+                bw.Write((ushort)HeaderBlockType.Video_DURATION_FRAMES);
                 bw.Write(lenNFramec);
                 bw.Write((UInt32)vfile.DurationFrames);
                 lengthAll = lengthAll + sizeSize + lenNFramec;
                 lenAddBlocs += lenNFramec;
 
-                bw.Write((ushort)VideoFileHeaderBlocks.DurationTimeVideo);
+                bw.Write((ushort)HeaderBlockType.Video_DURATION_TIME);
                 bw.Write(lenDTime);
                 bw.Write((UInt32)vfile.Duration.Value.Ticks);
                 lengthAll = lengthAll + sizeSize + lenDTime;
                 lenAddBlocs += lenDTime;
 
-                bw.Write((ushort)VideoFileHeaderBlocks.FrameRate);
+                bw.Write((ushort)HeaderBlockType.Video_FRAME_RATE);
                 bw.Write(lenFrameRate);
                 bw.Write((float)vfile.FrameRate);
                 lengthAll = lengthAll + sizeSize + lenFrameRate;
                 lenAddBlocs += lenFrameRate;
 
-                bw.Write((ushort)VideoFileHeaderBlocks.Width);
+                bw.Write((ushort)HeaderBlockType.Video_WIDTH_PIX);
                 bw.Write(lenWidth);
                 bw.Write(vfile.VideoWidth);
                 lengthAll = lengthAll + sizeSize + lenWidth;
                 lenAddBlocs += lenWidth;
-                bw.Write((ushort)VideoFileHeaderBlocks.Height);
+                bw.Write((ushort)HeaderBlockType.Video_HEIGHT_PIX);
                 bw.Write(lenHeight);
                 bw.Write(vfile.VideoHeight);
                 lengthAll = lengthAll + sizeSize + lenHeight;
                 lenAddBlocs += lenHeight;
 
-                bw.Write((ushort)VideoFileHeaderBlocks.CellX);
+                bw.Write((ushort)HeaderBlockType.Video_GRID_WIDTH);
                 bw.Write(lenGridX);
                 bw.Write((ushort)vfile.GridSizeX);
                 lengthAll = lengthAll + sizeSize + lenGridX;
                 lenAddBlocs += lenGridX;
 
-                bw.Write((ushort)VideoFileHeaderBlocks.CellY);
+                bw.Write((ushort)HeaderBlockType.Video_GRID_HEIGHT);
                 bw.Write(lenGridY);
                 bw.Write((ushort)vfile.GridSizeY);
                 lengthAll = lengthAll + sizeSize + lenGridY;
                 lenAddBlocs += lenGridY;
 
-                bw.Write((ushort)VideoFileHeaderBlocks.Cell);
+                bw.Write((ushort)HeaderBlockType.Video_GRID_SIZE_CALL);
                 bw.Write(lenGridC);
                 bw.Write((byte)vfile.CellSize);
                 lengthAll = lengthAll + sizeSize + lenGridC;
                 lenAddBlocs += lenGridC;
 
-                bw.Write((ushort)VideoFileHeaderBlocks.MarckUpBlock);
+                bw.Write((ushort)HeaderBlockType.Video_FRAME_RLE_CODE);
                 UInt32 lenHData = 0;
                 long oldPos2 = bw.BaseStream.Position;
                 // занесение временного числа

@@ -7,7 +7,7 @@ using System.Windows.Media;
 using System.Xml;
 using System.IO;
 using Calmeno.Api;
-using Calmeno.Api.ApiHelper;
+using static Calmeno.Api.ApiHelper;
 using Calmeno.Editor.ViewModel;
 using Calmeno.Editor.ViewModel.ScenarioCommands;
 using Calmeno.Markup;
@@ -324,7 +324,7 @@ namespace Calmeno.IO
                         xmlStream.WriteStartElement("Maps");
                         WriteAttribute(xmlStream, "Count", maps.Count());
 
-                        foreach (StretchMap map in maps)
+                        foreach (ObjectMap map in maps)
                         {
                             xmlStream.WriteStartElement("Map");
 

@@ -10,6 +10,11 @@ namespace Calmeno.Markup
 	{
 		public ushort Start;
 		public ushort End;
+
+		/// <summary>
+		/// Start of a block that has no End: the files store it as Start alone.
+		/// </summary>
+		public const ushort EmptyBlock = Modifier.MOD_CONTINUAL;
 	 	
 	 	public MarkupBlock(ushort start, ushort end) {
             Start = start;
