@@ -181,12 +181,12 @@ namespace Calmeno.Player
         }
 
         /// <summary>
-        /// The anchor comes from the active object's PopupStartX and PopupStartY, in player
+        /// The anchor comes from the active object's PopupAnchorX and PopupAnchorY, in player
         /// coordinates.
         /// </summary>
         public void SetPopupFigure()
         {
-            SetPopupFigure(new Point(_activeObject.PopupStartX, _activeObject.PopupStartY));
+            SetPopupFigure(new Point(_activeObject.PopupAnchorX, _activeObject.PopupAnchorY));
         }
 
         public void SetPopupFigure(Point anchorPoint)

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
@@ -18,8 +19,7 @@ namespace Calmeno.Player.Api.Implementation
         /// <returns>Bitmap contents packed into an array</returns>
         public int[] ConvertWriteableBitmapToInt32Array(WriteableBitmap bitmap)
         {
-            // The Pixels property returns a copy of the source, hence no need to explicitly create it
-            return bitmap.Pixels;
+            return GetPixels(bitmap);
         }
 
         /// <summary>
@@ -30,7 +30,17 @@ namespace Calmeno.Player.Api.Implementation
         public Color[] ConvertWriteableBitmapToColorArray(WriteableBitmap bitmap)
         {
             // Each packed pixel is converted into a Color structure.
-            return bitmap.Pixels.Select(pixel => ColorFromInt32(pixel)).ToArray();
+            return GetPixels(bitmap).Select(pixel => ColorFromInt32(pixel)).ToArray();
+        }
+
+        /// <summary>
+        /// Copies the 32-bit pixels of the bitmap (Bgra32, as CreateEmpty makes them), one int per pixel.
+        /// </summary>
+        private static int[] GetPixels(WriteableBitmap bitmap)
+        {
+            int[] pixels = new int[bitmap.PixelWidth * bitmap.PixelHeight];
+            bitmap.CopyPixels(pixels, bitmap.PixelWidth * 4, 0);
+            return pixels;
         }
 
         /// <summary>
@@ -53,9 +63,9 @@ namespace Calmeno.Player.Api.Implementation
         /// <param name="bitmap">Destination WriteableBitmap</param>
         public void ConvertToWriteableBitmap(int[] pixels, WriteableBitmap bitmap)
         {
-            // The source must hold no more elements than the bitmap has pixels (width × height),
-            // or CopyTo throws; a shorter array leaves the remaining pixels unchanged.
-            pixels.CopyTo(bitmap.Pixels, 0);
+            // The source must hold no more rows than the bitmap (width × height pixels), or
+            // WritePixels throws; a shorter array leaves the remaining rows unchanged.
+            bitmap.WritePixels(new Int32Rect(0, 0, bitmap.PixelWidth, pixels.Length / bitmap.PixelWidth), pixels, bitmap.PixelWidth * 4, 0);
         }
 
         /// <summary>
@@ -67,7 +77,7 @@ namespace Calmeno.Player.Api.Implementation
         public WriteableBitmap CreateEmpty(int width, int height)
         {
             // A new WriteableBitmap has every pixel zero, that is, fully transparent black.
-            WriteableBitmap bitmap = new WriteableBitmap(width, height);
+            WriteableBitmap bitmap = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgra32, null);
             return bitmap;
         }
     }

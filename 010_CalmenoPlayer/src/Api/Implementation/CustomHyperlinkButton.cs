@@ -1,12 +1,13 @@
 using System;
-using System.Windows.Controls;
+using System.Diagnostics;
+using System.Windows.Documents;
 
 namespace Calmeno.Player.Api.Implementation
 {
     /// <summary>
     /// HyperlinkButton wrapper.
     /// </summary>
-    public class CustomHyperlinkButton : HyperlinkButton
+    public class CustomHyperlinkButton : Hyperlink
     {
         /// <summary>
         /// Navigates to the specified uniform resource identifier
@@ -15,13 +16,14 @@ namespace Calmeno.Player.Api.Implementation
         /// <param name="target">Window description</param>
         public static void Navigate(Uri uri, string target)
         {
-            // A throwaway button is used because OnClick is protected, and HyperlinkButton's click
-            // is the way to navigate the browser to another target window.
+            // A throwaway link is used because OnClick is protected; its click raises
+            // RequestNavigate, which opens the address in the system's browser.
             CustomHyperlinkButton button = new CustomHyperlinkButton()
             {
                 NavigateUri = uri,
                 TargetName = target
             };
+            button.RequestNavigate += (sender, e) => Process.Start(e.Uri.AbsoluteUri);
 
             button.OnClick();
         }

@@ -14,9 +14,11 @@ namespace Calmeno.Player.Api.Implementation
         /// </summary>
         void IToggleFullscreen.ToggleFullscreen()
         {
-            // Silverlight only honours this change when it comes from a user-initiated input
-            // event; called elsewhere the toggle has no effect.
-            Application.Current.Host.Content.IsFullScreen = !Application.Current.Host.Content.IsFullScreen;
+            // Full screen is the main window maximized without its border; toggling again restores both.
+            Window window = Application.Current.MainWindow;
+            bool isFullScreen = window.WindowStyle == WindowStyle.None;
+            window.WindowStyle = isFullScreen ? WindowStyle.SingleBorderWindow : WindowStyle.None;
+            window.WindowState = isFullScreen ? WindowState.Normal : WindowState.Maximized;
         }
     }
 }
