@@ -8,8 +8,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Calmeno.Api;
-using Calmeno.Api.Ink;
 using Calmeno.Log;
+using CursorType = Calmeno.Api.CursorType;
 #endregion
 
 namespace Calmeno.Editor.Controls

@@ -29,6 +29,8 @@ namespace Calmeno.Editor.Controls.MarkingControl
         public SidebarSelectionTool SidebarTool { get; set; }
         public PictureSelectionTool PictureTool { get; set; }
         public ManualMarkingTool ManualMarkTool { get; set; }
+        public MarkerTool MarkerTool { get; set; }
+        public CAMShiftTrackingTool CAMShiftTool { get; set; }
 
         /// <summary>
         /// Forwards to ManualMarkTool, so it throws if that property has been set to null.
@@ -69,6 +71,8 @@ namespace Calmeno.Editor.Controls.MarkingControl
             this.SidebarTool = new SidebarSelectionTool();
             this.PictureTool = new PictureSelectionTool();
             this.ManualMarkTool = new ManualMarkingTool();
+            this.MarkerTool = new MarkerTool();
+            this.CAMShiftTool = new CAMShiftTrackingTool();
         }
     }
 }

@@ -163,7 +163,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
             this.Clip = _clipRect;
 
             // Register bindings and event handlers
-            this.SetBinding(CurrentMarkupToolProperty, new Binding("CurrentTool"));
+            this.SetBinding(CurrentMarkupToolProperty, new Binding("CurrentTool") { Mode = BindingMode.TwoWay });
             this.SetBinding(CurrentObjectMapListProperty, new Binding("Videos.SelectedItem.Frames.SelectedItem.ObjectMapList"));
             this.SetBinding(SelectedActiveObjectProperty, new Binding("ActiveObjects.SelectedItem"));
             this.SetBinding(SelectedVideoProperty, new Binding("Videos.SelectedItem"));

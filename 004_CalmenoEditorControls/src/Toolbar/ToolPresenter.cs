@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Calmeno.Editor.Controls.Converter;
 using Calmeno.Editor.ViewModel;
 using System.Windows.Controls.Primitives;
 

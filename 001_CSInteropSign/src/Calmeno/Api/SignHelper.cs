@@ -66,7 +66,25 @@ namespace Calmeno.Api
 	{
 		None,
 		Arrow,
-		Hand
+		Hand,
+		// the marking control's cursor images (004 CursorImage)
+		Pen,
+		Eraser,
+		Rectangle,
+		Ellipse,
+		Polyline,
+		Fill,
+		EditRect,
+		Marking,
+		Marker,
+		EraserMarker,
+		SizeAll,
+		SizeNESW,
+		SizeNWSE,
+		SizeNS,
+		SizeEW,
+		HandArrow,
+		HandMove
 	}
 
 	/// <summary>

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Calmeno.Editor.Controls.MarkingControl.Tools;
 using Calmeno.Editor.ViewModel;
-using Calmeno.Editor.ViewModel.ViewPane;
 
 namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
 {

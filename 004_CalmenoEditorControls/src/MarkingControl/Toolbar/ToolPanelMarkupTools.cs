@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Calmeno.Api;
+using Calmeno.Editor.Controls.MarkingControl.Tools;
 using Calmeno.Editor.Controls.Toolbar;
 
 namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
@@ -14,6 +15,17 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
         public ToolPanelMarkupTools()
         {
             InitializeComponent();
+            // The pen and the marker share one tool between drawing and erasing in EditorTools, so
+            // the eraser buttons get their own instances: each button stands for one tool.
+            ButtonPen.Tool = EditorTools.Instance.PenTool;
+            ButtonEraser.Tool = new PenTool { IsEraser = true };
+            ButtonFill.Tool = EditorTools.Instance.FillTool;
+            ButtonRect.Tool = EditorTools.Instance.RectTool;
+            ButtonEllipse.Tool = EditorTools.Instance.EllipseTool;
+            ButtonPolyLine.Tool = EditorTools.Instance.PolyTool;
+            ButtonMarker.Tool = EditorTools.Instance.MarkerTool;
+            ButtonEraserMarker.Tool = new MarkerTool { IsEraser = true };
+            ButtonEditRect.Tool = EditorTools.Instance.SelectionTool;
             // Icons are assigned in the Loaded handler, which WPF raises again whenever the
             // control is re-added to the visual tree; each time, new images replace the old ones.
             Loaded += ToolPanelMarkupToolsLoaded;

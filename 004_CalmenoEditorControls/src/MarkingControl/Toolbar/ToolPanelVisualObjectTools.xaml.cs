@@ -11,6 +11,9 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
         public ToolPanelVisualObjectTools()
         {
             this.InitializeComponent();
+            this.ButtonSidebar.Tool = EditorTools.Instance.SidebarTool;
+            this.ButtonPopup.Tool = EditorTools.Instance.PopupTool;
+            this.ButtonPicture.Tool = EditorTools.Instance.PictureTool;
             this.Loaded += ToolPanelVisualObjectTools_Loaded;
         }
 

@@ -41,6 +41,12 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             }
 
             var position = GetMatrixPosition(e);
+            // Rounding puts a click on the right or bottom half of the last cell one past the
+            // matrix; the start cell is clamped into it as FillEllipse does.
+            if (position.X < 0) position.X = 0;
+            if (position.X > _markingControl.CanvasMarkup.Matrix.Width - 1) position.X = _markingControl.CanvasMarkup.Matrix.Width - 1;
+            if (position.Y < 0) position.Y = 0;
+            if (position.Y > _markingControl.CanvasMarkup.Matrix.Height - 1) position.Y = _markingControl.CanvasMarkup.Matrix.Height - 1;
             Fill(position.X, position.Y, _markingControl.CanvasMarkup.Matrix);
             // The filled matrix is committed in encoded form.
             _processMarkup.Execute(_markingControl.CanvasMarkup.Matrix.Encode());

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Calmeno.Api.ApiHelper;
+using static Calmeno.Api.ApiHelper;
 using Calmeno.Markup;
 
 namespace Calmeno.Editor.Controls.MarkingControl.Tools

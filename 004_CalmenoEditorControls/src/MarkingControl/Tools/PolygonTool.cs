@@ -1,5 +1,4 @@
 using Calmeno.Api;
-using Calmeno.Editor.Commands.Processes;
 using Calmeno.Markup;
 using System;
 using System.Collections.Generic;
@@ -108,7 +107,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                         FillPolygon();
 
                         // Сохранение маркера событие для отмены.
-                        MarkupMatrixEncoded markupMatrixEncoded = 
+                        ObjectMapList markupMatrixEncoded = 
                             _markingControl.CanvasMarkup.Matrix.Encode();
                         // The snapshot is taken after FillPolygon, so undo records the state with
                         // the fill applied.

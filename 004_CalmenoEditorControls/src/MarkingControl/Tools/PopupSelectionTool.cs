@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using Calmeno.Editor.Commands;
-using Calmeno.Editor.Resources;
 using Calmeno.Editor.ViewModel;
 
 namespace Calmeno.Editor.Controls.MarkingControl.Tools

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Calmeno.Editor.Commands;
-using Calmeno.Editor.Utility;
 using Calmeno.Editor.ViewModel;
 using Calmeno.Markup;
 
