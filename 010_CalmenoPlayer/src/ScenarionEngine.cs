@@ -81,6 +81,7 @@ namespace Calmeno.Player
                     var playFileCommand = (PlayFileCommand)scenarioCommand;
                     _player.Position = _player.ConvertToPosition(playFileCommand.ToFrame);
                     break;
+                case ScenarioCommandType.Pause:
                 case ScenarioCommandType.PlayStop:
                     _player.Pause();
                     break;
