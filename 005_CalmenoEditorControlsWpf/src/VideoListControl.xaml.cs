@@ -16,6 +16,7 @@ namespace Calmeno.Editor.Controls.Wpf
 		public static UpdateVideo CmdUpdateVideo { get; set; }
 		static VideoListControl()
 		{
+			CmdUpdateVideo = new UpdateVideo();
 		}
 		public VideoListControl()
 		{

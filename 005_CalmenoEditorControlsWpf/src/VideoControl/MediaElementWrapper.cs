@@ -470,20 +470,4 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
             return bitmap;
         }
     }
-
-    /// <summary>
-    /// Event arguments carrying one value, fixed at construction and read-only afterwards.
-    /// </summary>
-    public class EventArgs<T> : EventArgs
-    {
-        T m_value;
-        public EventArgs(T value)
-        {
-            m_value = value;
-        }
-        public T Value
-        {
-            get { return m_value; }
-        }
-    }
 }

@@ -339,8 +339,8 @@ namespace Calmeno.Editor
             var range = AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange;
             // Range values are frame numbers, converted to milliseconds with the item's frame
             // rate. For example, frame 250 at 25 fps gives 250 * 1000 / 25 = 10000 ms.
-            beginTimeMS = (uint)((range.Value1 * 1000) / frmateRate);
-            endTimeMS = (uint)(((AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange.Value2 * 1000) / frmateRate));
+            beginTimeMS = (uint)((range.Start * 1000) / frmateRate);
+            endTimeMS = (uint)(((AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange.End * 1000) / frmateRate));
 
             // Both ends at 0 means no fragment is selected, so an error is shown and nothing is
             // encoded.
@@ -368,8 +368,8 @@ namespace Calmeno.Editor
             var range = AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange;
             // Frame numbers to milliseconds, as in ExecuteDeleteVideoFragment. Frame 250 at 25 fps
             // is 10000 ms.
-            beginTimeMS = (uint)((range.Value1 * 1000) / frmateRate);
-            endTimeMS = (uint)(((AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange.Value2 * 1000) / frmateRate));
+            beginTimeMS = (uint)((range.Start * 1000) / frmateRate);
+            endTimeMS = (uint)(((AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange.End * 1000) / frmateRate));
 
             if (beginTimeMS == 0 && endTimeMS == 0)
             {
