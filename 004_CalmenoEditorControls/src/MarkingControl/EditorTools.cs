@@ -28,6 +28,13 @@ namespace Calmeno.Editor.Controls.MarkingControl
         public PopupSelectionTool PopupTool { get; set; }
         public SidebarSelectionTool SidebarTool { get; set; }
         public PictureSelectionTool PictureTool { get; set; }
+        /// <summary>
+        /// The popup, sidebar and picture tools in ManualTracking mode, for the manual tracking
+        /// buttons of a Static popup, sidebar or picture.
+        /// </summary>
+        public PopupSelectionTool PopupManualTool { get; set; }
+        public SidebarSelectionTool SidebarManualTool { get; set; }
+        public PictureSelectionTool PictureManualTool { get; set; }
         public ManualMarkingTool ManualMarkTool { get; set; }
         public MarkerTool MarkerTool { get; set; }
         public CAMShiftTrackingTool CAMShiftTool { get; set; }
@@ -70,6 +77,9 @@ namespace Calmeno.Editor.Controls.MarkingControl
             this.PopupTool = new PopupSelectionTool();
             this.SidebarTool = new SidebarSelectionTool();
             this.PictureTool = new PictureSelectionTool();
+            this.PopupManualTool = new PopupSelectionTool { VisualObjectToolMode = VisualObjectToolMode.ManualTracking };
+            this.SidebarManualTool = new SidebarSelectionTool { VisualObjectToolMode = VisualObjectToolMode.ManualTracking };
+            this.PictureManualTool = new PictureSelectionTool { VisualObjectToolMode = VisualObjectToolMode.ManualTracking };
             this.ManualMarkTool = new ManualMarkingTool();
             this.MarkerTool = new MarkerTool();
             this.CAMShiftTool = new CAMShiftTrackingTool();
