@@ -168,7 +168,7 @@ namespace Calmeno.Editor.Commands.Service
                 // stays empty in that case.
                 var r = XElement.Parse(strXmlResponse);
 
-                cmd.ServiceData.Dispatcher.BeginInvoke(new Action(() =>
+                cmd.ServiceData.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                 {
                     // EndResponse runs before the flag flips, so observers of IsRequestCompleted
                     // see the final ErrorString and data.
@@ -218,7 +218,7 @@ namespace Calmeno.Editor.Commands.Service
         /// </summary>
         protected void SetRequestCompleted()
         {
-            ServiceData.Dispatcher.BeginInvoke(new Action(() =>
+            ServiceData.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
             {
                 ServiceData.IsRequestCompleted = true;
             }));
