@@ -3,11 +3,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Ribbon;
 using System.Windows.Media.Imaging;
-using Calmeno.Api.Video;
-using Calmeno.Editor.Controls.Controls;
-using Calmeno.Editor.Controls.Helper;
+using System.Windows.Controls.Primitives;
+using Calmeno.Editor.Controls.MarkingControl;
+using Calmeno.Editor.Controls.MarkingControl.Toolbar;
+using Calmeno.Editor.Controls.MarkingControl.Tools;
+using Calmeno.Editor.Controls.Toolbar;
+using Calmeno.Editor.Controls.Wpf.MarkingControl.Toolbar;
+using Calmeno.Editor.Controls.Wpf.MarkingControl.Tools;
 using Calmeno.Editor.ViewModel;
-using Calmeno.Editor.ViewModel.Command;
 using Calmeno.Api;
 
 namespace Calmeno.Editor.Controls.Wpf {
@@ -18,7 +21,52 @@ namespace Calmeno.Editor.Controls.Wpf {
         public ToolPanel() {
             InitializeComponent();
 
+            // Each button stands for one tool, as in ToolPanelMarkupTools; the toolbar makes the
+            // checked one the project's current tool.
+            ButtonManualTracking.Tool = EditorTools.Instance.ManualMarkTool;
+            ButtonSidebarManual.Tool = EditorTools.Instance.SidebarManualTool;
+            ButtonPopupManual.Tool = EditorTools.Instance.PopupManualTool;
+            ButtonPictureManual.Tool = EditorTools.Instance.PictureManualTool;
+            ButtonContourTracking.Tool = new ContourTrackingTool();
+            ButtonPointTracking.Tool = new PointTrackingTool();
+            ButtonColorOpenCVTracking.Tool = EditorTools.Instance.CAMShiftTool;
+            LayoutRoot.AddHandler(ToggleButton.CheckedEvent, new RoutedEventHandler(ToolPresenterChecked));
+
             Loaded += ToolPanel_Loaded;
+        }
+
+        /// <summary>
+        /// GridSettings shows the settings of the checked tool, with the start and stop buttons
+        /// for a tracking tool; the panels work on the tool as their DataContext.
+        /// </summary>
+        private void ToolPresenterChecked(object sender, RoutedEventArgs e) {
+            ToolPresenter presenter = e.OriginalSource as ToolPresenter;
+            if (presenter == null || presenter.Tool == null)
+                return;
+
+            GridSettings.Children.Clear();
+            ToolBase tool = presenter.Tool;
+            UserControl settings = null;
+            if (tool is PointTrackingTool)
+                settings = new SettingsPanelPointTracking();
+            else if (tool is ContourTrackingTool)
+                settings = new SettingsPanelContourTracking();
+            else if (tool is CAMShiftTrackingTool)
+                settings = new SettingsPanelCAMShift();
+            else if (tool is ManualMarkingTool)
+                settings = new SettingsPanelManualTracking();
+            else if (tool is PenTool)
+                settings = new SettingsPanelPen();
+            else if (tool is ShapeToolBase)
+                settings = new SettingsPanelShape();
+            if (settings == null)
+                return;
+
+            StackPanel panel = new StackPanel { DataContext = tool };
+            if (tool is AutoTrackingToolBase)
+                panel.Children.Add(new ToolPanelAutoTracking());
+            panel.Children.Add(settings);
+            GridSettings.Children.Add(panel);
         }
 
         /// <summary>

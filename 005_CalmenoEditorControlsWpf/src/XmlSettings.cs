@@ -4,17 +4,6 @@ using System.Linq;
 using System.Xml.Linq;
 namespace Calmeno.Editor.Controls.Wpf
 {
-    class PathEventArgs:EventArgs
-    {
-        public PathEventArgs(string path)
-        {
-            this.Path = path;
-        }
-        /// <summary>
-        /// file dialog path
-        /// </summary>
-        public string Path { get; private set; }
-    }
     /// <summary>
     /// All settings share one file in the roaming profile: a Configuration root, one child per
     /// configuration type, and one grandchild per parameter. Nothing is cached; every call reads

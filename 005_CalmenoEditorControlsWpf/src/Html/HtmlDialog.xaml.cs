@@ -7,6 +7,7 @@ using Calmeno.Api;
 using Calmeno.Editor.Controls.Wpf.Resources;
 using Calmeno.Editor.ViewModel;
 using Calmeno.Log;
+using Ganss.Xss;
 
 namespace Calmeno.Editor.Controls.Wpf.Html
 {
@@ -139,13 +140,13 @@ namespace Calmeno.Editor.Controls.Wpf.Html
         /// </summary>
         void ChangeEditMode(HtmlDesignerEditMode editMode)
         {
-            if (CurrentEditMode == HtmlDesignerEditMode.Visual && editMode != CurrentEditMode)
+            if (CurrentEditMode == HtmlDesignerEditMode.Designer && editMode != CurrentEditMode)
             {
                 var visualHtml = GetHtmlFromBrowser();
                 if (visualHtml != VisualHtml)
                 {
-                    visualHtml = HtmlSanitizer.Sanitize(visualHtml);
-                    if (editMode == HtmlDesignerEditMode.Code)
+                    visualHtml = new HtmlSanitizer().SanitizeDocument(visualHtml);
+                    if (editMode == HtmlDesignerEditMode.Html)
                     {
                         textBoxHtml.Text = visualHtml;
                     }
@@ -157,7 +158,7 @@ namespace Calmeno.Editor.Controls.Wpf.Html
             {
                 html = "<html>\n<body>\n</body>\n</html>";
             }
-            if (CurrentEditMode == HtmlDesignerEditMode.Code && editMode == HtmlDesignerEditMode.Visual)
+            if (CurrentEditMode == HtmlDesignerEditMode.Html && editMode == HtmlDesignerEditMode.Designer)
             {
                 // A paragraph holding only a space is sent as a non-breaking space.
                 html = html.Replace("<p> </p>", "<p>&nbsp;</p>");
@@ -256,7 +257,7 @@ namespace Calmeno.Editor.Controls.Wpf.Html
             var htmlColor = (HtmlDesignerColor) ComboBoxFontColor.SelectedIndex;
             switch (htmlColor)
             {
-                case HtmlDesignerColor.Default:
+                case HtmlDesignerColor.Black:
                     color = "#000000";
                     break;
                 case HtmlDesignerColor.Red:
@@ -271,7 +272,7 @@ namespace Calmeno.Editor.Controls.Wpf.Html
                 case HtmlDesignerColor.Yellow:
                     color = "#FFFF00";
                     break;
-                case HtmlDesignerColor.Gray:
+                case HtmlDesignerColor.Grey:
                     color = "#BEBEBE";
                     break;
             }
@@ -282,13 +283,13 @@ namespace Calmeno.Editor.Controls.Wpf.Html
         private void TabItem1Selected(object sender, RoutedEventArgs e)
         {
             tabItem1.Focus();
-            ChangeEditMode(HtmlDesignerEditMode.Visual);
+            ChangeEditMode(HtmlDesignerEditMode.Designer);
         }
 
         private void TabItem2Selected(object sender, RoutedEventArgs e)
         {
             tabItem2.Focus();
-            ChangeEditMode(HtmlDesignerEditMode.Code);
+            ChangeEditMode(HtmlDesignerEditMode.Html);
         }
 
         /// <summary>
@@ -312,11 +313,11 @@ namespace Calmeno.Editor.Controls.Wpf.Html
         
         private void ButtonOkClick(object sender, RoutedEventArgs e)
         {
-            if (CurrentEditMode == HtmlDesignerEditMode.Visual)
+            if (CurrentEditMode == HtmlDesignerEditMode.Designer)
             {
                 var visualHtml = GetHtmlFromBrowser();
                 // Unchanged visual content keeps the text box text, so it is not sanitized.
-                Html = (visualHtml != VisualHtml) ? HtmlSanitizer.Sanitize(visualHtml) : textBoxHtml.Text;
+                Html = (visualHtml != VisualHtml) ? new HtmlSanitizer().SanitizeDocument(visualHtml) : textBoxHtml.Text;
             }
             else
             {

@@ -8,7 +8,7 @@ using Calmeno.Markup;
 #endregion
 
 namespace Calmeno.Editor.Controls.Wpf.Html {
-	internal class ShowHtmlDialog : IHtmlEditor {
+	public class ShowHtmlDialog : IHtmlEditor {
 
 		public void ShowHtmlEditor(ContentType contentType, object dataContext) {
 			var t = new Calmeno.Editor.Controls.Wpf.Html.HtmlDialog { ContentType = contentType, DataContext = dataContext };

@@ -48,6 +48,393 @@ namespace Calmeno.Editor.Controls.Wpf.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Вставка изображения.
+        /// </summary>
+        public static string HTML_AddImage_Title {
+            get {
+                return ResourceManager.GetString("HTML_AddImage_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Вставка ссылки.
+        /// </summary>
+        public static string HTML_AddLink_Title {
+            get {
+                return ResourceManager.GetString("HTML_AddLink_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Вставка таблицы.
+        /// </summary>
+        public static string HTML_AddTable_Title {
+            get {
+                return ResourceManager.GetString("HTML_AddTable_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Редактор HTML.
+        /// </summary>
+        public static string HTML_Editor {
+            get {
+                return ResourceManager.GetString("HTML_Editor", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to English.
+        /// </summary>
+        public static string Language_English {
+            get {
+                return ResourceManager.GetString("Language_English", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Русский.
+        /// </summary>
+        public static string Language_Russian {
+            get {
+                return ResourceManager.GetString("Language_Russian", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Файлы успешно скопированы: {0}.
+        /// </summary>
+        public static string Message_FilesCopiedSuccessfully {
+            get {
+                return ResourceManager.GetString("Message_FilesCopiedSuccessfully", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Заполните все поля..
+        /// </summary>
+        public static string MsgEmptyRecord {
+            get {
+                return ResourceManager.GetString("MsgEmptyRecord", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Не удалось загрузить форму..
+        /// </summary>
+        public static string MsgErrorLoadForm {
+            get {
+                return ResourceManager.GetString("MsgErrorLoadForm", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Неверный серийный номер..
+        /// </summary>
+        public static string MsgErrorSerial {
+            get {
+                return ResourceManager.GetString("MsgErrorSerial", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Неверный логин или пароль..
+        /// </summary>
+        public static string MsgErrorUserLogin {
+            get {
+                return ResourceManager.GetString("MsgErrorUserLogin", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Число активаций этого ключа исчерпано..
+        /// </summary>
+        public static string MsgExhaustedKey {
+            get {
+                return ResourceManager.GetString("MsgExhaustedKey", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Пользователь с таким адресом электронной почты уже существует..
+        /// </summary>
+        public static string MsgExistMail {
+            get {
+                return ResourceManager.GetString("MsgExistMail", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Пользователь с таким именем уже существует..
+        /// </summary>
+        public static string MsgExistName {
+            get {
+                return ResourceManager.GetString("MsgExistName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Учётная запись не активирована..
+        /// </summary>
+        public static string MsgNoActivatedUser {
+            get {
+                return ResourceManager.GetString("MsgNoActivatedUser", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to В проекте нет видеофайлов..
+        /// </summary>
+        public static string MsgNoVideoFiles {
+            get {
+                return ResourceManager.GetString("MsgNoVideoFiles", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ошибка регистрации..
+        /// </summary>
+        public static string MsgRegisterError {
+            get {
+                return ResourceManager.GetString("MsgRegisterError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Пользователь с таким адресом электронной почты уже зарегистрирован..
+        /// </summary>
+        public static string MsgRegisterErrorExistMail {
+            get {
+                return ResourceManager.GetString("MsgRegisterErrorExistMail", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Пользователь с таким именем уже зарегистрирован..
+        /// </summary>
+        public static string MsgRegisterErrorExistName {
+            get {
+                return ResourceManager.GetString("MsgRegisterErrorExistName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Регистрация прошла успешно..
+        /// </summary>
+        public static string MsgRegisterSuccess {
+            get {
+                return ResourceManager.GetString("MsgRegisterSuccess", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Этот ключ уже зарегистрирован..
+        /// </summary>
+        public static string MsgReservedKey {
+            get {
+                return ResourceManager.GetString("MsgReservedKey", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Сервер не отвечает. Попробуйте позже..
+        /// </summary>
+        public static string MsgTimeout {
+            get {
+                return ResourceManager.GetString("MsgTimeout", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Неизвестный ключ..
+        /// </summary>
+        public static string MsgUnknownKey {
+            get {
+                return ResourceManager.GetString("MsgUnknownKey", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Неизвестный пользователь..
+        /// </summary>
+        public static string MsgUnknownUser {
+            get {
+                return ResourceManager.GetString("MsgUnknownUser", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Неверные данные..
+        /// </summary>
+        public static string MsgWrongInfo {
+            get {
+                return ResourceManager.GetString("MsgWrongInfo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Отменить загрузку файла?.
+        /// </summary>
+        public static string MsgYouAreFileLoadChancel {
+            get {
+                return ResourceManager.GetString("MsgYouAreFileLoadChancel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Настройки программы.
+        /// </summary>
+        public static string Setting_Program {
+            get {
+                return ResourceManager.GetString("Setting_Program", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Загрузка.
+        /// </summary>
+        public static string Status_Load {
+            get {
+                return ResourceManager.GetString("Status_Load", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Проект загружен.
+        /// </summary>
+        public static string Status_Loaded {
+            get {
+                return ResourceManager.GetString("Status_Loaded", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Файл проекта открыт в другой программе..
+        /// </summary>
+        public static string Status_ProjectAlreadyOpen {
+            get {
+                return ResourceManager.GetString("Status_ProjectAlreadyOpen", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Файл проекта занят другой программой..
+        /// </summary>
+        public static string Status_ProjectAlreadySave {
+            get {
+                return ResourceManager.GetString("Status_ProjectAlreadySave", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Сохранение.
+        /// </summary>
+        public static string Status_Save {
+            get {
+                return ResourceManager.GetString("Status_Save", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Проект сохранён.
+        /// </summary>
+        public static string Status_Saved {
+            get {
+                return ResourceManager.GetString("Status_Saved", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Новый проект.
+        /// </summary>
+        public static string StrNewProject {
+            get {
+                return ResourceManager.GetString("StrNewProject", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Регистрация пользователя.
+        /// </summary>
+        public static string Title_AddNewUser {
+            get {
+                return ResourceManager.GetString("Title_AddNewUser", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ошибка.
+        /// </summary>
+        public static string Title_Error_Dialog {
+            get {
+                return ResourceManager.GetString("Title_Error_Dialog", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Calmeno Editor.
+        /// </summary>
+        public static string Title_Program {
+            get {
+                return ResourceManager.GetString("Title_Program", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ежедневно.
+        /// </summary>
+        public static string UpdateFrequencyDaily {
+            get {
+                return ResourceManager.GetString("UpdateFrequencyDaily", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ежемесячно.
+        /// </summary>
+        public static string UpdateFrequencyMonthly {
+            get {
+                return ResourceManager.GetString("UpdateFrequencyMonthly", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to При каждом запуске.
+        /// </summary>
+        public static string UpdateFrequencyOnEveryLaunch {
+            get {
+                return ResourceManager.GetString("UpdateFrequencyOnEveryLaunch", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Еженедельно.
+        /// </summary>
+        public static string UpdateFrequencyWeekly {
+            get {
+                return ResourceManager.GetString("UpdateFrequencyWeekly", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to http://videoportal.example/node/add/video.
+        /// </summary>
+        public static string UrlAddVideoForm {
+            get {
+                return ResourceManager.GetString("UrlAddVideoForm", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to http://videoportal.example/user.
+        /// </summary>
+        public static string UrlUserLoginForm {
+            get {
+                return ResourceManager.GetString("UrlUserLoginForm", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Разрешение.
         /// </summary>
         public static string VideoElement_Definition {

@@ -14,7 +14,7 @@ namespace Calmeno.Editor.Controls.Wpf.SidePanel
 		public static DependencyProperty PositionProperty = DependencyProperty.Register(
 		 "Position",
 		 typeof(PanelPosition),
-         typeof(UIElement),
+         typeof(PanelSet),
 		new PropertyMetadata(OnPositionChanged));
 
 		public PanelPosition Position
@@ -99,6 +99,8 @@ namespace Calmeno.Editor.Controls.Wpf.SidePanel
 			btn.TextBlockBtn.Background = _brushNormalState;
 			btn.MouseLeftButtonDown += new MouseButtonEventHandler(btn_MouseLeftButtonDown);
 			btn.MouseLeftButtonUp += new MouseButtonEventHandler(btn_MouseLeftButtonUp);
+			btn.MouseEnter += new MouseEventHandler(btn_MouseEnter);
+			btn.MouseLeave += new MouseEventHandler(btn_MouseLeave);
 			this.ButtonsCanvas.Children.Add(btn);
 			this.PanelsCanvas.Children.Add(panel);
 			// A new panel is recorded as not closed, so the next opening of another panel runs
@@ -165,6 +167,12 @@ namespace Calmeno.Editor.Controls.Wpf.SidePanel
 			}
 			UserControl panel = (UserControl)this.PanelsCanvas.Children[index];
 			panel.Visibility = System.Windows.Visibility.Hidden;
+			// The open panel, hidden while another button was hovered, shows again.
+			for (int i = 0; i < closed.Count; i++)
+			{
+				if (!closed[i])
+					((UIElement)this.PanelsCanvas.Children[i]).Visibility = System.Windows.Visibility.Visible;
+			}
 		}
 
 		void btn_MouseEnter(object sender, MouseEventArgs e)
@@ -178,7 +186,7 @@ namespace Calmeno.Editor.Controls.Wpf.SidePanel
 			{
 				panel.Visibility = System.Windows.Visibility.Hidden;
 			}
-			PanelContent panel1 = (PanelContent)this.PanelsCanvas.Children[index];
+			UserControl panel1 = (UserControl)this.PanelsCanvas.Children[index];
 			panel1.Visibility = System.Windows.Visibility.Visible;
 		}
 

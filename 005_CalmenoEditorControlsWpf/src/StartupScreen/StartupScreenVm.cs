@@ -48,14 +48,11 @@ namespace Calmeno.Editor.Controls.Wpf.StartupScreen {
                   });
             }
 
-            var MruFolder = Environment.GetFolderPath(Environment.SpecialFolder.Recent);
-            IWshRuntimeLibrary.IWshShell shell = new IWshRuntimeLibrary.WshShell();
-            // Reads *.ext.lnk shortcuts from the user's Recent folder, newest access first. Each
-            // one is resolved through WSH to its target, and only three are kept. This query is
-            // also deferred.
-            MRUCollection = (from project in Directory.EnumerateFiles(MruFolder, string.Format("*.{0}.lnk", extension)).Select(s => new FileInfo(s))
-             orderby project.LastAccessTime descending
-             select new FileInfo((shell.CreateShortcut(project.FullName) as IWshRuntimeLibrary.IWshShortcut).TargetPath)).Take(3)
+            // The recent projects are the settings' list of opened project files; only three are
+            // kept. This query is also deferred.
+            MRUCollection = (from project in SettingsProject.Instance.ProjectFileList
+             where !string.IsNullOrEmpty(project)
+             select new FileInfo(project)).Take(3)
                                   .Select(f => new ViewFileInfo {
                                       Name = f.Name.Substring(0, f.Name.Length - 4),
                                       FullName = f.FullName

@@ -22,10 +22,7 @@ namespace Calmeno.AutoTracking.Wpf
         Auto,
         Manual,
         Remove,
-        ClearSelected,
-        RestoreEncode = Auto,
-        Fill = Manual,
-        Erase = Remove
+        ClearSelected
     }
 
     /// <summary>

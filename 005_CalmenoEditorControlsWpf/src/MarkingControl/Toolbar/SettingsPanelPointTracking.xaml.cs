@@ -27,14 +27,14 @@ namespace Calmeno.Editor.Controls.Wpf.MarkingControl.Toolbar
             PointTrackingTool tool = DataContext as PointTrackingTool;
             switch (tool.FillRectType)
             {
-                case FillRectType.Erase:
+                case FillRectType.Remove:
                     RadioButtonErase.IsChecked = true;
                     break;
-                // The "Current" button stands for RestoreEncode, here and in RadioButton_Checked.
-                case FillRectType.RestoreEncode:
+                // The "Current" button stands for Auto, here and in RadioButton_Checked.
+                case FillRectType.Auto:
                     RadioButtonCurrent.IsChecked = true;
                     break;
-                case FillRectType.Fill:
+                case FillRectType.Manual:
                     RadioButtonFill.IsChecked = true;
                     break;
             }
@@ -48,11 +48,11 @@ namespace Calmeno.Editor.Controls.Wpf.MarkingControl.Toolbar
         {
             PointTrackingTool tool = DataContext as PointTrackingTool;
             if (sender == RadioButtonCurrent)
-                tool.FillRectType = FillRectType.RestoreEncode;
+                tool.FillRectType = FillRectType.Auto;
             else if (sender == RadioButtonErase)
-                tool.FillRectType = FillRectType.Erase;
+                tool.FillRectType = FillRectType.Remove;
             else if (sender == RadioButtonFill)
-                tool.FillRectType = FillRectType.Fill;
+                tool.FillRectType = FillRectType.Manual;
         }
     }
 }

@@ -7,7 +7,6 @@ using Calmeno.Api;
 using Calmeno.AutoTracking.Wpf;
 using Calmeno.Editor.Controls.MarkingControl;
 using Calmeno.Editor.Controls.MarkingControl.Tools;
-using Calmeno.Editor.Controls.Wpf.MarkingControl.Resources;
 using Calmeno.Editor.ViewModel;
 using Calmeno.Markup;
 
@@ -99,6 +98,7 @@ namespace Calmeno.Editor.Controls.Wpf.MarkingControl.Tools
             if (sleectedVideo.CurrentVideoFrame >= (sleectedVideo.DurationFrames - 1))
             {
               StopMarking();
+              return;
             }
             AvsProject.CurrentProject.Videos.SelectedItem.CurrentVideoFrame += 1;
         
