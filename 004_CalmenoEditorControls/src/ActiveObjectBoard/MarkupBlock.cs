@@ -1,4 +1,4 @@
-using Calmeno.Api.ApiHelper;
+using static Calmeno.Api.ApiHelper;
 using Calmeno.Editor.Commands;
 using Calmeno.Editor.ViewModel;
 using Calmeno.Log;

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Input;
 using Calmeno.Editor.ViewModel;
-using Calmeno.Editor.Controls.Helper;
 using System.Windows.Media.Imaging;
 using Calmeno.Editor.ViewModel.ScenarioCommands;
 using Calmeno.Editor.Commands;

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using Calmeno.Editor.Controls.Converters;
 using System.Security.AccessControl;
-using calmeno;
 
 namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
 {

@@ -6,7 +6,6 @@ using Calmeno.Editor.Commands.Service;
 using Calmeno.Editor.Controls.Resources;
 using Calmeno.Editor.Controls.Service;
 using Calmeno.Editor.ViewModel;
-using Screen = System.Windows.Forms.Screen;
 
 namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
 {
@@ -347,7 +346,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
         private void ButtonEditSidebarContent_Click(object sender, RoutedEventArgs e)
         {
             // This opens the HTML editor on the sidebar content of the active object.
-            ApiHelper.HtmlEditor.ShowHtmlEditor(ContentType.SideBar, _activeObjectProxy.ActiveObject);
+            ApiHelper.HtmlEditor.ShowHtmlEditor(ContentType.Sidebar, _activeObjectProxy.ActiveObject);
         }
 
         private void TextBoxR_TextChanged(object sender, TextChangedEventArgs e)

@@ -5,7 +5,6 @@ using System.Windows.Data;
 using System.Windows.Media.Imaging;
 using Calmeno.Api;
 using Calmeno.Editor.Commands.Service;
-using Calmeno.Editor.Commands.Settings;
 using Calmeno.Editor.ViewModel.Service;
 
 namespace Calmeno.Editor.Controls.Service
@@ -62,7 +61,7 @@ namespace Calmeno.Editor.Controls.Service
         {
             var value = (ServiceType)DataContext;
             // Here the button's DataContext is the listed service, not the ServiceType.
-            var service = (Calmeno.Api.Service)((Button)sender).DataContext;
+            var service = (Calmeno.Editor.ViewModel.Service.Service)((Button)sender).DataContext;
 
             // Selection is set before Execute, so the list already marks this service when the
             // command runs.
@@ -75,7 +74,7 @@ namespace Calmeno.Editor.Controls.Service
         private void ButtonDelService_Click(object sender, RoutedEventArgs e)
         {
             var value = (ServiceType)DataContext;
-            var service = (Calmeno.Api.Service)((Button)sender).DataContext;
+            var service = (Calmeno.Editor.ViewModel.Service.Service)((Button)sender).DataContext;
 
             value.Services.SelectedItem = service;
 

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Calmeno.Api;
@@ -47,8 +48,24 @@ namespace Calmeno.Editor.Controls.Service
 			SelectLinkOrService();
 		}
 
+		/// <summary>
+		/// Marks in each service type's list the service that the selected object's sidebar or
+		/// popup shows (its content type is Service); with a plain link or content none is marked.
+		/// </summary>
 		private void SelectLinkOrService()
 		{
+			if (ServiceData.CurrentServiceData == null || AvsProject.CurrentProject == null)
+				return;
+
+			ActiveObject activeObject = AvsProject.CurrentProject.ActiveObjects.SelectedItem;
+			string link = string.Empty;
+			if (activeObject != null && activeObject.LinkInSidebarType == ContentLinkType.Service)
+				link = activeObject.SidebarContent;
+			else if (activeObject != null && activeObject.LinkInPopupType == ContentLinkType.Service)
+				link = activeObject.PopupContent;
+
+			foreach (ServiceType serviceType in ServiceData.CurrentServiceData.ServiceTypes)
+				serviceType.Services.SelectedItem = serviceType.Services.FirstOrDefault(service => !string.IsNullOrEmpty(link) && service.LinkService == link);
 		}
 
 		private void ServiceControlContent_Loaded(object sender, RoutedEventArgs e)

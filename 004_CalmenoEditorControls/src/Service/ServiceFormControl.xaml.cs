@@ -13,6 +13,8 @@ using UserControl = System.Windows.Controls.UserControl;
 
 namespace Calmeno.Editor.Controls.Service
 {
+    using Service = Calmeno.Editor.ViewModel.Service.Service;
+
     public partial class ServiceFormControl : UserControl
     {
         #region Private fields

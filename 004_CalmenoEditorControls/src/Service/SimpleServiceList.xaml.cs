@@ -6,7 +6,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Controls;
 using System.ComponentModel;
 using Calmeno.Editor.ViewModel;
-using Calmeno.Editor.Controls.Services;
 using Calmeno.Editor.Controls.Resources;
 using Calmeno.Editor.Commands.Service;
 using Calmeno.Editor.ViewModel.Service;

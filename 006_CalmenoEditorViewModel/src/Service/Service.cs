@@ -13,6 +13,7 @@ namespace Calmeno.Editor.ViewModel.Service
             ID = "";
             Name = "";
             LinkImage = "";
+            LinkService = "";
         }
 
         public string ID { get; set; }
@@ -24,6 +25,17 @@ namespace Calmeno.Editor.ViewModel.Service
         public long Created { get; set; }
         public XElement Markup { get; set; }
         public string LinkImage { get; set; }
+
+        /// <summary>
+        /// The address a popup or sidebar shows for the service (SimpleServiceList writes it into
+        /// the object's content).
+        /// </summary>
+        public string LinkService { get; set; }
+
+        /// <summary>
+        /// Extension of the local file a service form uploads, e.g. ".pdf".
+        /// </summary>
+        public string Extension { get; set; }
         public ServiceType ParentServiceType { get; set; }
 
         /// <summary>

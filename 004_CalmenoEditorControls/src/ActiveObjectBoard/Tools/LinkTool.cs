@@ -1,8 +1,6 @@
 using System.Windows;
 using Calmeno.Editor.Commands;
 using Calmeno.Editor.ViewModel;
-using Calmeno.Editor.ViewModel.ActivityControl;
-using Calmeno.Editor.ViewModel.Browser;
 using Calmeno.Editor.ViewModel.ScenarioCommands;
 using Calmeno.Editor.ViewModel.Service;
 
