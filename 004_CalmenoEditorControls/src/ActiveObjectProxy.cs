@@ -270,8 +270,8 @@ namespace Calmeno.Editor.Controls
                     // publish the copy, flag off.
                     _isSelectedActiveObjectChanging = true;
                     SetProperties(activeObjects.SelectedItem);
-                    // The command targets the selected item only for the rest of this handler; it
-                    // is reset to null below.
+                    // The command targets the selected item until another one is selected; every
+                    // edit of the copy is written to it.
                     _changeActiveObjectProperties.ActiveObject = activeObjects.SelectedItem;
                     ActiveObject = _activeObject;
                     _isSelectedActiveObjectChanging = false; // Чтоб сработало любое первое изменение
@@ -281,7 +281,6 @@ namespace Calmeno.Editor.Controls
                         _activeObjectId = currentActiveObjectId;
                         ActiveObjectChanged(); // Вызвался на изменении аоешки, но не на перетаскивании
                     }
-                    _changeActiveObjectProperties.ActiveObject = null;
                 }
                 else
                 {

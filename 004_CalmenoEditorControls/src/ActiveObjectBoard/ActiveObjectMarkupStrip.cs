@@ -269,6 +269,9 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
         {
             while (Children.Count > 0)
             {
+                MarkupBlock block = Children[0] as MarkupBlock;
+                if (block != null)
+                    block.Detach();
                 Children.RemoveAt(0);
             }
 

@@ -185,6 +185,17 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
             this.ContextMenu = cmenu;
         }
 
+        /// <summary>
+        /// The strip rebuilds its blocks over the same view models, so a dropped block stops
+        /// handling their events; otherwise each copy, delete or move would run once per rebuild.
+        /// </summary>
+        public void Detach()
+        {
+            VM.CopyMarkup -= VM_CopyMarkup;
+            VM.DeleteMarkup -= VM_DeleteMarkup;
+            VM.MoveMarkup -= VM_MoveMarkup;
+        }
+
         private void cmenu_Opened(object sender, RoutedEventArgs e)
         {
             // Copy stays enabled on a locked layer because it does not change the layer. The menu
