@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -70,10 +71,20 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
 
             foreach (ScenarioCommand command in _commands)
             {
+                // A command sets ExecuteFrame before ToFrame, and the thumbs built on the first
+                // change subscribe only when loaded, so the board follows ToFrame itself.
+                command.PropertyChanged -= Command_PropertyChanged;
+                command.PropertyChanged += Command_PropertyChanged;
                 AddThumb(command, command.ExecuteFrame, false);
                 if (command.Type == ScenarioCommandType.PlayFile)
                     AddThumb(command, ((PlayFileCommand)command).ToFrame, true);
             }
+        }
+
+        private void Command_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "ToFrame")
+                UpdateBoard();
         }
 
         private void AddThumb(ScenarioCommand command, uint frame, bool isSecondLink)
