@@ -220,6 +220,12 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
             }
         }
 
+        public override double SpeedRatio
+        {
+            get { return _media.SpeedRatio; }
+            set { _media.SpeedRatio = value; }
+        }
+
         /// <summary>
         /// A non-null source equal to the old one is ignored, and null closes the media. For a new
         /// source, any open media is closed first with all three timers stopped.
