@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
-using Calmeno.Api.ApiHelper;
+using static Calmeno.Api.ApiHelper;
 using Calmeno.IO;
 using Calmeno.Log;
 using Calmeno.Editor.Controls.Wpf.Resources;

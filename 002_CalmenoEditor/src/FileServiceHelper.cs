@@ -9,11 +9,10 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Xml.Linq;
 
-using Calmeno.Api.ApiHelper;
+using static Calmeno.Api.ApiHelper;
 using Calmeno.Editor.Commands;
 using Calmeno.Editor.Controls.Wpf;
 using Calmeno.Editor.Controls.Wpf.Resources;
-using Calmeno.Editor.Controls.Wpf.Uploader;
 using Calmeno.Editor.Properties;
 using Calmeno.Editor.ServerInteraction;
 using Calmeno.Editor.uploading;
@@ -180,7 +179,7 @@ namespace Calmeno.Editor
                 ProjectInfo.СurrentStatus = LocalizedStrings.Status_Load + @" " + Path.GetFileName(fileName);
                 using (FileStream stream = new FileStream(fileName, FileMode.Open))
                 {
-                    Reader.Read(stream, ProjectInfo);
+                    AvsProject.CurrentProject = Reader.Read(stream, ProjectInfo);
                 }
 
                 if(AvsProject.CurrentProject.Videos.Count > 0)
@@ -190,10 +189,10 @@ namespace Calmeno.Editor
                 
                 if (AvsProject.CurrentProject.Videos.SelectedItem != null && AvsProject.CurrentProject.Videos.SelectedItem.Uri != null)
                 {
-                    if (VideoServiceHelper.IsVideoConversionRequired(AvsProject.CurrentProject.Videos.SelectedItem.Uri))
+                    if (Calmeno.Api.ApiHelper.VideoServiceHelper.IsVideoConversionRequired(AvsProject.CurrentProject.Videos.SelectedItem.Uri))
                     {
                         ErrorWindow.ShowStaticMessage("Video conversion required before proceeding.\nPlease, select output file location.", null);
-                        VideoServiceHelper.ExecuteConvertVideoToFlv(AvsProject.CurrentProject.Videos.SelectedItem.Uri);
+                        Calmeno.Api.ApiHelper.VideoServiceHelper.ExecuteConvertVideoToFlv(AvsProject.CurrentProject.Videos.SelectedItem.Uri);
                     }
                 }
 
@@ -897,7 +896,7 @@ namespace Calmeno.Editor
                         MarkupResizer.Close();
                     });
                 IAsyncResult result = action.BeginInvoke(null, null);
-                MarkupResizer.Show("Uploading project...", false);
+                MarkupResizer.Show("Uploading project...", false, true);
                 action.EndInvoke(result);
 
                 if (SendResult == AddProjectResult.UploadSuccess)

@@ -4,7 +4,7 @@ using Calmeno.Log;
 using System.Windows.Input;
 using System.Diagnostics;
 using System.IO;
-using Calmeno.Editor.ServerInteractionModule;
+using Calmeno.Editor.ServerInteraction;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
-using Calmeno.Api.ApiHelper;
+using static Calmeno.Api.ApiHelper;
 using Calmeno.Log;
 using Calmeno.Utilities;
 using Ionic.Zip;

@@ -185,6 +185,14 @@ namespace Calmeno.Editor
             }
         }
         /// <summary>
+        /// The check at the start, before the main window is shown.
+        /// </summary>
+        public static bool CheckSerial()
+        {
+            return CheckSerial(false, null);
+        }
+
+        /// <summary>
         /// Returns true when the stored serial verifies. Otherwise it shows the dialog and returns
         /// the dialog's result. With alwaysShow the file is neither created nor read, so textRegs
         /// stays empty and the dialog always opens in registration-only mode.
@@ -250,10 +258,15 @@ namespace Calmeno.Editor
         private static bool ShowSerialWindow(bool show, Window parentWin)
         {
             var win = new SerialCheck();
-            win.Owner = parentWin;
-            win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            win.Width = parentWin.ActualWidth;
-            win.Height = parentWin.ActualHeight;
+            // At the start no window is shown yet to own the dialog: it keeps its own size, on
+            // the screen's centre.
+            if (parentWin != null)
+            {
+                win.Owner = parentWin;
+                win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                win.Width = parentWin.ActualWidth;
+                win.Height = parentWin.ActualHeight;
+            }
 
             double daysCount;
 

@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Text;
 using Calmeno.Api;
 using Calmeno.Log;
+using CSInteropSign;
 
 namespace Calmeno.Editor.ServerInteraction
 {
