@@ -112,6 +112,16 @@ namespace Calmeno.Editor.ServerInteraction
 
             using (Stream stream = _request.GetRequestStream())
             {
+                WriteForm(stream);
+            }
+        }
+
+        /// <summary>
+        /// Writes the body SendForm sends; a browser that posts the form itself takes it from
+        /// here.
+        /// </summary>
+        public void WriteForm(Stream stream)
+        {
                 foreach (var pair in _formData)
                 {
                     switch (pair.Type)
@@ -166,7 +176,6 @@ namespace Calmeno.Editor.ServerInteraction
                 // this point.
                 if (DataSended != null)
                     DataSended(this, EventArgs.Empty);
-            }
         }
 
         /// <summary>

@@ -48,4 +48,45 @@ namespace mshtml
         [DispId(-2147417604)]
         void detachEvent([In, MarshalAs(UnmanagedType.BStr)] string @event, [In, MarshalAs(UnmanagedType.IDispatch)] object pdisp);
     }
+    /// <summary>
+    /// The browser's document, reached through IDispatch by the DispIds below.
+    /// </summary>
+    [ComImport, Guid("3050F55F-98B5-11CF-BB82-00AA00BDCE0B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface HTMLDocument
+    {
+        IHTMLElementCollection all { [DispId(1003)] [return: MarshalAs(UnmanagedType.IDispatch)] get; }
+        [DispId(1088)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        object getElementById([In, MarshalAs(UnmanagedType.BStr)] string v);
+    }
+    [ComImport, Guid("3050F21F-98B5-11CF-BB82-00AA00BDCE0B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface IHTMLElementCollection : System.Collections.IEnumerable
+    {
+        [DispId(0)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        object item([In, Optional, MarshalAs(UnmanagedType.Struct)] object name, [In, Optional, MarshalAs(UnmanagedType.Struct)] object index);
+        [DispId(-4)]
+        [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler))]
+        new System.Collections.IEnumerator GetEnumerator();
+    }
+    [ComImport, Guid("3050F510-98B5-11CF-BB82-00AA00BDCE0B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface HTMLFormElement
+    {
+        [DispId(-2147417610)]
+        [return: MarshalAs(UnmanagedType.Struct)]
+        object getAttribute([In, MarshalAs(UnmanagedType.BStr)] string strAttributeName, [In] int lFlags = 0);
+        IHTMLElementCollection all { [DispId(-2147417074)] [return: MarshalAs(UnmanagedType.IDispatch)] get; }
+        [DispId(1009)]
+        void submit();
+    }
+    [ComImport, Guid("3050F57D-98B5-11CF-BB82-00AA00BDCE0B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface HTMLInputElement
+    {
+        [DispId(-2147417610)]
+        [return: MarshalAs(UnmanagedType.Struct)]
+        object getAttribute([In, MarshalAs(UnmanagedType.BStr)] string strAttributeName, [In] int lFlags = 0);
+        string value { [DispId(-2147413011)] [return: MarshalAs(UnmanagedType.BStr)] get; [DispId(-2147413011)] [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+        [DispId(-2147417612)]
+        void click();
+    }
 }
