@@ -20,6 +20,8 @@ namespace Calmeno.Tests.Commands
     /// The Service commands against the services server stand-in on loopback. The commands apply the
     /// answers on ServiceData's Dispatcher; without a window, a thread running Dispatcher.Run serves.
     /// </summary>
+    // These tests point XDG_CONFIG_HOME at their own folder: they must not run at the same time.
+    [Collection("Settings file")]
     public class ServiceCommandsTests : IDisposable
     {
         private readonly string _home = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());

@@ -9,6 +9,8 @@ using Xunit;
 
 namespace Calmeno.Tests.ControlsWpf
 {
+    // These tests point XDG_CONFIG_HOME at their own folder: they must not run at the same time.
+    [Collection("Settings file")]
     public class StartupScreenTests
     {
         [Fact]

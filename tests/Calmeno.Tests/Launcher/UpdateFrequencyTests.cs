@@ -6,6 +6,8 @@ using Xunit;
 
 namespace Calmeno.Tests.Launcher
 {
+    // These tests point XDG_CONFIG_HOME at their own folder: they must not run at the same time.
+    [Collection("Settings file")]
     public class UpdateFrequencyTests
     {
         [Fact]
