@@ -7,7 +7,6 @@ using Calmeno.Log;
 using Calmeno.Editor.Controls.Wpf;
 using Calmeno.Editor.ViewModel;
 using Calmeno.Editor.Commands;
-using Calmeno.Editor.Commands.Presentation;
 using Calmeno.Editor.Controls;
 
 namespace Calmeno.Editor.Controls.Wpf
