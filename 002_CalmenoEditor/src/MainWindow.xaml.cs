@@ -137,7 +137,8 @@ namespace Calmeno.Editor
         }
 
         /// <summary>
-        /// The title names the project file, which goes to the top of the recent projects.
+        /// The title names the project file, which goes to the top of the recent projects the
+        /// intro window lists.
         /// </summary>
         private void ProjectChanged()
         {
@@ -149,6 +150,11 @@ namespace Calmeno.Editor
             }
 
             Title = TitleGetter.Title + " - " + Path.GetFileName(fileName);
+            // A recovered autosave is deleted once read: it is no project to open again.
+            if (!File.Exists(fileName))
+            {
+                return;
+            }
 
             var recent = SettingsProject.Instance.ProjectFileList;
             recent.Remove(fileName);
