@@ -892,8 +892,14 @@ namespace Calmeno.Editor
 
                 Action action = new Action(()=>
                     {
-                        SendProject(projName);
-                        MarkupResizer.Close();
+                        try
+                        {
+                            SendProject(projName);
+                        }
+                        finally
+                        {
+                            MarkupResizer.Close();
+                        }
                     });
                 IAsyncResult result = action.BeginInvoke(null, null);
                 MarkupResizer.Show("Uploading project...", false, true);

@@ -15,13 +15,13 @@ using System.Windows;
 using System.Reflection;
 
 using Calmeno.Editor.Commands;
+using Calmeno.Editor.Properties;
 using Calmeno.Log;
 
 namespace Calmeno.Editor 
 {
     public class Updater
     {
-        private const string UpdateAddress = "http://files.updates.example/Editor/NewUpdate/Update.xml";
         private const string UpdateFile = "Update.xml";
         private static readonly string UpdateInstaller = "CalmenoEditorSetup" + DateTime.Now.ToString("hhmmss") + ".exe";
 
@@ -66,13 +66,13 @@ namespace Calmeno.Editor
 
         public bool CheckUpdate()
         {
-            var isUpdates = CheckFileExists(UpdateAddress);
+            var isUpdates = CheckFileExists(Settings.Default.UpdateAddress);
             if (!isUpdates)
                 return false;
 
             try
             {
-                var req = (HttpWebRequest)WebRequest.Create(UpdateAddress);
+                var req = (HttpWebRequest)WebRequest.Create(Settings.Default.UpdateAddress);
                 req.Timeout = 5000;
 
                 using (HttpWebResponse res = (HttpWebResponse)req.GetResponse())

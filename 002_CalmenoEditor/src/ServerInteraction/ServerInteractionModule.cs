@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using Calmeno.Api;
+using Calmeno.Editor.Properties;
 using Calmeno.Log;
 using CSInteropSign;
 
@@ -33,8 +34,12 @@ namespace Calmeno.Editor.ServerInteraction
 
         public ServerInteractionModule()
         {
-            var privateKey = ImportKey(new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream("Calmeno.Editor.public_key.xml")));
-            DSADeformatter = new DSASignatureDeformatter(privateKey);
+            // Without the key resource no answer's signature is checked as valid (ChekSignature).
+            var keyStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Calmeno.Editor.public_key.xml");
+            if (keyStream != null)
+            {
+                DSADeformatter = new DSASignatureDeformatter(ImportKey(new StreamReader(keyStream)));
+            }
 
             encoding = Encoding.GetEncoding(1251);
             encodingUTF8 = new UTF8Encoding();
@@ -58,12 +63,6 @@ namespace Calmeno.Editor.ServerInteraction
         private static ServerInteractionModule _instance;
 
         public string ProjectId { get; set; }
-
-        private const string RegisterUserUrl = "http://server.example/user_control/register_user.php";
-        private const string CheckUserUrl = "http://server.example/user_control/user_access.php";
-        private const string RegisterKeyUrl = "http://server.example/user_control/register_key.php";
-        private const string AddProjectUrl = "http://server.example/addvideo";
-        private const string VideoStatusUrl = "http://server.example/addvideo_status";
 
         private const string MsgRegisterSuccess = "RegisterSuccess";
         private const string MsgExistentName = "ExistentName";
@@ -222,7 +221,7 @@ namespace Calmeno.Editor.ServerInteraction
         /// <returns>Статус видео.</returns>
         public VideoStatus GetVideoStatus(string projectId, string videoSign, string userLogin, string userPwd)
         {
-            var req = (HttpWebRequest)WebRequest.Create(VideoStatusUrl);
+            var req = (HttpWebRequest)WebRequest.Create(Settings.Default.VideoStatusUrl);
             req.Timeout = 10000;
             
             // Make a POST request to the server
@@ -293,7 +292,7 @@ namespace Calmeno.Editor.ServerInteraction
 
             var screenPath = Path.GetTempPath() + "screen.jpg";
             var result = AddProjectResult.ErrorParameters;
-            var req = (HttpWebRequest)WebRequest.Create(AddProjectUrl);
+            var req = (HttpWebRequest)WebRequest.Create(Settings.Default.AddProjectUrl);
             req.Timeout = 300000;
 
             using (var form = new MultiPartForm(req))
@@ -324,7 +323,7 @@ namespace Calmeno.Editor.ServerInteraction
                 form.PositionChanged += (s, e) =>
                                             {
                                                 var pc = (double)e.Value * 100 / (double)length;
-                                                ApiHelper.MarkupResizer.SetProgress(pc);
+                                                ApiHelper.MarkupResizer?.SetProgress(pc);
                                             };
 
                 // Send it off to the server
@@ -405,7 +404,7 @@ namespace Calmeno.Editor.ServerInteraction
         /// <returns>Результат регистрации.</returns>
         public RegisterUserResult RegisterUser(string mail, string language)
         {
-            var webReq = (HttpWebRequest)WebRequest.Create(RegisterUserUrl);
+            var webReq = (HttpWebRequest)WebRequest.Create(Settings.Default.RegisterUserUrl);
             webReq.ContentType = "application/x-www-form-urlencoded";
             webReq.Method = "POST";
             webReq.KeepAlive = true;
@@ -479,7 +478,7 @@ namespace Calmeno.Editor.ServerInteraction
         /// <returns>Статус пользователя.</returns>
         public StatusUserResult GetUserStatus(string name, string pwd)
         {
-            var webReq = (HttpWebRequest)WebRequest.Create(CheckUserUrl);
+            var webReq = (HttpWebRequest)WebRequest.Create(Settings.Default.CheckUserUrl);
             webReq.ContentType = "application/x-www-form-urlencoded";
             webReq.Method = "POST";
             webReq.KeepAlive = true;
@@ -559,7 +558,7 @@ namespace Calmeno.Editor.ServerInteraction
 
         public StatusRegisterKeyResult RegisterUserKey(string key, string mail)
         {
-            var webReq = (HttpWebRequest)WebRequest.Create(RegisterKeyUrl);
+            var webReq = (HttpWebRequest)WebRequest.Create(Settings.Default.RegisterKeyUrl);
             webReq.ContentType = "application/x-www-form-urlencoded";
             webReq.Method = "POST";
             webReq.KeepAlive = true;
@@ -645,6 +644,8 @@ namespace Calmeno.Editor.ServerInteraction
         ///</returns>
         public bool ChekSignature(string valStr, string checkStr)
         {
+            if (DSADeformatter == null)
+                return false;
             var fill = 1;
             var bSignature = new List<byte>();
             var fillstr = string.Empty;

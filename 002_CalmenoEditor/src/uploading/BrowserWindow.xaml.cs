@@ -6,6 +6,7 @@ using System.Windows.Media;
 using System.Windows.Navigation;
 using System.Windows.Threading;
 using Calmeno.Editor.Controls.Wpf.Resources;
+using Calmeno.Editor.Properties;
 using Calmeno.Editor.ServerInteraction;
 using Calmeno.Log;
 using System.Text;
@@ -145,7 +146,7 @@ namespace Calmeno.Editor.uploading
             }
             RetryGoToAccountPage();
 
-            wbAddFiles.Navigate(LocalizedStrings.UrlUserLoginForm,
+            wbAddFiles.Navigate(Settings.Default.UrlUserLoginForm,
                                 "",
                                 null,
                                 "User-Agent:CalmenoEditor" + Environment.NewLine);
@@ -157,7 +158,7 @@ namespace Calmeno.Editor.uploading
             try
             {
                 LastLoadedPage = userConst;
-                wbAddFiles.Navigate(LocalizedStrings.UrlUserLoginForm,
+                wbAddFiles.Navigate(Settings.Default.UrlUserLoginForm,
                                     "",
                                     null,
                                     "User-Agent:CalmenoEditor" + Environment.NewLine);
@@ -280,7 +281,7 @@ namespace Calmeno.Editor.uploading
         {
             try
             {
-                wbAddFiles.Navigate("http://videoportal.example/logout",
+                wbAddFiles.Navigate(Settings.Default.UrlLogout,
                                    "",
                                    null,
                                    "User-Agent: CalmenoEditor" + Environment.NewLine);
@@ -407,7 +408,7 @@ namespace Calmeno.Editor.uploading
             try
             {
                 LastLoadedPage = string.Empty;
-                wbAddFiles.Navigate(LocalizedStrings.UrlUserLoginForm,
+                wbAddFiles.Navigate(Settings.Default.UrlUserLoginForm,
                                     "",
                                     null,
                                     "User-Agent:CalmenoEditor" + Environment.NewLine);
@@ -422,7 +423,7 @@ namespace Calmeno.Editor.uploading
         {
             try
             {
-                wbAddFiles.Navigate(LocalizedStrings.UrlAddVideoForm,
+                wbAddFiles.Navigate(Settings.Default.UrlAddVideoForm,
                                     "",
                                     null,
                                     "User-Agent:CalmenoEditor" + Environment.NewLine);
