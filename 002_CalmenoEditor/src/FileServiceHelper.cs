@@ -575,10 +575,10 @@ namespace Calmeno.Editor
                 bool result = SLPlayer.EmbedAVSToXAP(xapfilename, videoName, _currentFileName);
                 if (!result) return;
 
-                File.Copy(Directory.GetCurrentDirectory() + "\\player\\silverlight.exe", outputFolder + "\\silverlight.exe", true);
+                File.Copy(AppDomain.CurrentDomain.BaseDirectory + "player\\silverlight.exe", outputFolder + "\\silverlight.exe", true);
 
                 string filenameout = outputFolder + "\\" + Path.GetFileNameWithoutExtension(_currentFileName) + ".exe";
-                File.Copy(Directory.GetCurrentDirectory() + "\\player\\Calmeno.Player.OfflineBootstrap.exe", filenameout, true);
+                File.Copy(AppDomain.CurrentDomain.BaseDirectory + "player\\Calmeno.Player.OfflineBootstrap.exe", filenameout, true);
 
                 ErrorWindow.ShowStaticError(string.Format(LocalizedStrings.Message_FilesCopiedSuccessfully, filenameout), Application.Current.MainWindow);
             }
@@ -613,7 +613,7 @@ namespace Calmeno.Editor
                             string videoFileName = Path.GetFileName(videoPath);
                             File.Copy(videoPath, dataPath + videoFileName, true);
 
-                            CopyDirectory(Directory.GetCurrentDirectory() + "\\player\\AirPlayer", dataPath, true);
+                            CopyDirectory(AppDomain.CurrentDomain.BaseDirectory + "player\\AirPlayer", dataPath, true);
 
                             string installerPath = AppDomain.CurrentDomain.BaseDirectory + "player\\AdobeAIRInstaller.exe";
                             if (File.Exists(installerPath))
@@ -708,6 +708,7 @@ namespace Calmeno.Editor
 
                 if (
                                 AvsProject.CurrentProject.Videos == null
+                                || AvsProject.CurrentProject.Videos.SelectedItem == null
                                 || AvsProject.CurrentProject.Videos.SelectedItem.Uri == null
                     )
                 {
@@ -869,6 +870,7 @@ namespace Calmeno.Editor
                 }
                 if (
                                 AvsProject.CurrentProject.Videos == null
+                                || AvsProject.CurrentProject.Videos.SelectedItem == null
                                 || AvsProject.CurrentProject.Videos.SelectedItem.Uri == null
                     )
                 {

@@ -95,6 +95,12 @@ namespace Calmeno.Editor
             settings.ErrorClosingApp = true;
             SettingsProject.Save();
             _autosaveTimer.Start();
+
+            // The update frequency of the settings decides whether the update server is asked now.
+            if (Updater.Instance.CheckUpdateDate())
+            {
+                Updater.Instance.DoBeginUpdate(false);
+            }
         }
 
         private void WindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -262,8 +268,18 @@ namespace Calmeno.Editor
             }
         }
 
+        /// <summary>
+        /// "Upload" posts the project straight to the web site; "Upload (web)" fills the video
+        /// portal's forms in the browser window.
+        /// </summary>
         private void UploadExecuted(object sender, ExecutedRoutedEventArgs e)
         {
+            if ("Web".Equals(e.Parameter))
+            {
+                _fileService.SendProjectToWebSite(this);
+                return;
+            }
+
             _fileService.DirectSendProjectToWeb();
         }
     }
