@@ -785,8 +785,14 @@ namespace Calmeno.Editor.ServerInteraction
             var res = StatusRegisterKeyResult.Error;
             Action exp = () =>
             {
-                res = RegisterUserKey(key, mail);
-                ApiHelper.MarkupResizer.Close();
+                try
+                {
+                    res = RegisterUserKey(key, mail);
+                }
+                finally
+                {
+                    ApiHelper.MarkupResizer.Close();
+                }
             };
                                    
             var ar = exp.BeginInvoke(null, null);
@@ -800,8 +806,14 @@ namespace Calmeno.Editor.ServerInteraction
             var regusrRes = RegisterUserResult.Error;
             Action exp = () =>
                              {
-                                 regusrRes = RegisterUser(mail, lng);
-                                 ApiHelper.MarkupResizer.Close();
+                                 try
+                                 {
+                                     regusrRes = RegisterUser(mail, lng);
+                                 }
+                                 finally
+                                 {
+                                     ApiHelper.MarkupResizer.Close();
+                                 }
                              };
             var ar = exp.BeginInvoke(null, null);
             ApiHelper.MarkupResizer.ShowIndeterminate("Register user...", false, true);
@@ -814,8 +826,14 @@ namespace Calmeno.Editor.ServerInteraction
             var res = StatusUserResult.Error;
             Action exp = () =>
             {
-                res = GetUserStatus(name, pwd.ToLower());
-                ApiHelper.MarkupResizer.Close();
+                try
+                {
+                    res = GetUserStatus(name, pwd.ToLower());
+                }
+                finally
+                {
+                    ApiHelper.MarkupResizer.Close();
+                }
             };
             var ar = exp.BeginInvoke(null, null);
             ApiHelper.MarkupResizer.ShowIndeterminate("Get user status...", false, true);
