@@ -95,9 +95,14 @@ namespace Calmeno.Editor
                    }
 
                 _signHelper = new SignHelper();
-                using (var sr = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream("Calmeno.Editor.public_key.xml")))
+                // Without the key resource the helper has no key and refuses every serial.
+                var keyStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Calmeno.Editor.public_key.xml");
+                if (keyStream != null)
                 {
-                    _signHelper.ImportKey(sr);
+                    using (var sr = new StreamReader(keyStream))
+                    {
+                        _signHelper.ImportKey(sr);
+                    }
                 }
 
                 return _signHelper;

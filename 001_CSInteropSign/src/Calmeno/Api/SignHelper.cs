@@ -273,6 +273,9 @@ namespace Calmeno.Api
 
 		
 		public bool CheckSignature(byte[] signature) {
+			if (dsa == null) {
+				return false;
+			}
 			SignChecker[] checkers = new SignChecker[MaxSerialCount];
 			for (short i = 0; i < checkers.Length; i++) {				
 				checkers[i] = new SignChecker(Deformatter, i, signature);
