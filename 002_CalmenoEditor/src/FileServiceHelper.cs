@@ -892,6 +892,12 @@ namespace Calmeno.Editor
                     SettingsProject.Instance.LastUserPwd = _userPwd;
                     SettingsProject.Save();
 
+                // A login must be an activated user; without one the project goes anonymously.
+                if (!CheckUserStatus())
+                {
+                    return;
+                }
+
                 Action action = new Action(()=>
                     {
                         try
