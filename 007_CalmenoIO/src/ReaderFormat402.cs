@@ -354,7 +354,11 @@ namespace Calmeno.IO
                             break;
                         case HeaderBlockType.Video_DURATION_TIME:
                             UInt32 dur = wr.ReadUInt32();
+                            // Duration's setter counts the frames at the rate read so far (25
+                            // until the rate follows): keep the count the file holds.
+                            ulong durationFrames = video.DurationFrames;
                             video.Duration = new TimeSpan(dur);
+                            video.DurationFrames = durationFrames;
                             break;
                         case HeaderBlockType.Video_FRAME_RATE:
                             video.FrameRate = (double)wr.ReadSingle();

@@ -365,7 +365,8 @@ namespace Calmeno.IO
 
                 bw.Write((UInt16)5004);
                 bw.Write(fieldFileSize);
-                bw.Write(scenario.FirstFile.ID);
+                if (scenario.FirstFile == null) scenario.FirstFile = AvsProject.CurrentProject.Videos.SelectedItem;
+                bw.Write(scenario.FirstFile != null ? scenario.FirstFile.ID : 0);
                 chunkSize += chunkHeaderSize + fieldFileSize;
 
                 element += fieldFileSize;
@@ -617,8 +618,8 @@ namespace Calmeno.IO
                 UInt32 fieldRateSize = 4;      
                 UInt32 fieldSizeXSize = 4;      
                 UInt32 fieldSizeYSize = 4;        
-                UInt32 fieldGridSizeXSize = 1;    
-                UInt32 fieldGridSizeYSize = 1;    
+                UInt32 fieldGridSizeXSize = 2;    
+                UInt32 fieldGridSizeYSize = 2;    
                 UInt32 fieldPixelSizeSize = 1;    
 
                 UInt32 element = 0;

@@ -330,7 +330,7 @@ namespace Calmeno.IO
                 UpdateOption(ref actObjectOptions, ActiveObjectLinkOptions.External, true);
                 UpdateOption(ref actObjectOptions, ActiveObjectLinkOptions.Hidden, false);
                 UpdateOption(ref actObjectOptions, ActiveObjectLinkOptions.LinkInPopup, activeObject.LinkInPopup);
-                UpdateOption(ref actObjectOptions, ActiveObjectLinkOptions.LinkInPopup, activeObject.LinkInSidebar);
+                UpdateOption(ref actObjectOptions, ActiveObjectLinkOptions.LinkInSidebar, activeObject.LinkInSidebar);
 
                 // The pause, popup and sidebar behaviours each map to either a click flag or a
                 // hover flag. At most one of each pair is set, because a behaviour has a single
@@ -789,7 +789,7 @@ namespace Calmeno.IO
             blocksize = 0;  // размер блока будет записан после записи всех его элементов,  обнуляем размер блока
 
             writer.Write(blocksize);
-            writer.Write(avsProject.Videos.Count);  // запишем количество видеофайлов в блоке
+            writer.Write(avsProject.Videos.Count(video => video.Uri != null));  // запишем количество видеофайлов в блоке
 
             blocksize += 4;
 
@@ -811,7 +811,8 @@ namespace Calmeno.IO
                 uint sizeBlockFrameRate = 4;
                 uint sizeBlockVideoWidth = 4;
                 uint sizeBlockVideoHeight = 4;
-                uint sizeBlockGridSizeX = 1;
+                uint sizeBlockGridSizeX = 2;
+                uint sizeBlockCellSize = 1;
 
                 //непосредственная запись данных в блок
                 long positionSizeBlockVideo = writer.BaseStream.Position;
@@ -881,10 +882,10 @@ namespace Calmeno.IO
                 blocksizeChild += sizeBlockGridSizeX;
 
                 writer.Write((ushort)HeaderBlockType.Video_GRID_SIZE_CALL);
-                writer.Write(sizeBlockGridSizeX);
+                writer.Write(sizeBlockCellSize);
                 writer.Write((byte)item.CellSize);
-                blocksize += minSizeEmptyBlock + sizeBlockGridSizeX;
-                blocksizeChild += sizeBlockGridSizeX;
+                blocksize += minSizeEmptyBlock + sizeBlockCellSize;
+                blocksizeChild += sizeBlockCellSize;
 
                 // Frame data is a nested block with its own placeholder size, patched after all
                 // coded frames are written.

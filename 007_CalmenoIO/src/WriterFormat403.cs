@@ -274,7 +274,7 @@ namespace Calmeno.IO
                 UpdateOption(ref options, ActiveObjectLinkOptions.External, true);
                 UpdateOption(ref options, ActiveObjectLinkOptions.Hidden, false);
                 UpdateOption(ref options, ActiveObjectLinkOptions.LinkInPopup, activeObject.LinkInPopup);
-                UpdateOption(ref options, ActiveObjectLinkOptions.LinkInPopup, activeObject.LinkInSidebar);
+                UpdateOption(ref options, ActiveObjectLinkOptions.LinkInSidebar, activeObject.LinkInSidebar);
                 if (activeObject.PauseMouseBehaviour == EnableBehaviour.OnClick)
                 {
                     UpdateOption(ref options, ActiveObjectLinkOptions.PauseOnClick, true);
@@ -696,14 +696,14 @@ namespace Calmeno.IO
             lengthAll = 0;
             bw.Write(lengthAll);
 
-            bw.Write(avsProject.Videos.Count);
+            bw.Write(avsProject.Videos.Count(video => video.Uri != null));
             lengthAll += 4;
             projInfo.ProcessLoadOrSave = 0.15f;
 
             foreach (var vfile in avsProject.Videos)
             {
-                // A video with no Uri writes nothing at all. Videos.Count written above still
-                // includes such videos.
+                // A video with no Uri writes nothing at all, and the count written above leaves
+                // it out.
                 if (vfile.Uri == null)
                     continue;
 
@@ -716,8 +716,8 @@ namespace Calmeno.IO
                 UInt32 lenFrameRate = 4;
                 UInt32 lenWidth = 4;
                 UInt32 lenHeight = 4;
-                UInt32 lenGridX = 1;
-                UInt32 lenGridY = 1;
+                UInt32 lenGridX = 2;
+                UInt32 lenGridY = 2;
                 UInt32 lenGridC = 1;
                 UInt32 lenAddBlocs = 0;
 
