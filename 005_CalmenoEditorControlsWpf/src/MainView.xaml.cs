@@ -38,6 +38,12 @@ namespace Calmeno.Editor.Controls.Wpf
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Redo, (s, e) => ExecutionHistory.Redo(), (s, e) => e.CanExecute = ExecutionHistory.CanRedo));
 
             videoView.ToolBarControlVideo.ShowPlayer += (s, e) => Preview.Execute(null, this);
+
+            // The video view, its marking control and toolbar work on the current project; the
+            // tool panel's MarkupToolbar works on the marking control.
+            AvsProject.CurrentProjectChanged += (s, e) => videoView.DataContext = AvsProject.CurrentProject;
+            videoView.DataContext = AvsProject.CurrentProject;
+            toolPanel.DataContext = videoView.MarkingControl;
         }
 
         /// <summary>
