@@ -381,8 +381,8 @@ namespace Calmeno.Editor
                     avsfile = Reader.Read(stream, infoFileOpen.FileService.ProjectInfo);
                 }
 
-                if (AvsProject.CurrentProject.Videos.Count > 0)
-                    AvsProject.CurrentProject.Videos.SelectedItem = AvsProject.CurrentProject.Videos[0];
+                if (avsfile.Videos.Count > 0)
+                    avsfile.Videos.SelectedItem = avsfile.Videos[0];
 
 
                 Thread.Sleep(100);
