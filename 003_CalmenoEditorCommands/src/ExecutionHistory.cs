@@ -580,6 +580,7 @@ namespace Calmeno.Editor.Commands
 			
 			_video = null;
 			_frame = null;
+			_undoListExt = null;
 			_redoObjectMapList = parameter as ObjectMapList;
 			_video = AvsProject.Videos.SelectedItem;
 
