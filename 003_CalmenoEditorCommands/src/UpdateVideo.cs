@@ -138,7 +138,8 @@ namespace Calmeno.Editor.Commands
 			VideoFile currentVideo = AvsProject.Videos.SelectedItem;
 			if (currentVideo != null)
 			{
-				currentVideo.Frames = _newFrameList;
+				// No resize ran when the grid stayed the same: the markup stays in the old list.
+				if (_newFrameList.Count > 0) currentVideo.Frames = _newFrameList;
 				currentVideo.Uri = _newFileUri;
 			}
 		}
