@@ -14,6 +14,7 @@ namespace Calmeno.Editor.Commands
     {
         private ActiveObject _activeObject;
         private int _index;
+        private List<Tuple<Frame, uint, Calmeno.Markup.ObjectMap>> _removedMaps;
 
         protected override void SetLocalization()
         {
@@ -24,6 +25,7 @@ namespace Calmeno.Editor.Commands
         {
 
             _activeObject = (ActiveObject)parameter;
+            _removedMaps = new List<Tuple<Frame, uint, Calmeno.Markup.ObjectMap>>();
 
             base.Execute(parameter);
             ExecuteInternal();
@@ -67,6 +69,7 @@ namespace Calmeno.Editor.Commands
                     }
                     foreach (uint key in forRemove)
                     {
+                        _removedMaps.Add(Tuple.Create(frame, key, frame.ObjectMapList[key]));
                         frame.ObjectMapList.Remove(key);
                     }
                     forRemove.Clear();
@@ -81,8 +84,11 @@ namespace Calmeno.Editor.Commands
 
         public override void Undo()
         {
-            // Undo puts back only the object; map entries removed from frames are not restored
-            // here.
+            // Undo puts back the map entries removed from its frames, then the object, so its
+            // markup strip is built with them.
+            foreach (var removed in _removedMaps)
+                removed.Item1.ObjectMapList[removed.Item2] = removed.Item3;
+            _removedMaps.Clear();
             AvsProject.ActiveObjects.Insert(_index, _activeObject);
         }
 
@@ -96,6 +102,7 @@ namespace Calmeno.Editor.Commands
             return new DeleteActiveObject
                        {
                            _activeObject = _activeObject,
+                           _removedMaps = _removedMaps,
                            _index = AvsProject.ActiveObjects.IndexOf(_activeObject)
                        }; 
         }
