@@ -180,6 +180,10 @@ namespace Calmeno.Editor.Commands
                 _newPictureWidth = _newPictureWidth,
                 _oldPictureHeight = _oldPictureHeight,
                 _newPictureHeight = _newPictureHeight,
+                _oldPictureLeftTopX = _oldPictureLeftTopX,
+                _newPictureLeftTopX = _newPictureLeftTopX,
+                _oldPictureLeftTopY = _oldPictureLeftTopY,
+                _newPictureLeftTopY = _newPictureLeftTopY,
 
                 _processMarkupCommand = _processMarkupCommand
 

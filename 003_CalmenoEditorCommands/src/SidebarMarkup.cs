@@ -124,6 +124,8 @@ namespace Calmeno.Editor.Commands
                          _oldSidebarSize = _oldSidebarSize,
                          _newSidebarLocation = _newSidebarLocation,
                          _newSidebarSize = _newSidebarSize,
+                         _oldSidebarSizeType = _oldSidebarSizeType,
+                         _newSidebarSizeType = _newSidebarSizeType,
                          _oldSidebarEnableBehaviour = _oldSidebarEnableBehaviour,
                          _newSidebarEnableBehaviour = _newSidebarEnableBehaviour,
                          _oldPopupEnableBehaviour = _oldPopupEnableBehaviour,
