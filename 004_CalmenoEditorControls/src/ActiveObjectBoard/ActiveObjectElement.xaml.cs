@@ -60,6 +60,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
                 // IsCut must be set on every click because the shared command keeps whatever the
                 // last copy or cut left in it.
                 _copyMarking.IsCut = false;
+                _copyMarking.SelectedRange = AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange;
                 _copyMarking.Execute(this.DataContext);
             }
         }
@@ -72,6 +73,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
             else
             {
                 _copyMarking.IsCut = true;
+                _copyMarking.SelectedRange = AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange;
                 _copyMarking.Execute(this.DataContext);
             }
         }
@@ -82,7 +84,10 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
             {
             }
             else
+            {
+                _deleteMarking.SelectedRange = AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange;
                 _deleteMarking.Execute(this.DataContext);
+            }
         }
 
         private void PasteMarkup_Click(object sender, RoutedEventArgs e)
