@@ -113,7 +113,7 @@ namespace Calmeno.Player
 
             this.PathPopupShape.Fill = new SolidColorBrush(_activeObject.PopupColor);
 
-            if (_activeObject.PopupСloseButton == true)
+            if (_activeObject.PopupСloseButton == false)
             {
                 this.ButtonClose.Visibility = Visibility.Collapsed;
             }

@@ -104,8 +104,7 @@ namespace Calmeno.Player
             GridBackground.Opacity = 1.0f - (_activeObject.SidebarTransparency / 100.0f);
             GridBackground.Background = new SolidColorBrush(_activeObject.SidebarColor);
 
-            // A true SidebarСloseButton hides the close button rather than showing it.
-            if (_activeObject.SidebarСloseButton)
+            if (!_activeObject.SidebarСloseButton)
             {
                 ButtonClose.Visibility = Visibility.Collapsed;
             }
