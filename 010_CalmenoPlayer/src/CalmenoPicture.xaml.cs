@@ -91,8 +91,8 @@ namespace Calmeno.Player
 
             MouseMove += new MouseEventHandler(CalmenoPicture_MouseMove);
 
-            //Send Popup open event
-            if (_activeObject.PopupBehaviour == EnableBehaviour.OnClick)
+            //Send Picture open event
+            if (_activeObject.PictureBehaviour == EnableBehaviour.OnClick)
             {
                 // The player's shared statistics builder is cleared first so fields from a
                 // previously reported object do not leak into this event.

@@ -163,8 +163,7 @@ namespace Calmeno.Player
             if (_activeObject.SidebarBehaviour == EnableBehaviour.OnClick)
             {
                 _player._statisticsStringBuilder.Clear();
-                // Sidebar openings are reported with the Popup object type.
-                _player._statisticsStringBuilder.ObjectType = StatisticsObjectType.Popup;
+                _player._statisticsStringBuilder.ObjectType = StatisticsObjectType.Sidebar;
                 _player._statisticsStringBuilder.ObjectName = _activeObject.Title;
                 _player._statisticsStringBuilder.ObjectID = _activeObject.ID;
 
