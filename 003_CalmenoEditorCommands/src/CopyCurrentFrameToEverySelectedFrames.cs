@@ -157,8 +157,9 @@ namespace Calmeno.Editor.Commands
                     continue;
                 }
 
-                var index = _video.Frames.IndexOf(frameDest);
-                _video.Frames.SetFrameSilent(index, frameSource);
+                // The markup goes back into the same frame, which earlier commands in the history
+                // still hold.
+                frameDest.ObjectMapList = frameSource.ObjectMapList;
             }
             // Snapshots are cleared, and Redo runs the copy again from the current state.
             _oldFrames.Clear();
