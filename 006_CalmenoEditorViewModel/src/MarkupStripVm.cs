@@ -52,11 +52,25 @@ namespace Calmeno.Editor.ViewModel
         private void Videos_SelectedItemChanged(object sender, EventArgs e)
         {
             if (_video != null)
+            {
                 _video.PropertyChanged -= Video_PropertyChanged;
+                _video.EndChangeVirtualMarkup -= Video_EndChangeVirtualMarkup;
+            }
             _video = _videos != null ? _videos.SelectedItem : null;
             if (_video != null)
+            {
                 _video.PropertyChanged += Video_PropertyChanged;
+                _video.EndChangeVirtualMarkup += Video_EndChangeVirtualMarkup;
+            }
             SetFrames();
+        }
+
+        /// <summary>
+        /// Tracking adds its frames silently and ends with EndChangeVirtualMarkup.
+        /// </summary>
+        private void Video_EndChangeVirtualMarkup(object sender, EventArgs e)
+        {
+            UpdateBlocks();
         }
 
         private void Video_PropertyChanged(object sender, PropertyChangedEventArgs e)
