@@ -85,6 +85,9 @@ namespace Calmeno.IO
                         case HeaderBlockType.AciveObject_ID:
                             uint id = wr.ReadUInt32();
                             ao = ActiveObject.CreateSingle(id);
+                            // 4.0.2 and 4.0.3 store a close button only when it is on.
+                            if (format != AvsFormatType.Format401)
+                                ao.PopupСloseButton = ao.SidebarСloseButton = false;
                             break;
                         case HeaderBlockType.AciveObject_NAME:
                             byte[] name = ReadBlock(wr, lenbytes);
