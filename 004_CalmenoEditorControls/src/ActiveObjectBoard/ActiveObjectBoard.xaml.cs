@@ -83,7 +83,16 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
                 _video.PropertyChanged -= Video_PropertyChanged;
             _video = _project != null ? _project.Videos.SelectedItem : null;
             if (_video != null)
+            {
                 _video.PropertyChanged += Video_PropertyChanged;
+                // The ruler's drag selects the video's frames, which the video view, the players
+                // and the markup commands read.
+                Ruler.SetBinding(Ruler.SelectedRangeProperty, new Binding("SelectedRange") { Source = _video, Mode = BindingMode.TwoWay });
+            }
+            else
+            {
+                BindingOperations.ClearBinding(Ruler, Ruler.SelectedRangeProperty);
+            }
             UpdateTimeline();
         }
 

@@ -1,12 +1,17 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Shapes;
+using Calmeno.Editor.ViewModel;
 
 namespace Calmeno.Editor.Controls.ActiveObjectBoard
 {
     /// <summary>
     /// Frame ruler of the board: maps a position in the visible part of the timeline to a frame
-    /// and back, and draws a RulerStep every few frames.
+    /// and back, and draws a RulerStep every few frames. A drag over the ruler selects the frames
+    /// it passes (SelectedRange, shown as a band); a click clears the selection.
     /// </summary>
     public class Ruler : Canvas
     {
@@ -66,11 +71,54 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
         public static readonly DependencyProperty VirtualWidthProperty = DependencyProperty.Register("VirtualWidth",
             typeof(double), typeof(Ruler), new PropertyMetadata(0.0, RulerPropertyChanged));
 
+        /// <summary>
+        /// Selected frames; End is the first frame after them. The board binds it to the selected
+        /// video's SelectedRange.
+        /// </summary>
+        public UInt32Range SelectedRange
+        {
+            get { return (UInt32Range)GetValue(SelectedRangeProperty); }
+            set { SetValue(SelectedRangeProperty, value); }
+        }
+
+        public static readonly DependencyProperty SelectedRangeProperty = DependencyProperty.Register("SelectedRange",
+            typeof(UInt32Range), typeof(Ruler), new PropertyMetadata(default(UInt32Range), RulerPropertyChanged));
+
+        /// <summary>
+        /// Position where the mouse was pressed, from the visible left edge.
+        /// </summary>
+        private double _pressPosition;
+
         public Ruler()
         {
             ClipToBounds = true;
             Background = Brushes.Transparent;
             SizeChanged += (sender, e) => UpdateRuler();
+            MouseLeftButtonDown += Ruler_MouseLeftButtonDown;
+            MouseMove += Ruler_MouseMove;
+            MouseLeftButtonUp += (sender, e) => ReleaseMouseCapture();
+        }
+
+        private void Ruler_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            // A press clears the selection; a drag from here selects again.
+            _pressPosition = e.GetPosition(this).X;
+            SelectedRange = default(UInt32Range);
+            CaptureMouse();
+        }
+
+        private void Ruler_MouseMove(object sender, MouseEventArgs e)
+        {
+            double position = e.GetPosition(this).X;
+            if (!IsMouseCaptured || Math.Abs(position - _pressPosition) < SystemParameters.MinimumHorizontalDragDistance)
+                return;
+
+            // The frames from the pressed one to the one under the mouse, both included, within
+            // the video.
+            uint frames = (uint)Math.Round(VirtualWidth / FrameWidth);
+            uint first = Math.Min(GetFrameNumber(_pressPosition), GetFrameNumber(position));
+            uint last = Math.Max(GetFrameNumber(_pressPosition), GetFrameNumber(position));
+            SelectedRange = new UInt32Range(Math.Min(first, frames), Math.Min(last + 1, frames));
         }
 
         /// <summary>
@@ -103,6 +151,15 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
             Children.Clear();
             if (FrameWidth <= 0 || ActualWidth <= 0)
                 return;
+
+            if (SelectedRange.Length > 0)
+            {
+                Rectangle band = new Rectangle { Fill = SystemColors.HighlightBrush, Opacity = 0.3 };
+                band.Width = SelectedRange.Length * FrameWidth;
+                band.Height = ActualHeight;
+                SetLeft(band, GetFramePosition(SelectedRange.Start));
+                Children.Add(band);
+            }
 
             // Frames per step: 10, 20, 50, 100, 200, ... so that a step is at least MinStepWidth wide.
             uint stepFrames = 10;
