@@ -996,7 +996,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
 		internal Point MatrixToScreen(Point matrixPoint)
 		{
 			double scale = MediaElementWidth/_markingControl.CanvasMarkup.Matrix.Width;
-			return new Point(matrixPoint.X*scale, matrixPoint.Y*scale);
+			return new Point(matrixPoint.X*scale, matrixPoint.Y*MediaElementHeight/_markingControl.CanvasMarkup.Matrix.Height);
 		}
 
 		internal Point VideoToScreen(Point videoPoint)
