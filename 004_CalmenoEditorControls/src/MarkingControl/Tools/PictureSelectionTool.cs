@@ -111,7 +111,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     double left = Math.Min(_flipPointCanvasVisualObjects.X, p.X);
                     // Left and right handles keep the top edge from _leftTop and the current
                     // height; only the span between the fixed side and the pointer changes.
-                    rect = new Rect(left, _leftTop.Y, Math.Max(_flipPointCanvasVisualObjects.X, p.X) - left, _markingControl.SelectedActiveObject.PictureHeight * MarkingControl.MediaElement.ActualWidth / MarkingControl.SelectedVideo.VideoWidth);
+                    rect = new Rect(left, _leftTop.Y, Math.Max(_flipPointCanvasVisualObjects.X, p.X) - left, _markingControl.SelectedActiveObject.PictureHeight * MarkingControl.MediaElement.ActualHeight / MarkingControl.SelectedVideo.VideoHeight);
                     BuildPicture(ref rect);
                     break;
                 case GrabType.RightBottom:
@@ -129,7 +129,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     break;
                 case GrabType.Left:
                     left = Math.Min(_flipPointCanvasVisualObjects.X, p.X);
-                    rect = new Rect(left, _leftTop.Y, Math.Max(_flipPointCanvasVisualObjects.X, p.X) - left, _markingControl.SelectedActiveObject.PictureHeight * MarkingControl.MediaElement.ActualWidth / MarkingControl.SelectedVideo.VideoWidth);
+                    rect = new Rect(left, _leftTop.Y, Math.Max(_flipPointCanvasVisualObjects.X, p.X) - left, _markingControl.SelectedActiveObject.PictureHeight * MarkingControl.MediaElement.ActualHeight / MarkingControl.SelectedVideo.VideoHeight);
                     BuildPicture(ref rect);
                     break;
             }
