@@ -618,9 +618,12 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
             if (_selectedObject.SidebarSizeType != VisualObjectSizeType.Percent)
             {
-                // Pixel sizes are stored in video pixels. For example, 200 px * 1920 / 960 = 400.
-                // The cast truncates.
-                _selectedObject.SidebarSize = (int) (size * MarkingControl.SelectedVideo.VideoWidth / MarkingControl.MediaElement.ActualWidth);
+                // Pixel sizes are stored in video pixels, against the width for Left and Right and
+                // the height for Top and Bottom. For example, 200 px * 1920 / 960 = 400. The cast
+                // truncates.
+                _selectedObject.SidebarSize = (int) (_selectedObject.SidebarLocation == ActiveObjectSidebarLocation.Top || _selectedObject.SidebarLocation == ActiveObjectSidebarLocation.Bottom
+                    ? size * MarkingControl.SelectedVideo.VideoHeight / MarkingControl.MediaElement.ActualHeight
+                    : size * MarkingControl.SelectedVideo.VideoWidth / MarkingControl.MediaElement.ActualWidth);
             }
             else
             {
