@@ -227,8 +227,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             _bufferBackground.Clear();
             var matrix = _markingControl.CanvasMarkup.Matrix;
 
-            // right and bottom are exclusive for cells, but the marker tests below use <=, so a
-            // marker at X == right is also taken.
+            // right and bottom are exclusive, for cells and markers alike.
             var right = SelectionRect.X + SelectionRect.Width;
             var bottom = SelectionRect.Y + SelectionRect.Height;
                         
@@ -256,16 +255,16 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             }
 
             var newMarkers = matrix.Markers.Where(marker => marker.IdActiveObject == _markingControl.SelectedActiveObject.ID &&
-                                                            marker.X >= SelectionRect.X && marker.X <= right &&
-                                                            marker.Y >= SelectionRect.Y && marker.Y <= bottom)
+                                                            marker.X >= SelectionRect.X && marker.X < right &&
+                                                            marker.Y >= SelectionRect.Y && marker.Y < bottom)
                                                                 .ToArray();
             _bufferForeground.Markers.AddRange(newMarkers);
 
             // The exact negation of the filter above, so every marker ends up in exactly one
             // buffer.
             newMarkers = matrix.Markers.Where(marker => !(marker.IdActiveObject == _markingControl.SelectedActiveObject.ID &&
-                                                            marker.X >= SelectionRect.X && marker.X <= right &&
-                                                            marker.Y >= SelectionRect.Y && marker.Y <= bottom))
+                                                            marker.X >= SelectionRect.X && marker.X < right &&
+                                                            marker.Y >= SelectionRect.Y && marker.Y < bottom))
                                                                 .ToArray();
 
             _bufferBackground.Markers.AddRange(newMarkers);
