@@ -40,9 +40,12 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 return;
             }
 
-            var position = GetMatrixPosition(e);
-            // Rounding puts a click on the right or bottom half of the last cell one past the
-            // matrix; the start cell is clamped into it as FillEllipse does.
+            // The fill starts in the cell under the pointer, truncated as MarkerTool does
+            // (GetMatrixPosition rounds to the nearest grid corner, a neighbouring cell on a click
+            // in a cell's right or bottom half); a pointer on the far edge is clamped into the
+            // matrix as FillEllipse does.
+            var point = e.GetPosition(_markingControl.CanvasMarkup);
+            var position = new PointT<int>((int)point.X, (int)point.Y);
             if (position.X < 0) position.X = 0;
             if (position.X > _markingControl.CanvasMarkup.Matrix.Width - 1) position.X = _markingControl.CanvasMarkup.Matrix.Width - 1;
             if (position.Y < 0) position.Y = 0;
