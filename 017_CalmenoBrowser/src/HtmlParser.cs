@@ -37,7 +37,7 @@ namespace Calmeno.Browser
         private static HtmlNode ParseNode(XNode xml, HtmlAttributeCollection parentAttributes)
         {
             if (xml is XText)
-                return new Inline {Text = GetInlineText(xml.ToString())};
+                return new Inline {Text = GetInlineText(((XText)xml).Value)};
 
             var xmlElement = xml as XElement;
 
