@@ -294,15 +294,14 @@ namespace Calmeno.Browser
 
         private Uri GetFullUri(string relativeUri)
         {
-            // Despite its name, only absolute addresses are accepted; a relative action throws.
-            return new Uri(relativeUri);
+            // Resolved against the page shown; with no page loaded yet only absolute addresses work.
+            return Url == null ? new Uri(relativeUri) : new Uri(new Uri(Url), relativeUri);
         }
 
         private string BuildGetUri(string actionUri, string formData)
         {
             int paramStartIndex = actionUri.IndexOf("?");
-            // With "?" at index 0 the whole action is kept, so the result has two query marks.
-            string baseAddress = paramStartIndex > 0 ? actionUri.Substring(0, paramStartIndex) : actionUri;
+            string baseAddress = paramStartIndex >= 0 ? actionUri.Substring(0, paramStartIndex) : actionUri;
             return baseAddress + "?" + formData;
         }
 
