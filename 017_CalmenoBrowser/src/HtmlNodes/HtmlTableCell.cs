@@ -26,11 +26,8 @@ namespace Calmeno.Browser.HtmlNodes
         public HtmlTableCell()
         {
             this._align = Calmeno.Utilities.Lazy.Create<HorizontalAlignment?>(() => GetAttribute(HtmlMetaAttributes.HorizontalAlign, Parse.HorizontalAlignment));
-            this._valign = Calmeno.Utilities.Lazy.Create<VerticalAlignment?>(() => GetAttribute(HtmlMetaAttributes.VerticalAlign, Parse.VerticalAlignment));
-            // Reading the value here forces the attribute lookup now; without a valign the cell
-            // content is centred vertically.
-            if (this._valign.Value == null)
-                this._valign = new Calmeno.Utilities.Lazy<VerticalAlignment?>(() => VerticalAlignment.Center);
+            // Without a valign the cell content is centred vertically.
+            this._valign = Calmeno.Utilities.Lazy.Create<VerticalAlignment?>(() => GetAttribute(HtmlMetaAttributes.VerticalAlign, Parse.VerticalAlignment) ?? VerticalAlignment.Center);
         }
 
         public HtmlTableRow ParentRow { get; set; }
