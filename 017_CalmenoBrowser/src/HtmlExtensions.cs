@@ -35,7 +35,7 @@ namespace Calmeno.Browser
 		    if (node.Children == null || !processChildren(node))
 		        yield break;
 
-            foreach (var c in node.Children.SelectMany(c => c.GetChildrenRecursive()))
+            foreach (var c in node.Children.SelectMany(c => c.GetChildrenRecursive(processChildren)))
                 yield return c;
         }		
 	}
