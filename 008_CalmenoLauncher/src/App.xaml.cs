@@ -53,7 +53,6 @@ namespace Calmeno.Launcher
                             {
                                 // don't update, because the last time was too recent given the frequency - just launch the Editor application
                                 SplashScreen.TryStartMainApplication();
-                                SplashScreen.InstallComplete();
                             }
 
                             
