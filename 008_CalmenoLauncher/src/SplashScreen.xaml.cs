@@ -330,9 +330,9 @@ namespace Calmeno.Launcher
 				//check version
 				try
 				{
-					var currentAssembly = System.Reflection.Assembly.LoadFile(Path.GetFullPath(assemblyPath.Value));
+					var currentAssembly = System.Reflection.AssemblyName.GetAssemblyName(Path.GetFullPath(assemblyPath.Value));
 					var newVersion = new Version(assembly.Attribute("Version").Value);
-					if (currentAssembly.GetName().Version < newVersion)
+					if (currentAssembly.Version < newVersion)
 						return true;
 
 					//if assembly don't need update
