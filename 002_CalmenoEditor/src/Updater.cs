@@ -125,21 +125,21 @@ namespace Calmeno.Editor
                 if (newHashVer > 0 && currentVersion.Major < newMajor)
                     return true;
 
-                if (newHashVer > 0 && newMajor > currentVersion.Major)
+                if (newHashVer > 0 && newMajor < currentVersion.Major)
                     return false;
 
 
                 if (newHashVer > 1 && currentVersion.Minor < newMinor)
                     return true;
 
-                if (newHashVer > 0 && newMinor > currentVersion.Minor)
+                if (newHashVer > 0 && newMinor < currentVersion.Minor)
                     return false;
 
 
                 if (newHashVer > 2 && currentVersion.Build < newBuild)
                     return true;
 
-                if (newHashVer > 0 && newBuild > currentVersion.Build)
+                if (newHashVer > 0 && newBuild < currentVersion.Build)
                     return false;
             }
             catch { }
