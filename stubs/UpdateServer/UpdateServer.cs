@@ -5,8 +5,9 @@
 //     </Assemblies><Resources><File Name="sub/b.png" LastWriteTime="..."/>...</Resources></UpdateInfo>
 //     for every file below the folder: .NET assemblies with their version, other files with their
 //     write time; the launcher fetches each changed one from beside the manifest.
-//   Update.xml (editor): <Update><Version/><Url/><Sum/></Update> for the first *.exe or *.msi in
-//     the folder: its file version, its address and its length (the Sum the editor checks).
+//   Update.xml (editor): <Update><Version/><Url/><Sum/></Update> for the first *.exe in the folder
+//     (the editor saves it as an .exe and starts it): its file version, its address and its length
+//     (the Sum the editor checks).
 // Start: mono Calmeno.Stubs.UpdateServer.exe <folder> [prefix, default http://127.0.0.1:8083/]
 using System;
 using System.Diagnostics;
@@ -91,7 +92,7 @@ namespace Calmeno.Stubs.UpdateServer
 
         private static XElement MakeEditorManifest(string dir, Uri url)
         {
-            var setup = Directory.GetFiles(dir).Where(f => f.EndsWith(".exe") || f.EndsWith(".msi")).OrderBy(f => f).FirstOrDefault();
+            var setup = Directory.GetFiles(dir).Where(f => f.EndsWith(".exe")).OrderBy(f => f).FirstOrDefault();
             if (setup == null)
             {
                 return null;
