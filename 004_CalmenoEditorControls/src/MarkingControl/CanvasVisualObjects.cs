@@ -447,9 +447,9 @@ namespace Calmeno.Editor.Controls.MarkingControl
 					}
 
 					height = MediaElementHeight;
-					// A right sidebar is pushed against the right edge by subtracting its scaled
-					// width.
-					path.Location = new Point(MediaElementWidth - width, 0);
+					// A Right sidebar stands at the left edge, where SidebarSelectionTool puts its
+					// handle and the player shows it.
+					path.Location = new Point(0, 0);
 					break;
 				case ActiveObjectSidebarLocation.Left:
 					if (activeObject.SidebarSizeType == VisualObjectSizeType.Percent)
@@ -465,7 +465,9 @@ namespace Calmeno.Editor.Controls.MarkingControl
 					}
 
 					height = MediaElementHeight;
-					path.Location = new Point(0, 0);
+					// A Left sidebar is pushed against the right edge by subtracting its scaled
+					// width.
+					path.Location = new Point(MediaElementWidth - width, 0);
 					break;
 				case ActiveObjectSidebarLocation.Top:
 					if (activeObject.SidebarSizeType == VisualObjectSizeType.Percent)
