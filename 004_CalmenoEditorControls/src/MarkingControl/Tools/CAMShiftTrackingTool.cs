@@ -50,9 +50,9 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 case "SelectionRect":
                     #region Установка параметров трекера по выделенной пользователем области
 
-                    // Selection changes during playback are ignored. The tracker is only reseeded
-                    // while the video is not playing.
-                    if (_markingControl.CurrentState != VideoState.Playing)
+                    // Selection changes while tracking are ignored (stepping a frame clears the
+                    // selection); the tracker is only reseeded from the user's selection.
+                    if (_markingControl.CurrentState != VideoState.AutoTracking)
                     {
                         // Multiplying by CellSize converts the selection from matrix cells to
                         // canvas units. For example, CellSize 4 and cells (10, 5, 3×2) give (40,
