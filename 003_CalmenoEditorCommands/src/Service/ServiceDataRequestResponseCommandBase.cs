@@ -142,8 +142,8 @@ namespace Calmeno.Editor.Commands.Service
             }
             catch (WebException e)
             {
-                cmd.ServiceData.IsRequestCompleted = true;
                 cmd.ServiceData.ErrorString = "Service temporarily unavailable";
+                cmd.SetRequestCompleted();
                 Console.WriteLine("ApplicationException is :" + e.Message);
             }
         }

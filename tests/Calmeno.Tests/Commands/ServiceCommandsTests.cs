@@ -127,6 +127,28 @@ namespace Calmeno.Tests.Commands
         }
 
         [Fact]
+        public void AnUnreachableServerCompletesWithItsErrorOnTheDispatcher()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            Calmeno.Editor.ViewModel.Properties.Settings.Default["ServicesServer"] = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            string error = null;
+            var onDispatcher = false;
+            _data.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "IsRequestCompleted" && _data.IsRequestCompleted)
+                {
+                    error = _data.ErrorString;
+                    onDispatcher = Answers.CheckAccess();
+                }
+            };
+            Run(new GetServiceTypes(), null);
+            Assert.Equal("Service temporarily unavailable", error);
+            Assert.True(onDispatcher);
+        }
+
+        [Fact]
         public void ServicesAreListedCreatedEditedAndDeleted()
         {
             LogIn("demo");
