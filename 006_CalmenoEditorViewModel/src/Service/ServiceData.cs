@@ -196,6 +196,7 @@ namespace Calmeno.Editor.ViewModel.Service
             ErrorString = "";
             IsRequestCompleted = true;
             IsOpenService = false;
+            RefreshServiceData();
         }
     }
 }

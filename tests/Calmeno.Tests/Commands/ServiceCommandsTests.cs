@@ -149,6 +149,19 @@ namespace Calmeno.Tests.Commands
         }
 
         [Fact]
+        public void LoggingOutAnnouncesTheEmptiedLists()
+        {
+            LogIn("demo");
+            Run(new GetServiceTypes(), null);
+            int? typesLeft = null;
+            EventHandler refreshed = (s, e) => typesLeft = _data.ServiceTypes.Count;
+            ServiceData.RefreshServiceChanged += refreshed;
+            _data.Clear();
+            ServiceData.RefreshServiceChanged -= refreshed;
+            Assert.Equal(0, typesLeft);
+        }
+
+        [Fact]
         public void ServicesAreListedCreatedEditedAndDeleted()
         {
             LogIn("demo");
