@@ -856,7 +856,7 @@ namespace Calmeno.Editor.ViewModel
 
         public int ConvertSizePercentsToPixels(int percents, Orientation orientation)
         {
-            return (int)ConvertSizePercentsToPixels((double)percents, orientation);
+            return (int)Math.Round(ConvertSizePercentsToPixels((double)percents, orientation));
         }
 
         /// <summary>
@@ -872,7 +872,7 @@ namespace Calmeno.Editor.ViewModel
 
         public int ConvertSizePixelsToPercents(int pixels, Orientation orientation)
         {
-            return (int)ConvertSizePixelsToPercents((double)pixels, orientation);
+            return (int)Math.Round(ConvertSizePixelsToPercents((double)pixels, orientation));
         }
 
         /// <summary>
