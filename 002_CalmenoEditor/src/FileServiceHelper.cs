@@ -439,7 +439,7 @@ namespace Calmeno.Editor
                     string fVideoName = tempdir + "tempEditor.txt";
 
                     StreamWriter sw = new StreamWriter(fVideoName);
-                    sw.WriteLine(AvsProject.CurrentProject.Videos.SelectedItem.Uri.AbsolutePath);
+                    sw.WriteLine(AvsProject.CurrentProject.Videos.SelectedItem.Uri.LocalPath);
                     sw.Close();
                 }
 
@@ -472,6 +472,7 @@ namespace Calmeno.Editor
                     StreamReader sr = new StreamReader(fVideoName);
                     string fileVideoToOpen = sr.ReadLine();
                     sr.Close();
+                    System.IO.File.Delete(fVideoName);
                     AvsProject.CurrentProject.Videos.SelectedItem.Uri = new Uri(fileVideoToOpen);
                 }
             }

@@ -106,6 +106,7 @@ namespace Calmeno.Editor
         private void WindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             _autosaveTimer.Stop();
+            File.Delete(Path.GetTempPath() + "tempEditor.avs");
             SettingsProject.Instance.ErrorClosingApp = false;
             SettingsProject.Save();
         }
