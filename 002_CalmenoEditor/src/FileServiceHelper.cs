@@ -508,7 +508,7 @@ namespace Calmeno.Editor
                         if (ext == ".flv" || ext == ".f4v")
                         {
                             AdobeAirAppStart();
-                            string filestr = Uri.UnescapeDataString(vf.Uri.AbsolutePath);
+                            string filestr = vf.Uri.LocalPath;
                             filestr = filestr.Replace("/", "\\");
                             FlvPlayer.ShowAdobeAirFLVPlayer(fName, filestr, vf.VideoWidth, vf.VideoHeight + 31, Language);
                         }
