@@ -135,8 +135,9 @@ namespace Calmeno.Editor.Controls.Wpf.Html
 
         /// <summary>
         /// Leaving Visual, the browser HTML is sanitized only if it differs from the VisualHtml
-        /// snapshot. Otherwise the text box keeps its text. Entering Visual from Code pushes the
-        /// text box into the browser and re-takes the snapshot.
+        /// snapshot, to XHTML, which the player's HtmlTextBlock parses as XML. Otherwise the text box
+        /// keeps its text. Entering Visual from Code pushes the text box into the browser and
+        /// re-takes the snapshot.
         /// </summary>
         void ChangeEditMode(HtmlDesignerEditMode editMode)
         {
@@ -145,7 +146,7 @@ namespace Calmeno.Editor.Controls.Wpf.Html
                 var visualHtml = GetHtmlFromBrowser();
                 if (visualHtml != VisualHtml)
                 {
-                    visualHtml = new HtmlSanitizer().SanitizeDocument(visualHtml);
+                    visualHtml = new HtmlSanitizer().SanitizeDocument(visualHtml, "", AngleSharp.Xhtml.XhtmlMarkupFormatter.Instance);
                     if (editMode == HtmlDesignerEditMode.Html)
                     {
                         textBoxHtml.Text = visualHtml;
@@ -317,7 +318,7 @@ namespace Calmeno.Editor.Controls.Wpf.Html
             {
                 var visualHtml = GetHtmlFromBrowser();
                 // Unchanged visual content keeps the text box text, so it is not sanitized.
-                Html = (visualHtml != VisualHtml) ? new HtmlSanitizer().SanitizeDocument(visualHtml) : textBoxHtml.Text;
+                Html = (visualHtml != VisualHtml) ? new HtmlSanitizer().SanitizeDocument(visualHtml, "", AngleSharp.Xhtml.XhtmlMarkupFormatter.Instance) : textBoxHtml.Text;
             }
             else
             {
