@@ -346,10 +346,10 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
 
                 var range = SelectedRange;
                 // A zero-length range means no limit. Otherwise playback pauses once the frame
-                // passes End.
+                // reaches End, which the range excludes.
                 if (range.Length > 0)
                 {
-                    if (currentFrame > SelectedRange.End)
+                    if (currentFrame >= SelectedRange.End)
                     {
                         Pause();
                         return;

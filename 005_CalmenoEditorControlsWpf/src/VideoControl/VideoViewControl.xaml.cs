@@ -151,8 +151,8 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
 
 		/// <summary>
 		/// Requires DataContext to be an AvsProject with a selected video. Frames never go past
-		/// DurationFrames. With a non-empty range, stepping stops at End; for example, with range
-		/// 10 to 20, frame 20 stays at 20.
+		/// DurationFrames. With a non-empty range, stepping stops before End, which the range excludes;
+		/// for example, with range 10 to 20, frame 19 stays at 19.
 		/// </summary>
 		public void ToolBarControlVideoVideoNextFrame(object sender, EventArgs e)
 		{
@@ -161,7 +161,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
 			UInt32Range range = project.Videos.SelectedItem.SelectedRange;
             if (range.Length > 0)
             {
-                if (project.Videos.SelectedItem.CurrentVideoFrame < project.Videos.SelectedItem.SelectedRange.End)
+                if (project.Videos.SelectedItem.CurrentVideoFrame + 1 < project.Videos.SelectedItem.SelectedRange.End)
                     project.Videos.SelectedItem.CurrentVideoFrame++;
             }
             else
