@@ -198,6 +198,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                 _allowChangeFrame = false;
                 CurrentFrame = frame;
                 _allowChangeFrame = true;
+                _previousFrame = frame;
             }
         }
 
@@ -480,6 +481,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                     _capture.SetCaptureProperty(CAP_PROP.CV_CAP_PROP_POS_MSEC, ConvertToTime(requiredFrame));
             }
             ReadCaptureFrame();
+            _previousFrame = requiredFrame;
         }
 
         public override WriteableBitmap GetImage(Int32 width, Int32 height)
