@@ -52,13 +52,14 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                     case MediaElementType.Emgu:
                         element = new MediaElementEmguWrapper();
                         // Paths are relative to the element's DataContext. The TwoWay bindings let
-                        // the player write duration, frame size, frame and state back into the
-                        // video's data, while SelectedRange and Uri use each property's default
+                        // the player write duration, frame size, frame rate, frame and state back
+                        // into the video's data, while SelectedRange and Uri use each property's default
                         // binding mode.
                         element.SetBinding(MediaElementEmguWrapper.DurationProperty, new System.Windows.Data.Binding("Duration") { Mode = System.Windows.Data.BindingMode.TwoWay });
                         element.SetBinding(MediaElementEmguWrapper.VideoWidthProperty, new System.Windows.Data.Binding("VideoWidth") { Mode = System.Windows.Data.BindingMode.TwoWay });
                         element.SetBinding(MediaElementEmguWrapper.VideoHeightProperty, new System.Windows.Data.Binding("VideoHeight") { Mode = System.Windows.Data.BindingMode.TwoWay });
                         element.SetBinding(MediaElementEmguWrapper.CurrentFrameProperty, new System.Windows.Data.Binding("CurrentVideoFrame") { Mode = System.Windows.Data.BindingMode.TwoWay });
+                        element.SetBinding(MediaElementEmguWrapper.FrameRateProperty, new System.Windows.Data.Binding("FrameRate") { Mode = System.Windows.Data.BindingMode.TwoWay });
                         element.SetBinding(MediaElementEmguWrapper.CurrentStateProperty, new System.Windows.Data.Binding("CurrentState") { Mode = System.Windows.Data.BindingMode.TwoWay });
                         element.SetBinding(MediaElementEmguWrapper.SelectedRangeProperty, new System.Windows.Data.Binding("SelectedRange"));
                         element.SetBinding(MediaElementEmguWrapper.SourceProperty, new System.Windows.Data.Binding("Uri"));
