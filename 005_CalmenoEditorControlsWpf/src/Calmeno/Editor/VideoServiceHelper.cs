@@ -109,6 +109,11 @@ namespace Calmeno.Editor
         {
             Action action = () => 
                 {
+                    // The timer ticks every 500 ms on disp, so TimerStop runs on that
+                    // dispatcher's thread. That is where the cancel flag is polled and the
+                    // external processes are killed. It stops in finally, also when a run fails.
+                    var timer = new DispatcherTimer(TimeSpan.FromMilliseconds(500), DispatcherPriority.Normal, TimerStop, disp);
+                    timer.Start();
                     try
                     {
                         // Progress state is reset per run, because a duration left from a previous
@@ -116,11 +121,6 @@ namespace Calmeno.Editor
                         _progressStep = 0;
                         _videoDuration = 0;
 
-                        // The timer ticks every 500 ms on disp, so TimerStop runs on that
-                        // dispatcher's thread. That is where the cancel flag is polled and the
-                        // external processes are killed.
-                        var timer = new DispatcherTimer(TimeSpan.FromMilliseconds(500), DispatcherPriority.Normal, TimerStop, disp);
-                        timer.Start();
                         _isStop = false;
                         // Clears a cancel request left over from an earlier operation so this run
                         // is not stopped at once.
@@ -221,7 +221,6 @@ namespace Calmeno.Editor
                         processConvert1 = null;
                         processConvert2.Dispose();
                         processConvert2 = null;
-                        timer.Stop();
                     }
                     catch (Exception ex)
                     {
@@ -229,6 +228,7 @@ namespace Calmeno.Editor
                     }
                     finally
                     {
+                        timer.Stop();
                         ApiHelper.MarkupResizer.Close();
                     }
                 };
