@@ -31,8 +31,11 @@ namespace Calmeno.Editor.Controls.Wpf
             ProjectInfo = new ProjectInfo();
             statusBar.DataContext = ProjectInfo;
 
-            leftPanels.AddPanel("Videos", new VideoListControl(), true);
+            VideoListControl videoList = new VideoListControl();
+            leftPanels.AddPanel("Videos", videoList, true);
             leftPanels.AddPanel("Properties", new ActiveObjectProperty(), true);
+            // Added panels start open: show one at a time.
+            leftPanels.OpenSelectPanel(videoList);
 
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Undo, (s, e) => ExecutionHistory.Undo(), (s, e) => e.CanExecute = ExecutionHistory.CanUndo));
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Redo, (s, e) => ExecutionHistory.Redo(), (s, e) => e.CanExecute = ExecutionHistory.CanRedo));
