@@ -286,7 +286,6 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                 FrameRate = ((VideoFile)DataContext).FrameRate;
                 UpdateVideoSize();
                 SetDuration();
-                SetDescription();
                 _mediaOpenedTimer.Stop();
                 // Only a video with no frames yet gets a cell size from its height, e.g. 720 px /
                 // 30 = 24.
@@ -294,6 +293,8 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                     AvsProject.CurrentProject.Videos.SelectedItem.CellSize = ((int)VideoHeight / 30);
                 else
                     AvsProject.CurrentProject.Videos.SelectedItem.CellSize = AvsProject.CurrentProject.Videos.SelectedItem.CellSize;
+                // After the cell size, so the grid shown in the video list is the one just set.
+                SetDescription();
 
                 // This is set after _isMediaOpened, so CurrentFrameChanged may seek to frame 0. If
                 // the frame was already 0, no change callback runs.
