@@ -52,7 +52,8 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
         public static DependencyProperty FrameWidthProperty = DependencyProperty.Register("FrameWidth",
                                                                                       typeof(double),
                                                                                       typeof(ActiveObjectMarkupStrip),
-                                                                                      new PropertyMetadata(0.0));
+                                                                                      new PropertyMetadata(0.0,
+                                                                                          new PropertyChangedCallback(VirtualWidthPropertyChanged)));
 
         /// <summary>
         /// Gets from binding on the boards grid containing the timeline.
