@@ -167,6 +167,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
             Ruler.VirtualWidth = frames * Ruler.FrameWidth;
             TimelineScroll.Maximum = Math.Max(0, Ruler.VirtualWidth - Ruler.ActualWidth);
             TimelineScroll.ViewportSize = Ruler.ActualWidth;
+            TimelineScroll.LargeChange = Ruler.ActualWidth;
             ScenarioBoard.UpdateBoard();
         }
     }
