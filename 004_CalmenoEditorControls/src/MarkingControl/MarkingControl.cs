@@ -309,8 +309,8 @@ namespace Calmeno.Editor.Controls.MarkingControl
             {
 
                 // With no selected object, or none of its behaviours set to Static, the tool stays
-                // null.
-                if(markControl.SelectedActiveObject != null)
+                // null. A board tool (no markup tool, so the binding gives null) stays current.
+                if(markControl.SelectedActiveObject != null && !(AvsProject.CurrentProject.CurrentTool is ActiveObjectBoard.Tools.ActiveObjectBoardToolBase))
                 {
                     if (markControl.SelectedActiveObject.PopupBehaviour == EnableBehaviour.Static)
                     {
