@@ -146,7 +146,7 @@ namespace Calmeno.Editor.Controls.Wpf.Html
                 var visualHtml = GetHtmlFromBrowser();
                 if (visualHtml != VisualHtml)
                 {
-                    visualHtml = new HtmlSanitizer().SanitizeDocument(visualHtml, "", AngleSharp.Xhtml.XhtmlMarkupFormatter.Instance);
+                    visualHtml = SanitizeToXhtml(visualHtml);
                     if (editMode == HtmlDesignerEditMode.Html)
                     {
                         textBoxHtml.Text = visualHtml;
@@ -312,13 +312,21 @@ namespace Calmeno.Editor.Controls.Wpf.Html
             return "<html>\r\n<body>\r\n" + sb + "\r\n</body>\r\n</html>";
         }
         
+        /// <summary>
+        /// Edited visual HTML is sanitized to XHTML, which the player's HtmlTextBlock parses as XML.
+        /// </summary>
+        private static string SanitizeToXhtml(string html)
+        {
+            return new HtmlSanitizer().SanitizeDocument(html, "", AngleSharp.Xhtml.XhtmlMarkupFormatter.Instance);
+        }
+
         private void ButtonOkClick(object sender, RoutedEventArgs e)
         {
             if (CurrentEditMode == HtmlDesignerEditMode.Designer)
             {
                 var visualHtml = GetHtmlFromBrowser();
                 // Unchanged visual content keeps the text box text, so it is not sanitized.
-                Html = (visualHtml != VisualHtml) ? new HtmlSanitizer().SanitizeDocument(visualHtml, "", AngleSharp.Xhtml.XhtmlMarkupFormatter.Instance) : textBoxHtml.Text;
+                Html = (visualHtml != VisualHtml) ? SanitizeToXhtml(visualHtml) : textBoxHtml.Text;
             }
             else
             {
