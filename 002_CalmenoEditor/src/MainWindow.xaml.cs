@@ -106,7 +106,6 @@ namespace Calmeno.Editor
         private void WindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             _autosaveTimer.Stop();
-            File.Delete(Path.GetTempPath() + "tempEditor.avs");
             SettingsProject.Instance.ErrorClosingApp = false;
             SettingsProject.Save();
         }
