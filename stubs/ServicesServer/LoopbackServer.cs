@@ -3,6 +3,7 @@
 // entry starts and stops in-process, answering the requests one at a time on a background thread.
 using System;
 using System.Net;
+using System.Text;
 using System.Threading;
 
 namespace Calmeno.Stubs
@@ -46,6 +47,18 @@ namespace Calmeno.Stubs
         /// Writes the whole answer and closes the response.
         /// </summary>
         protected abstract void Answer(HttpListenerRequest request, HttpListenerResponse response);
+
+        /// <summary>
+        /// Answers with the text in UTF-8 and closes the response.
+        /// </summary>
+        protected static void Write(HttpListenerResponse response, string contentType, string text)
+        {
+            var bytes = Encoding.UTF8.GetBytes(text);
+            response.ContentType = contentType + "; charset=utf-8";
+            response.ContentLength64 = bytes.Length;
+            response.OutputStream.Write(bytes, 0, bytes.Length);
+            response.Close();
+        }
 
         private void Listen()
         {

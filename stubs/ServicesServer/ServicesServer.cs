@@ -64,11 +64,7 @@ namespace Calmeno.Stubs.ServicesServer
             {
                 answer = Error("Malformed request");
             }
-            var bytes = Encoding.UTF8.GetBytes(answer.ToString(SaveOptions.DisableFormatting));
-            response.ContentType = "application/xml; charset=utf-8";
-            response.ContentLength64 = bytes.Length;
-            response.OutputStream.Write(bytes, 0, bytes.Length);
-            response.Close();
+            Write(response, "application/xml", answer.ToString(SaveOptions.DisableFormatting));
         }
 
         private XElement Dispatch(XElement request, HttpListenerRequest httpRequest, HttpListenerResponse response)

@@ -277,15 +277,6 @@ namespace Calmeno.Stubs.WebSite
             return string.Concat(data.Select(x => x.ToString("x2")));
         }
 
-        private static void Write(HttpListenerResponse response, string contentType, string text)
-        {
-            var bytes = Encoding.UTF8.GetBytes(text);
-            response.ContentType = contentType + "; charset=utf-8";
-            response.ContentLength64 = bytes.Length;
-            response.OutputStream.Write(bytes, 0, bytes.Length);
-            response.Close();
-        }
-
         private class Part
         {
             public string FileName;
