@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -41,10 +40,7 @@ namespace Calmeno.Tests.Commands
             // The commands read each answer to its end but never close it: .NET then frees the connection,
             // Mono holds it, and two held connections (the default limit) would stall the third request.
             ServicePointManager.DefaultConnectionLimit = 20;
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            var prefix = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-            port.Stop();
+            var prefix = Loopback.FreePrefix();
             _server = new ServicesServer(prefix, XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.xml")));
             _server.Start();
             Calmeno.Editor.ViewModel.Properties.Settings.Default["ServicesServer"] = prefix;
@@ -129,10 +125,7 @@ namespace Calmeno.Tests.Commands
         [Fact]
         public void AnUnreachableServerCompletesWithItsErrorOnTheDispatcher()
         {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            Calmeno.Editor.ViewModel.Properties.Settings.Default["ServicesServer"] = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-            port.Stop();
+            Calmeno.Editor.ViewModel.Properties.Settings.Default["ServicesServer"] = Loopback.FreePrefix();
             string error = null;
             var onDispatcher = false;
             _data.PropertyChanged += (s, e) =>

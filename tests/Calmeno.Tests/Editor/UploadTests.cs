@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Calmeno.Editor.Properties;
@@ -22,7 +21,7 @@ namespace Calmeno.Tests.Editor
         private readonly string _uploads;
         private readonly string _project;
         private readonly string _video;
-        private readonly string _prefix = FreePrefix();
+        private readonly string _prefix = Loopback.FreePrefix();
         private readonly WebSite _site;
 
         public UploadTests()
@@ -45,15 +44,6 @@ namespace Calmeno.Tests.Editor
         {
             _site.Dispose();
             Directory.Delete(_folder, true);
-        }
-
-        private static string FreePrefix()
-        {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            var prefix = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-            port.Stop();
-            return prefix;
         }
 
         /// <summary>
@@ -105,7 +95,7 @@ namespace Calmeno.Tests.Editor
         {
             using (var relay = new HttpListener())
             {
-                var relayPrefix = FreePrefix();
+                var relayPrefix = Loopback.FreePrefix();
                 relay.Prefixes.Add(relayPrefix);
                 relay.Start();
                 var damaged = DamageVideoOnTheWay(relay, _prefix + "addvideo");

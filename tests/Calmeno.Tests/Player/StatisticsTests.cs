@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Calmeno.Player.Statistics;
 using Xunit;
@@ -16,10 +15,7 @@ namespace Calmeno.Tests.Player
         [Fact]
         public async Task PopupRecordIsPostedToTheStatisticsAddress()
         {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            var prefix = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/statistics/";
-            port.Stop();
+            var prefix = Loopback.FreePrefix() + "statistics/";
             using (var listener = new HttpListener())
             {
                 listener.Prefixes.Add(prefix);
