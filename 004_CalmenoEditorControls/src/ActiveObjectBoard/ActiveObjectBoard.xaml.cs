@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Media.Imaging;
 using Calmeno.Api;
@@ -42,9 +41,11 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
             InitializeComponent();
 
             ScenarioBoard._board = this;
-            LinkToolButton.Tag = new LinkTool();
-            PauseToolButton.Tag = new PauseTool();
-            CycleToolButton.Tag = new CycleTool();
+            // The board's Toolbar makes a pressed button's tool the project's current tool and
+            // releases the buttons when another tool (or none) becomes current.
+            LinkToolButton.Tool = new LinkTool();
+            PauseToolButton.Tool = new PauseTool();
+            CycleToolButton.Tool = new CycleTool();
             Ruler.SizeChanged += (sender, e) => UpdateTimeline();
 
             AvsProject.CurrentProjectChanged += AvsProject_CurrentProjectChanged;
@@ -64,7 +65,6 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
             {
                 _project.Videos.SelectedItemChanged -= Videos_SelectedItemChanged;
                 _project.ActiveObjects.SelectedItemChanged -= ActiveObjects_SelectedItemChanged;
-                _project.PropertyChanged -= Project_PropertyChanged;
             }
             _project = AvsProject.CurrentProject;
             DataContext = _project != null ? new ActiveObjectBoardVm(_project) : null;
@@ -72,7 +72,6 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
             {
                 _project.Videos.SelectedItemChanged += Videos_SelectedItemChanged;
                 _project.ActiveObjects.SelectedItemChanged += ActiveObjects_SelectedItemChanged;
-                _project.PropertyChanged += Project_PropertyChanged;
             }
             Videos_SelectedItemChanged(null, EventArgs.Empty);
         }
@@ -100,22 +99,6 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
         {
             if (e.PropertyName == "DurationFrames")
                 UpdateTimeline();
-        }
-
-        private void Project_PropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            // A tool chosen elsewhere (or none) releases the board's tool buttons.
-            if (e.PropertyName != "CurrentTool")
-                return;
-            foreach (ToggleButton button in new[] { LinkToolButton, PauseToolButton, CycleToolButton })
-                button.IsChecked = _project.CurrentTool == button.Tag;
-        }
-
-        private void ToolButton_Click(object sender, RoutedEventArgs e)
-        {
-            ToggleButton button = (ToggleButton)sender;
-            if (_project != null)
-                _project.CurrentTool = button.IsChecked == true ? (ToolBase)button.Tag : null;
         }
 
         private void ActiveObjects_SelectedItemChanged(object sender, EventArgs e)
