@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Calmeno.Markup;
 
@@ -18,6 +19,7 @@ namespace Calmeno.Editor.ViewModel
         public static FrameList ClearFrames(FrameList frames, ulong durationFrames)
         {
             AvsProject project = AvsProject.CurrentProject;
+            HashSet<uint> ids = project != null ? new HashSet<uint>(project.ActiveObjects.Select(activeObject => activeObject.ID)) : null;
             var result = new FrameList();
             foreach (Frame frame in frames.OrderBy(f => f.StartVideoFrame))
             {
@@ -25,15 +27,14 @@ namespace Calmeno.Editor.ViewModel
                     continue;
 
                 var copy = new Frame(frame);
-                if (project != null)
+                if (ids != null)
                 {
                     foreach (uint id in copy.ObjectMapList.Keys.ToList())
                     {
-                        if (!project.ActiveObjects.Any(activeObject => activeObject.ID == id))
+                        if (!ids.Contains(id))
                             copy.ObjectMapList.Remove(id);
                     }
-                    copy.ObjectMapList.Markers.RemoveAll(
-                        marker => !project.ActiveObjects.Any(activeObject => activeObject.ID == Math.Abs(marker.IdActiveObject)));
+                    copy.ObjectMapList.Markers.RemoveAll(marker => !ids.Contains((uint)Math.Abs(marker.IdActiveObject)));
                 }
                 if (durationFrames != 0 && copy.StartVideoFrame + copy.CountVideoFrames > durationFrames)
                     copy.CountVideoFrames = (uint)(durationFrames - copy.StartVideoFrame);
