@@ -175,14 +175,17 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
             if (activeObject == null)
                 return;
 
-            // Setting SelectedIndex raises ComboBoxTypeLinkSelectionChanged at once. The flag
-            // stops that handler from writing LinkInPopupType back to the object it was just read
-            // from. The flag guards only that write; the content swap below still runs when an
-            // earlier selection existed.
+            // Setting SelectedIndex raises the selection handler at once. The flag stops
+            // ComboBoxTypeLinkSelectionChanged from writing LinkInPopupType back to the object it
+            // was just read from, and ComboBoxPopupSizeTypeSelectionChanged from converting the
+            // size. The link handler's content swap below still runs when an earlier selection
+            // existed.
             _isContentTypeChangingInPropertyChanged = true;
             // The enum value is used as a list index, so the enum values must equal the positions
-            // of Content, Link and Service in _contentLinkType.
+            // of Content, Link and Service in _contentLinkType, and of Pixel and Percent in
+            // _sizeType.
             ComboBoxTypeLink.SelectedIndex = (int)activeObject.LinkInPopupType;
+            ComboBoxPopupSizType.SelectedIndex = (int)activeObject.PopupSizeType;
             _isContentTypeChangingInPropertyChanged = false;
 
             // An Always popup has no mouse trigger and no position to set, so the trigger,
@@ -379,13 +382,13 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
 
         private void ComboBoxPopupSizeTypeSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // The first selection has no removed item and is skipped. Only a real switch between
-            // Pixel and Percent converts the stored size, and reselecting the same type converts
-            // nothing.
-            if (e.AddedItems.Count > 0 && e.RemovedItems.Count > 0)
+            // The unit shown for a newly loaded object converts nothing. A unit the user chooses
+            // converts the stored size from the object's own unit, and choosing that unit again
+            // converts nothing.
+            if (e.AddedItems.Count > 0 && !_isContentTypeChangingInPropertyChanged)
             {
                 VisualObjectSizeType newType = ((KeyValueViewModel<VisualObjectSizeType, string>)e.AddedItems[0]).Key;
-                VisualObjectSizeType oldType = ((KeyValueViewModel<VisualObjectSizeType, string>)e.RemovedItems[0]).Key;
+                VisualObjectSizeType oldType = _activeObjectProxy.ActiveObject.PopupSizeType;
                 if (newType == VisualObjectSizeType.Percent && oldType == VisualObjectSizeType.Pixel)
                 {
                     _activeObjectProxy.ActiveObject.ChangePopupSizeType(VisualObjectSizeType.Percent);

@@ -208,13 +208,15 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
                 if (_activeObjectProxy.ActiveObject == null) return;
                
                 // The flag stops ComboBoxTypeLinkSelectionChanged from writing LinkInSidebarType
-                // back to the object. Setting SelectedIndex raises SelectionChanged synchronously,
-                // so the flag must be set before the assignment and cleared only after
-                // RefreshSelectService.
+                // back to the object, and ComboBoxTypeSize_SelectionChanged from converting the
+                // size. Setting SelectedIndex raises SelectionChanged synchronously, so the flag
+                // must be set before the assignments and cleared only after RefreshSelectService.
                 _isContentTypeChangingInPropertyChanged = true;
                 // This treats the enum's numeric value as the list position. It only works while
-                // _contentLinkType holds Content, Link and Service in that order, starting at 0.
+                // _contentLinkType holds Content, Link and Service in that order, starting at 0,
+                // and _sizeType holds Pixel and Percent.
                 ComboBoxTypeLink.SelectedIndex = (int)_activeObjectProxy.ActiveObject.LinkInSidebarType;
+                ComboBoxTypeSize.SelectedIndex = (int)_activeObjectProxy.ActiveObject.SidebarSizeType;
                 SidebarServiceControlList.RefreshSelectService();
                 _isContentTypeChangingInPropertyChanged = false;
 
@@ -320,14 +322,14 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
 
         private void ComboBoxTypeSize_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // A size unit is converted only on a real switch between two entries. The first
-            // selection has no removed item and leaves the object's size alone. Selecting the same
-            // unit again does nothing.
+            // The unit shown for a newly loaded object leaves its size alone. A unit the user
+            // chooses converts the size from the object's own unit. Selecting that unit again
+            // does nothing.
             if (e.AddedItems.Count > 0 
-                && e.RemovedItems.Count > 0)
+                && !_isContentTypeChangingInPropertyChanged)
             {
                 VisualObjectSizeType newSizeType = ((KeyValueViewModel<VisualObjectSizeType, String>)e.AddedItems[0]).Key;
-                VisualObjectSizeType oldSizeType = ((KeyValueViewModel<VisualObjectSizeType, String>)e.RemovedItems[0]).Key;
+                VisualObjectSizeType oldSizeType = _activeObjectProxy.ActiveObject.SidebarSizeType;
 
                 if (newSizeType == VisualObjectSizeType.Percent
                     && oldSizeType == VisualObjectSizeType.Pixel)
