@@ -58,9 +58,11 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
             else
             {
                 // IsCut must be set on every click because the shared command keeps whatever the
-                // last copy or cut left in it.
+                // last copy or cut left in it. The clipboard is cleared first, as the block menu's
+                // copy does, so it holds only this copy and Paste, which reads entry 0, gets it.
                 _copyMarking.IsCut = false;
                 _copyMarking.SelectedRange = AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange;
+                ClipboardExt.Clear();
                 _copyMarking.Execute(this.DataContext);
             }
         }
@@ -74,6 +76,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
             {
                 _copyMarking.IsCut = true;
                 _copyMarking.SelectedRange = AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange;
+                ClipboardExt.Clear();
                 _copyMarking.Execute(this.DataContext);
             }
         }
