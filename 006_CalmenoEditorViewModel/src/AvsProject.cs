@@ -40,7 +40,8 @@ namespace Calmeno.Editor.ViewModel
         }
 
         /// <summary>
-        /// Создает пустой проект с видеофайлом videoUri (если он задан) и делает его текущим.
+        /// Создает пустой проект и делает его текущим. Its one video is selected and is the start
+        /// scenario's first file; its Uri is videoUri, or null until Add video sets it.
         /// Numbering of videos, scenarios and active objects starts again at 1.
         /// </summary>
         public static void CreateEmptyProject(Uri videoUri)
@@ -50,12 +51,10 @@ namespace Calmeno.Editor.ViewModel
             ActiveObject.ResetIDGenerator();
 
             var project = new AvsProject();
-            if (videoUri != null)
-            {
-                var video = new VideoFile { Uri = videoUri };
-                project.Videos.Add(video);
-                project.Videos.SelectedItem = video;
-            }
+            var video = new VideoFile { Uri = videoUri };
+            project.Videos.Add(video);
+            project.Videos.SelectedItem = video;
+            project.StartScenario.FirstFile = video;
             CurrentProject = project;
         }
 

@@ -599,13 +599,17 @@ namespace Calmeno.IO
 
             bw.Write(chunkSize);
 
-            bw.Write(avsProject.Videos.Count);
+            bw.Write(avsProject.Videos.Count(video => video.Uri != null));
             chunkSize += 4;
 
             projInfo.ProcessLoadOrSave = 0.15f;
             
             foreach (VideoFile sr in avsProject.Videos)
             {
+                // A video without a file (a new project's before Add video) is left out, as
+                // 4.0.2 and 4.0.3 do.
+                if (sr.Uri == null) continue;
+
                 // The path is taken from the resolver's formatted URI, not from sr.Uri directly,
                 // and stored as UTF-8. An empty result omits the path field.
                 byte[] Path = ToBytes(ApiHelper.UriResolver.GetFormattedUri(sr.Uri).OriginalString); // UTF8
