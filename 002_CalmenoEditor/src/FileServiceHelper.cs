@@ -381,7 +381,7 @@ namespace Calmeno.Editor
                     avsfile = Reader.Read(stream, infoFileOpen.FileService.ProjectInfo);
                 }
 
-                if (avsfile.Videos.Count > 0)
+                if (avsfile != null && avsfile.Videos.Count > 0)
                     avsfile.Videos.SelectedItem = avsfile.Videos[0];
 
 
