@@ -112,6 +112,7 @@ namespace Calmeno.Editor.ViewModel
             {
                 _uri = value;
                 OnPropertyChanged("Uri");
+                VideoName = value != null ? System.IO.Path.GetFileName(value.OriginalString) : null;
             }
         }
 
