@@ -314,10 +314,15 @@ namespace Calmeno.Editor.Controls.Wpf.Html
         
         /// <summary>
         /// Edited visual HTML is sanitized to XHTML, which the player's HtmlTextBlock parses as XML.
+        /// Besides http/https it keeps the player's own links (data::frame=N, data::id=N,
+        /// data::project) and local images (file:///).
         /// </summary>
         private static string SanitizeToXhtml(string html)
         {
-            return new HtmlSanitizer().SanitizeDocument(html, "", AngleSharp.Xhtml.XhtmlMarkupFormatter.Instance);
+            var sanitizer = new HtmlSanitizer();
+            sanitizer.AllowedSchemes.Add("data");
+            sanitizer.AllowedSchemes.Add("file");
+            return sanitizer.SanitizeDocument(html, "", AngleSharp.Xhtml.XhtmlMarkupFormatter.Instance);
         }
 
         private void ButtonOkClick(object sender, RoutedEventArgs e)
