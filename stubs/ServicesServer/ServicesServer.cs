@@ -2,7 +2,9 @@
 // server can't be had). It keeps users, directories, service types and each user's services in memory and
 // answers the XML the commands post: the <request> envelope in, a <response> holding <struct>/<list>/<var>
 // out, laid out as ServiceDataRequestResponseCommandBase and its subclasses read it, and on failure the
-// <struct> whose "type" var is Error and whose "message" var says why.
+// <struct> whose "type" var is Error and whose "message" var says why. It also serves, without a session, each
+// service's page at PREFIX/service/ID (Service.LinkService, which the player opens in a popup or sidebar) and
+// the file of a service whose type's form uploads one at PREFIX/picture/ID (current_url of its edit form).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,13 +20,14 @@ namespace Calmeno.Stubs.ServicesServer
     /// <summary>
     /// Serves every path under its prefix and tells the operations apart by the request's struct id, so all
     /// of ServiceData's server URLs may point at the same prefix. get_user_info opens a session (a cookie);
-    /// every other operation works on the session's user.
+    /// every other operation works on the session's user. GET requests ask for a service's page or file.
     /// </summary>
     public class ServicesServer : LoopbackServer
     {
         private const string SessionCookie = "CALMENO_SERVICES_SESSION";
         private static readonly string[] FixedVars = { "id", "type", "name", "directory", "current_url" };
 
+        private readonly string _prefix;
         private readonly string _passConst;
         private readonly List<XElement> _users;
         private readonly List<XElement> _directories;
@@ -42,6 +45,7 @@ namespace Calmeno.Stubs.ServicesServer
         public ServicesServer(string prefix, XElement seed)
             : base(prefix)
         {
+            _prefix = prefix;
             _passConst = (string)seed.Attribute("pass_const") ?? "";
             _users = seed.Elements("user").ToList();
             _directories = seed.Elements("directory").ToList();
@@ -50,6 +54,11 @@ namespace Calmeno.Stubs.ServicesServer
 
         protected override void Answer(HttpListenerRequest request, HttpListenerResponse response)
         {
+            if (request.HttpMethod == "GET")
+            {
+                AnswerGet(request, response);
+                return;
+            }
             string body;
             using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
             {
@@ -146,7 +155,7 @@ namespace Calmeno.Stubs.ServicesServer
             {
                 return Error("Unknown service type " + type);
             }
-            return Response(Markup(serviceType), new XElement("struct", new XAttribute("id", "service")));
+            return Response(Markup(serviceType), FormStruct(serviceType, null));
         }
 
         private XElement GetServiceFormEdit(StoredService service)
@@ -155,8 +164,67 @@ namespace Calmeno.Stubs.ServicesServer
             {
                 return Error("Unknown service");
             }
-            return Response(Markup(FindType(service.Type)),
-                new XElement("struct", new XAttribute("id", "service"), service.Fields.Select(x => new XElement(x))));
+            var serviceType = FindType(service.Type);
+            return Response(Markup(serviceType), FormStruct(serviceType, service));
+        }
+
+        /// <summary>
+        /// The form's values: the service's stored fields, then, if the type's form has a file input, the address
+        /// of the stored file as current_url, or an empty var for the input when no file is stored (the editor's
+        /// form wires the input's button only when its var is there).
+        /// </summary>
+        private XElement FormStruct(XElement serviceType, StoredService service)
+        {
+            var fields = service == null ? new List<XElement>() : service.Fields;
+            var input = FileInput(serviceType);
+            var file = Field(fields, input);
+            return new XElement("struct", new XAttribute("id", "service"), fields.Select(x => new XElement(x)),
+                input == null || file != null ? null : Var(input, ""),
+                file == null || file.Value == "" ? null : Var("current_url", _prefix + "picture/" + service.Id));
+        }
+
+        /// <summary>
+        /// service/ID: an XHTML page with the service's name and the values of its form; picture/ID: the file
+        /// its form uploaded (base64 in the var named after the form's file input).
+        /// </summary>
+        private void AnswerGet(HttpListenerRequest request, HttpListenerResponse response)
+        {
+            var path = request.Url.AbsolutePath.Substring(new Uri(_prefix).AbsolutePath.Length).Split('/');
+            var service = path.Length == 2 ? _services.SingleOrDefault(x => x.Id == path[1]) : null;
+            var file = service == null ? null : Field(service.Fields, FileInput(FindType(service.Type)));
+            if (service != null && path[0] == "service")
+            {
+                var page = new XElement("html", new XElement("body", new XElement("p", new XElement("b", service.Name)),
+                    service.Fields.Where(x => x != file && x.Name == "var").Select(x => new XElement("p", x.Value)),
+                    file == null || file.Value == "" ? null : new XElement("img", new XAttribute("src", _prefix + "picture/" + service.Id))));
+                Write(response, "text/html", page.ToString(SaveOptions.DisableFormatting));
+            }
+            else if (file != null && file.Value != "" && path[0] == "picture")
+            {
+                var bytes = Convert.FromBase64String(file.Value);
+                response.ContentLength64 = bytes.Length;
+                response.OutputStream.Write(bytes, 0, bytes.Length);
+                response.Close();
+            }
+            else
+            {
+                response.StatusCode = 404;
+                Write(response, "text/plain", "Not found");
+            }
+        }
+
+        /// <summary>
+        /// The name of the type's file input (the form sends the file as base64 in the var of that name).
+        /// </summary>
+        private static string FileInput(XElement serviceType)
+        {
+            var input = Markup(serviceType).Descendants("input").FirstOrDefault(x => (string)x.Attribute("type") == "file");
+            return input == null ? null : (string)input.Attribute("name");
+        }
+
+        private static XElement Field(List<XElement> fields, string id)
+        {
+            return fields.FirstOrDefault(x => id != null && x.FirstAttribute != null && x.FirstAttribute.Value == id);
         }
 
         private XElement CreateService(string login, XElement op)

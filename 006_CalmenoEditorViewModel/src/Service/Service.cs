@@ -1,4 +1,5 @@
 using System.Xml.Linq;
+using Calmeno.Editor.ViewModel.Properties;
 
 namespace Calmeno.Editor.ViewModel.Service
 {
@@ -13,7 +14,6 @@ namespace Calmeno.Editor.ViewModel.Service
             ID = "";
             Name = "";
             LinkImage = "";
-            LinkService = "";
         }
 
         public string ID { get; set; }
@@ -28,9 +28,13 @@ namespace Calmeno.Editor.ViewModel.Service
 
         /// <summary>
         /// The address a popup or sidebar shows for the service (SimpleServiceList writes it into
-        /// the object's content).
+        /// the object's content): its page on the services server, "service/" and its ID under the
+        /// ServicesServer setting; empty until the server has created it.
         /// </summary>
-        public string LinkService { get; set; }
+        public string LinkService
+        {
+            get { return ID == "" ? "" : Settings.Default.ServicesServer + "service/" + ID; }
+        }
 
         /// <summary>
         /// Extension of the local file a service form uploads, e.g. ".pdf".

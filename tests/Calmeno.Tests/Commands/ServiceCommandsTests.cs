@@ -159,7 +159,7 @@ namespace Calmeno.Tests.Commands
         {
             LogIn("demo");
             Run(new GetServiceTypes(), null);
-            Assert.Equal(new[] { "Link", "Poll" }, _data.ServiceTypes.Select(x => x.Name).ToArray());
+            Assert.Equal(new[] { "Link", "Poll", "Picture" }, _data.ServiceTypes.Select(x => x.Name).ToArray());
             Assert.Equal(AccessTypes.Forbidden, _data.ServiceTypes[1].Access);
             Assert.True(_data.IsNeedGetServiceList);
 
@@ -169,6 +169,8 @@ namespace Calmeno.Tests.Commands
             Assert.Equal("", _data.ErrorString);
             var service = Assert.Single(ReloadLinkType().Services);
             Assert.Equal("Home page", service.Name);
+            // The address a popup or sidebar gets for the service: the server answers it with the service's page.
+            Assert.Contains("Home page", new WebClient().DownloadString(service.LinkService));
 
             Run(new GetEditServiceForm(), service);
             _data.CurrentService.Name = "Start page";
