@@ -1,6 +1,6 @@
 // Console entry of the web site stand-in (see WebSite.cs):
-//   mono Calmeno.Stubs.WebSite.exe [prefix, default http://127.0.0.1:8082/] [upload folder, default uploads
-//   beside the exe] [accounts file, default users.xml beside the exe]
+//   mono Calmeno.Stubs.WebSite.exe [prefix, default http://127.0.0.1:8082/] [folder of the uploads and of
+//   statistics.txt, default uploads beside the exe] [accounts file, default users.xml beside the exe]
 using System;
 using System.IO;
 using System.Linq;

@@ -1,7 +1,8 @@
 // Stand-in for the product's web site, with its licence and sign-in pages, as 002_CalmenoEditor
 // (ServerInteraction/ServerInteractionModule, MultiPartForm, FileServiceHelper, uploading/BrowserWindow,
-// AddUserWindow, SerialCheck) and 001's SignHelper.CheckKeyToServer call them (the real site can't be had).
-// It stores uploaded projects and answers addvideo and addvideo_status as ServerInteractionModule parses them;
+// AddUserWindow, SerialCheck), 001's SignHelper.CheckKeyToServer and 010's StatisticsManager call them (the
+// real site can't be had). It stores uploaded projects and answers addvideo and addvideo_status as
+// ServerInteractionModule parses them, and keeps the player's statistics records;
 // every licence and sign-in call (register_key, register_user, user_access, the licence server's register.php
 // and the site's log-in form) is refused: it signs nothing, so the editor's own signature check turns each
 // answer into its refusal, and the licence key stays absent.
@@ -18,7 +19,7 @@ namespace Calmeno.Stubs.WebSite
     /// <summary>
     /// Serves, under one prefix, the paths of the hosts the code names: server.example (/addvideo,
     /// /addvideo_status, /user_control/*.php), license.example (/keys/register.php) and videoportal.example
-    /// (/user, /node/add/video, /logout).
+    /// (/user, /node/add/video, /logout), and the player's /statistics/.
     /// </summary>
     public class WebSite : LoopbackServer
     {
@@ -41,7 +42,8 @@ namespace Calmeno.Stubs.WebSite
         private int _lastId;
 
         /// <summary>
-        /// users maps each login to its password; uploads go to storageDirectory, one folder per project id.
+        /// users maps each login to its password; uploads go to storageDirectory, one folder per project id, and
+        /// statistics records to its statistics.txt.
         /// </summary>
         public WebSite(string prefix, string storageDirectory, IDictionary<string, string> users)
             : base(prefix)
@@ -67,6 +69,14 @@ namespace Calmeno.Stubs.WebSite
                     // "answer\nsignature": the word Error in hex; it is never read past the signature that
                     // fails (RegisterUserResult/StatusUserResult.SignatureError, StatusRegisterKeyResult.Error).
                     Write(response, "text/plain", ToHex(Encoding.ASCII.GetBytes("Error")) + "\n" + NoSignature);
+                    break;
+                case "/statistics":
+                    // The player posts one form-encoded record per click; each becomes a line of statistics.txt.
+                    using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+                    {
+                        File.AppendAllText(Path.Combine(_storage, "statistics.txt"), reader.ReadToEnd() + Environment.NewLine);
+                    }
+                    Write(response, "text/plain", "OK");
                     break;
                 case "/keys/register.php":
                     // CheckKeyToServer reads the whole answer as the signature of "RegisterSuccess" and returns false.

@@ -1,8 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Threading.Tasks;
 using Calmeno.Player.Statistics;
+using Calmeno.Stubs.WebSite;
 using Xunit;
 
 namespace Calmeno.Tests.Player
@@ -10,35 +11,42 @@ namespace Calmeno.Tests.Player
     public class StatisticsTests
     {
         /// <summary>
-        /// A record filled as the popup fills it on a click reaches the statistics address.
+        /// A record filled as the popup fills it on a click reaches the statistics address, the web site
+        /// stand-in's, which keeps it.
         /// </summary>
         [Fact]
         public async Task PopupRecordIsPostedToTheStatisticsAddress()
         {
-            var prefix = Loopback.FreePrefix() + "statistics/";
-            using (var listener = new HttpListener())
+            var prefix = Loopback.FreePrefix();
+            var folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            using (var site = new WebSite(prefix, folder, new Dictionary<string, string>()))
             {
-                listener.Prefixes.Add(prefix);
-                listener.Start();
-                Task<HttpListenerContext> received = listener.GetContextAsync();
+                site.Start();
 
                 var builder = new StatisticsStringBuilder { ObjectName = "old", ObjectID = 1 };
                 builder.Clear();
                 builder.ObjectType = StatisticsObjectType.Popup;
                 builder.ObjectName = "Hat & scarf";
                 builder.ObjectID = 7;
-                new StatisticsManager(new Uri(prefix)).Send(builder.ToString());
+                new StatisticsManager(new Uri(prefix + "statistics/")).Send(builder.ToString());
 
-                Assert.Same(received, await Task.WhenAny(received, Task.Delay(TimeSpan.FromSeconds(10))));
-                HttpListenerContext context = await received;
-                HttpListenerRequest request = context.Request;
-                Assert.Equal("POST", request.HttpMethod);
-                using (var reader = new StreamReader(request.InputStream))
+                // Send does not wait for the answer: the stored line is awaited.
+                var stored = "";
+                for (var i = 0; i < 100 && !stored.EndsWith(Environment.NewLine); i++)
                 {
-                    Assert.Equal("ObjectType=Popup&ObjectName=Hat%20%26%20scarf&ObjectID=7", reader.ReadToEnd());
+                    await Task.Delay(100);
+                    try
+                    {
+                        stored = File.ReadAllText(Path.Combine(folder, "statistics.txt"));
+                    }
+                    catch (IOException)
+                    {
+                        // Not there yet, or still being written.
+                    }
                 }
-                context.Response.Close();
+                Assert.Equal("ObjectType=Popup&ObjectName=Hat%20%26%20scarf&ObjectID=7" + Environment.NewLine, stored);
             }
+            Directory.Delete(folder, true);
         }
     }
 }
