@@ -1072,6 +1072,13 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 				}
 
 				_markingControl.CursorImage.Source = null;
+				// A static popup with no location marker in the current frame gets its first one
+				// (UpdatePivots above has just looked for it).
+				if (_selectedObject.PopupBehaviour == EnableBehaviour.Static && _locationMarker == null &&
+					_markingControl.SelectedVideo != null && _selectedObject.IsNotBlocked)
+				{
+					DrawDefault();
+				}
 				// Path handlers are attached only when the selected object already has a visual on
 				// the canvas.
 				if (_markingControl.CanvasVisualObjects._visualObjects.ContainsKey(_selectedObject))

@@ -818,6 +818,14 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     _changeActiveObjectProperties.Execute(properties);
                 }
 
+                // A static sidebar with no marker in the current frame gets its first one
+                // (UpdatePivots has just looked for it).
+                if (_selectedObject.SidebarBehaviour == EnableBehaviour.Static && _locationMarker == null &&
+                    _markingControl.SelectedVideo != null && _selectedObject.IsNotBlocked)
+                {
+                    DrawDefault();
+                }
+
                 // Objects with no drawn path get no band handlers.
                 if (_markingControl.CanvasVisualObjects._visualObjects.ContainsKey(_selectedObject))
                 {
