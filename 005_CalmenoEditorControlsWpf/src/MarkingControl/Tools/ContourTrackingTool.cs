@@ -81,6 +81,20 @@ namespace Calmeno.Editor.Controls.Wpf.MarkingControl.Tools {
 			// Every update starts from empty foreground and background buffers.
 			_bufferForeground = new MarkupMatrix();
 			_bufferBackground = new MarkupMatrix();
+
+			// The tracker is seeded from the selected object's markup in the current frame, and
+			// again whenever the frame or the selection changes (CurrentObjectMapListChanged
+			// clears the selection and runs this update).
+			if (_prevMarkingControlValue != null) {
+				_prevMarkingControlValue.CurrentObjectMapListChanged -= CurrentObjectMapListChanged;
+				_prevMarkingControlValue.SelectedActiveObjectChanged -= CurrentObjectMapListChanged;
+			}
+			if (_markingControl != null) {
+				_markingControl.CurrentObjectMapListChanged += CurrentObjectMapListChanged;
+				_markingControl.SelectedActiveObjectChanged += CurrentObjectMapListChanged;
+				if (_markingControl.SelectedActiveObject != null)
+					SetRectAroundMarkup();
+			}
 		}
 
 		protected void SetRectAroundMarkup() {
