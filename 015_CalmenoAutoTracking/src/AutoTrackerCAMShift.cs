@@ -134,6 +134,9 @@ namespace Calmeno.AutoTracking
 
             //track object
             _selectionRect = _camShiftTracker.Track(_currentImage, ref _selectionRect, ref _roiPadding);
+            // A lost object leaves Track's window where it was: nothing is marked on this frame.
+            if (IsNeedStop)
+                return;
 
             // The rect is cast to int before the division by CellSize, so cells are chosen by
             // integer division: with CellSize 16, Top 40 and Bottom 70 give rows 2 to 4, exclusive

@@ -40,6 +40,26 @@ namespace Calmeno.Tests.AutoTracking
             }
         }
 
+        // AutoTrackerCAMShift.IsNeedStop (Mono can't load that class: its Process takes a WPF
+        // bitmap) reads this state: a histogram and no mass once the colour is gone, so the tick
+        // stops; a new region (Reset) drops the histogram, so the next start does not stop at once
+        // although the moment is still zero.
+        [Fact]
+        public void CamShiftLostStateHoldsUntilNewRegion()
+        {
+            var camShift = new CAMShift();
+            byte bins = 2;
+            double padding = 10;
+            var rect = new Rect(8, 8, Side, Side);
+            camShift.CreateTargetModel(Frame(8, 8), ref bins, ref bins, ref bins, ref rect, ref padding);
+
+            camShift.Track(Frame(-1, 0), ref rect, ref padding);
+            Assert.True(camShift.TargetHistogram != null && camShift.Moment.ZerothMoment < float.Epsilon);
+
+            camShift.Reset();
+            Assert.Null(camShift.TargetHistogram);
+        }
+
         [Fact]
         public void PointTrackerMovesRectangleAndStopsWhenColourLeaves()
         {

@@ -10,7 +10,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 {
     /// <summary>
     /// Advances the selected video one frame per timer tick and runs the tracker on each new frame,
-    /// until the last frame or StopMarking.
+    /// until the last frame, the tracker losing the object (IsNeedStop) or StopMarking.
     /// </summary>
     public abstract class AutoTrackingToolBase : MarkupSelectionTool
     {
@@ -98,6 +98,12 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
            
             
             _tracker.Process(ApiHelper.VideoFrameCatcher.GetImage((int)AvsProject.CurrentProject.Videos.SelectedItem.VideoWidth, (int)AvsProject.CurrentProject.Videos.SelectedItem.VideoHeight), _markingControl.CanvasMarkup.Matrix, _markingControl.SelectedActiveObject.ID);
+            // A tracker that lost the object marks nothing on this frame, and tracking ends here.
+            if (_tracker.IsNeedStop)
+            {
+                StopMarking();
+                return;
+            }
             _markingControl.CanvasMarkup.DrawMarkup();
             MarkupToolBase._processMarkup.Execute(_markingControl.CanvasMarkup.Matrix.Encode());
         }
