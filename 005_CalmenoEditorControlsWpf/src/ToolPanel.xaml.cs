@@ -31,6 +31,7 @@ namespace Calmeno.Editor.Controls.Wpf {
             ButtonPointTracking.Tool = new PointTrackingTool();
             ButtonColorOpenCVTracking.Tool = EditorTools.Instance.CAMShiftTool;
             LayoutRoot.AddHandler(ToggleButton.CheckedEvent, new RoutedEventHandler(ToolPresenterChecked));
+            LayoutRoot.AddHandler(ToggleButton.UncheckedEvent, new RoutedEventHandler(ToolPresenterUnchecked));
 
             Loaded += ToolPanel_Loaded;
         }
@@ -67,6 +68,16 @@ namespace Calmeno.Editor.Controls.Wpf {
                 panel.Children.Add(new ToolPanelAutoTracking());
             panel.Children.Add(settings);
             GridSettings.Children.Add(panel);
+        }
+
+        /// <summary>
+        /// The settings of a tool go with its button: once the tool is released (its MarkingControl
+        /// is null then), its panel is taken away.
+        /// </summary>
+        private void ToolPresenterUnchecked(object sender, RoutedEventArgs e) {
+            ToolPresenter presenter = e.OriginalSource as ToolPresenter;
+            if (presenter != null && GridSettings.Children.Count > 0 && ((FrameworkElement)GridSettings.Children[0]).DataContext == presenter.Tool)
+                GridSettings.Children.Clear();
         }
 
         /// <summary>
