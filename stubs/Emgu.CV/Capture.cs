@@ -1,6 +1,6 @@
 // Stand-in for Emgu CV 2.x's Emgu.CV.Capture (the library is not served here): decodes a video
 // file's frames in order by running ffmpeg, which writes them to a pipe as raw BGR24, and seeks by
-// restarting ffmpeg at the asked time.
+// restarting ffmpeg at the asked frame's time, counted from the video stream's first frame.
 using System;
 using System.Diagnostics;
 using Calmeno.Stubs.FFmpeg;
@@ -16,6 +16,12 @@ namespace Emgu.CV
         private readonly int _width;
         private readonly int _height;
         private readonly double _frameRate;
+
+        /// <summary>
+        /// Seconds from the file's start to the video stream's first frame: ffmpeg's FLVs with sound
+        /// start their video 23-25 ms after the sound.
+        /// </summary>
+        private readonly double _videoStart;
         private Process _decoder;
 
         /// <summary>
@@ -35,6 +41,7 @@ namespace Emgu.CV
             _width = (int) Probe.Number(video, "width");
             _height = (int) Probe.Number(video, "height");
             _frameRate = Probe.FrameRate(video);
+            _videoStart = Probe.Number(video, "start_time") - Probe.Number(probe.Format, "start_time");
         }
 
         /// <summary>
@@ -44,11 +51,17 @@ namespace Emgu.CV
         {
             if (_decoder == null)
             {
-                // Starting half a frame early lands on the asked frame whatever the rounding of
-                // its time; -vsync passthrough gives every decoded frame once, as Emgu CV does.
-                var start = _nextFrame > 0 ? "-ss " + Tool.Seconds((_nextFrame - 0.5) / _frameRate) + " " : "";
+                // Frames count from the video stream's first frame, as Emgu CV counts them; starting
+                // half a frame early lands on the asked frame whatever the rounding of its time.
+                // ffmpeg's seek in an FLV without an index fails or jumps near the file's start, so
+                // the input seek stops a second or more short (none in the first two seconds) and
+                // the output drops the frames before the asked one by their time. -vsync passthrough
+                // gives every decoded frame once, as Emgu CV does.
+                var time = _videoStart + (_nextFrame - 0.5) / _frameRate;
+                var seek = Math.Max(0, Math.Floor(time) - 1);
                 _decoder = Tool.Start("ffmpeg",
-                                      "-nostdin -v error -noautorotate " + start + "-i " + Tool.Quote(_fileName) +
+                                      "-nostdin -v error -noautorotate " + (seek > 0 ? "-ss " + Tool.Seconds(seek) + " " : "") +
+                                      "-i " + Tool.Quote(_fileName) + (_nextFrame > 0 ? " -ss " + Tool.Seconds(time - seek) : "") +
                                       " -map 0:v:0 -vsync passthrough -f rawvideo -pix_fmt bgr24 pipe:1", false);
             }
 

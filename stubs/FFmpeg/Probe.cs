@@ -17,8 +17,8 @@ namespace Calmeno.Stubs.FFmpeg
         {
             var probe = new Probe();
             var process = Tool.Start("ffprobe",
-                                     "-v error -show_entries format=format_name,duration:stream=codec_type,codec_name,profile,level," +
-                                     "width,height,avg_frame_rate,r_frame_rate,duration,bit_rate " + Tool.Quote(fileName), false);
+                                     "-v error -show_entries format=format_name,duration,start_time:stream=codec_type,codec_name,profile,level," +
+                                     "width,height,avg_frame_rate,r_frame_rate,duration,bit_rate,start_time " + Tool.Quote(fileName), false);
             Dictionary<string, string> section = null;
             string line;
             while ((line = process.StandardOutput.ReadLine()) != null)

@@ -1,6 +1,7 @@
 // Stub support, shared by the stand-ins for Emgu CV, MediaInfoLib and Expression Encoder: starts
 // ffmpeg or ffprobe (found on the PATH) with standard output read by the caller.
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
 
@@ -33,6 +34,10 @@ namespace Calmeno.Stubs.FFmpeg
             catch (InvalidOperationException)
             {
                 // It exited between the check and the kill.
+            }
+            catch (Win32Exception)
+            {
+                // The same, as Mono (and Windows, while the process ends) reports it.
             }
             process.Dispose();
         }
