@@ -52,16 +52,14 @@ namespace Emgu.CV
             if (_decoder == null)
             {
                 // Frames count from the video stream's first frame, as Emgu CV counts them; starting
-                // half a frame early lands on the asked frame whatever the rounding of its time.
-                // ffmpeg's seek in an FLV without an index fails or jumps near the file's start, so
-                // the input seek stops a second or more short (none in the first two seconds) and
-                // the output drops the frames before the asked one by their time. -vsync passthrough
-                // gives every decoded frame once, as Emgu CV does.
-                var time = _videoStart + (_nextFrame - 0.5) / _frameRate;
-                var seek = Math.Max(0, Math.Floor(time) - 1);
+                // half a frame early lands on the asked frame whatever the rounding of its time. The
+                // output drops the frames read before it by their time. -vsync passthrough gives
+                // every decoded frame once, as Emgu CV does.
+                double rest;
+                var seek = Tool.SeekBefore(_videoStart + (_nextFrame - 0.5) / _frameRate, out rest);
                 _decoder = Tool.Start("ffmpeg",
-                                      "-nostdin -v error -noautorotate " + (seek > 0 ? "-ss " + Tool.Seconds(seek) + " " : "") +
-                                      "-i " + Tool.Quote(_fileName) + (_nextFrame > 0 ? " -ss " + Tool.Seconds(time - seek) : "") +
+                                      "-nostdin -v error -noautorotate " + seek + "-i " + Tool.Quote(_fileName) +
+                                      (_nextFrame > 0 ? " -ss " + Tool.Seconds(rest) : "") +
                                       " -map 0:v:0 -vsync passthrough -f rawvideo -pix_fmt bgr24 pipe:1", false);
             }
 

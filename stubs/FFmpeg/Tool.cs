@@ -48,6 +48,19 @@ namespace Calmeno.Stubs.FFmpeg
         }
 
         /// <summary>
+        /// The input option that starts reading a file a second or more before the time, none in
+        /// its first two seconds: ffmpeg's seek in an FLV without an index fails or jumps near the
+        /// file's start. The time still to drop, counted from where reading starts, comes back in
+        /// rest.
+        /// </summary>
+        public static string SeekBefore(double seconds, out double rest)
+        {
+            var seek = Math.Max(0, Math.Floor(seconds) - 1);
+            rest = seconds - seek;
+            return seek > 0 ? "-ss " + Seconds(seek) + " " : "";
+        }
+
+        /// <summary>
         /// Seconds as ffmpeg reads them, with a decimal point whatever the culture.
         /// </summary>
         public static string Seconds(double seconds)
