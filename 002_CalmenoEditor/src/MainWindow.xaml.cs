@@ -38,6 +38,7 @@ namespace Calmeno.Editor
             ApiHelper.Initialize(new StringMeasurer());
             ApiHelper.Initialize(new UriResolver());
             ApiHelper.Initialize(new CalmenoOpenFileDialog(this));
+            ApiHelper.InitializeAudioDialog(new CalmenoOpenFileDialog(this, "Audio files (*.mp3;*.wma;*.wav)|*.mp3;*.wma;*.wav"));
             ApiHelper.Initialize(new ShowHtmlDialog());
             ApiHelper.Initialize(new VideoServiceHelper { CurrentDispather = Dispatcher });
 

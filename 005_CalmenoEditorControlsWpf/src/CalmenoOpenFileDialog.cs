@@ -11,6 +11,8 @@ namespace Calmeno.Editor.Controls.Wpf
 
         // Родительское окно для вывода диалогового окна
         private Window _winParent;
+        // The file types offered; media files when none are given.
+        private string _filter;
         #endregion
 
         #region Constructors
@@ -18,6 +20,11 @@ namespace Calmeno.Editor.Controls.Wpf
         public CalmenoOpenFileDialog(Window winParent)
         {
             _winParent = winParent;
+        }
+
+        public CalmenoOpenFileDialog(Window winParent, string filter) : this(winParent)
+        {
+            _filter = filter;
         }
         #endregion
 
@@ -28,7 +35,7 @@ namespace Calmeno.Editor.Controls.Wpf
             // The first filter entry is selected by default and covers every extension listed.
             var openDialog = new OpenFileDialog
                                  {
-                                     Filter ="All media format|*.avi;*.wmv;*.asf;*.mpg;*.mpeg;*.mp4;*.divx;*.flv;*.f4v"+
+                                     Filter = _filter ?? "All media format|*.avi;*.wmv;*.asf;*.mpg;*.mpeg;*.mp4;*.divx;*.flv;*.f4v"+
                                             "|Video Files(*.avi)|*.avi" +
                                             "|Video Files(*.wmv;*.asf)|*.wmv;*.asf"+
                                             "|Video Files(*.mpg;*.mpeg)|*.mpg;*.mpeg"
