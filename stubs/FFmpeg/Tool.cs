@@ -1,6 +1,7 @@
 // Stub support, shared by the stand-ins for Emgu CV, MediaInfoLib and Expression Encoder: starts
 // ffmpeg or ffprobe (found on the PATH) with standard output read by the caller.
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
 
@@ -34,12 +35,29 @@ namespace Calmeno.Stubs.FFmpeg
             {
                 // It exited between the check and the kill.
             }
+            catch (Win32Exception)
+            {
+                // The same, as Mono (and Windows, while the process ends) reports it.
+            }
             process.Dispose();
         }
 
         public static string Quote(string fileName)
         {
             return "\"" + fileName + "\"";
+        }
+
+        /// <summary>
+        /// The input option that starts reading a file a second or more before the time, none in
+        /// its first two seconds: ffmpeg's seek in an FLV without an index fails or jumps near the
+        /// file's start. The time still to drop, counted from where reading starts, comes back in
+        /// rest.
+        /// </summary>
+        public static string SeekBefore(double seconds, out double rest)
+        {
+            var seek = Math.Max(0, Math.Floor(seconds) - 1);
+            rest = seconds - seek;
+            return seek > 0 ? "-ss " + Seconds(seek) + " " : "";
         }
 
         /// <summary>
