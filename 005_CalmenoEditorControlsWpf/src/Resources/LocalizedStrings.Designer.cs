@@ -469,41 +469,5 @@ namespace Calmeno.Editor.Controls.Wpf.Resources {
                 return ResourceManager.GetString("VideoElement_GridSize", resourceCulture);
             }
         }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Добавить аудиофайл.
-        /// </summary>
-        public static string VideoList_AddAudio {
-            get {
-                return ResourceManager.GetString("VideoList_AddAudio", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Оставить фрагмент.
-        /// </summary>
-        public static string VideoList_ClipFragment {
-            get {
-                return ResourceManager.GetString("VideoList_ClipFragment", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Удалить фрагмент.
-        /// </summary>
-        public static string VideoList_DeleteFragment {
-            get {
-                return ResourceManager.GetString("VideoList_DeleteFragment", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Присоединить видео.
-        /// </summary>
-        public static string VideoList_JoinVideo {
-            get {
-                return ResourceManager.GetString("VideoList_JoinVideo", resourceCulture);
-            }
-        }
     }
 }
