@@ -38,11 +38,6 @@ namespace Calmeno.Editor.ViewModel
             Items.RemoveAt(index);
         }
 
-        public void SetFrameSilent(int index, Frame frame)
-        {
-            Items[index] = frame;
-        }
-
         /// <summary>
         /// Сообщает подписчикам, что список изменился целиком.
         /// </summary>

@@ -18,8 +18,7 @@ namespace Calmeno.Tests.ViewModel
             var f20 = new Frame { StartVideoFrame = 20 };
 
             video.Frames.AddSilent(f10);
-            video.Frames.AddSilent(new Frame { StartVideoFrame = 30 });
-            video.Frames.SetFrameSilent(1, f20);
+            video.Frames.AddSilent(f20);
             video.Frames.AddSilent(new Frame { StartVideoFrame = 40 });
             video.Frames.RemoveAtSilent(2);
             Assert.Empty(actions);
