@@ -137,7 +137,6 @@ namespace Calmeno.Stubs.WebSite
                 project = new Project { Id = (++_lastId).ToString(), Owner = login };
                 _projects.Add(project.Id, project);
             }
-            project.Name = Text(form, "ProjectName");
             var folder = Path.Combine(_storage, project.Id);
             Directory.CreateDirectory(folder);
             foreach (var name in new[] { "AVSData", "VideoData", "ScreenImage" }.Where(form.ContainsKey))
@@ -287,7 +286,6 @@ namespace Calmeno.Stubs.WebSite
         {
             public string Id;
             public string Owner;
-            public string Name;
             public string VideoSign;
         }
     }
