@@ -53,8 +53,15 @@ namespace Calmeno.Stubs
         /// </summary>
         protected static void Write(HttpListenerResponse response, string contentType, string text)
         {
-            var bytes = Encoding.UTF8.GetBytes(text);
-            response.ContentType = contentType + "; charset=utf-8";
+            Write(response, contentType + "; charset=utf-8", Encoding.UTF8.GetBytes(text));
+        }
+
+        /// <summary>
+        /// Answers with the bytes and closes the response.
+        /// </summary>
+        protected static void Write(HttpListenerResponse response, string contentType, byte[] bytes)
+        {
+            response.ContentType = contentType;
             response.ContentLength64 = bytes.Length;
             response.OutputStream.Write(bytes, 0, bytes.Length);
             response.Close();

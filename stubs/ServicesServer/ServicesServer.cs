@@ -201,10 +201,7 @@ namespace Calmeno.Stubs.ServicesServer
             }
             else if (file != null && file.Value != "" && path[0] == "picture")
             {
-                var bytes = Convert.FromBase64String(file.Value);
-                response.ContentLength64 = bytes.Length;
-                response.OutputStream.Write(bytes, 0, bytes.Length);
-                response.Close();
+                Write(response, "application/octet-stream", Convert.FromBase64String(file.Value));
             }
             else
             {
