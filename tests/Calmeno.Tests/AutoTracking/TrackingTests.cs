@@ -23,14 +23,21 @@ namespace Calmeno.Tests.AutoTracking
             return new Image<UnionColor>(Width, Height, pixels.Select(p => new UnionColor(ColorType.HSV, p)).ToArray());
         }
 
-        [Fact]
-        public void CamShiftFollowsMovingSquare()
+        // A CAMShift whose colour model is the square at (8, 8), within rect.
+        static CAMShift SeededOnSquare(ref Rect rect, ref double padding)
         {
             var camShift = new CAMShift();
             byte bins = 2;
+            camShift.CreateTargetModel(Frame(8, 8), ref bins, ref bins, ref bins, ref rect, ref padding);
+            return camShift;
+        }
+
+        [Fact]
+        public void CamShiftFollowsMovingSquare()
+        {
             double padding = 10;
             var rect = new Rect(8, 8, Side, Side);
-            camShift.CreateTargetModel(Frame(8, 8), ref bins, ref bins, ref bins, ref rect, ref padding);
+            var camShift = SeededOnSquare(ref rect, ref padding);
 
             for (int left = 12; left <= 40; left += 4)
             {
@@ -47,11 +54,9 @@ namespace Calmeno.Tests.AutoTracking
         [Fact]
         public void CamShiftLostStateHoldsUntilNewRegion()
         {
-            var camShift = new CAMShift();
-            byte bins = 2;
             double padding = 10;
             var rect = new Rect(8, 8, Side, Side);
-            camShift.CreateTargetModel(Frame(8, 8), ref bins, ref bins, ref bins, ref rect, ref padding);
+            var camShift = SeededOnSquare(ref rect, ref padding);
 
             camShift.Track(Frame(-1, 0), ref rect, ref padding);
             Assert.True(camShift.TargetHistogram != null && camShift.Moment.ZerothMoment < float.Epsilon);
