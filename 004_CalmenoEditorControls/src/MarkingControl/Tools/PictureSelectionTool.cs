@@ -243,7 +243,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             }
         }
 
-        public void DrawDefault()
+        public override void DrawDefault()
         {
             _startPictureSize = new SizeT<int>(50, 50);
 
@@ -639,13 +639,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     _changeActiveObjectProperties.Execute(dictionary);
                 }
                 _markingControl.CursorImage.Source = null;
-                // A static picture with no marker in the current frame gets its first one
-                // (UpdatePivots has just looked for it).
-                if (_selectedObject.PictureBehaviour == EnableBehaviour.Static && _locationMarker == null &&
-                    _markingControl.SelectedVideo != null && _selectedObject.IsNotBlocked)
-                {
-                    DrawDefault();
-                }
+                DrawDefaultIfStaticWithoutMarker(_selectedObject.PictureBehaviour);
                 // Handlers attach only when the selected object already has a drawn path.
                 if (_markingControl.CanvasVisualObjects._visualObjects.ContainsKey(_selectedObject))
                 {

@@ -637,7 +637,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 			SelectObject(e);
 		}
 
-		public void DrawDefault()
+		public override void DrawDefault()
 		{
 			// Removes every existing marker of this object, location and anchor alike, before
 			// placing fresh defaults.
@@ -1072,13 +1072,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 				}
 
 				_markingControl.CursorImage.Source = null;
-				// A static popup with no location marker in the current frame gets its first one
-				// (UpdatePivots above has just looked for it).
-				if (_selectedObject.PopupBehaviour == EnableBehaviour.Static && _locationMarker == null &&
-					_markingControl.SelectedVideo != null && _selectedObject.IsNotBlocked)
-				{
-					DrawDefault();
-				}
+				DrawDefaultIfStaticWithoutMarker(_selectedObject.PopupBehaviour);
 				// Path handlers are attached only when the selected object already has a visual on
 				// the canvas.
 				if (_markingControl.CanvasVisualObjects._visualObjects.ContainsKey(_selectedObject))

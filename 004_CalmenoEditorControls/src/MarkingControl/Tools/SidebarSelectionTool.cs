@@ -473,7 +473,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             }
         }
 
-        public void DrawDefault()
+        public override void DrawDefault()
         {
             // The default band is built at (100, 100) and committed. The size is then reset to 20,
             // and the state is committed again.
@@ -818,13 +818,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     _changeActiveObjectProperties.Execute(properties);
                 }
 
-                // A static sidebar with no marker in the current frame gets its first one
-                // (UpdatePivots has just looked for it).
-                if (_selectedObject.SidebarBehaviour == EnableBehaviour.Static && _locationMarker == null &&
-                    _markingControl.SelectedVideo != null && _selectedObject.IsNotBlocked)
-                {
-                    DrawDefault();
-                }
+                DrawDefaultIfStaticWithoutMarker(_selectedObject.SidebarBehaviour);
 
                 // Objects with no drawn path get no band handlers.
                 if (_markingControl.CanvasVisualObjects._visualObjects.ContainsKey(_selectedObject))

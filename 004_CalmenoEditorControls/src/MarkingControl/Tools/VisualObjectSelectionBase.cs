@@ -259,6 +259,25 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
         protected abstract void UpdatePivots();
 
+        /// <summary>
+        /// Places the object's first markers in the current frame.
+        /// </summary>
+        public abstract void DrawDefault();
+
+        /// <summary>
+        /// A static object (behaviour Static) with no location marker in the current frame gets its
+        /// first one, when a video is selected and the object is not locked. UpdatePivots has just
+        /// looked for the marker.
+        /// </summary>
+        protected void DrawDefaultIfStaticWithoutMarker(EnableBehaviour behaviour)
+        {
+            if (behaviour == EnableBehaviour.Static && _locationMarker == null &&
+                _markingControl.SelectedVideo != null && _selectedObject.IsNotBlocked)
+            {
+                DrawDefault();
+            }
+        }
+
         #endregion
 
         internal override void UpdateSize()
