@@ -254,7 +254,7 @@ namespace Calmeno.Browser
         }
 
         /// <summary>
-        /// Gives b/strong, i and u their style as an attribute with value "1", which can then be
+        /// Gives b/strong, i/em and u their style as an attribute with value "1", which can then be
         /// overridden by explicit attributes.
         /// </summary>
         private static HtmlAttributeCollection ImplicitAttributes(XElement xml)
@@ -267,6 +267,7 @@ namespace Calmeno.Browser
             switch(xml.Tag())
             {
                 case "i":
+                case "em":
                     return func(HtmlMetaAttributes.Italic, "1");
                 case "b":
                 case "strong":
