@@ -74,7 +74,11 @@ namespace Calmeno.Editor.Controls.Toolbar
                 _project.PropertyChanged -= ProjectPropertyChanged;
             _project = sender as AvsProject;
             if (_project != null)
+            {
                 _project.PropertyChanged += ProjectPropertyChanged;
+                // After New or Open the buttons show the new project's current tool at once.
+                ProjectPropertyChanged(_project, new PropertyChangedEventArgs("CurrentTool"));
+            }
         }
 
         /// <summary>

@@ -67,8 +67,14 @@ namespace Calmeno.Editor.Controls.Wpf.MarkingControl.Tools {
 
 		}
 
+		/// <summary>
+		/// Stopping clears the canvas, whose empty SelectionRect resets the tracker's region, so the
+		/// region is seeded again from the object's markup for the next Start.
+		/// </summary>
 		public override void StopMarking() {
 			base.StopMarking();
+			if (_markingControl.SelectedActiveObject != null)
+				SetRectAroundMarkup();
 		}
 
 		/// <summary>
