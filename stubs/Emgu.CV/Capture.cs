@@ -41,7 +41,7 @@ namespace Emgu.CV
             _width = (int) Probe.Number(video, "width");
             _height = (int) Probe.Number(video, "height");
             _frameRate = Probe.FrameRate(video);
-            _videoStart = Probe.Number(video, "start_time") - Probe.Number(probe.Format, "start_time");
+            _videoStart = probe.Start(video);
         }
 
         /// <summary>

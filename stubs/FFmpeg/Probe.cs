@@ -74,12 +74,21 @@ namespace Calmeno.Stubs.FFmpeg
         }
 
         /// <summary>
-        /// Seconds of a stream; where the container keeps no stream duration, the file's.
+        /// Seconds of a stream; where the container keeps no stream duration, the file's from the
+        /// stream's start (an FLV's first picture comes some milliseconds after its sound).
         /// </summary>
         public double Duration(Dictionary<string, string> stream)
         {
             var duration = Number(stream, "duration");
-            return duration > 0 ? duration : Number(Format, "duration");
+            return duration > 0 ? duration : Number(Format, "duration") - Start(stream);
+        }
+
+        /// <summary>
+        /// Seconds from the file's start to the stream's.
+        /// </summary>
+        public double Start(Dictionary<string, string> stream)
+        {
+            return Number(stream, "start_time") - Number(Format, "start_time");
         }
     }
 }

@@ -71,18 +71,21 @@ namespace Microsoft.Expression.Encoder
                 var length = (clips[i].Clip.EndTime - clips[i].Clip.StartTime).TotalSeconds;
                 total += length;
                 // The clip's start is cut in the graph, after reading from a second or more before it.
+                // Clip times count from the first picture, as Capture counts frames; the sound is cut
+                // from that picture's time, so that it is as long as the picture it goes with.
                 double rest;
+                var videoStart = clips[i].MediaFile.VideoStart;
                 arguments.AppendFormat("{0}-t {1} -i {2} ", Tool.SeekBefore(clips[i].Clip.StartTime.TotalSeconds, out rest),
-                                       Tool.Seconds(rest + length), Tool.Quote(clips[i].MediaFile.FileName));
-                graph.AppendFormat("[{0}:v]trim=start={3},setpts=PTS-STARTPTS,scale={1}:{2},setsar=1[v{0}];", i, size.Width, size.Height,
-                                   Tool.Seconds(rest));
+                                       Tool.Seconds(rest + length + videoStart), Tool.Quote(clips[i].MediaFile.FileName));
+                graph.AppendFormat("[{0}:v]trim=start={3}:duration={4},setpts=PTS-STARTPTS,scale={1}:{2},setsar=1[v{0}];", i,
+                                   size.Width, size.Height, Tool.Seconds(rest), Tool.Seconds(length));
                 joined.AppendFormat("[v{0}]", i);
                 if (!withAudio) continue;
                 // A clip without sound is given silence of its length.
                 graph.AppendFormat(clips[i].MediaFile.Audio != null
-                                       ? "[{0}:a]atrim=start={3},asetpts=PTS-STARTPTS,{1}[a{0}];"
+                                       ? "[{0}:a]atrim=start={3}:duration={2},asetpts=PTS-STARTPTS,{1}[a{0}];"
                                        : "anullsrc=r=44100:cl=stereo,atrim=duration={2},{1}[a{0}];",
-                                   i, AudioFormat, Tool.Seconds(length), Tool.Seconds(rest));
+                                   i, AudioFormat, Tool.Seconds(length), Tool.Seconds(rest + videoStart));
                 joined.AppendFormat("[a{0}]", i);
             }
             graph.AppendFormat("{0}concat=n={1}:v=1:a={2}[v]{3}", joined, clips.Count, withAudio ? 1 : 0, withAudio ? "[a]" : "");

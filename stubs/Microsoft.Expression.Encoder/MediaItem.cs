@@ -123,6 +123,10 @@ namespace Microsoft.Expression.Encoder
         internal readonly bool IsWindowsMedia;
         internal readonly Dictionary<string, string> Video;
         internal readonly Dictionary<string, string> Audio;
+        /// <summary>
+        /// Seconds from the file's start to its first picture.
+        /// </summary>
+        internal readonly double VideoStart;
 
         internal MediaFile(string fileName)
         {
@@ -135,6 +139,8 @@ namespace Microsoft.Expression.Encoder
             Video = probe.First("video");
             Audio = probe.First("audio");
             Duration = TimeSpan.FromSeconds(probe.Duration(Video ?? Audio));
+            if (Video != null)
+                VideoStart = probe.Start(Video);
             VideoStreams = new List<VideoStream>();
             if (Video != null)
                 VideoStreams.Add(new VideoStream
