@@ -13,8 +13,8 @@ namespace Calmeno.Editor.Configuration
         {
             _propertyCollection = new ConfigurationPropertyCollection
                                       {
-                                          new ConfigurationProperty(EXAMPLES_DIRECTORY, typeof(string)),
-                                          new ConfigurationProperty(PROJECT_EXTENSION, typeof(string))
+                                          new ConfigurationProperty(EXAMPLES_DIRECTORY, typeof(string), "examples"),
+                                          new ConfigurationProperty(PROJECT_EXTENSION, typeof(string), "avs")
                                       };
         }
 
