@@ -28,7 +28,7 @@ namespace mshtml
         [DispId(1009), MethodImpl(MethodImplOptions.PreserveSig)]
         void submit();
     }
-    [TypeIdentifier, Guid("3050F1FF-98B5-11CF-BB82-00AA00BDCE0B"), ComImport]
+    [TypeIdentifier, Guid("3050F1FF-98B5-11CF-BB82-00AA00BDCE0B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch), ComImport]
     public interface IHTMLElement
     {
         [DispId(-2147417610)]
@@ -36,7 +36,7 @@ namespace mshtml
         object getAttribute([In, MarshalAs(UnmanagedType.BStr)] string strAttributeName, [In] int lFlags = 0);
         string tagName { [DispId(-2147417108)] [return: MarshalAs(UnmanagedType.BStr)] get; }
     }
-    [ComImport, TypeIdentifier, Guid("3050F434-98B5-11CF-BB82-00AA00BDCE0B")]
+    [ComImport, TypeIdentifier, Guid("3050F434-98B5-11CF-BB82-00AA00BDCE0B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IHTMLElement2
     {
         /// <summary>
