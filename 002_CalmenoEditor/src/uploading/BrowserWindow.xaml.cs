@@ -181,7 +181,7 @@ namespace Calmeno.Editor.uploading
             }
 
             accountWindow.txtLogin.Text = SettingsProject.Instance.LastUserName;
-            accountWindow.txtPwd.Password = SettingsProject.Instance.LastUserPwdHash;
+            accountWindow.txtPwd.Password = string.Empty;
             bool? result = accountWindow.ShowDialog();
             btnClose.Visibility = Visibility.Visible;
             txtHead.Visibility = Visibility.Visible;
