@@ -17,6 +17,7 @@ namespace Calmeno.Editor.Commands
         private ActiveObject _activeObject;
         protected VideoFile _video;
         private List<Frame> _oldFrames;
+        private bool _frameCopied;
 
         public virtual UInt32Range SelectedRange { get; set; }
         public virtual UInt32 Position { get; set; }
@@ -32,6 +33,8 @@ namespace Calmeno.Editor.Commands
 
             _video = AvsProject.Videos.SelectedItem;
             _oldFrames = new List<Frame>();
+            // Set before base.Execute, so the history's clone knows whether Execute copied.
+            _frameCopied = _video != null && _video.Frames.Any(f => f.StartVideoFrame == Position);
 
             base.Execute(parameter);
             ExecuteInternal();
@@ -141,6 +144,8 @@ namespace Calmeno.Editor.Commands
 
         public override void Undo()
         {
+            if (!_frameCopied) return;
+
             var e = SelectedRange.End;
             for (var i = SelectedRange.Start; i < e; i++)
             {
@@ -174,7 +179,7 @@ namespace Calmeno.Editor.Commands
         public override AvsProjectUndoableCommandBase Clone()
         {
             // The clone shares the snapshot list and video with this instance.
-            return new CopyCurrentFrameToEverySelectedFrames { _activeObject = _activeObject, _oldFrames = _oldFrames, Position = Position, SelectedRange = SelectedRange, _video = _video };
+            return new CopyCurrentFrameToEverySelectedFrames { _activeObject = _activeObject, _oldFrames = _oldFrames, Position = Position, SelectedRange = SelectedRange, _video = _video, _frameCopied = _frameCopied };
         }
     }
 }
