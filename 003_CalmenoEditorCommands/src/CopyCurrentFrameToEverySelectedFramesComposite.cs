@@ -76,8 +76,8 @@ namespace Calmeno.Editor.Commands
         }
 
         /// <summary>
-        /// Redo and Undo go through the children in the same order; each child affects only its own
-        /// object's maps and markers.
+        /// Redo goes through the children in order and Undo in reverse order, since a later child's
+        /// state can include an earlier child's changes.
         /// </summary>
         public override void Redo()
         {
@@ -89,7 +89,7 @@ namespace Calmeno.Editor.Commands
 
         public override void Undo()
         {
-            foreach (var cmd in _internalCommands)
+            foreach (var cmd in Enumerable.Reverse(_internalCommands))
             {
                 cmd.Item2.Undo();
             }
