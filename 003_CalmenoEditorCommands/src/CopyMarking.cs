@@ -188,8 +188,8 @@ namespace Calmeno.Editor.Commands
                 }
             }
 
-            // Clearing lets Redo refill the list from a fresh pass over the range.
-            _frames.Clear();
+            // A new list lets Redo refill it from a fresh pass over the range.
+            _frames = new FrameList();
 
             // generate CollectionChanged notification
             _video.Frames.GenerateCollectionChanged();
