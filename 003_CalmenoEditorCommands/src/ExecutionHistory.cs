@@ -756,7 +756,7 @@ namespace Calmeno.Editor.Commands
 				// one frame, Redo falls back to ExecuteInternal.
 				if (_undoListExt.Count > 1)
 				{
-					_redoEndFrm = (int)_undoListExt.Last().Key;
+					_redoEndFrm = (int)_undoListExt.Last().Key + 1;
 					_redoStartFrm = (int)_undoListExt.First().Key;
 				};
 				foreach (var objectMap in _undoListExt)
@@ -804,7 +804,12 @@ namespace Calmeno.Editor.Commands
 		public override void Redo()
 		{
 			if(_redoStartFrm != -1 && _redoEndFrm != -1)
-				ExecuteExt2(_undoListExt, (uint)_redoStartFrm, (uint)_redoEndFrm);
+			{
+				var redoMap = new ObjectMapList();
+				var appliedMap = _undoListExt.First().Value;
+				redoMap.Add(appliedMap.ObjectId, appliedMap);
+				ExecuteExt2(redoMap, (uint)_redoStartFrm, (uint)_redoEndFrm);
+			}
 			else
 			{
 				ExecuteInternal();
