@@ -61,7 +61,7 @@ namespace Calmeno.Editor.Commands
 		
 		public override AvsProjectUndoableCommandBase Clone()
 		{
-			return new PasteMultipleMarkup(_internalCommands);
+			return new PasteMultipleMarkup(_internalCommands) { Position = Position };
 		}
 
 		public override void Execute( object parameter )
