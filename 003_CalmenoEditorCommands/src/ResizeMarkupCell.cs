@@ -51,7 +51,7 @@ namespace Calmeno.Editor.Commands
             CurrentDispather.BeginInvoke((Action) (() =>
                 {
                     var curVideo = AvsProject.Videos.SelectedItem;
-                    if (curVideo != null)
+                    if (curVideo != null && curVideo.CellSize == _newCellSize)
                     {
                         curVideo.Frames = _newFrameList;
                     }
