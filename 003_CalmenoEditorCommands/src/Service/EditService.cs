@@ -2,6 +2,7 @@ namespace Calmeno.Editor.Commands.Service
 {
   using System;
   using System.Linq;  
+  using System.Security;
   using System.Text;
   using System.Windows;
   using System.Xml.Linq;
@@ -14,6 +15,11 @@ namespace Calmeno.Editor.Commands.Service
   /// </summary>
   public class EditService: ServiceDataRequestResponseCommandBase
   {
+    private static string EscapeXml(object value)
+    {
+      return SecurityElement.Escape(Convert.ToString(value));
+    }
+
     #region Command Execution
     public override void Execute(object parameter)
     {
@@ -25,16 +31,15 @@ namespace Calmeno.Editor.Commands.Service
       {
         RequestServer = ServiceData.ServerCreateService;
         
-        // Values are appended as raw text without XML escaping, so the request is only well formed
-        // when type, name and directory contain no markup characters.
+        // Type, name and directory are XML-escaped before they are appended to the request.
         sb.Append("<?xml version=\"1.0\" ?><request><version>1.0</version><language>");
         sb.Append(GetCurrentLanguage());
         sb.Append("</language><struct id=\"create_service\"><var id=\"type\">");
-        sb.Append(currentService.Type);
+        sb.Append(EscapeXml(currentService.Type));
         sb.Append("</var><var id=\"name\">");
-        sb.Append(currentService.Name);
+        sb.Append(EscapeXml(currentService.Name));
         sb.Append("</var><var id=\"directory\">");
-        sb.Append(currentService.IdDirectory);
+        sb.Append(EscapeXml(currentService.IdDirectory));
         sb.Append("</var>");
       }
       else
@@ -44,13 +49,13 @@ namespace Calmeno.Editor.Commands.Service
         sb.Append("<?xml version=\"1.0\" ?><request><version>1.0</version><language>");
         sb.Append(GetCurrentLanguage());
         sb.Append("</language><struct id=\"edit_service\"><var id=\"id\">");
-        sb.Append(currentService.ID);
+        sb.Append(EscapeXml(currentService.ID));
         sb.Append("</var><var id=\"type\">");
-        sb.Append(currentService.Type);
+        sb.Append(EscapeXml(currentService.Type));
         sb.Append("</var><var id=\"name\">");
-        sb.Append(currentService.Name);
+        sb.Append(EscapeXml(currentService.Name));
         sb.Append("</var><var id=\"directory\">");
-        sb.Append(currentService.IdDirectory);
+        sb.Append(EscapeXml(currentService.IdDirectory));
         sb.Append("</var>");
       }
 
