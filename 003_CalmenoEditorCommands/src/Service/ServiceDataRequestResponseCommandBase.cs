@@ -117,12 +117,17 @@ namespace Calmeno.Editor.Commands.Service
             {
                 IAsyncResult res = ((ServiceDataRequestResponseCommandBase)cmd)._request.BeginGetRequestStream(ReadCallback, cmd);
             }
-            catch { }
+            catch
+            {
+                var c = (ServiceDataRequestResponseCommandBase)cmd;
+                c.ServiceData.ErrorString = "Service temporarily unavailable";
+                c.SetRequestCompleted();
+            }
         }
 
         /// <summary>
-        /// Writes the XML body, then starts reading the response; only a WebException becomes an
-        /// error string here.
+        /// Writes the XML body, then starts reading the response; any exception becomes an error
+        /// string here.
         /// </summary>
         private static void ReadCallback(IAsyncResult ar)
         {
@@ -146,6 +151,12 @@ namespace Calmeno.Editor.Commands.Service
                 cmd.SetRequestCompleted();
                 Console.WriteLine("ApplicationException is :" + e.Message);
             }
+            catch (Exception e)
+            {
+                cmd.ServiceData.ErrorString = "Service temporarily unavailable";
+                cmd.SetRequestCompleted();
+                Console.WriteLine("Exception is :" + e.Message);
+            }
         }
 
         /// <summary>
@@ -164,6 +175,8 @@ namespace Calmeno.Editor.Commands.Service
                 if (cmd.IsGetCookie) cmd.ServiceData.Cookie = cmd._request.CookieContainer; // get response cookies
                 var readStream = new System.IO.StreamReader(responseStream); // для чтения страницы responseStream
                 var strXmlResponse = readStream.ReadToEnd();
+                readStream.Close();
+                response.Close();
                 // A parse failure goes to the catch, which only marks completion, so ErrorString
                 // stays empty in that case.
                 var r = XElement.Parse(strXmlResponse);
