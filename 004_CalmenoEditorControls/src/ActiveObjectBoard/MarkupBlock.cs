@@ -487,14 +487,12 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
 
         public bool IsBlocked()
         {
-            // With no strip selected, nothing counts as locked. The lock is read from the selected
-            // strip's object, not from this block's VM.
-            MarkupStripVm activeObject = _strip.ActiveObjectBoard.ActiveObjectList.SelectedItem as
-                MarkupStripVm;
+            // The lock is read from this block's own object, whichever strip is selected.
+            ActiveObject activeObject = VM.ActiveObject;
             if (activeObject == null)
                 return false;
 
-            return !activeObject.ActiveObject.IsNotBlocked;
+            return !activeObject.IsNotBlocked;
         }
 
         public uint SetMagneticToStartAdjacentFrame(uint val)
@@ -518,10 +516,12 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
                     return val;
 
                 uint newFrameValue = val;
-                // The first block within range wins, in collection order. The selected block is
-                // not skipped here, unlike in the end variant.
+                // The first block within range wins, in collection order. Selected blocks are
+                // skipped, as in the end variant.
                 foreach (MarkupBlockVm markupBlockVm in markStripVm.MarkupBlockVmCollection)
                 {
+                    if (markupBlockVm.IsSelected)
+                        continue;
                     if (Math.Abs((int)(newFrameValue - markupBlockVm.SelectedRange.Start)) < offsetFrame)
                     {
                         newFrameValue = markupBlockVm.SelectedRange.Start;
@@ -758,8 +758,8 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
                 if ((_isBlockMoves) && (_moveMarkupCommand.Position != (uint)VM.BlockPoint.X))
                 {
                     VM.EndMove();
-                    _isBlockMoves = false;
                 }
+                _isBlockMoves = false;
                 e.Handled = true;
             }
         }
