@@ -174,7 +174,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
             {
                 // If either size is zero, position and both sizes are all replaced with a 200 by
                 // 100 picture at (100, 100), even when the other size was set.
-                if (_activeObjectProxy.ActiveObject.PictureWidth == 0 || _activeObjectProxy.ActiveObject.PictureHeight == 0)
+                if (_activeObjectProxy.ActiveObject != null && (_activeObjectProxy.ActiveObject.PictureWidth == 0 || _activeObjectProxy.ActiveObject.PictureHeight == 0))
                 {
                     _activeObjectProxy.ActiveObject.PicturePosX = 100;
                     _activeObjectProxy.ActiveObject.PicturePosY = 100;
@@ -216,7 +216,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
             // without Return is not saved.
             if (e.Key == System.Windows.Input.Key.Return)
             {
-                if (_activeObjectProxy != null)
+                if (_activeObjectProxy != null && _activeObjectProxy.ActiveObject != null)
                      _activeObjectProxy.ActiveObject.PictureContent=TextBoxURLPicture.Text;
             }
         }

@@ -444,7 +444,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
 
             // A zero size is raised to 100 before the tool starts. Any nonzero size is kept, in
             // whichever unit is selected.
-            if (_activeObjectProxy.ActiveObject.SidebarSize == 0)
+            if (_activeObjectProxy.ActiveObject != null && _activeObjectProxy.ActiveObject.SidebarSize == 0)
             {
                 _activeObjectProxy.ActiveObject.SidebarSize = 100;
             }
