@@ -247,7 +247,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard {
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/Calmeno.Editor.Controls;component/activeobjectpropertypopup.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/Calmeno.Editor.Controls;component/activeobjectpropertyboard/activeobjectpropertypopup.xaml", System.UriKind.Relative);
             
             #line 1 "..\..\..\ActiveObjectPropertyBoard\ActiveObjectPropertyPopup.xaml"
             System.Windows.Application.LoadComponent(this, resourceLocater);
