@@ -178,8 +178,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
             // Setting SelectedIndex raises the selection handler at once. The flag stops
             // ComboBoxTypeLinkSelectionChanged from writing LinkInPopupType back to the object it
             // was just read from, and ComboBoxPopupSizeTypeSelectionChanged from converting the
-            // size. The link handler's content swap below still runs when an earlier selection
-            // existed.
+            // size, and stops the link handler's content swap.
             _isContentTypeChangingInPropertyChanged = true;
             // The enum value is used as a list index, so the enum values must equal the positions
             // of Content, Link and Service in _contentLinkType, and of Pixel and Percent in
@@ -343,7 +342,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
             // Content stores the current content and clears it. Coming back restores it. For
             // example, with content "A", choosing Link sets _oldVal to "A" and PopupContent to "".
             // Choosing Content then puts "A" back.
-            if (e.RemovedItems.Count > 0 && e.AddedItems.Count > 0)
+            if (!_isContentTypeChangingInPropertyChanged && e.RemovedItems.Count > 0 && e.AddedItems.Count > 0)
             {
                 // Index 0 is taken to mean ContentLinkType.Content, matching the list order built
                 // in the constructor.

@@ -412,7 +412,7 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
             // This runs only on a switch between two entries, not on the first selection. Leaving
             // Content saves the content if it is non-empty and clears it. Returning to index 0
             // (Content) puts the saved text back.
-            if (e.RemovedItems.Count > 0 && e.AddedItems.Count > 0)
+            if (!_isContentTypeChangingInPropertyChanged && e.RemovedItems.Count > 0 && e.AddedItems.Count > 0)
             {
                 if (ComboBoxTypeLink.SelectedIndex == 0)
                 {
