@@ -279,7 +279,8 @@ namespace Calmeno.Editor.Controls
                     if (_activeObjectId!= currentActiveObjectId)
                     {   
                         _activeObjectId = currentActiveObjectId;
-                        ActiveObjectChanged(); // Вызвался на изменении аоешки, но не на перетаскивании
+                        if (ActiveObjectChanged != null)
+                            ActiveObjectChanged(); // Вызвался на изменении аоешки, но не на перетаскивании
                     }
                 }
                 else
@@ -291,7 +292,9 @@ namespace Calmeno.Editor.Controls
                     ActiveObject = null;
                     ResetProperties();
                     _isSelectedActiveObjectChanging = false;
-                    ActiveObjectChanged();
+                    _activeObjectId = 0;
+                    if (ActiveObjectChanged != null)
+                        ActiveObjectChanged();
                 }
             }
             else
