@@ -167,7 +167,8 @@ namespace Calmeno.Editor.Controls
 
             // The same transform instance is shared with the offset properties, not copied.
             _image.RenderTransform = _imageOffset;
-            this.Children.Add(_image);
+            if (!this.Children.Contains(_image))
+                this.Children.Add(_image);
             Background = new SolidColorBrush(System.Windows.Media.Colors.Transparent);
 
         }
