@@ -206,6 +206,11 @@ namespace Calmeno.Editor.Controls.MarkingControl
 
 		private void UpdateVisualObjects()
 		{
+			if (AvsProject.CurrentProject == null)
+			{
+				UpdatePathList(_visualObjects, new ActiveObject[0]);
+				return;
+			}
 			ActiveObject[] activeObjects = (from ActiveObject obj in AvsProject.CurrentProject.ActiveObjects
 				where (obj.SidebarBehaviour != EnableBehaviour.None ||
 				       obj.PopupBehaviour != EnableBehaviour.None) ||
