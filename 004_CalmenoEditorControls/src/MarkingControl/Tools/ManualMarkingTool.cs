@@ -183,7 +183,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             e.Handled = true;
             _markingControl.CurrentState = VideoState.Paused;
             Timer.Stop();
-            StopVirtualMarking();
+            if (_isManualMarking)
+                StopVirtualMarking();
             _isManualMarking = false;
             FillBackgroundBuffer();
         }
@@ -330,6 +331,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
         {
            
             VideoFile vf = AvsProject.CurrentProject.Videos.SelectedItem;
+            if (_markingControl.SelectedActiveObject == null)
+                return;
             // Fractional speed is truncated, with a minimum of one frame per tick. For example,
             // 2.7 advances 2 frames.
             uint ts = (uint)TrackingSpeed;
