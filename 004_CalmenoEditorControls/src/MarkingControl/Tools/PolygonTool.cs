@@ -244,8 +244,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     }
 
                     // A cell is filled only if all four rays cross an odd number of edges. A ray
-                    // through a vertex counts one crossing for each of the two edges that meet
-                    // there.
+                    // through a vertex counts an edge that meets there only if that edge straddles
+                    // the ray's line, taken as a half-open interval.
                     if (top % 2 != 0
                         && bottom % 2 != 0
                         && left % 2 != 0
@@ -316,7 +316,10 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 }
 
                 CrossType crossType = Crossing(p11, p12, p21, p22);
-                if (crossType == CrossType.InBounds || crossType == CrossType.OnBounds)
+                bool straddles = p11.X == p12.X
+                    ? (p21.X > p11.X) != (p22.X > p11.X)
+                    : (p21.Y > p11.Y) != (p22.Y > p11.Y);
+                if (crossType == CrossType.InBounds || (crossType == CrossType.OnBounds && straddles))
                 {
                     count++;
                 }
