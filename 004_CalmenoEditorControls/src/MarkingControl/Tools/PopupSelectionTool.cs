@@ -967,6 +967,14 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 					// pre-drag state.
 					_selectedObject.PopupLeftTopX = (int)_dragStartPointVideo.X;
 					_selectedObject.PopupLeftTopY = (int)_dragStartPointVideo.Y;
+					if (_selectedObject.PopupType == ActiveObjectPopupType.Dialog ||
+						_selectedObject.PopupType == ActiveObjectPopupType.Think)
+					{
+						args.Add("PopupAnchorX", _selectedObject.PopupAnchorX);
+						args.Add("PopupAnchorY", _selectedObject.PopupAnchorY);
+						_selectedObject.PopupAnchorX = (int)_dragStartPointVideo.X + (int)_anchorDeltaVideo.X;
+						_selectedObject.PopupAnchorY = (int)_dragStartPointVideo.Y + (int)_anchorDeltaVideo.Y;
+					}
 					_changeActiveObjectProperties.Execute(args);
 				}
 				e.Handled = true;
