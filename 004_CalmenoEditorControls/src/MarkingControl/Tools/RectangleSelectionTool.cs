@@ -347,6 +347,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
         {
             if (_mouseCaptureControl != _markingControl.CanvasVisualObjects) return;
             var pos = GetMatrixPosition(e);
+            pos.X = Math.Max(0, Math.Min(pos.X, _markingControl.CanvasMarkup.Matrix.Width));
+            pos.Y = Math.Max(0, Math.Min(pos.Y, _markingControl.CanvasMarkup.Matrix.Height));
             // CreateRect normalizes the corners, so dragging up or left still yields a
             // non-negative size.
             SelectionRect = CreateRect(_flipPointMatrix, pos);
