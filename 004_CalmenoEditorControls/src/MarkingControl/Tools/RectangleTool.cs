@@ -44,6 +44,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
         protected override void CanvasVisualObjects_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             CaptureMouse(_markingControl.CanvasVisualObjects);
+            _rectangleGeometry.Rect = Rect.Empty;
 
             _startMousePos = e.GetPosition(_markingControl.CanvasMarkup);
             // Both corners go through CalculateIntPoint, so the rectangle is built from matching
