@@ -171,8 +171,11 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     }
                     else
                     {
-                        size *= _markingControl.CanvasVisualObjects.MediaElementHeight /
-                            _markingControl.SelectedVideo.VideoHeight;
+                        if (_markingControl.SelectedVideo != null)
+                        {
+                            size *= _markingControl.CanvasVisualObjects.MediaElementHeight /
+                                _markingControl.SelectedVideo.VideoHeight;
+                        }
                     }
 
                     _currentPivot.Location = new Point(_markingControl.CanvasVisualObjects.MediaElementWidth / 2, size);
@@ -187,8 +190,11 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     }
                     else
                     {
-                        size *= _markingControl.CanvasVisualObjects.MediaElementHeight /
-                            _markingControl.SelectedVideo.VideoHeight;
+                        if (_markingControl.SelectedVideo != null)
+                        {
+                            size *= _markingControl.CanvasVisualObjects.MediaElementHeight /
+                                _markingControl.SelectedVideo.VideoHeight;
+                        }
                     }
 
                     _currentPivot.Location =
