@@ -176,6 +176,11 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
         protected override void UpdatePivots()
         {
+            if (_selectedObject == null)
+            {
+                HidePivots();
+                return;
+            }
             Point location;
             if (_selectedObject.PictureBehaviour == EnableBehaviour.Static)
             {
@@ -626,7 +631,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 _pathWrapper.Path.MouseMove -= PathMouseMove;
                 _pathWrapper.Path.MouseLeftButtonUp -= PathMouseLeftButtonUp;
             }
-            if (_markingControl != null)
+            if (_markingControl != null && _selectedObject != null)
             {
                 // A disabled picture is switched to video coordinates at 160 by 120 when the tool
                 // attaches.

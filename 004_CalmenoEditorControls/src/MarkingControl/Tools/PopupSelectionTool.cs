@@ -405,6 +405,11 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
 		protected override void UpdatePivots()
 		{
+			if (_selectedObject == null)
+			{
+				HidePivots();
+				return;
+			}
 			Point location;
 
 			// OnClick and OnHover popups keep their position as video coordinates on the object,
@@ -1065,7 +1070,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 				_pathWrapper.Path.MouseMove -= PathMouseMove;
 				_pathWrapper.Path.MouseLeftButtonUp -= PathMouseLeftButtonUp;
 			}
-			if (_markingControl != null)
+			if (_markingControl != null && _selectedObject != null)
 			{
 				// A popup that is None is given defaults through the command: OnClick
 				// behaviour, relative size, 30 by 30.

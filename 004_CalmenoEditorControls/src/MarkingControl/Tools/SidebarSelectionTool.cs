@@ -89,6 +89,11 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
         /// </summary>
         protected override void UpdatePivots()
         {
+            if (_selectedObject == null)
+            {
+                HidePivots();
+                return;
+            }
             if (_currentPivot == null)
             {
                 SetCurrentPivot();
@@ -809,7 +814,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 _pathWrapper.Path.MouseLeftButtonUp -= PathMouseLeftButtonUp;
             }
 
-            if (_markingControl != null)
+            if (_markingControl != null && _selectedObject != null)
             {
                 _markingControl.CursorImage.Source = null;
 

@@ -198,7 +198,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             if (_prevMarkingControlValue != null)
             {
                 _prevMarkingControlValue.SelectedActiveObjectChanged -= SelectedObjectChanged;
-                _selectedObject.PropertyChanged -= SelectedObjectPropertyChanged;
+                if (_selectedObject != null)
+                    _selectedObject.PropertyChanged -= SelectedObjectPropertyChanged;
                 _selectedObject = null;
                 _changeActiveObjectProperties.ActiveObject = null;
                 _prevMarkingControlValue.CurrentObjectMapListChanged -= CurrentObjectMapListChanged;
@@ -226,7 +227,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
                 _markingControl.SelectedActiveObjectChanged += SelectedObjectChanged;
                 _selectedObject = _markingControl.SelectedActiveObject;
-                _selectedObject.PropertyChanged += SelectedObjectPropertyChanged;
+                if (_selectedObject != null)
+                    _selectedObject.PropertyChanged += SelectedObjectPropertyChanged;
                 _changeActiveObjectProperties.ActiveObject = _selectedObject;
 
                 _batchCommand = new BatchCommand(_processMarkup, _changeActiveObjectProperties);
@@ -429,7 +431,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
             if ((_selectedObject.SidebarBehaviour == EnableBehaviour.Static) && (FrameMarkers.Count == 0))
             {
-                FrameMarkers.Add(VirtualStartFrame, _locationMarker);
+                FrameMarkers.Add(VirtualEndFrame, _locationMarker);
             }
             SetMarkersManual();
 
@@ -494,8 +496,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
                     if (endFrame > video.DurationFrames - 1)
                     {
-                        if (index != 1 && i != 0)
-                            startFrame = endFrame;
+                        if (startFrame > video.DurationFrames - 1)
+                            startFrame = (uint)video.DurationFrames - 1;
                         endFrame = (uint)video.DurationFrames - 1;
                     }
 
