@@ -230,25 +230,25 @@ namespace Calmeno.Editor.Controls.Service
                         }
                         if (control.HtmlControl is ComboBox)
                         {
-                            SetValueInMarkup(param, control.Name, ((ComboBox)control.HtmlControl).SelectedItem.ToString());
+                            var comboValue = GetComboBoxValue((ComboBox)control.HtmlControl);
+                            if (comboValue != null) SetValueInMarkup(param, control.Name, comboValue);
                         }
                     }
                 }
 
                 var listItems = _listControls.Where(x => x.Name.IndexOf("[]") > -1).ToList();
-                if (listItems.Count > 0)
+                foreach (var group in listItems.GroupBy(x => x.Name.Remove(x.Name.IndexOf("[]"))))
                 {
-                    // The list name comes from the first item only, so all "[]" items are treated
-                    // as one list. For example, "colors[]" gives "colors".
-                    var nameList = listItems[0].Name;
-                    nameList = nameList.Remove(nameList.IndexOf("[]"));
+                    // Items are grouped by list name, one list per group. For example, "colors[]"
+                    // gives "colors".
+                    var nameList = group.Key;
                     // The list is removed and rebuilt, so unchecked items disappear from the
                     // markup. Only checked items are written.
                     var xlist = param.Elements().SingleOrDefault(x => x.FirstAttribute.Value == nameList);
                     if (xlist != null) xlist.Remove();
                     var xItems = new XElement("list");
                     xItems.SetAttributeValue("id", nameList);
-                    foreach (var item in listItems)
+                    foreach (var item in group)
                     {
                         var it = item;
                         if (it.HtmlControl is CheckBox)
@@ -289,7 +289,8 @@ namespace Calmeno.Editor.Controls.Service
                             }
                             if (var.HtmlControl is ComboBox)
                             {
-                                xVar.Value = ((ComboBox)var.HtmlControl).SelectedItem.ToString();
+                                var comboValue = GetComboBoxValue((ComboBox)var.HtmlControl);
+                                if (comboValue != null) xVar.Value = comboValue;
                             }
 
                             xStruct.Add(xVar);
@@ -302,6 +303,19 @@ namespace Calmeno.Editor.Controls.Service
                 }
             }
             selectedService.Markup = markup;
+        }
+
+        private static string GetComboBoxValue(ComboBox comboBox)
+        {
+            var item = comboBox.SelectedItem;
+            var comboItem = item as ComboBoxItem;
+            if (comboItem != null)
+            {
+                var text = comboItem.Content as TextBlock;
+                if (text != null) return text.Text;
+                return comboItem.Content != null ? comboItem.Content.ToString() : null;
+            }
+            return item != null ? item.ToString() : null;
         }
 
         private void SetValueInMarkup(XElement xmlProperty, string name, string value)
