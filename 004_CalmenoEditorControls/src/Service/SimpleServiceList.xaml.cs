@@ -250,6 +250,7 @@ namespace Calmeno.Editor.Controls.Service
 
       private void ButtonEditService_Click(object sender, RoutedEventArgs e)
         {
+         if (!(ComboBoxServices.SelectedItem is ComboBoxItem)) return;
          if (ServiceData.CurrentServiceData != null) ServiceData.CurrentServiceData.IsShowFormService = true;
          _getEditServiceForm.Execute(((ComboBoxItem)ComboBoxServices.SelectedItem).Content);
         }
