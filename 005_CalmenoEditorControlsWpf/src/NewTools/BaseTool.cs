@@ -90,12 +90,12 @@ namespace Calmeno.Editor.Controls.Wpf.NewTools
                     IsY = true;
                 }
 
-                if (mousePos.X + ShapeElement.Width > parent.ActualWidth)
+                if (mousePos.X - _pos.X + ShapeElement.Width > parent.ActualWidth)
                 {
                     mousePos.X = parent.ActualWidth - ShapeElement.Width;
                     IsX = true;
                 }
-                if (mousePos.Y + ShapeElement.Height > parent.ActualHeight)
+                if (mousePos.Y - _pos.Y + ShapeElement.Height > parent.ActualHeight)
                 {
                     mousePos.Y = parent.ActualHeight - ShapeElement.Height;
                     IsY = true;
