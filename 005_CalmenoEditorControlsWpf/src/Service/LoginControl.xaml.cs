@@ -53,7 +53,7 @@ namespace Calmeno.Editor.Controls.Wpf.Service
             }
 
             // Changed on every keystroke; this handler never calls SettingsProject.Save.
-            SettingsProject.Instance.LastUserPwd = TextBoxPasword.Password;
+            SettingsProject.Instance.LastUserPwd = SettingsProject.Instance.SavePwd ? TextBoxPasword.Password : "";
         }
 
         private void TextBoxLogin_TextChanged(object sender, TextChangedEventArgs e)
@@ -112,6 +112,7 @@ namespace Calmeno.Editor.Controls.Wpf.Service
                 if (SettingsProject.Instance.SavePwd != CheckBoxSavePass.IsChecked.Value)
                 {
                     SettingsProject.Instance.SavePwd = CheckBoxSavePass.IsChecked.Value;
+                    SettingsProject.Instance.LastUserPwd = SettingsProject.Instance.SavePwd ? TextBoxPasword.Password : "";
                     SettingsProject.Save();
                 }
             }
