@@ -122,7 +122,7 @@ namespace Calmeno.Editor.Controls.Wpf.Service
             {
                 Calmeno.Log.SettingsProject.Instance.LastUserPwdHash = _serviceData.HashPassword;
             }
-            if (!String.IsNullOrEmpty(_serviceData.Password))
+            if (!String.IsNullOrEmpty(_serviceData.Password) && Calmeno.Log.SettingsProject.Instance.SavePwd)
             {
                 Calmeno.Log.SettingsProject.Instance.LastUserPwd = _serviceData.Password;
                 
