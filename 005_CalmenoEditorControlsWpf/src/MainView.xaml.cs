@@ -34,7 +34,7 @@ namespace Calmeno.Editor.Controls.Wpf
             VideoListControl videoList = new VideoListControl();
             leftPanels.AddPanel("Videos", videoList, true);
             leftPanels.AddPanel("Properties", new ActiveObjectProperty(), true);
-            // Added panels start open: show one at a time.
+            // Added panels start hidden: open the video list.
             leftPanels.OpenSelectPanel(videoList);
 
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Undo, (s, e) => ExecutionHistory.Undo(), (s, e) => e.CanExecute = ExecutionHistory.CanUndo));

@@ -102,10 +102,10 @@ namespace Calmeno.Editor.Controls.Wpf.SidePanel
 			btn.MouseEnter += new MouseEventHandler(btn_MouseEnter);
 			btn.MouseLeave += new MouseEventHandler(btn_MouseLeave);
 			this.ButtonsCanvas.Children.Add(btn);
+			panel.Visibility = System.Windows.Visibility.Hidden;
 			this.PanelsCanvas.Children.Add(panel);
-			// A new panel is recorded as not closed, so the next opening of another panel runs
-			// Execute on it and hides it.
-			closed.Add(false);
+			// A new panel starts hidden and is recorded as closed, so the first click opens it.
+			closed.Add(true);
 
 			if (!showButtonPanel)
 			{
