@@ -261,7 +261,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                     // Copies _pcount bytes into the view behind ImageSource, so the decoded frame
                     // must match the width and height read from MediaInfo.
                     Marshal.Copy(image.Bytes, 0, _memoryMap, (int) _pcount);
-                    ImageSource.InvalidateProperty(ImageSourceProperty);
+                    ((InteropBitmap) ImageSource).Invalidate();
                 }
             }
 
@@ -420,7 +420,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                     // Длительность
                     mi.Option("Inform", "Video;%Duration%");
                     // The duration value is taken as milliseconds.
-                    wrapper.Duration = TimeSpan.FromMilliseconds((double.Parse(mi.Inform())));
+                    wrapper.Duration = TimeSpan.FromMilliseconds((double.Parse(mi.Inform(), culture)));
 
                     // The per-tick increment depends on FrameRate, so it is worked out again once
                     // the rate is known.
@@ -429,6 +429,8 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                 }
                 else
                 {
+                    wrapper._capture.Dispose();
+                    wrapper._capture = null;
                     return;
                 }
 
@@ -590,7 +592,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
         // Ссылка на источник видео.
         public static DependencyProperty SourceProperty =
             DependencyProperty.Register(
-                "Source", typeof (Uri), typeof (MediaElementEmguWrapper),
+                "Source", typeof (Uri), typeof (EmguPlayer),
                 new PropertyMetadata(null, SourcePropertyChanged));
         #endregion
 
