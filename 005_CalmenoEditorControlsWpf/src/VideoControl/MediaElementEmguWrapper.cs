@@ -332,6 +332,8 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
 
                                 if (mediaInfo.Open(uri.LocalPath) <= 0)
                                 {
+                                    wrapper._capture.Dispose();
+                                    wrapper._capture = null;
                                     wrapper.OnEndLoad(d, EventArgs.Empty);
                                     return;
                                 }
@@ -348,7 +350,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                                 wrapper.FrameRate = Double.Parse(mediaInfo.Inform(), provider);
                                 mediaInfo.Option("Inform", "Video;%Duration%");
                                 wrapper.Duration =
-                                    TimeSpan.FromMilliseconds(Double.Parse(mediaInfo.Inform()));
+                                    TimeSpan.FromMilliseconds(Double.Parse(mediaInfo.Inform(), provider));
                                 // This must run after FrameRate is set, because the increment
                                 // depends on it.
                                 wrapper.UpdateTimerInterval();
