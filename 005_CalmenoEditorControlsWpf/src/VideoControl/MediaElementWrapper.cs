@@ -246,6 +246,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                     {
                         po._mediaOpenedTimer.Stop();
                         po._changeFrameTimer.Stop();
+                        po._allowChangeFrame = true;
                         po._timer.Stop();
                         po._media.Close();
                         // Blocks the UI thread for 200 ms after Close, before the element is given
