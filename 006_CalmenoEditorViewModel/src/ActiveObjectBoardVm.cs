@@ -90,10 +90,8 @@ public class ActiveObjectBoardVm : ModelBase
     }
     else
     {
-      // Reset carries no NewItems, so the strips are rebuilt from the project's current objects.
-      // Replace or Move with NewItems rebuilds from those items alone and drops strips for every
-      // other object.
-      IEnumerable<ActiveObject> items = e.NewItems != null ? e.NewItems.Cast<ActiveObject>() : CurrentProject.ActiveObjects;
+      // Reset, Replace and Move rebuild the strips from the project's current objects.
+      IEnumerable<ActiveObject> items = CurrentProject.ActiveObjects;
       MarkupStrips = new ObservableCollection<MarkupStripVm>(items.Select(o => new MarkupStripVm(o)));
 
     }
