@@ -106,12 +106,24 @@ namespace Calmeno.Editor.ViewModel
 
         #region Ctor
 
+        private readonly EventHandler _cultureChangedHandler;
+
         protected LocalizationResourceBase()
         {
-            // The static event holds a reference to this instance, so the instance stays reachable
-            // while CultureChanger lives and the finalizer below cannot run until the subscription
-            // is gone.
-            CultureChanger.CurrentCultureChanged += LocalizationResourceBase_CurrentCultureChanged;
+            // The static event holds only a weak reference to this instance, so the instance can be
+            // collected and the finalizer below removes the subscription.
+            WeakReference weakThis = new WeakReference(this);
+            EventHandler handler = null;
+            handler = (sender, e) =>
+            {
+                LocalizationResourceBase<T> target = weakThis.Target as LocalizationResourceBase<T>;
+                if (target != null)
+                    target.LocalizationResourceBase_CurrentCultureChanged(sender, e);
+                else
+                    CultureChanger.CurrentCultureChanged -= handler;
+            };
+            _cultureChangedHandler = handler;
+            CultureChanger.CurrentCultureChanged += handler;
             // Calls the abstract method from the base constructor, before the derived constructor
             // body runs; an override must not depend on fields that the derived constructor sets.
             InitializeResource();
@@ -119,7 +131,7 @@ namespace Calmeno.Editor.ViewModel
 
         ~LocalizationResourceBase()
         {
-            CultureChanger.CurrentCultureChanged -= LocalizationResourceBase_CurrentCultureChanged;
+            CultureChanger.CurrentCultureChanged -= _cultureChangedHandler;
         }
 
         private void LocalizationResourceBase_CurrentCultureChanged(object sender, EventArgs e)
