@@ -27,9 +27,9 @@ namespace Calmeno.Editor.ViewModel
             lock (_locker)
             {
                 // Explicit IDs push the shared counter past this one, so a later parameterless
-                // construction continues after it; this can also move the counter backwards when
-                // loading a lower ID after a higher one.
-                _idGenerator = _id + 1;
+                // construction continues after it; the counter never moves backwards.
+                if (_id + 1 > _idGenerator)
+                    _idGenerator = _id + 1;
             }
         }
 
@@ -107,9 +107,8 @@ namespace Calmeno.Editor.ViewModel
             set
             {
                 _commands = value;
-                // The raised name is "Steps", not "Commands", so bindings on Commands are not told
-                // of a replaced list.
-                OnPropertyChanged("Steps");
+                // Bindings on Commands are told of a replaced list.
+                OnPropertyChanged("Commands");
             }
         }
 
