@@ -326,9 +326,10 @@ namespace Calmeno.Editor.ViewModel
 
             lock (_locker)
             {
-                // Moves the counter to just after the given ID, so later IDs follow it. It can
-                // move the counter backwards when IDs are loaded out of order.
-                _idGenerator = _id + 1;
+                // Moves the counter to just after the given ID, so later IDs follow it. It never
+                // moves the counter backwards when IDs are loaded out of order.
+                if (_id >= _idGenerator)
+                    _idGenerator = _id + 1;
             }
         }
 
