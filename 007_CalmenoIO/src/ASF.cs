@@ -187,9 +187,9 @@ namespace Calmeno.IO
                 throw new FileNotFoundException();
             }
 
-            // The file is opened for writing with no sharing even though it is only read, so it
-            // fails while another process has the file open.
-            using (FileStream fileStream = File.Open(asfFileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            // The file is opened for reading only and shared, so it can be read while another
+            // process has the file open.
+            using (FileStream fileStream = File.Open(asfFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 if (!FileASF.IsAsf(fileStream))
                 {
