@@ -690,6 +690,8 @@ namespace Calmeno.IO
             {
                 return scenario;
             }
+            if (avs.StartScenario != null && avs.StartScenario.ID == id)
+                return avs.StartScenario;
             return null;
         }
     }
