@@ -74,10 +74,10 @@ namespace Calmeno.IO
         private static void LoadHeader(XmlNode child, AvsProject avsProject)
         {
             var node = child[@"Author"];
-            if (node != null) avsProject.Authors = node.Value;
+            if (node != null) avsProject.Authors = node.InnerText;
 
             node = child[@"Description"];
-            if (node != null) avsProject.Descriptions = node.Value;
+            if (node != null) avsProject.Descriptions = node.InnerText;
 
             node = child[@"StartScenarioId"];
             if (node != null)
@@ -85,12 +85,12 @@ namespace Calmeno.IO
                 uint n;
                 // When parsing fails, TryParse leaves n at 0, so a malformed id still creates a
                 // Scenario with id 0.
-                uint.TryParse(node.Value, out n);
+                uint.TryParse(node.InnerText, out n);
                 avsProject.StartScenario = new Scenario(n);
             }
             
             node = child[@"WebProjectId"];
-            if (node != null) avsProject.WebProjectId = node.Value;
+            if (node != null) avsProject.WebProjectId = node.InnerText;
         }
         /// <summary>
         /// Builds one ActiveObject per ActiveObject element, in document order. Elements with other
@@ -224,7 +224,7 @@ namespace Calmeno.IO
                     {
                         // ColorConverter throws on a string it cannot parse, which aborts the
                         // whole load instead of skipping the field.
-                        p.PopupColor = (Color)(ColorConverter.ConvertFromString(n.Value));
+                        p.PopupColor = (Color)(ColorConverter.ConvertFromString(n.InnerText));
                     }
                 }
 
@@ -279,7 +279,7 @@ namespace Calmeno.IO
                     if (n != null)
                     {
                         // A bad colour string throws here, as it does for the popup colour.
-                        p.SidebarColor = (Color)(ColorConverter.ConvertFromString(n.Value));
+                        p.SidebarColor = (Color)(ColorConverter.ConvertFromString(n.InnerText));
                     }
                     n = subNode[@"Transparency"];
                     if (n != null)
@@ -425,6 +425,7 @@ namespace Calmeno.IO
                 var attr = node.Attributes[@"Id"];
                 if (attr != null) uint.TryParse(attr.Value, out t);
                 var p1 = new Scenario(t);
+                avsProject.Scenarios.Add(p1);
 
                 attr = node.Attributes[@"Name"];
                 if (attr != null) p1.Name = attr.Value;
@@ -477,24 +478,24 @@ namespace Calmeno.IO
                         var nn = n[@"VideoFileId"];
                         if (nn != null)
                         {
-                            uint.TryParse(n.Value, out t);
+                            uint.TryParse(nn.InnerText, out t);
                             p2.VideoFile = new VideoFile(t);
                         }
                         nn = n[@"StartFrame"];
                         if (nn != null)
                         {
-                            uint.TryParse(n.Value, out t);
+                            uint.TryParse(nn.InnerText, out t);
                             p2.ExecuteFrame = t;
                         }
                         nn = n[@"ToVideoFileId"];
                         if (nn != null)
                         {
-                            uint.TryParse(n.Value, out p);
+                            uint.TryParse(nn.InnerText, out p);
                         }                        
                         nn = n[@"EndFrame"];
                         if (nn != null)
                         {
-                            uint.TryParse(n.Value, out z);
+                            uint.TryParse(nn.InnerText, out z);
                         }
 
                         // Play commands take their target from p and z, whether or not
@@ -566,7 +567,7 @@ namespace Calmeno.IO
                 var sn1 = sn[@"Uri"];
                 // The Uri constructor throws for text that is not an absolute URI, which stops the
                 // whole load.
-                if (sn1 != null) p.Uri = new Uri(sn1.Value);
+                if (sn1 != null) p.Uri = new Uri(sn1.InnerText);
 
                 sn1 = sn[@"DurationFrames"];
                 if (sn1 != null)
@@ -643,9 +644,10 @@ namespace Calmeno.IO
                         uint.TryParse(attr.Value, out start);
                         frame.CountVideoFrames = start;
 
-                        // Markers are looked up on the VideoFile element, not on the frame
-                        // element. If that element is absent, the loop throws.
-                        var ssn = sn[@"Markers"];
+                        // Markers are looked up on the frame element. A frame without them has
+                        // no markers.
+                        var ssn = k[@"Markers"];
+                        if (ssn != null)
                         foreach (XmlNode m in ssn.ChildNodes)
                         {
                             var nn = new Marker();
@@ -679,7 +681,7 @@ namespace Calmeno.IO
                         }
 
                         // Maps
-                        sn1 = sn[@"Maps"];
+                        sn1 = k[@"Maps"];
                         if (sn1 != null)
                         {
                             foreach (XmlNode m in sn1.ChildNodes)
@@ -742,22 +744,22 @@ namespace Calmeno.IO
                                         map.MaxY = (ushort)start;
                                     }
                                 }
-                                ssn = sn[@"Markup"];
+                                ssn = m[@"Markup"];
                                 if (ssn != null)
                                 {
-                                    foreach (XmlNode l in sn1.ChildNodes)
+                                    foreach (XmlNode l in ssn.ChildNodes)
                                     {
                                         // Both bounds start at 0, so missing attributes leave an
                                         // empty block.
                                         var nn = new MarkupBlock { Start = 0, End = 0 };
 
-                                        attr = m.Attributes[@"Start"];
+                                        attr = l.Attributes[@"Start"];
                                         if (attr != null)
                                         {
                                             uint.TryParse(attr.Value, out start);
                                             nn.Start = (ushort)start;
                                         }
-                                        attr = m.Attributes[@"End"];
+                                        attr = l.Attributes[@"End"];
                                         if (attr != null)
                                         {
                                             uint.TryParse(attr.Value, out start);
@@ -823,6 +825,8 @@ namespace Calmeno.IO
             foreach (var scenario in avs.Scenarios) {
                 if (scenario.ID == id) return scenario;
             }
+            if (avs.StartScenario != null && avs.StartScenario.ID == id)
+                return avs.StartScenario;
             return null;
         }
     }
