@@ -32,6 +32,7 @@ namespace Calmeno.Launcher
 
 		void InstallCurrentUpdatesAsync(object callback)
 		{
+			bool succeeded = false;
 			try
 			{
 				CountFilesRecursive(_splashScreen.UpdateDirName);
@@ -40,13 +41,14 @@ namespace Calmeno.Launcher
 					string destDir = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), _splashScreen.UpdateDirName);
 					CopyFilesRecursive(destDir);
 				}
+				succeeded = true;
 			}
 			catch (Exception)
 			{
 			}
 			finally
 			{
-				if (Directory.Exists(_splashScreen.UpdateDirName))
+				if (succeeded && Directory.Exists(_splashScreen.UpdateDirName))
 					Directory.Delete(_splashScreen.UpdateDirName, true);
 
 				Action cb = callback as Action;
@@ -84,6 +86,7 @@ namespace Calmeno.Launcher
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 		}
 
