@@ -362,6 +362,16 @@ namespace Calmeno.Player
 
         private void BoardHide_Completed(object sender, EventArgs e)
         {
+            if (_activeObject.SidebarLocation == ActiveObjectSidebarLocation.Left ||
+                _activeObject.SidebarLocation == ActiveObjectSidebarLocation.Right)
+            {
+                this.ScaleTransformSidebar.ScaleX = 0;
+            }
+            else
+            {
+                this.ScaleTransformSidebar.ScaleY = 0;
+            }
+
             this.Visibility = Visibility.Collapsed;
         }
 
