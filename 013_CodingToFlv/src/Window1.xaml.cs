@@ -80,9 +80,9 @@ namespace CodingToFlv
 
                 // The output path reuses the source base name with ".flv". For a source that is
                 // already .flv, "_1" is appended so the encoder does not overwrite its own input,
-                // e.g. "clip.flv" becomes "clip_1.flv". The comparison is case-sensitive, so
-                // ".FLV" gets no suffix.
-                if (Path.GetExtension(openFileDialog.FileName) == ".flv") // если файл и имя выходного файла совпадают
+                // e.g. "clip.flv" becomes "clip_1.flv". The comparison ignores case, so
+                // ".FLV" gets the suffix too.
+                if (string.Equals(Path.GetExtension(openFileDialog.FileName), ".flv", StringComparison.OrdinalIgnoreCase)) // если файл и имя выходного файла совпадают
                 {
                   // добавляем к имени индекс
                   int index = 1;
