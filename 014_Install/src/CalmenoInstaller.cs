@@ -479,7 +479,7 @@ namespace Install
                 // the filter's registered friendly name exactly; a subkey with no default value or
                 // a non-string one never matches. Each subkey is opened twice and none of the
                 // opened keys are closed.
-                var names = keysCLSID.GetSubKeyNames().Where(x => (string)keysCLSID.OpenSubKey(x).GetValue("") == param1 || (string)keysCLSID.OpenSubKey(x).GetValue("") == param2);
+                var names = keysCLSID.GetSubKeyNames().Where(x => (keysCLSID.OpenSubKey(x).GetValue("") as string) == param1 || (keysCLSID.OpenSubKey(x).GetValue("") as string) == param2);
 
                 if (names != null)
                 {
