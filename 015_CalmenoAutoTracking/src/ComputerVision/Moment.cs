@@ -158,9 +158,9 @@ namespace Calmeno.AutoTracking.ComputerVision
             // Here index advances with the inner loop over y, one step per pixel.
             int index = 0;
 
-            for (int x = 0; x < image.Width; x++)
+            for (int x = 0; x < image.Height; x++)
             {
-                for (int y = 0; y < image.Height; y++)
+                for (int y = 0; y < image.Width; y++)
                 {
                     _zerothMoment += image.Pixels[index];
                     _firstMomentX += image.Pixels[index] * y;
