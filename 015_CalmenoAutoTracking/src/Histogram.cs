@@ -141,9 +141,9 @@ namespace Calmeno.AutoTracking
             float totalKernelValue = 0;
             float x, y;
             int pixelIndex = 0;
-            for (var j = 0; j < image.Width; j++)
+            for (var j = 0; j < image.Height; j++)
             {
-                for (var k = 0; k < image.Height; k++)
+                for (var k = 0; k < image.Width; k++)
                 {
                     // Coordinates are scaled by half the image size, so r = 1 at the image edge.
                     // The cone kernel 2(1−r)/π is 2/π at the centre and 0 at r ≥ 1.
@@ -347,9 +347,9 @@ namespace Calmeno.AutoTracking
             float totalKernelValue = 0;
             float x, y;
             int pixelIndex = 0;
-            for (int j = 0; j < image.Width; j++)
+            for (int j = 0; j < image.Height; j++)
             {
-                for (int k = 0; k < image.Height; k++)
+                for (int k = 0; k < image.Width; k++)
                 {
                     x = (float)(2.0 * (k - cx) / image.Width);
                     y = (float)(-2.0 * (j - cy) / image.Height);
