@@ -28,19 +28,31 @@ using System.Windows.Media.Imaging;
             int x = (int)rect.X;
             int y = (int)rect.Y;
 
-            // This check only catches a start past the far edge, not a negative one.
+            // A start past the far edge is refused; a negative one is clipped to 0 below.
             if (x > originalWidth || y > originalHeight)
             {
                 throw new ArgumentException("Прямоугольник выделения выходит за рамки изображения.", "rect");
             }
 
             this.Width = (int)rect.Width;
+            if (x < 0)
+            {
+                this.Width += x;
+                x = 0;
+            }
+
             if (this.Width + x > originalWidth)
             {
                 this.Width = originalWidth - x;
             }
 
             this.Height = (int)rect.Height;
+            if (y < 0)
+            {
+                this.Height += y;
+                y = 0;
+            }
+
             if (this.Height + y > originalHeight)
             {
                 this.Height = originalHeight - y;
