@@ -182,14 +182,14 @@ namespace Calmeno.AutoTracking
         private void ConvertToYuv()
         {
             // BT.601 weights. Before scaling, U can be negative down to about −0.436 and V down to
-            // about −0.615.
+            // about −0.615, so each is shifted by its bound and scaled to 0 - 255.
             var y = (0.299f * (this.R / 255f)) + (0.587f * (this.G / 255f)) + (0.114f * (this.B / 255f));
             var u = (-0.14713f * (this.R / 255f)) - (0.28886f * (this.G / 255f)) + (0.436f * (this.B / 255f));
             var v = (0.615f * (this.R / 255f)) - (0.51499f * (this.G / 255f)) - (0.10001f * (this.B / 255f));
 
             this.Y = (byte)(y * 255);
-            this.U = (byte)(u * 255);
-            this.V = (byte)(v * 255);
+            this.U = (byte)((u + 0.436f) / 0.872f * 255);
+            this.V = (byte)((v + 0.615f) / 1.23f * 255);
         }
     }
 }
