@@ -53,8 +53,8 @@ namespace Calmeno.AutoTracking
                 Histogram.GetSingleBinIndex(ref numBinCh1, ref numBinCh2, ref numBinCh3, ref image.Pixels[i], out index);
 
                 // The ratio is truncated to an integer before scaling. Any ratio below 1 gives 0,
-                // and exactly 1 gives 255.
-                bitmap.Pixels[i] = (byte)(255 * (int)(objectHistogram.Data[index] / contextHistogram.Data[index]));
+                // and 1 or more gives 255.
+                bitmap.Pixels[i] = (byte)(255 * System.Math.Min(1, (int)(objectHistogram.Data[index] / contextHistogram.Data[index])));
             }
 
             return bitmap;
@@ -83,7 +83,7 @@ namespace Calmeno.AutoTracking
             {
                 Histogram.GetSingleBinIndex(ref countCh1, ref countCh2, ref countCh3, ref image.Pixels[i], out index);
 
-                bitmap.Pixels[i] = (byte)(255 * (int)(targetHist.Data[index] / imageHist.Data[index]));
+                bitmap.Pixels[i] = (byte)(255 * System.Math.Min(1, (int)(targetHist.Data[index] / imageHist.Data[index])));
             }
 
             return bitmap;
@@ -115,7 +115,7 @@ namespace Calmeno.AutoTracking
                     imageIndex = x + y * image.Width;
                     Histogram.GetSingleBinIndex(ref countCh1, ref countCh2, ref countCh3, ref image.Pixels[imageIndex], out index);
 
-                    result.Pixels[imageIndex] = (byte)(255 * (int)(targetHist.Data[index] / candidateHist.Data[index]));
+                    result.Pixels[imageIndex] = (byte)(255 * System.Math.Min(1, (int)(targetHist.Data[index] / candidateHist.Data[index])));
                 }
             }
 
@@ -149,7 +149,7 @@ namespace Calmeno.AutoTracking
                     imageIndex = x + y * image.Width;
                     Histogram.GetSingleBinIndex(ref countCh1, ref countCh2, ref countCh3, ref image.Pixels[imageIndex], out index);
 
-                    result.Pixels[imageIndex] = (byte)(255 * (int)(targetHist.Data[index] / candidateHist.Data[index]));
+                    result.Pixels[imageIndex] = (byte)(255 * System.Math.Min(1, (int)(targetHist.Data[index] / candidateHist.Data[index])));
                 }
             }
 
