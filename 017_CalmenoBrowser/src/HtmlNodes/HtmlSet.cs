@@ -12,14 +12,15 @@ namespace Calmeno.Browser.HtmlNodes
     public class HtmlSet : HtmlNode
     {
         /// <summary>
-        /// Set only when a Name attribute is applied; the button handlers and AddItem use it.
+        /// Replaced by a registered one when a Name attribute is applied; the button handlers and AddItem use it.
         /// </summary>
-        private ControlInfo _controlInfo;
+        private ControlInfo _controlInfo = new ControlInfo { ListControls = new List<ControlInfo>() };
         public int Min { get; protected set; }
         public int Max { get; protected set; }
 
         public HtmlSet()
         {
+            Max = -1;
         }
 
         public override UIElement Render()
