@@ -170,12 +170,12 @@ namespace Calmeno.Browser.HtmlNodes
             {
                 // Spanned slots carry the default size of zero, so a spanning cell counts only in
                 // its start row and column.
-                maxHeights[h] = matrix.Row(h).Where(x => x != null).Max(x => x.ContentDesiredSize.Height);
+                maxHeights[h] = matrix.Row(h).Where(x => x != null).Select(x => x.ContentDesiredSize.Height).DefaultIfEmpty(0).Max();
             }
 
             // Each row gets a star share relative to the tallest row: heights 20 and 40 become
             // 0.5* and 1*.
-            var totalMaxHeight = maxHeights.Max();
+            var totalMaxHeight = maxHeights.DefaultIfEmpty(0).Max();
             for (var h = 0; h < matrix.Height; h++)
             {
                 grid.RowDefinitions[h].Height = new GridLength(maxHeights[h] / totalMaxHeight, GridUnitType.Star);
@@ -187,7 +187,7 @@ namespace Calmeno.Browser.HtmlNodes
                 maxWidths[w] = matrix.Column(w).Where(x => x != null).Max(x => x.ContentDesiredSize.Width);
             }
 
-            var totalMaxWidth = maxWidths.Max();
+            var totalMaxWidth = maxWidths.DefaultIfEmpty(0).Max();
             for (int w = 0; w < matrix.Width; w++)
             {
                 grid.ColumnDefinitions[w].Width = new GridLength(maxWidths[w] / totalMaxWidth, GridUnitType.Star);
