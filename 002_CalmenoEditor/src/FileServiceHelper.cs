@@ -890,7 +890,7 @@ namespace Calmeno.Editor
                     _userPwd = wAccount.txtPwd.Password;
                     string projName = wAccount.txtProjName.Text;
                     SettingsProject.Instance.LastUserName = _userLogin;
-                    SettingsProject.Instance.LastUserPwd = _userPwd;
+                    if (SettingsProject.Instance.SavePwd) SettingsProject.Instance.LastUserPwd = _userPwd;
                     SettingsProject.Save();
 
                 // A login must be an activated user; without one the project goes anonymously.
