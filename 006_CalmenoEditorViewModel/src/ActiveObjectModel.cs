@@ -36,7 +36,8 @@ namespace Calmeno.Editor.ViewModel
             _id = id;
             lock (_locker)
             {
-                _idGenerator = _id + 1;
+                if (_id >= _idGenerator)
+                    _idGenerator = _id + 1;
             }
         }
 
