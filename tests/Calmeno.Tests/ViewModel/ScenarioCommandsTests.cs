@@ -22,5 +22,17 @@ namespace Calmeno.Tests.ViewModel
             Assert.Equal(new[] { "PlayFile:20", "Pause:40", "SoundOff:40", "PlayCycle:60", "ExecScenario:70" },
                          sorted.Select(c => c.Type + ":" + c.ExecuteFrame).ToArray());
         }
+
+        [Fact]
+        public void IdsLoadedOutOfOrderDoNotMoveTheCountersBack()
+        {
+            var scenario = new Scenario(1000000);
+            new Scenario(3);
+            Assert.True(new Scenario().ID > scenario.ID);
+
+            var video = new VideoFile(1000000);
+            new VideoFile(3);
+            Assert.True(new VideoFile().ID > video.ID);
+        }
     }
 }
