@@ -29,7 +29,7 @@ namespace Calmeno.Editor.Commands.Service
                 hashPassword = ServiceData.HashPassword;
             }
 
-            StrXmlRequest = "<?xml version=\"1.0\" ?><request><user login=\"" + ServiceData.Login + "\" password=\"" + hashPassword + "\"/><language>" + GetCurrentLanguage() + "</language><version>1.0</version><struct id=\"get_user_info\"/></request>";
+            StrXmlRequest = "<?xml version=\"1.0\" ?><request><user login=\"" + System.Security.SecurityElement.Escape(ServiceData.Login) + "\" password=\"" + hashPassword + "\"/><language>" + GetCurrentLanguage() + "</language><version>1.0</version><struct id=\"get_user_info\"/></request>";
             IsGetCookie = true;
             base.Execute(parameter);
         }
