@@ -37,8 +37,7 @@ namespace Calmeno.Tests.Commands
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _home);
             SettingsProject.Instance.SavePwd = false;
 
-            // The commands read each answer to its end but never close it: .NET then frees the connection,
-            // Mono holds it, and two held connections (the default limit) would stall the third request.
+            // The commands close each answer once read; the raised limit leaves room to spare.
             ServicePointManager.DefaultConnectionLimit = 20;
             var prefix = Loopback.FreePrefix();
             _server = new ServicesServer(prefix, XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.xml")));
@@ -139,6 +138,28 @@ namespace Calmeno.Tests.Commands
             Run(new GetServiceTypes(), null);
             Assert.Equal("Service temporarily unavailable", error);
             Assert.True(onDispatcher);
+        }
+
+        [Fact]
+        public void AServiceNameWithMarkupCharactersIsSentAsText()
+        {
+            LogIn("demo");
+            Run(new GetServiceTypes(), null);
+            Run(new GetEditServiceForm(), "link");
+            _data.CurrentService.Name = "Tom & Jerry <b>";
+            Run(new EditService(), null);
+            Assert.Equal("", _data.ErrorString);
+            Assert.Equal("Tom & Jerry <b>", Assert.Single(ReloadLinkType().Services).Name);
+        }
+
+        [Fact]
+        public void EachAnswerReleasesItsConnection()
+        {
+            var prefix = (string)Calmeno.Editor.ViewModel.Properties.Settings.Default["ServicesServer"];
+            ServicePointManager.FindServicePoint(new Uri(prefix)).ConnectionLimit = 1;
+            LogIn("demo");
+            Run(new GetServiceTypes(), null);
+            Assert.Equal(3, _data.ServiceTypes.Count);
         }
 
         [Fact]
