@@ -209,8 +209,7 @@ namespace Calmeno.Log
 
         public void ReadFromXmlFile()
         {
-            bool adsd = XmlSettingsProgram.ExistsFile();
-            if (!adsd)
+            if (!XmlSettingsProgram.ExistsFile())
             {
                 WriteToXmlFile();
             }
