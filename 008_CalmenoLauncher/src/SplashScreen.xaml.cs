@@ -241,9 +241,7 @@ namespace Calmeno.Launcher
 		static void OnInstallComplete()
 		{
 			InstallComplete();
-			bool mainExe = File.Exists(MainApplicationPath);
-
-			if (mainExe)
+			if (File.Exists(MainApplicationPath))
 				TryStartMainApplication();
 
 			Application.Current.Shutdown();
