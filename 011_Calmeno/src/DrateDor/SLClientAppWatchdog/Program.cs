@@ -112,10 +112,10 @@ namespace Calmeno.DrateDor.SLClientAppWatchdog
             if (!File.Exists(adobeInstutility))
                 return false;
 
-            var slInstall = Process.Start(adobeInstutility);
-            if (slInstall != null)
+            var adobeAirInstall = Process.Start(adobeInstutility);
+            if (adobeAirInstall != null)
             {
-                slInstall.WaitForExit();
+                adobeAirInstall.WaitForExit();
             }
 
             return true;
