@@ -162,7 +162,7 @@ namespace CodingToFlv
         /// </summary>
         public static void Coding(object obj)
         {
-          Window1 wnd = (Window1)(obj as Window1);
+          Window1 wnd = obj as Window1;
 
           Process prFfmpeg = new Process();
 
