@@ -322,8 +322,8 @@ namespace Install
             // Unregistering reads paths from the assembly location, because the install context's
             // "target" parameter is read only during commit.
             string strRegSvr32 = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.System), "regsvr32.exe");
-            string filePat = Path.Combine(path, "DivXDecH264.ax");
-            string filePath = Path.Combine(path, "FLVSplitter.ax");
+            string divxDecoderPath = Path.Combine(path, "DivXDecH264.ax");
+            string flvSplitterPath = Path.Combine(path, "FLVSplitter.ax");
 
             // Only the first matching CLSID is checked. The filter is unregistered only when it
             // points at the copy in this package's directory, so a filter that another product
@@ -335,7 +335,7 @@ namespace Install
                 // This is a plain case-sensitive string comparison, so the same file written with
                 // different case or a different path form will not match and will not be
                 // unregistered.
-                if (codecFile == filePath)
+                if (codecFile == flvSplitterPath)
                 {
                     this.UnInstalCodec(strRegSvr32, codecFile);
                 }
@@ -345,7 +345,7 @@ namespace Install
             if (regKeys.Count > 0)
             {
                 string codecFile = this.GetFilePath(regKeys[0]);
-                if (codecFile == filePat)
+                if (codecFile == divxDecoderPath)
                 {
                     this.UnInstalCodec(strRegSvr32, codecFile);
                 }
@@ -365,8 +365,8 @@ namespace Install
                 // Context.Parameters["target"] must be passed in by the setup, for example as
                 // /target="[TARGETDIR]\". If it is missing, Path.Combine throws and the catch
                 // below reports the error.
-                string filePat = Path.Combine(Context.Parameters["target"], "DivXDecH264.ax");
-                string filePath = Path.Combine(Context.Parameters["target"], "FLVSplitter.ax");
+                string divxDecoderPath = Path.Combine(Context.Parameters["target"], "DivXDecH264.ax");
+                string flvSplitterPath = Path.Combine(Context.Parameters["target"], "FLVSplitter.ax");
 
                 // Registration is skipped when the filter is already registered and its
                 // InprocServer32 file still exists. A registration that points at a deleted file
@@ -379,12 +379,12 @@ namespace Install
                     // without a server path also leads to registration.
                     if (!File.Exists(codecFile))
                     {
-                        this.InstalCodec(strRegSvr32, filePath);
+                        this.InstalCodec(strRegSvr32, flvSplitterPath);
                     }
                 }
                 else
                 {
-                    this.InstalCodec(strRegSvr32, filePath);
+                    this.InstalCodec(strRegSvr32, flvSplitterPath);
                 }
 
                 regKeys = this.GetRegKeysCodec("DivX H.264 Decoder", "DivX H.264 Decoder About");
@@ -393,12 +393,12 @@ namespace Install
                     string codecFile = this.GetFilePath(regKeys[0]);
                     if (!File.Exists(codecFile))
                     {
-                        this.InstalCodec(strRegSvr32, filePat);
+                        this.InstalCodec(strRegSvr32, divxDecoderPath);
                     }
                 }
                 else
                 {
-                    this.InstalCodec(strRegSvr32, filePat);
+                    this.InstalCodec(strRegSvr32, divxDecoderPath);
                 }
 
                 // The parent key is created first because OpenSubKey with write access returns
