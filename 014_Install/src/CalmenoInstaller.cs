@@ -291,14 +291,14 @@ namespace Install
                     {
                         Assembly curAssem = System.Reflection.Assembly.GetExecutingAssembly();
                         string path = Path.GetDirectoryName(curAssem.Location);
-                        string strRegSvr32 = Path.Combine(path, "ffdshow.exe");
-                        Process regSvr32 = new Process();
-                        regSvr32.StartInfo.FileName = strRegSvr32;
-                        regSvr32.StartInfo.Arguments = "";
-                        regSvr32.Start();
+                        string ffdshowSetupPath = Path.Combine(path, "ffdshow.exe");
+                        Process ffdshowSetup = new Process();
+                        ffdshowSetup.StartInfo.FileName = ffdshowSetupPath;
+                        ffdshowSetup.StartInfo.Arguments = "";
+                        ffdshowSetup.Start();
                         // The install step waits until the decoder setup exits before it
                         // continues.
-                        regSvr32.WaitForExit();
+                        ffdshowSetup.WaitForExit();
                     }
                 }
             }
