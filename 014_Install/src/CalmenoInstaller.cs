@@ -457,10 +457,10 @@ namespace Install
         /// <summary>
         /// GetRegKeysCodec
         /// </summary>
-        /// <param name="param1">param1</param>
-        /// <param name="param2">param2</param>
+        /// <param name="friendlyName1">friendlyName1</param>
+        /// <param name="friendlyName2">friendlyName2</param>
         /// <returns>List<string></returns>
-        private List<string> GetRegKeysCodec(string param1, string param2)
+        private List<string> GetRegKeysCodec(string friendlyName1, string friendlyName2)
         {
             List<string> result = new List<string>();
 
@@ -479,7 +479,7 @@ namespace Install
                 // the filter's registered friendly name exactly; a subkey with no default value or
                 // a non-string one never matches. Each subkey is opened twice and none of the
                 // opened keys are closed.
-                var names = keysCLSID.GetSubKeyNames().Where(x => (keysCLSID.OpenSubKey(x).GetValue("") as string) == param1 || (keysCLSID.OpenSubKey(x).GetValue("") as string) == param2);
+                var names = keysCLSID.GetSubKeyNames().Where(x => (keysCLSID.OpenSubKey(x).GetValue("") as string) == friendlyName1 || (keysCLSID.OpenSubKey(x).GetValue("") as string) == friendlyName2);
 
                 if (names != null)
                 {
