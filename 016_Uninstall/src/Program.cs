@@ -24,18 +24,18 @@ namespace Uninstall
                 if (items.Length > 1 && items[0].ToLower() == "/u")
                 {
                     //Get the unique product GUI passed in the argument.
-                    string GUIProduct = items[1];
+                    string productCode = items[1];
 
                     //Get the folder path where msiexec.exe is located. Avoids hard coding the x86-x64 location bit
-                    string apppath = Environment.GetFolderPath(Environment.SpecialFolder.System);
+                    string systemFolder = Environment.GetFolderPath(Environment.SpecialFolder.System);
                     //Start the Windows installer
                     System.Diagnostics.Process p = new System.Diagnostics.Process();
 
                     //Point to the program install
-                    p.StartInfo.FileName = apppath + "\\msiexec.exe";
+                    p.StartInfo.FileName = systemFolder + "\\msiexec.exe";
 
                     //Use /I as the custom install due to the fact that the /x works as a normal uninstall
-                    p.StartInfo.Arguments = " /i \"" + GUIProduct.Replace("\"", "") + "\"";
+                    p.StartInfo.Arguments = " /i \"" + productCode.Replace("\"", "") + "\"";
 
                     //Start the process
                     p.Start();
