@@ -79,8 +79,7 @@ namespace Calmeno.Markup
 		/// there.
 		/// </summary>
 		public List<Marker> GetMarkers(int x, int y) {
-		    List<Marker> list = _markers.Where(marker => ((marker.X == x) && (marker.Y == y))).ToList();
-		    return list;
+		    return _markers.Where(marker => ((marker.X == x) && (marker.Y == y))).ToList();
 		}
 		
 		private void SetNewSize() {
