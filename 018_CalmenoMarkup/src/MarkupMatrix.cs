@@ -146,8 +146,7 @@ namespace Calmeno.Markup
 	            }
 	        }
 	        foreach (ObjectMap om in objectMapList.Values) {
-	            objectMap = om;
-	            objectMap.FinishMapping();
+	            om.FinishMapping();
 	        }
 	        // The same Marker objects are added by reference rather than copied.
 	        objectMapList.Markers.AddRange(Markers);
