@@ -44,14 +44,14 @@ namespace Calmeno.Markup
         /// Counts how many cells from (x, y) onward share that cell's id along the given direction,
         /// never less than 1 and stopping at the matrix edge. For example, ids 5,5,5,2 give 3.
         /// </summary>
-        public static ushort GetStretchLen(Calmeno.Markup.MarkupMatrix matrix, ushort x, ushort y, CodingType level) {
+        public static ushort GetStretchLen(Calmeno.Markup.MarkupMatrix matrix, ushort x, ushort y, CodingType direction) {
             if (matrix == null) throw new ArgumentNullException("matrix");
             uint cell = matrix[x, y];
             var offsetPoint = new PointT<ushort>(x, y);
-            ushort maxOffset = (ushort)(level == CodingType.Horizontal ? matrix.Width - x : matrix.Height - y);
+            ushort maxOffset = (ushort)(direction == CodingType.Horizontal ? matrix.Width - x : matrix.Height - y);
             ushort index = 1;
             for (; index < maxOffset; ++index) {
-                if (level == CodingType.Horizontal) {
+                if (direction == CodingType.Horizontal) {
                     ++offsetPoint.X;
                 } else {
                     ++offsetPoint.Y;
