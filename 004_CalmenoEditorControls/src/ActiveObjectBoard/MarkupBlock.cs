@@ -141,41 +141,41 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
 
             MenuItem mi = new MenuItem();
             mi.Header = "Copy";
-            Image bi3 = new Image();
-            bi3.Source =  new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/Calmeno.Editor.Controls;component/ActiveObjectBoard/Assets/Copy.png"));
-            bi3.Width = 16;
-            bi3.Height = 16;
-            mi.Icon = bi3;
+            Image copyIcon = new Image();
+            copyIcon.Source =  new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/Calmeno.Editor.Controls;component/ActiveObjectBoard/Assets/Copy.png"));
+            copyIcon.Width = 16;
+            copyIcon.Height = 16;
+            mi.Icon = copyIcon;
             mi.Click += mi_CopyClick;
             cmenu.Items.Add(mi);
 
             pasteMi = new MenuItem();
             pasteMi.Header = "Paste";
-            bi3 = new Image();
-            bi3.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/Calmeno.Editor.Controls;component/ActiveObjectBoard/Assets/edit-paste.png"));
-            bi3.Width = 16;
-            bi3.Height = 16;
-            pasteMi.Icon = bi3;
+            Image pasteIcon = new Image();
+            pasteIcon.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/Calmeno.Editor.Controls;component/ActiveObjectBoard/Assets/edit-paste.png"));
+            pasteIcon.Width = 16;
+            pasteIcon.Height = 16;
+            pasteMi.Icon = pasteIcon;
             pasteMi.Click += mi_PasteClick;
             cmenu.Items.Add(pasteMi);
 
             cutMi = new MenuItem();
             cutMi.Header = "Cut";
-            bi3 = new Image();
-            bi3.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/Calmeno.Editor.Controls;component/ActiveObjectBoard/Assets/Scissors.png"));
-            bi3.Width = 16;
-            bi3.Height = 16;
-            cutMi.Icon = bi3;
+            Image cutIcon = new Image();
+            cutIcon.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/Calmeno.Editor.Controls;component/ActiveObjectBoard/Assets/Scissors.png"));
+            cutIcon.Width = 16;
+            cutIcon.Height = 16;
+            cutMi.Icon = cutIcon;
             cutMi.Click += mi_CutClick;
             cmenu.Items.Add(cutMi);
 
             deleteMi  = new MenuItem();
             deleteMi.Header = "Delete";
-            bi3 = new Image();
-            bi3.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/Calmeno.Editor.Controls;component/ActiveObjectBoard/Assets/button_cancel.png"));
-            bi3.Width = 16;
-            bi3.Height = 16;
-            deleteMi.Icon = bi3;
+            Image deleteIcon = new Image();
+            deleteIcon.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/Calmeno.Editor.Controls;component/ActiveObjectBoard/Assets/button_cancel.png"));
+            deleteIcon.Width = 16;
+            deleteIcon.Height = 16;
+            deleteMi.Icon = deleteIcon;
             deleteMi.Click += mi_DeleteClick;
             cmenu.Items.Add(deleteMi);
 
