@@ -583,31 +583,31 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
             {
                 double mouse = e.GetPosition(_strip).X;
                 // BlockPoint.X holds the start frame and BlockPoint.Y the length in frames, as the
-                // other handlers also read it. newWidth below is the frame under the pointer,
+                // other handlers also read it. newEndFrame below is the frame under the pointer,
                 // which becomes the new end frame.
-                uint maxFrame = (uint) VM.BlockPoint.X;
+                uint startFrame = (uint) VM.BlockPoint.X;
 
-                uint newWidth = _strip.ActiveObjectBoard.Ruler.GetFrameNumber(mouse);
+                uint newEndFrame = _strip.ActiveObjectBoard.Ruler.GetFrameNumber(mouse);
 
-                newWidth = SetMagneticToCurrentFrame(newWidth);
+                newEndFrame = SetMagneticToCurrentFrame(newEndFrame);
                 // The right edge snaps first to the current frame, then to a neighbour's start,
                 // and the neighbour wins if both apply.
-                newWidth = SetMagneticToStartAdjacentFrame(newWidth);
+                newEndFrame = SetMagneticToStartAdjacentFrame(newEndFrame);
 
                 // Keeps the end at least one frame past the start. With start 100 and the pointer
                 // on frame 90, the end becomes 101 and the block is one frame wide.
-                if (newWidth < (maxFrame + 1))
+                if (newEndFrame < (startFrame + 1))
                 {
-                    newWidth = maxFrame + 1;
+                    newEndFrame = startFrame + 1;
                 }
 
-                uint newWidth1 = newWidth - maxFrame;
-                Width = newWidth1 * _strip.ActiveObjectBoard.Ruler.FrameWidth;
+                uint widthInFrames = newEndFrame - startFrame;
+                Width = widthInFrames * _strip.ActiveObjectBoard.Ruler.FrameWidth;
                 // The start is re-applied on every move, so the left edge stays anchored while
                 // only the width changes.
-                _translateTransform.X = _strip.ActiveObjectBoard.Ruler.GetFramePosition(maxFrame);
+                _translateTransform.X = _strip.ActiveObjectBoard.Ruler.GetFramePosition(startFrame);
 
-                VM.ContinueRightSideResize(newWidth);
+                VM.ContinueRightSideResize(newEndFrame);
             }
         }
 
@@ -649,16 +649,16 @@ namespace Calmeno.Editor.Controls.ActiveObjectBoard
                 newPoint = SetMagneticToEndAdjacentFrame(newPoint);
 
                 // End frame = start + length. It stays fixed while the left edge moves.
-                uint maxFrame = (uint)(VM.BlockPoint.X + VM.BlockPoint.Y);
+                uint endFrame = (uint)(VM.BlockPoint.X + VM.BlockPoint.Y);
                 // Keeps the start at least one frame before the end. Start 100 and length 50 give
                 // end 150, and dragging to frame 160 clamps the start to 149.
-                if (newPoint > (maxFrame - 1))
+                if (newPoint > (endFrame - 1))
                 {
-                    newPoint = maxFrame - 1;
+                    newPoint = endFrame - 1;
                 }
 
-                uint newWidth1 = maxFrame - newPoint;
-                Width = newWidth1 * _strip.ActiveObjectBoard.Ruler.FrameWidth;
+                uint widthInFrames = endFrame - newPoint;
+                Width = widthInFrames * _strip.ActiveObjectBoard.Ruler.FrameWidth;
                 _translateTransform.X = _strip.ActiveObjectBoard.Ruler.GetFramePosition(newPoint);
 
                 VM.ContinueLeftSideResize(newPoint);
