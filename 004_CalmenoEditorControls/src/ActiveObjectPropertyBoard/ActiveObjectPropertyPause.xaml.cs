@@ -125,11 +125,11 @@ namespace Calmeno.Editor.Controls.ActiveObjectPropertyBoard
         }
 
         #region Flags
-        bool en;
+        bool _flagExpanded;
         public bool FlagExpanded
         {
-            get { return en; }
-            set { en = value; }
+            get { return _flagExpanded; }
+            set { _flagExpanded = value; }
         }
         #endregion
     }
