@@ -157,8 +157,7 @@ namespace Calmeno.Editor.Controls
                 index -= _stripBrushes.Count;
             }
 
-            GradientBrush brush = _stripBrushes[index];
-            return brush;
+            return _stripBrushes[index];
         }
 
         /// <summary>
@@ -172,8 +171,7 @@ namespace Calmeno.Editor.Controls
                 index -= _blockBrushes.Count;
             }
 
-            GradientBrush brush = _blockBrushes[index];
-            return brush;
+            return _blockBrushes[index];
         }
     }
 }
