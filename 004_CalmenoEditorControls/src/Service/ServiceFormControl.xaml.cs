@@ -250,13 +250,12 @@ namespace Calmeno.Editor.Controls.Service
                     xItems.SetAttributeValue("id", nameList);
                     foreach (var item in group)
                     {
-                        var it = item;
-                        if (it.HtmlControl is CheckBox)
+                        if (item.HtmlControl is CheckBox)
                         {
-                            if (((CheckBox)it.HtmlControl).IsChecked == true)
+                            if (((CheckBox)item.HtmlControl).IsChecked == true)
                             {
                                 var xItem = new XElement("var");
-                                xItem.Value = it.Value;
+                                xItem.Value = item.Value;
                                 xItems.Add(xItem);
                             }
                         }
