@@ -280,15 +280,15 @@ namespace Calmeno.Editor.Controls.Service
                         for (var counterVar = 0; counterVar < item.ListControls[counterStruct].ListControls.Count; counterVar++)
                         {
                             var xVar = new XElement("var");
-                            var var = item.ListControls[counterStruct].ListControls[counterVar];
-                            xVar.SetAttributeValue("id", var.Name);
-                            if (var.HtmlControl is TextBox)
+                            var varControl = item.ListControls[counterStruct].ListControls[counterVar];
+                            xVar.SetAttributeValue("id", varControl.Name);
+                            if (varControl.HtmlControl is TextBox)
                             {
-                                xVar.Value = ((TextBox)var.HtmlControl).Text;
+                                xVar.Value = ((TextBox)varControl.HtmlControl).Text;
                             }
-                            if (var.HtmlControl is ComboBox)
+                            if (varControl.HtmlControl is ComboBox)
                             {
-                                var comboValue = GetComboBoxValue((ComboBox)var.HtmlControl);
+                                var comboValue = GetComboBoxValue((ComboBox)varControl.HtmlControl);
                                 if (comboValue != null) xVar.Value = comboValue;
                             }
 
@@ -323,10 +323,10 @@ namespace Calmeno.Editor.Controls.Service
             // again, so an edited var moves to the end of the struct.
             var xElement = xmlProperty.Elements().SingleOrDefault(x => x.FirstAttribute.Value == name);
             if (xElement != null) xElement.Remove();
-            var xPm = new XElement("var");
-            xPm.SetAttributeValue("id", name);
-            xPm.Value = value;
-            xmlProperty.Add(xPm);
+            var xVar = new XElement("var");
+            xVar.SetAttributeValue("id", name);
+            xVar.Value = value;
+            xmlProperty.Add(xVar);
         }
 
         private void OpenFileButton_Click(object sender, RoutedEventArgs e)
