@@ -98,8 +98,8 @@ namespace Calmeno.Editor.Controls.Service
                ComboBoxServices.SelectedIndex = FindServiceInData(service.LinkService);
                if (ContControlType == ContentControlType.picture)
                {
-                  string strRet = ((Service)sender).LinkImage;
-                  if (strRet != "") ActiveObjectProxy.ActiveObject.PictureContent = service.LinkImage;
+                  string linkImage = ((Service)sender).LinkImage;
+                  if (linkImage != "") ActiveObjectProxy.ActiveObject.PictureContent = service.LinkImage;
                   else
                   {
                      _getEditServiceForm.Execute(service);
@@ -313,17 +313,17 @@ namespace Calmeno.Editor.Controls.Service
         /// </summary>
         public void RefreshSelectService()
         {
-            string testStr = String.Empty;
+            string content = String.Empty;
             if (AvsProject.CurrentProject.ActiveObjects.SelectedItem != null)
             {
-                testStr = AvsProject.CurrentProject.ActiveObjects.SelectedItem.SidebarContent;
-                if (String.IsNullOrEmpty(testStr)) testStr = AvsProject.CurrentProject.ActiveObjects.SelectedItem.PopupContent;
-                if (String.IsNullOrEmpty(testStr)) testStr = AvsProject.CurrentProject.ActiveObjects.SelectedItem.PictureContent;
+                content = AvsProject.CurrentProject.ActiveObjects.SelectedItem.SidebarContent;
+                if (String.IsNullOrEmpty(content)) content = AvsProject.CurrentProject.ActiveObjects.SelectedItem.PopupContent;
+                if (String.IsNullOrEmpty(content)) content = AvsProject.CurrentProject.ActiveObjects.SelectedItem.PictureContent;
             }
-            if (String.IsNullOrEmpty(testStr)) ComboBoxServices.SelectedIndex = 0;
+            if (String.IsNullOrEmpty(content)) ComboBoxServices.SelectedIndex = 0;
             else
             {
-                ComboBoxServices.SelectedIndex = FindServiceInData(testStr);
+                ComboBoxServices.SelectedIndex = FindServiceInData(content);
             }
         }
 
