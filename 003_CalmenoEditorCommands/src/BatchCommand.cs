@@ -15,7 +15,7 @@ namespace Calmeno.Editor.Commands
 
            for (int i = 0; i < commands.Length; i++)
            {
-               var cur = (AvsProjectUndoableCommandBase)commands[i].Clone();
+               var cur = commands[i].Clone();
                cur._isNotVisibleToHistory = true;
                _commands.Add(cur);
            }

@@ -661,7 +661,7 @@ namespace Calmeno.Editor.Commands
 			_redoStartFrm = -1;
 			_redoEndFrm = -1;
 
-			for (; ist < (uint)end; ist++)
+			for (; ist < end; ist++)
 			{
 				_frame = _video.Frames.FirstOrDefault(f => f.StartVideoFrame == (uint)ist);
 				

@@ -292,7 +292,7 @@ namespace Calmeno.Editor.Commands
             PasteMarkup stack = new PasteMarkup
             {
                 _data = _data,
-                Position = (ulong)Position,
+                Position = Position,
                 _selectedActiveObject = _selectedActiveObject,
                 _video = _video,
                 _oldFrames = _oldFrames
