@@ -14,8 +14,7 @@ namespace Calmeno.Editor.Commands {
         public static T GetData<T>() where T : class {
             try {
                 // A wrong type is caught and returns null; nothing stored also gives null.
-                T data = (T)_data;
-                return data;
+                return (T)_data;
             }
             catch {
                 return default(T);
@@ -44,8 +43,7 @@ namespace Calmeno.Editor.Commands {
 
         public static T GetDataByIndex<T>(int index) where T : class {
             try {
-                T data = (T)_list[index];
-                return data;
+                return (T)_list[index];
             }
             catch {
                 return default(T);

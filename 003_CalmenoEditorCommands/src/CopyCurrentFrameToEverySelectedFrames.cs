@@ -89,8 +89,7 @@ namespace Calmeno.Editor.Commands
                     .ToList();
             foreach (var oldframe in oldlist)
             {
-                var tmpf = oldframe;
-                _oldFrames.Add(tmpf);
+                _oldFrames.Add(oldframe);
             }
             // End is exclusive here: for Start 10 and End 13, frames 10, 11 and 12 are written,
             // although the snapshot includes frame 13.

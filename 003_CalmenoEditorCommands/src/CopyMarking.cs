@@ -166,8 +166,7 @@ namespace Calmeno.Editor.Commands
             {
                 foreach (var frame in _frames)
                 {
-                    Frame f = frame;
-                    if (!_video.Frames.Contains(f)) _video.Frames.AddSilent(f);
+                    if (!_video.Frames.Contains(frame)) _video.Frames.AddSilent(frame);
                 }
             }
             else

@@ -164,8 +164,7 @@ namespace Calmeno.Editor.Commands
             ClipboardExt.Clear();
             foreach (var data in callData)
             {
-                var cm = data.Item1;
-                cm.Execute(data.Item2);
+                data.Item1.Execute(data.Item2);
             }
         }
     }

@@ -43,12 +43,11 @@ namespace Calmeno.Editor.Commands
 		
 		public override AvsProjectUndoableCommandBase Clone()
 		{
-			var command = new DeleteStartScenarioCommand()
+			return new DeleteStartScenarioCommand()
 			{
 				_index = AvsProject.StartScenario.Commands.IndexOf( _scenarioCommand ),
 				_scenarioCommand = _scenarioCommand
 			};
-			return command;
 		}
 
 	}

@@ -316,10 +316,9 @@ namespace Calmeno.Editor.Commands
 					}
 
 					//start of new frends marking
-					var ids = frame.ObjectMapList.Markers;
 					// Markers are matched by the absolute value of IdActiveObject, so both signs
 					// of the object's ID are taken.
-					var markers = ids.Where(marker => Math.Abs(marker.IdActiveObject) == _selectedObject.ID).ToList();
+					var markers = frame.ObjectMapList.Markers.Where(marker => Math.Abs(marker.IdActiveObject) == _selectedObject.ID).ToList();
 					if (markers.Count > 0)
 					{
 						if (newFrame == null)

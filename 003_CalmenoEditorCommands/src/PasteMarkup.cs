@@ -289,7 +289,7 @@ namespace Calmeno.Editor.Commands
         /// </summary>
         public override AvsProjectUndoableCommandBase Clone()
         {
-            PasteMarkup stack = new PasteMarkup
+            return new PasteMarkup
             {
                 _data = _data,
                 Position = Position,
@@ -297,7 +297,6 @@ namespace Calmeno.Editor.Commands
                 _video = _video,
                 _oldFrames = _oldFrames
             };
-            return stack;
         }
     }
 }

@@ -89,8 +89,7 @@ namespace Calmeno.Editor.Commands
 			UpdateChildrenProperties();
 			int i = 0;
 			foreach (var p in commandPairs) {
-				var pasteMarkup = p.Item2;
-                pasteMarkup.Execute(new Tuple<ActiveObject, int>(p.Item1, i++));
+                p.Item2.Execute(new Tuple<ActiveObject, int>(p.Item1, i++));
 			}
 
 

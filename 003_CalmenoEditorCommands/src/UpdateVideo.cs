@@ -146,15 +146,13 @@ namespace Calmeno.Editor.Commands
 
 		public override AvsProjectUndoableCommandBase Clone()
 		{
-			UpdateVideo ret = new UpdateVideo
+			return new UpdateVideo
 			                  	{
 			                  		_newFileUri = _newFileUri,
 			                  		_prevFileUri = _prevFileUri,
 			                  		_lastFrameList = _lastFrameList,
 			                  		_newFrameList = _newFrameList
 			                  	};
-
-			return ret;
 		}
 
 
