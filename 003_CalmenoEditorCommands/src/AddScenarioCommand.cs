@@ -30,7 +30,7 @@ namespace Calmeno.Editor.Commands
             // Removes the command from the scenario it reports as its own, while Redo adds it to
             // _scenario. These are the same list only if the command keeps the scenario it was
             // created with.
-            bool c = _scenarioCommand.Scenario.Commands.Remove(_scenarioCommand);
+            _scenarioCommand.Scenario.Commands.Remove(_scenarioCommand);
         }
 
         public override void Redo()

@@ -26,7 +26,7 @@ namespace Calmeno.Editor.Commands
         public override void Undo()
         {
             // Removes from the scenario the step itself refers to, not from _scenario.
-            bool res = _scenarioCommand.Scenario.Commands.Remove(_scenarioCommand);
+            _scenarioCommand.Scenario.Commands.Remove(_scenarioCommand);
         }
 
         public override void Redo()

@@ -30,7 +30,7 @@ namespace Calmeno.Editor.Commands
         {
             // Removes by reference from the command's own scenario. Redo then appends it to the
             // end of _scenario.
-            bool c = _scenarioCommand.Scenario.Commands.Remove(_scenarioCommand);
+            _scenarioCommand.Scenario.Commands.Remove(_scenarioCommand);
         }
 
         public override void Redo()

@@ -87,7 +87,7 @@ namespace Calmeno.Editor.Commands
         public override void Undo()
         {
             // Removal is by reference, so it removes only this command instance.
-            bool c = AvsProject.StartScenario.Commands.Remove(_scenarioCommand);
+            AvsProject.StartScenario.Commands.Remove(_scenarioCommand);
         }
 
         public override void Redo()

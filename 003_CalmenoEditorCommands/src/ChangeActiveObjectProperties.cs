@@ -432,7 +432,7 @@ namespace Calmeno.Editor.Commands
             }
             else
             {
-                bool isRemoved = AvsProject.Scenarios.Remove(activeObject.Scenario);
+                AvsProject.Scenarios.Remove(activeObject.Scenario);
                 activeObject.Scenario = null;
             }
         }

@@ -29,7 +29,7 @@ namespace Calmeno.Editor.Commands
 
         private void ExecuteInternal()
         {
-            bool c = _scenarioCommand.Scenario.Commands.Remove(_scenarioCommand);
+            _scenarioCommand.Scenario.Commands.Remove(_scenarioCommand);
         }
 
         public override void Undo()

@@ -24,7 +24,7 @@ namespace Calmeno.Editor.Commands
 
 		private void ExecuteInternal()
 		{
-			var removeResult = AvsProject.StartScenario.Commands.Remove(_scenarioCommand);
+			AvsProject.StartScenario.Commands.Remove(_scenarioCommand);
 			if (AvsProject.StartScenario.Commands.SelectedItem == _scenarioCommand)
 			{
 				AvsProject.StartScenario.Commands.SelectedItem = null;

@@ -34,7 +34,7 @@ namespace Calmeno.Editor.Commands
             {
                 AvsProject.SelectedItem = null;
             }
-            bool res = AvsProject.Videos.Remove(_video);
+            AvsProject.Videos.Remove(_video);
         }
 
         public override void Undo()

@@ -424,7 +424,7 @@ namespace Calmeno.Editor.Commands
 
 		private void ExecuteInternal()
 		{
-			bool isSuccessfull =  AvsProject.Scenarios.Remove(_scenario);
+			AvsProject.Scenarios.Remove(_scenario);
 		}
 
 
@@ -484,7 +484,7 @@ namespace Calmeno.Editor.Commands
 
 		public override void Undo()
 		{
-			bool isSuccessfull = AvsProject.Scenarios.Remove(_scenario);
+			AvsProject.Scenarios.Remove(_scenario);
 		}
 
 
@@ -783,7 +783,7 @@ namespace Calmeno.Editor.Commands
 					// being restored.
 					if (_undoObjectMapList.Count == 0 && _undoObjectMapList.Markers.Count == 0)
 					{
-						bool result = _video.Frames.Remove(_frame);
+						_video.Frames.Remove(_frame);
 					}
 					else
 					{

@@ -156,7 +156,7 @@ namespace Calmeno.Editor.Commands
                     {
                         // All existing markers of the target object are removed so pasted markers
                         // replace them instead of adding to them.
-                        var resultsRemove = f.ObjectMapList.Markers.Remove(markerFrame);
+                        f.ObjectMapList.Markers.Remove(markerFrame);
                     }
                     f.ObjectMapList.Markers.AddRange(bufferMarkers);
                 }
@@ -221,7 +221,7 @@ namespace Calmeno.Editor.Commands
                         var markersFrame = frame.ObjectMapList.Markers.Where(markersOldPredicate??(markersOldPredicate= marker => Math.Abs(marker.IdActiveObject) == _data.ActiveObjects[j].ID)).ToList();
                         foreach (var markerFrame in markersFrame)
                         {
-                            var resultsRemove = frame.ObjectMapList.Markers.Remove(markerFrame);
+                            frame.ObjectMapList.Markers.Remove(markerFrame);
                         }
                         frame.ObjectMapList.Markers.AddRange(bufferMarkers);
                     }

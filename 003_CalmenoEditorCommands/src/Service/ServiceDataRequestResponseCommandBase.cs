@@ -115,7 +115,7 @@ namespace Calmeno.Editor.Commands.Service
         {
             try
             {
-                IAsyncResult res = ((ServiceDataRequestResponseCommandBase)cmd)._request.BeginGetRequestStream(ReadCallback, cmd);
+                ((ServiceDataRequestResponseCommandBase)cmd)._request.BeginGetRequestStream(ReadCallback, cmd);
             }
             catch
             {
