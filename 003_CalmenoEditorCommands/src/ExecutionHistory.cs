@@ -24,7 +24,7 @@ namespace Calmeno.Editor.Commands
 		private static readonly Stack<AvsProjectUndoableCommandBase> _future;
 		private static readonly Stack<AvsProjectUndoableCommandBase> _past;
 		private static Stack<AvsProjectUndoableCommandBase> _tempQueue;
-		private static ItemList<UndoableCommandExtender> dq;
+		private static ItemList<UndoableCommandExtender> _history;
 
 		public static Stack<AvsProjectUndoableCommandBase> Future
 		{
@@ -38,8 +38,8 @@ namespace Calmeno.Editor.Commands
 
 		public static ItemList<UndoableCommandExtender> History 
 		{ 
-			get { return dq; } 
-			private set { dq = value; } 
+			get { return _history; } 
+			private set { _history = value; } 
 		}
 
 
@@ -67,14 +67,14 @@ namespace Calmeno.Editor.Commands
 			if (_isInternalChanging) return;
 
 			var selectedItem = History.SelectedItem;
-			var currentItem = History.Count;
-			if (History.SelectedItem != null) currentItem = History.IndexOf(selectedItem);
+			var currentIndex = History.Count;
+			if (History.SelectedItem != null) currentIndex = History.IndexOf(selectedItem);
 
 			// The flag stays set while stepping so that Undo and Redo do not move the selection,
 			// which would re-enter this handler.
 			_isInternalChanging = true;
 			
-			int elementsToChange = History.Count - currentItem;
+			int elementsToChange = History.Count - currentIndex;
 
 			if (_future.Count < elementsToChange)
 			{
@@ -121,10 +121,10 @@ namespace Calmeno.Editor.Commands
 					_isInternalChanging = true;
 					// After a redo the selection moves to the step after this one. Past the last
 					// step it becomes null, meaning everything is applied.
-					var currentItem = History.IndexOf(command.Extender) + 1;
+					var currentIndex = History.IndexOf(command.Extender) + 1;
 					
-					if (currentItem >= History.Count) History.SelectedItem = null;
-					else History.SelectedItem = History[currentItem];
+					if (currentIndex >= History.Count) History.SelectedItem = null;
+					else History.SelectedItem = History[currentIndex];
 
 					_isInternalChanging = false;
 				}
@@ -708,12 +708,12 @@ namespace Calmeno.Editor.Commands
 
 					if (markers != null && markers.Count() > 0)
 					{
-						foreach (var mrkr in markers)
+						foreach (var marker in markers)
 						{
-							if (mrkr != null)
+							if (marker != null)
 							{
-								_frame.ObjectMapList.Markers.RemoveAll(m => m.IdActiveObject == mrkr.IdActiveObject);
-								_frame.ObjectMapList.Markers.Add(mrkr);
+								_frame.ObjectMapList.Markers.RemoveAll(m => m.IdActiveObject == marker.IdActiveObject);
+								_frame.ObjectMapList.Markers.Add(marker);
 							}
 						}
 					}
