@@ -44,13 +44,13 @@ namespace Calmeno.Editor.Commands
         {
             // Only frames that already hold a map for the active object are candidates; the frame
             // at Position is preferred, otherwise the first at or after the range start.
-            var res = _video.Frames.Where(f => f.ObjectMapList.ContainsKey(_activeObject.ID)).ToList();
-            var res2 = res.Where(f => (f.StartVideoFrame == Position));
-            if (!res2.Any())
+            var framesWithMap = _video.Frames.Where(f => f.ObjectMapList.ContainsKey(_activeObject.ID)).ToList();
+            var startFrames = framesWithMap.Where(f => (f.StartVideoFrame == Position));
+            if (!startFrames.Any())
             {
-                res2 = res.Where(f => (f.StartVideoFrame >= SelectedRange.Start));
+                startFrames = framesWithMap.Where(f => (f.StartVideoFrame >= SelectedRange.Start));
             }
-            return res2.FirstOrDefault();
+            return startFrames.FirstOrDefault();
         }
 
         private void ExecuteInternal()
