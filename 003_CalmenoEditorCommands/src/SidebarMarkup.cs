@@ -42,13 +42,13 @@ namespace Calmeno.Editor.Commands
             
             // The parameter is an ActiveObject used only as a carrier of the new values; the
             // settings are written to the ActiveObject property, not to this argument.
-            var cmImageMode = (ActiveObject)parameter;
-            _newSidebarLocation = cmImageMode.SidebarLocation;
-            _newSidebarSize = cmImageMode.SidebarSize;
-            _newSidebarSizeType = cmImageMode.SidebarSizeType;
-            _newSidebarEnableBehaviour = cmImageMode.SidebarBehaviour;
-            _newPopupEnableBehaviour = cmImageMode.PopupBehaviour;
-            _newImageEnableBehaviour = cmImageMode.PictureBehaviour;
+            var newValues = (ActiveObject)parameter;
+            _newSidebarLocation = newValues.SidebarLocation;
+            _newSidebarSize = newValues.SidebarSize;
+            _newSidebarSizeType = newValues.SidebarSizeType;
+            _newSidebarEnableBehaviour = newValues.SidebarBehaviour;
+            _newPopupEnableBehaviour = newValues.PopupBehaviour;
+            _newImageEnableBehaviour = newValues.PictureBehaviour;
             
             // The nested command is created before base.Execute and hidden from history, so only
             // this command shows up as one undo step.
