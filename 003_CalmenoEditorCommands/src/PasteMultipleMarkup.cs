@@ -66,7 +66,7 @@ namespace Calmeno.Editor.Commands
 
 		public override void Execute( object parameter )
 		{
-            ActiveObject markup = parameter as ActiveObject;
+            ActiveObject activeObject = parameter as ActiveObject;
 			List<Tuple<ActiveObject, PasteMarkup>> commandPairs = new List<Tuple<ActiveObject, PasteMarkup>>();
 			_internalCommands.Clear();
 
@@ -78,7 +78,7 @@ namespace Calmeno.Editor.Commands
 			}
 			else
 			{
-				var objects = new[] { markup }.Extract().ToArray();
+				var objects = new[] { activeObject }.Extract().ToArray();
 				foreach (var p in objects)
 				{
 					var currentCmd = new PasteMarkup();
