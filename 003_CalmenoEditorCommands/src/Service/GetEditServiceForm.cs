@@ -59,19 +59,19 @@ namespace Calmeno.Editor.Commands.Service
                 ServiceData.CurrentService = _serv;
                 ServiceData.CurrentService.Markup = xml;
 
-                var s = (from x in xml.Elements()
+                var structElement = (from x in xml.Elements()
                          where x.Name == "struct"
                          select x).SingleOrDefault();
 
-                if (s != null)
+                if (structElement != null)
                 {
-                    var res = (from x in s.Elements()
+                    var currentUrlVar = (from x in structElement.Elements()
                                where x.Name == "var" && x.FirstAttribute.Value == "current_url"
                                select x).SingleOrDefault();
                     // LinkImage is cleared when current_url is absent; with no struct at all it is
                     // left untouched.
-                    if (res != null)
-                        ServiceData.CurrentService.LinkImage = (res.Value);
+                    if (currentUrlVar != null)
+                        ServiceData.CurrentService.LinkImage = (currentUrlVar.Value);
                     else
                         ServiceData.CurrentService.LinkImage = "";
                 }

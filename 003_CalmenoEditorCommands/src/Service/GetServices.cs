@@ -34,8 +34,8 @@ namespace Calmeno.Editor.Commands.Service
                 if (element != null)
                     if (element.FirstAttribute.Value == "services")
                     {
-                        var ss = element.Elements().Where(x => x.Name == "struct");
-                        foreach (var xElement in ss)
+                        var serviceStructs = element.Elements().Where(x => x.Name == "struct");
+                        foreach (var xElement in serviceStructs)
                         {
                             var service = new Calmeno.Editor.ViewModel.Service.Service();
                             var vars = xElement.Elements().Where(x => x.Name == "var");

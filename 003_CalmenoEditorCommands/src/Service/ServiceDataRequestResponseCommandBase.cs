@@ -179,13 +179,13 @@ namespace Calmeno.Editor.Commands.Service
                 response.Close();
                 // A parse failure goes to the catch, which only marks completion, so ErrorString
                 // stays empty in that case.
-                var r = XElement.Parse(strXmlResponse);
+                var responseXml = XElement.Parse(strXmlResponse);
 
                 cmd.ServiceData.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                 {
                     // EndResponse runs before the flag flips, so observers of IsRequestCompleted
                     // see the final ErrorString and data.
-                    cmd.EndResponse(r);
+                    cmd.EndResponse(responseXml);
                     cmd.ServiceData.IsRequestCompleted = true;
                 }));
             }
@@ -203,23 +203,23 @@ namespace Calmeno.Editor.Commands.Service
         /// </summary>
         protected virtual bool EndResponse(XElement xml)
         {
-            var s = (from x in xml.Elements()
+            var structElement = (from x in xml.Elements()
                      where x.Name == "struct"
                      select x).SingleOrDefault();
 
-            if (s != null)
+            if (structElement != null)
             {
-                var n = (from x in s.Elements()
+                var errorVar = (from x in structElement.Elements()
                          where x.Name == "var" && x.FirstAttribute.Value == "type" && x.Value == "Error"
                          select x).SingleOrDefault();
 
-                if (n != null)
+                if (errorVar != null)
                 {
-                    var res = (from x in s.Elements()
+                    var messageVar = (from x in structElement.Elements()
                                where x.Name == "var" && x.FirstAttribute.Value == "message"
                                select x).SingleOrDefault();
 
-                    ServiceData.ErrorString = res.Value;
+                    ServiceData.ErrorString = messageVar.Value;
                     return false;
                 }
             }
