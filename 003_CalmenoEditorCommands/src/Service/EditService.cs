@@ -97,7 +97,7 @@ namespace Calmeno.Editor.Commands.Service
       if (base.EndResponse(xml))
       {
         // Resolved before the branches because both of them use the matching type entry.
-        var selectService = ServiceData.ServiceTypes.SingleOrDefault(x => x.Type ==ServiceData.CurrentService.Type);
+        var serviceType = ServiceData.ServiceTypes.SingleOrDefault(x => x.Type ==ServiceData.CurrentService.Type);
         // The ID is still empty here for a create, since it is only filled from the response
         // below.
         if (ServiceData.CurrentService.ID == "")
@@ -108,9 +108,9 @@ namespace Calmeno.Editor.Commands.Service
           if (currentElement != null && currentElement.FirstAttribute.Value == "id")
           {
             ServiceData.CurrentService.ID = currentElement.Value;
-            if (selectService != null)
+            if (serviceType != null)
             {
-              selectService.Services.Add(ServiceData.CurrentService);
+              serviceType.Services.Add(ServiceData.CurrentService);
             }
           }
         }
@@ -124,11 +124,11 @@ namespace Calmeno.Editor.Commands.Service
             if (el != null && el.FirstAttribute.Value == "type" && el.Value == "OK")
             {
               // Assumes a matching type entry exists and already lists a service with this ID;
-              // otherwise selectService or SelectedItem is null here.
-              selectService.Services.SelectedItem = selectService.Services.FirstOrDefault(x => x.ID == ServiceData.CurrentService.ID);
-              selectService.Services.SelectedItem.Name = ServiceData.CurrentService.Name;
-              selectService.Services.SelectedItem.Markup = ServiceData.CurrentService.Markup;
-              selectService.Services.SelectedItem.IdDirectory = ServiceData.CurrentService.IdDirectory;
+              // otherwise serviceType or SelectedItem is null here.
+              serviceType.Services.SelectedItem = serviceType.Services.FirstOrDefault(x => x.ID == ServiceData.CurrentService.ID);
+              serviceType.Services.SelectedItem.Name = ServiceData.CurrentService.Name;
+              serviceType.Services.SelectedItem.Markup = ServiceData.CurrentService.Markup;
+              serviceType.Services.SelectedItem.IdDirectory = ServiceData.CurrentService.IdDirectory;
             }
           }
         }
