@@ -91,7 +91,7 @@ namespace Calmeno.Editor.Commands
                 Frame currentFram = new Frame();
                 ObjectMapList currentObjectMapList = new ObjectMapList();
 
-                int ik = 0;
+                int processedFrames = 0;
 
                 foreach (Frame video_frame in videoFrames)
                 {
@@ -192,7 +192,7 @@ namespace Calmeno.Editor.Commands
                         
                         // videoFrames is a LINQ query, so Count() sorts the source again on every
                         // call.
-                        progressMarkup = (ik * 100.0) / videoFrames.Count();
+                        progressMarkup = (processedFrames * 100.0) / videoFrames.Count();
                         ApiHelper.MarkupResizer.SetProgress(progressMarkup);
                     }
 
@@ -200,7 +200,7 @@ namespace Calmeno.Editor.Commands
                     // same encoded result do not share one instance.
                     currentFram.ObjectMapList=new ObjectMapList(currentObjectMapList);
                     componentsMarkupResize._newMarkupFrame.Add(currentFram);
-                    ik++;
+                    processedFrames++;
 
                     prewFrame=video_frame;
 
@@ -211,7 +211,7 @@ namespace Calmeno.Editor.Commands
                         break;
                     }
                 }
-                progressMarkup = (ik * 100.0) / videoFrames.Count();
+                progressMarkup = (processedFrames * 100.0) / videoFrames.Count();
                 ApiHelper.MarkupResizer.SetProgress(progressMarkup);
                 ApiHelper.MarkupResizer.Close();
             }
