@@ -17,11 +17,11 @@ namespace Calmeno.Editor.Commands
     {
         public int _oldGridSizeX;
         public int _oldGridSizeY;
-        public int _oldCallSize;
+        public int _oldCellSize;
 
         public int _newGridSizeX;
         public int _newGridSizeY;
-        public int _newCallSize;
+        public int _newCellSize;
         
 
         public uint _newVideoWidth;
@@ -34,17 +34,17 @@ namespace Calmeno.Editor.Commands
 
         public event EventHandler EndProgressEvent;
 
-        public MarkupResize (FrameList newMarkupFrame, uint oldVideoWidth, uint oldVideoHeight, int oldCallSize,  uint newVideoWidth, uint newVideoHeight, int newCallSize)
+        public MarkupResize (FrameList newMarkupFrame, uint oldVideoWidth, uint oldVideoHeight, int oldCellSize,  uint newVideoWidth, uint newVideoHeight, int newCellSize)
         {
             _newMarkupFrame = newMarkupFrame;
             // Grid size is how many whole cells fit across the video; a partial cell at the edge
             // is dropped, e.g. 1000 px / 16 = 62 cells. A cell size of zero throws here.
-            _oldGridSizeX = (int)((long)oldVideoWidth / oldCallSize);
-            _oldGridSizeY = (int)((long)oldVideoHeight / oldCallSize);
-            _oldCallSize = oldCallSize;
-            _newGridSizeX = (int)((long)newVideoWidth / newCallSize);
-            _newGridSizeY = (int)((long)newVideoHeight / newCallSize);
-            _newCallSize = newCallSize;
+            _oldGridSizeX = (int)((long)oldVideoWidth / oldCellSize);
+            _oldGridSizeY = (int)((long)oldVideoHeight / oldCellSize);
+            _oldCellSize = oldCellSize;
+            _newGridSizeX = (int)((long)newVideoWidth / newCellSize);
+            _newGridSizeY = (int)((long)newVideoHeight / newCellSize);
+            _newCellSize = newCellSize;
             _newVideoWidth = newVideoWidth;
             _newVideoHeight = newVideoHeight;
             _oldVideoWidth = oldVideoWidth;
@@ -109,27 +109,27 @@ namespace Calmeno.Editor.Commands
                         previousFrameMarkupMatrix.Decode(video_frame.ObjectMapList);
 
                         MarkupMatrix currentFrameMarkupMatrix = new MarkupMatrix(componentsMarkupResize._newGridSizeX, componentsMarkupResize._newGridSizeY);
-                        currentFrameMarkupMatrix.CellSize = componentsMarkupResize._newCallSize;
+                        currentFrameMarkupMatrix.CellSize = componentsMarkupResize._newCellSize;
 
                         double dcx ;
                         double dcy;
                         // The sampling step is capped at one new cell, so every new cell is
                         // visited at least once even when old cells are larger.
-                        if (dx <= componentsMarkupResize._newCallSize)
+                        if (dx <= componentsMarkupResize._newCellSize)
                         {
                             dcx = dx;
                         }
                         else
                         {
-                            dcx = componentsMarkupResize._newCallSize;
+                            dcx = componentsMarkupResize._newCellSize;
                         }
-                        if (dy <= componentsMarkupResize._newCallSize) 
+                        if (dy <= componentsMarkupResize._newCellSize) 
                         {
                             dcy = dy;
                         }
                         else 
                         {  
-                            dcy = componentsMarkupResize._newCallSize;
+                            dcy = componentsMarkupResize._newCellSize;
                         }
 
                         // Sampling starts half a step in, so each sample falls in the middle of a
@@ -140,7 +140,7 @@ namespace Calmeno.Editor.Commands
                             // py is the old row under this sample and cy the new row; either can
                             // run past its grid and is skipped below.
                             int py = (int)((j * 1.0) / (dy * 1.0));
-                            int cy = (int)j / componentsMarkupResize._newCallSize;
+                            int cy = (int)j / componentsMarkupResize._newCellSize;
                             if (cy < componentsMarkupResize._newGridSizeY)
                             {
                                 if (py < componentsMarkupResize._oldGridSizeY)
@@ -149,7 +149,7 @@ namespace Calmeno.Editor.Commands
                                     for (;(i<componentsMarkupResize._newVideoWidth); i += dcx) 
                                     {
                                         int px = (int)((i * 1.0) / (dx * 1.0));
-                                        int cx = (int)i / componentsMarkupResize._newCallSize;
+                                        int cx = (int)i / componentsMarkupResize._newCellSize;
                                         if (cx < componentsMarkupResize._newGridSizeX)
                                         {
                                             if (px < componentsMarkupResize._oldGridSizeX)
@@ -158,7 +158,7 @@ namespace Calmeno.Editor.Commands
                                                 // samples land in one new cell, and only non-empty
                                                 // values are written so an empty sample never clears
                                                 // an earlier hit.
-                                                if (dx < componentsMarkupResize._newCallSize) 
+                                                if (dx < componentsMarkupResize._newCellSize) 
                                                 {
                                                     if (previousFrameMarkupMatrix[px, py]!=0)
                                                     {
@@ -184,8 +184,8 @@ namespace Calmeno.Editor.Commands
                             Marker newMarker = new Marker();
                             // Markers are scaled by old-cell-to-new-cell size and truncated to
                             // ushort; a value past 65535 wraps.
-                            newMarker.Y = (ushort)(((marker.Y * dy * 1.0) / (componentsMarkupResize._newCallSize*1.0)));
-                            newMarker.X = (ushort)(((marker.X * dx * 1.0) / (componentsMarkupResize._newCallSize*1.0)));
+                            newMarker.Y = (ushort)(((marker.Y * dy * 1.0) / (componentsMarkupResize._newCellSize*1.0)));
+                            newMarker.X = (ushort)(((marker.X * dx * 1.0) / (componentsMarkupResize._newCellSize*1.0)));
                             newMarker.IdActiveObject = marker.IdActiveObject;
                             currentObjectMapList.Markers.Add(newMarker);
                         }
