@@ -174,8 +174,8 @@ namespace Calmeno.Browser.HtmlNodes
             }
 
             // Each row gets a star share relative to the tallest row: heights 20 and 40 become
-            // 0.5* and 1*.
-            var totalMaxHeight = maxHeights.DefaultIfEmpty(0).Max();
+            // 0.5* and 1*; rows that are all empty get 0*.
+            var totalMaxHeight = maxHeights.Where(x => x > 0).DefaultIfEmpty(1).Max();
             for (var h = 0; h < matrix.Height; h++)
             {
                 grid.RowDefinitions[h].Height = new GridLength(maxHeights[h] / totalMaxHeight, GridUnitType.Star);
