@@ -155,19 +155,19 @@ namespace Calmeno.AutoTracking.ComputerVision
         {
             Reset();
 
-            // Here index advances with the inner loop over y, one step per pixel.
+            // Here index advances with the inner loop over x, one step per pixel.
             int index = 0;
 
-            for (int x = 0; x < image.Height; x++)
+            for (int y = 0; y < image.Height; y++)
             {
-                for (int y = 0; y < image.Width; y++)
+                for (int x = 0; x < image.Width; x++)
                 {
                     _zerothMoment += image.Pixels[index];
-                    _firstMomentX += image.Pixels[index] * y;
-                    _firstMomentY += image.Pixels[index] * x;
-                    _secondMomentX += image.Pixels[index] * y * y;
-                    _secondMomentY += image.Pixels[index] * x * x;
-                    _firstMomentXY += image.Pixels[index] * y * x;
+                    _firstMomentX += image.Pixels[index] * x;
+                    _firstMomentY += image.Pixels[index] * y;
+                    _secondMomentX += image.Pixels[index] * x * x;
+                    _secondMomentY += image.Pixels[index] * y * y;
+                    _firstMomentXY += image.Pixels[index] * x * y;
                     index++;
                 }
             }
