@@ -117,13 +117,12 @@ namespace Calmeno.AutoTracking
 
         private void ConvertToHsv()
         {
-            // Despite its name, delta holds the minimum channel.
-            var delta = (float)Math.Min(R, Math.Min(G, B));
+            var min = (float)Math.Min(R, Math.Min(G, B));
             float max = Math.Max(R, Math.Max(G, B));
 
-            var diff = max - delta;
+            var diff = max - min;
 
-            float h, v, s;
+            float degreesPerUnit, hue, s;
 
             // l is max/255 and is stored as V. Black gives saturation 0.
             var l = max / 255;
@@ -138,43 +137,43 @@ namespace Calmeno.AutoTracking
 
             if (diff == 0)
             {
-                h = 0;
+                degreesPerUnit = 0;
             }
             else
             {
-                // h is a degrees-per-unit factor, so hue = sector base + h × channel difference.
-                // Grey gives h = 0.
-                h = 60 / diff;
+                // hue = sector base + degreesPerUnit × channel difference. Grey gives
+                // degreesPerUnit = 0.
+                degreesPerUnit = 60 / diff;
             }
 
             // Test order settles ties for max. Pure red gives hue 0, and pure green gives
             // 120/360×255 = 85.
             if (max == R && G < B)
             {
-                v = 360 + h * (G - B);
-                v /= 360;
+                hue = 360 + degreesPerUnit * (G - B);
+                hue /= 360;
             }
             else if (max == R && G >= B)
             {
-                v = h * (G - B);
-                v /= 360;
+                hue = degreesPerUnit * (G - B);
+                hue /= 360;
             }
             else if (max == G)
             {
-                v = 120 + h * (B - R);
-                v /= 360;
+                hue = 120 + degreesPerUnit * (B - R);
+                hue /= 360;
             }
             else if (max == B)
             {
-                v = 240 + h * (R - G);
-                v /= 360;
+                hue = 240 + degreesPerUnit * (R - G);
+                hue /= 360;
             }
             else
             {
-                v = 0;
+                hue = 0;
             }
 
-            this.H = (byte)(v * 255);
+            this.H = (byte)(hue * 255);
             this.S = (byte)(s * 255);
             this.V = (byte)(l * 255);
         }
