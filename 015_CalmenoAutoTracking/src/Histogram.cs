@@ -240,7 +240,7 @@ namespace Calmeno.AutoTracking
             // roi.
             Histogram outside = new Histogram(this._binCount1, this._binCount2, this._binCount3);
             int index = 0;
-            float bhattacharyyaFactor = 0.0f;
+            float weightedTotal = 0.0f;
 
             var cx = (int)(roi.X + roi.Width / 2);
             var cy = (int)(roi.Y + roi.Height / 2);
@@ -289,31 +289,31 @@ namespace Calmeno.AutoTracking
 
             // m is the smallest non-zero background bin, or 0 when the band is empty.
             float m = outside._data.OrderBy(bin => bin).FirstOrDefault(bin => bin > 0);
-            var weights = 0f;
+            var weight = 0f;
             index = 0;
             for (; index < outside._data.Length; index++)
             {
                 // Weight = min(1, m / bin), and empty background bins get 1. With m = 0.5, a bin
                 // of 2 gives 0.25.
-                weights = outside._data[index] != 0 ? m / outside._data[index] : 1;
-                weights = weights > 1 ? 1 : weights;
+                weight = outside._data[index] != 0 ? m / outside._data[index] : 1;
+                weight = weight > 1 ? 1 : weight;
 
-                outside._data[index] = weights;
+                outside._data[index] = weight;
             }
 
-            bhattacharyyaFactor = 0;
+            weightedTotal = 0;
             index = 0;
             for (; index < this._data.Length; index++)
             {
                 // Colours frequent around the object are scaled down in the object histogram.
                 this._data[index] *= outside._data[index];
-                bhattacharyyaFactor += this._data[index];
+                weightedTotal += this._data[index];
             }
 
             // Renormalises so the weighted target bins add up to 1.
-            if (bhattacharyyaFactor > 0)
+            if (weightedTotal > 0)
             {
-                this.Normalize(bhattacharyyaFactor);
+                this.Normalize(weightedTotal);
             }
         }
 
