@@ -77,8 +77,7 @@ namespace Calmeno.Player.Api.Implementation
         public WriteableBitmap CreateEmpty(int width, int height)
         {
             // A new WriteableBitmap has every pixel zero, that is, fully transparent black.
-            WriteableBitmap bitmap = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgra32, null);
-            return bitmap;
+            return new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgra32, null);
         }
     }
 }
