@@ -43,36 +43,36 @@ namespace Calmeno.Player
                 // the grid until the next frame update swaps it out.
                 _browsers = new Dictionary<Range<uint>, HtmlTextBlock>();
 
-                XElement x = XElement.Parse(HtmlTextBlock.GetValidXhtml(subtitles));
+                XElement root = XElement.Parse(HtmlTextBlock.GetValidXhtml(subtitles));
 
-                IEnumerable<XElement> ps = x.Elements();
+                IEnumerable<XElement> entries = root.Elements();
 
-                HtmlTextBlock ct = null;
-                foreach (XElement p in ps)
+                HtmlTextBlock browser = null;
+                foreach (XElement entry in entries)
                 {
-                    ct = null;
-                    IEnumerable<XElement> pcs = p.Elements();
+                    browser = null;
+                    IEnumerable<XElement> parts = entry.Elements();
 
-                    XElement url = pcs.FirstOrDefault(xe => xe.Name.LocalName == "url");
+                    XElement url = parts.FirstOrDefault(xe => xe.Name.LocalName == "url");
                     if (url != null)
                     {
-                        ct = CreateBrowser();
-                        ct.SetContentUrl(url.Value);
+                        browser = CreateBrowser();
+                        browser.SetContentUrl(url.Value);
                     }
                     else
                     {
-                        XElement html = pcs.FirstOrDefault(xe => xe.Name.LocalName == "html");
+                        XElement html = parts.FirstOrDefault(xe => xe.Name.LocalName == "html");
                         if (html != null)
                         {
                             // The whole html element, tags included, is passed on as markup.
-                            string sha = html.ToString();
+                            string markup = html.ToString();
 
-                            ct = CreateBrowser();
-                            ct.SetContentHtml(sha);
+                            browser = CreateBrowser();
+                            browser.SetContentHtml(markup);
                         }
                     }
 
-                    if (ct != null)
+                    if (browser != null)
                     {
                         uint start = 0;
                         // Without a start attribute a range begins at frame 0; without an end it
@@ -82,12 +82,12 @@ namespace Calmeno.Player
 
                         // A missing or non-numeric attribute throws here and is swallowed, leaving
                         // the default in place.
-                        try{ start = uint.Parse(p.Attribute(XName.Get("start")).Value, CultureInfo.InvariantCulture); }catch{}
-                        try{ end = uint.Parse(p.Attribute(XName.Get("end")).Value, CultureInfo.InvariantCulture); }catch{}
+                        try{ start = uint.Parse(entry.Attribute(XName.Get("start")).Value, CultureInfo.InvariantCulture); }catch{}
+                        try{ end = uint.Parse(entry.Attribute(XName.Get("end")).Value, CultureInfo.InvariantCulture); }catch{}
 
                         // Two entries with the same start and end throw on Add, which the outer
                         // catch swallows, dropping every later entry.
-                        _browsers.Add(new Range<uint>(start, end), ct);
+                        _browsers.Add(new Range<uint>(start, end), browser);
                     }
                 }
                 UpdateCurrentBrowser();
