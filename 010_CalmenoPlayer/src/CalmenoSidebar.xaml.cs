@@ -255,9 +255,9 @@ namespace Calmeno.Player
 
             Storyboard.SetTarget(_boardShow, this);
 
-            DoubleAnimationUsingKeyFrames storyboardShow_da_scale = new DoubleAnimationUsingKeyFrames();
+            DoubleAnimationUsingKeyFrames showScaleAnimation = new DoubleAnimationUsingKeyFrames();
 
-            storyboardShow_da_scale.KeyFrames.Add(
+            showScaleAnimation.KeyFrames.Add(
                 new LinearDoubleKeyFrame()
                 {
                     KeyTime = KeyTime.FromTimeSpan(transitionDuration),
@@ -265,7 +265,7 @@ namespace Calmeno.Player
                 });
 
 
-             _boardShow.Children.Add(storyboardShow_da_scale);
+             _boardShow.Children.Add(showScaleAnimation);
 
             _boardHide = new Storyboard();
 
@@ -274,24 +274,24 @@ namespace Calmeno.Player
             Storyboard.SetTarget(_boardHide, this);
             _boardHide.Completed += new EventHandler(BoardHide_Completed);
 
-            DoubleAnimationUsingKeyFrames storyboardHide_da_scale = new DoubleAnimationUsingKeyFrames();
+            DoubleAnimationUsingKeyFrames hideScaleAnimation = new DoubleAnimationUsingKeyFrames();
 
             
-            storyboardHide_da_scale.KeyFrames.Add(
+            hideScaleAnimation.KeyFrames.Add(
                 new LinearDoubleKeyFrame()
                 {
                     KeyTime = KeyTime.FromTimeSpan(transitionDuration),
                     Value = 0.0
                 });
 
-            _boardHide.Children.Add(storyboardHide_da_scale);
+            _boardHide.Children.Add(hideScaleAnimation);
 
             switch (this._activeObject.SidebarLocation)
             {
                 case ActiveObjectSidebarLocation.Left:
                     {
-                        Storyboard.SetTargetProperty(storyboardShow_da_scale, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleX)"));
-                        Storyboard.SetTargetProperty(storyboardHide_da_scale, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleX)"));
+                        Storyboard.SetTargetProperty(showScaleAnimation, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleX)"));
+                        Storyboard.SetTargetProperty(hideScaleAnimation, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleX)"));
 
                         // Scaling from the right edge makes a Left sidebar grow and shrink toward
                         // its right side, which UpdateSidebar places against the player's right
@@ -310,8 +310,8 @@ namespace Calmeno.Player
 
                 case ActiveObjectSidebarLocation.Top:
                     {
-                        Storyboard.SetTargetProperty(storyboardShow_da_scale, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleY)"));
-                        Storyboard.SetTargetProperty(storyboardHide_da_scale, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleY)"));
+                        Storyboard.SetTargetProperty(showScaleAnimation, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleY)"));
+                        Storyboard.SetTargetProperty(hideScaleAnimation, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleY)"));
 
                         if (_activeObject.SidebarBehaviour != EnableBehaviour.Static)
                         {
@@ -323,8 +323,8 @@ namespace Calmeno.Player
 
                 case ActiveObjectSidebarLocation.Right:
                     {
-                        Storyboard.SetTargetProperty(storyboardShow_da_scale, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleX)"));
-                        Storyboard.SetTargetProperty(storyboardHide_da_scale, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleX)"));
+                        Storyboard.SetTargetProperty(showScaleAnimation, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleX)"));
+                        Storyboard.SetTargetProperty(hideScaleAnimation, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleX)"));
 
                         if (_activeObject.SidebarBehaviour != EnableBehaviour.Static)
                         {
@@ -336,8 +336,8 @@ namespace Calmeno.Player
 
                 case ActiveObjectSidebarLocation.Bottom:
                     {
-                        Storyboard.SetTargetProperty(storyboardShow_da_scale, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleY)"));
-                        Storyboard.SetTargetProperty(storyboardHide_da_scale, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleY)"));
+                        Storyboard.SetTargetProperty(showScaleAnimation, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleY)"));
+                        Storyboard.SetTargetProperty(hideScaleAnimation, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleY)"));
 
                         this.RenderTransformOrigin = new Point(0, 1);
 
