@@ -30,7 +30,7 @@ namespace Calmeno.Browser.HtmlNodes
             
             foreach (var attr in Attributes)
             {
-                ApplyCheckBoxAttribute(_radioButton, attr);
+                ApplyRadioButtonAttribute(_radioButton, attr);
             }
 
             var visualChildren = Children.Select(c => c.Render()).Where(c => c != null).ToList();
@@ -50,7 +50,7 @@ namespace Calmeno.Browser.HtmlNodes
             return panel;
         }
 
-        private void ApplyCheckBoxAttribute(RadioButton radioButton, HtmlAttribute attr)
+        private void ApplyRadioButtonAttribute(RadioButton radioButton, HtmlAttribute attr)
         {
             if (attr.Meta == HtmlMetaAttributes.Value)
             {

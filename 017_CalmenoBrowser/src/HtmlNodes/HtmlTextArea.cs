@@ -26,7 +26,7 @@ namespace Calmeno.Browser.HtmlNodes
             _textBox.VerticalAlignment = VerticalAlignment.Top;
             foreach (var attr in Attributes)
             {
-                ApplyButtonAttribute(_textBox, attr);
+                ApplyTextAreaAttribute(_textBox, attr);
             }
 
             return _textBox;
@@ -44,7 +44,7 @@ namespace Calmeno.Browser.HtmlNodes
             }
         }
 
-        private void ApplyButtonAttribute(TextBox element, HtmlAttribute attr)
+        private void ApplyTextAreaAttribute(TextBox element, HtmlAttribute attr)
         {
             if (attr.Meta == HtmlMetaAttributes.Value)
             {

@@ -64,7 +64,7 @@ namespace Calmeno.Browser.HtmlNodes
 
             foreach (var attr in Attributes)
             {
-                ApplyButtonAttribute(_textBox, attr);
+                ApplyTextBoxAttribute(_textBox, attr);
             }
 
             return _textBox;
@@ -74,7 +74,7 @@ namespace Calmeno.Browser.HtmlNodes
         /// The text box has to be assigned before this runs, because the Name branch registers
         /// _textBox under the node's name.
         /// </summary>
-        private void ApplyButtonAttribute(TextBox element, HtmlAttribute attr)
+        private void ApplyTextBoxAttribute(TextBox element, HtmlAttribute attr)
         {
             if (attr.Meta == HtmlMetaAttributes.Value)
             {
