@@ -345,12 +345,12 @@ namespace Calmeno.Browser
         public static string GetValidXhtml(string html)
         {
             // Removes a DOCTYPE up to the next '<', since XElement.Parse rejects it.
-            var regex = new Regex(@"<!DOCTYPE[^<]*");
-            var htmlWithoutDocType = regex.Replace(html, string.Empty);
+            var docTypeRegex = new Regex(@"<!DOCTYPE[^<]*");
+            var htmlWithoutDocType = docTypeRegex.Replace(html, string.Empty);
             // A bare '&' is escaped unless it already starts one of the XML entities or a decimal
             // character reference; hex references like "&#x41;" are escaped too.
-            var regEx = new Regex(@"(\&)(?!((amp|lt|gt|quot|apos|#(\d+));))");
-            var res = regEx.Replace(htmlWithoutDocType, m => m.Value == "&" ? "&amp;" : m.Value);
+            var bareAmpersandRegex = new Regex(@"(\&)(?!((amp|lt|gt|quot|apos|#(\d+));))");
+            var res = bareAmpersandRegex.Replace(htmlWithoutDocType, m => m.Value == "&" ? "&amp;" : m.Value);
             return res;
         }
     }
