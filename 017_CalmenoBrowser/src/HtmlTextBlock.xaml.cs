@@ -190,8 +190,7 @@ namespace Calmeno.Browser
                     // ignored here.
                     if (string.IsNullOrEmpty(link.Target.Value) || link.Target.Value.ToLower() == FormProcessTarget)
                     {
-                        Uri fullUri = GetFullUri(args.Action);
-                        PerformGet(fullUri);
+                        PerformGet(GetFullUri(args.Action));
                     }
                     break;
                 case HyperlinkType.Frame:
@@ -350,8 +349,7 @@ namespace Calmeno.Browser
             // A bare '&' is escaped unless it already starts one of the XML entities or a decimal
             // character reference; hex references like "&#x41;" are escaped too.
             var bareAmpersandRegex = new Regex(@"(\&)(?!((amp|lt|gt|quot|apos|#(\d+));))");
-            var res = bareAmpersandRegex.Replace(htmlWithoutDocType, m => m.Value == "&" ? "&amp;" : m.Value);
-            return res;
+            return bareAmpersandRegex.Replace(htmlWithoutDocType, m => m.Value == "&" ? "&amp;" : m.Value);
         }
     }
 }

@@ -96,32 +96,24 @@ namespace Calmeno.Browser.HtmlNodes
                 border.BorderBrush = (Brush)new SolidColorBrush(this.BorderColor.Value);
             else
                 border.BorderBrush = (Brush)new SolidColorBrush(Colors.Black);
-            int? borderWidth1 = this.BorderWidth;
-            if (borderWidth1.HasValue)
+            if (this.BorderWidth.HasValue)
                 border.BorderThickness = new Thickness((double)this.BorderWidth.Value);
-            int? margin = this.Margin;
-            if (margin.HasValue)
+            if (this.Margin.HasValue)
                 border.Margin = new Thickness((double)this.Margin.Value);
-            int? padding = this.Padding;
-            if (padding.HasValue)
+            if (this.Padding.HasValue)
                 border.Padding = new Thickness((double)this.Padding.Value);
-            Color? backgroundColor = this.BackgroundColor;
-            if (backgroundColor.HasValue)
+            if (this.BackgroundColor.HasValue)
                 border.Background = (Brush)new SolidColorBrush(this.BackgroundColor.Value);
             UIElement uiElement = base.Render();
             if (uiElement is FrameworkElement frameworkElement)
             {
-                VerticalAlignment? nullable = this._valign.Value;
-                if (nullable.HasValue)
+                if (this._valign.Value.HasValue)
                     frameworkElement.VerticalAlignment = this._valign.Value.Value;
-                HorizontalAlignment? align = this._align.Value;
-                if (align.HasValue)
+                if (this._align.Value.HasValue)
                     frameworkElement.HorizontalAlignment = this._align.Value.Value;
-                GridLength? height = this.Height;
-                if (height.HasValue)
+                if (this.Height.HasValue)
                     frameworkElement.Height = this.Height.Value.Value;
-                GridLength? width = this.Width;
-                if (width.HasValue)
+                if (this.Width.HasValue)
                     frameworkElement.Width = this.Width.Value.Value;
             }
             border.Child = uiElement;

@@ -11,12 +11,11 @@ namespace Calmeno.Browser.HtmlNodes
         {
             // The defaults are passed to Combine as a second set so that the cell's own align
             // attributes can be kept.
-            var attributes = Attributes.Combine(new HtmlAttributeCollection(new[]
+            Attributes = Attributes.Combine(new HtmlAttributeCollection(new[]
                 {
                     new HtmlAttribute(HtmlMetaAttributes.HorizontalAlign, "center"),
                     new HtmlAttribute(HtmlMetaAttributes.VerticalAlign, "middle")
                 }));
-            Attributes = attributes;
             SetBoldAttrToSubChildren(this);
             return base.Render();
         }

@@ -13,8 +13,7 @@ namespace Calmeno.Browser.HtmlNodes
 			// Only Inline children are rendered; any other child is left out.
 			foreach (var child in Children.OfType<Inline>())
 			{
-				var render = child.RenderInline();
-				text.Inlines.Add(render);
+				text.Inlines.Add(child.RenderInline());
 			}
 
 			HtmlTextBlockService.AddControlInfo(new ControlInfo(this, text));
