@@ -42,13 +42,13 @@ namespace Calmeno.Browser.HtmlNodes
             {
                 if (this._rowSpan == null)
                 {
-                    ProcessAttribute(HtmlMetaAttributes.RowSpan, (Action<string>)(value =>
+                    ProcessAttribute(HtmlMetaAttributes.RowSpan, value =>
                     {
                         int result;
                         // Spans that are not numbers become 1; others are clamped to 1 through
                         // 65534.
                         this._rowSpan = new int?(int.TryParse(value, out result) ? Math.Max(1, Math.Min(result, MaxRowSpan)) : 1);
-                    }));
+                    });
                 }
                 // If the attribute is missing, the callback never runs and the span is 1.
                 return this._rowSpan ?? 1;
@@ -60,7 +60,7 @@ namespace Calmeno.Browser.HtmlNodes
             get
             {
                 if (this._colSpan == null)
-                    this._colSpan = new int?(Math.Max(1, GetAttribute(HtmlMetaAttributes.ColumnSpan, (Func<string, int>)(value => Math.Max(1, Math.Min(Parse.Int(value, 1), MaxColumnSpan))))));
+                    this._colSpan = new int?(Math.Max(1, GetAttribute(HtmlMetaAttributes.ColumnSpan, value => Math.Max(1, Math.Min(Parse.Int(value, 1), MaxColumnSpan)))));
                 return this._colSpan.Value;
             }
         }
@@ -93,9 +93,9 @@ namespace Calmeno.Browser.HtmlNodes
         {
             Border border = new Border();
             if (this.BorderColor.HasValue)
-                border.BorderBrush = (Brush)new SolidColorBrush(this.BorderColor.Value);
+                border.BorderBrush = new SolidColorBrush(this.BorderColor.Value);
             else
-                border.BorderBrush = (Brush)new SolidColorBrush(Colors.Black);
+                border.BorderBrush = new SolidColorBrush(Colors.Black);
             if (this.BorderWidth.HasValue)
                 border.BorderThickness = new Thickness((double)this.BorderWidth.Value);
             if (this.Margin.HasValue)
@@ -103,7 +103,7 @@ namespace Calmeno.Browser.HtmlNodes
             if (this.Padding.HasValue)
                 border.Padding = new Thickness((double)this.Padding.Value);
             if (this.BackgroundColor.HasValue)
-                border.Background = (Brush)new SolidColorBrush(this.BackgroundColor.Value);
+                border.Background = new SolidColorBrush(this.BackgroundColor.Value);
             UIElement uiElement = base.Render();
             if (uiElement is FrameworkElement frameworkElement)
             {
@@ -117,7 +117,7 @@ namespace Calmeno.Browser.HtmlNodes
                     frameworkElement.Width = this.Width.Value.Value;
             }
             border.Child = uiElement;
-            return (UIElement)border;
+            return border;
         }
     }
 }
