@@ -73,8 +73,8 @@ namespace Calmeno.Browser.HtmlNodes
 
             // The item's children register their controls in whatever list
             // HtmlTextBlock.ListControls holds at this moment, so callers swap it first.
-            var childres = Children.Select(c => c.Render()).Where(c => c != null).ToList();
-            foreach (var item in childres)
+            var renderedChildren = Children.Select(c => c.Render()).Where(c => c != null).ToList();
+            foreach (var item in renderedChildren)
             {
                 stackPanel.Children.Add(item);
             }
@@ -104,8 +104,8 @@ namespace Calmeno.Browser.HtmlNodes
                 if ((item is StackPanel) && ((StackPanel) item).Children.Count > 0)
                     RemoveInListControls((StackPanel) item);//Удаляем контролы, расположенные на контроле,
                 //если они присутствуют
-                var res = FindControlInListControls((UIElement)item);
-                if (res != null) HtmlTextBlock.ListControls.Remove(res);
+                var controlInfo = FindControlInListControls((UIElement)item);
+                if (controlInfo != null) HtmlTextBlock.ListControls.Remove(controlInfo);
             }
         }
         //Кнопка удаледния
