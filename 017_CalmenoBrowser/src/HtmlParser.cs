@@ -259,7 +259,7 @@ namespace Calmeno.Browser
         /// </summary>
         private static HtmlAttributeCollection ImplicitAttributes(XElement xml)
         {
-            Func<HtmlMetaAttribute, string, HtmlAttributeCollection> func = delegate (HtmlMetaAttribute meta, string value)
+            Func<HtmlMetaAttribute, string, HtmlAttributeCollection> singleAttribute = delegate (HtmlMetaAttribute meta, string value)
             {
                 HtmlAttribute[] attributes = { meta.CreateInstance(value) };
                 return new HtmlAttributeCollection(attributes);
@@ -268,12 +268,12 @@ namespace Calmeno.Browser
             {
                 case "i":
                 case "em":
-                    return func(HtmlMetaAttributes.Italic, "1");
+                    return singleAttribute(HtmlMetaAttributes.Italic, "1");
                 case "b":
                 case "strong":
-                    return func(HtmlMetaAttributes.Bold, "1");
+                    return singleAttribute(HtmlMetaAttributes.Bold, "1");
                 case "u":
-                    return func(HtmlMetaAttributes.Underline, "1");
+                    return singleAttribute(HtmlMetaAttributes.Underline, "1");
             }
 
             return HtmlAttributeCollection.Empty;
