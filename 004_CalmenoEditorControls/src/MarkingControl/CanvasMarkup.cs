@@ -226,26 +226,26 @@ namespace Calmeno.Editor.Controls.MarkingControl
             // turns this into 0xAARRGGBB, so (255, 127, 127, 127) becomes 0xFF7F7F7F.
             var bytes = new byte[4];
 
-            Color whitePixel = Color.FromArgb(255, 255, 255, 0);
-            bytes[3] = whitePixel.A;
-            bytes[2] = whitePixel.R;
-            bytes[1] = whitePixel.G;
-            bytes[0] = whitePixel.B;
-            int intWhitePixel = BitConverter.ToInt32(bytes, 0);
+            Color selectedPixel = Color.FromArgb(255, 255, 255, 0);
+            bytes[3] = selectedPixel.A;
+            bytes[2] = selectedPixel.R;
+            bytes[1] = selectedPixel.G;
+            bytes[0] = selectedPixel.B;
+            int intSelectedPixel = BitConverter.ToInt32(bytes, 0);
 
-            Color oldPixel = Color.FromArgb(255, 127, 127, 127);
-            bytes[3] = oldPixel.A;
-            bytes[2] = oldPixel.R;
-            bytes[1] = oldPixel.G;
-            bytes[0] = oldPixel.B;
-            int intOldPixel = BitConverter.ToInt32(bytes, 0);
+            Color otherPixel = Color.FromArgb(255, 127, 127, 127);
+            bytes[3] = otherPixel.A;
+            bytes[2] = otherPixel.R;
+            bytes[1] = otherPixel.G;
+            bytes[0] = otherPixel.B;
+            int intOtherPixel = BitConverter.ToInt32(bytes, 0);
 
-            Color whitePixelAlfa = Color.FromArgb(0, 0, 0, 0);
-            bytes[3] = whitePixelAlfa.A;
-            bytes[2] = whitePixelAlfa.R;
-            bytes[1] = whitePixelAlfa.G;
-            bytes[0] = whitePixelAlfa.B;
-            int intWhitePixelAlfa = BitConverter.ToInt32(bytes, 0);
+            Color transparentPixel = Color.FromArgb(0, 0, 0, 0);
+            bytes[3] = transparentPixel.A;
+            bytes[2] = transparentPixel.R;
+            bytes[1] = transparentPixel.G;
+            bytes[0] = transparentPixel.B;
+            int intTransparentPixel = BitConverter.ToInt32(bytes, 0);
 
             // The ID list is collected once per draw, not once per cell.
             var currentActiveObjects = AvsProject.CurrentProject.ActiveObjects.Select(activeObject => activeObject.ID).ToList();
@@ -257,20 +257,20 @@ namespace Calmeno.Editor.Controls.MarkingControl
                 for (int x = 0; x < _matrix.Width; x++)
                 {
                     // Cell states: ID 0, or an ID not among the project's active objects, is
-                    // transparent. The selected object gets intWhitePixel and every other object
-                    // gets intOldPixel.
+                    // transparent. The selected object gets intSelectedPixel and every other object
+                    // gets intOtherPixel.
                     uint id = _matrix[x, y];
                     if (id != 0)
                     {
                         if (!currentActiveObjects.Contains(id))
-                            _pixelsMarkup[x + y * _matrix.Width] = intWhitePixelAlfa;
+                            _pixelsMarkup[x + y * _matrix.Width] = intTransparentPixel;
                         else if (_markingControl.SelectedActiveObject != null && _markingControl.SelectedActiveObject.ID == id)
-                            _pixelsMarkup[x + y * _matrix.Width] = intWhitePixel;
+                            _pixelsMarkup[x + y * _matrix.Width] = intSelectedPixel;
                         else
-                            _pixelsMarkup[x + y * _matrix.Width] = intOldPixel;
+                            _pixelsMarkup[x + y * _matrix.Width] = intOtherPixel;
                     }
                     else
-                        _pixelsMarkup[x + y * _matrix.Width] = intWhitePixelAlfa;
+                        _pixelsMarkup[x + y * _matrix.Width] = intTransparentPixel;
                 }
             }
 
