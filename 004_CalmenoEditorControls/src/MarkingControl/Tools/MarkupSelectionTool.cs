@@ -168,7 +168,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     var maxY = int.MinValue;
                     // Set to true once any cell or marker of the object is found; the selection is
                     // applied only then.
-                    var isEmpty = false;
+                    var isFound = false;
                     for (var y = 0; y < matrix.Height; y++)
                     {
                         for (var x = 0; x < matrix.Width; x++)
@@ -178,7 +178,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                             var marker = objectMarkers.FirstOrDefault(m => m.X == x && m.Y == y);
                             if (matrix[x, y] == _markingControl.SelectedActiveObject.ID || marker != null)
                             {
-                                isEmpty = true;
+                                isFound = true;
                                 if (x < minX)
                                 {
                                     minX = x;
@@ -207,7 +207,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     var width = maxX - minX;
                     var height = maxY - minY;
 
-                    if (isEmpty)
+                    if (isFound)
                     {
                         SelectionRect = new RectT<int>(minX, minY, width + 1, height + 1);
                         FillBuffer();
