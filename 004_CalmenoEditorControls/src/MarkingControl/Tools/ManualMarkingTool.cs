@@ -22,7 +22,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
         protected Pivot Center;
         private ManualTrackingType _manualTrackingType;
         public DispatcherTimer Timer { get; private set; }
-        private MarkupMatrix _orirginalMatrix = null;
+        private MarkupMatrix _originalMatrix = null;
         private bool _isManualMarking = false;
         /// <summary>
         /// Keys are offsets from VirtualStartFrame, not absolute frames. SortedList keeps them in
@@ -100,7 +100,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             _dragStartPointMatrix = GetMatrixPosition(e);
             // Snapshot the canvas before any drawing. DrawManualMarkup rebuilds each frame from
             // this copy, so the rectangle moves instead of smearing.
-            CopyOriginalMatrix(_orirginalMatrix);
+            CopyOriginalMatrix(_originalMatrix);
             e.Handled = true;
             _prevSelectedRect = SelectionRect;
             _markingControl.CursorImage.Source = _cursors[SelectionCursorType.HandDrag];
@@ -123,14 +123,14 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
         {
             if (_mouseCaptureControl == Center)
             {
-                Point deltaPointDelta;
+                Point delta;
                 PointT<int> curMouseMatrixPoint = GetMatrixPosition(e);
-                deltaPointDelta = new Point(curMouseMatrixPoint.X - _dragStartPointMatrix.X, curMouseMatrixPoint.Y - _dragStartPointMatrix.Y);
-                CheckLocation(ref deltaPointDelta);
+                delta = new Point(curMouseMatrixPoint.X - _dragStartPointMatrix.X, curMouseMatrixPoint.Y - _dragStartPointMatrix.Y);
+                CheckLocation(ref delta);
                 // Resetting the anchor each move makes the next delta incremental rather than
                 // cumulative.
                 _dragStartPointMatrix = curMouseMatrixPoint;
-                SelectionRect = new RectT<int>(_selectionRect.X + (int)deltaPointDelta.X, _selectionRect.Y + (int)deltaPointDelta.Y, _selectionRect.Width, _selectionRect.Height);
+                SelectionRect = new RectT<int>(_selectionRect.X + (int)delta.X, _selectionRect.Y + (int)delta.Y, _selectionRect.Width, _selectionRect.Height);
                 _markingControl.CursorImage.Source = _cursors[SelectionCursorType.HandDrag];
 
                 _markingControl.CursorImageOffset.X = -12;
@@ -145,13 +145,13 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             }
             // Record only when the rectangle differs from the last recorded one. Within one frame
             // offset, the first position wins.
-            bool flag = true;
+            bool isChanged = true;
             if (_frameRects.Count != 0)
             {
-                RectT<int> s = _frameRects.Last().Value;
-                flag = s.X != SelectionRect.X || s.Y != SelectionRect.Y || s.Width != SelectionRect.Width || s.Height != SelectionRect.Height;
+                RectT<int> lastRect = _frameRects.Last().Value;
+                isChanged = lastRect.X != SelectionRect.X || lastRect.Y != SelectionRect.Y || lastRect.Width != SelectionRect.Width || lastRect.Height != SelectionRect.Height;
             }
-            if (flag)
+            if (isChanged)
                 if (!_frameRects.ContainsKey(VirtualEndFrame))
                     _frameRects.Add(VirtualEndFrame, SelectionRect);
         }
@@ -377,7 +377,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             // new state.
             if (_isManualMarking)
             {
-                CopyOriginalMatrix(_orirginalMatrix);
+                CopyOriginalMatrix(_originalMatrix);
                 DrawManualMarkup();
             }
         }
@@ -392,10 +392,10 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             {
                 for (int i = 0; i < matrix.Width; i++)
                 {
-                    matrix[i, j] = _orirginalMatrix[i, j];
+                    matrix[i, j] = _originalMatrix[i, j];
                 }
             }
-            matrix.Markers.AddRange(_orirginalMatrix.Markers);
+            matrix.Markers.AddRange(_originalMatrix.Markers);
 
             int left = SelectionRect.X;
             if (left < 0) { left = 0; }
@@ -500,11 +500,11 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                 _markingControl.Children.Add(Center);
 
                 // Reallocate the snapshot only when the canvas size changes.
-                if (_orirginalMatrix == null ||
-                    _orirginalMatrix.Width != _markingControl.CanvasMarkup.Matrix.Width ||
-                    _orirginalMatrix.Height != _markingControl.CanvasMarkup.Matrix.Height)
+                if (_originalMatrix == null ||
+                    _originalMatrix.Width != _markingControl.CanvasMarkup.Matrix.Width ||
+                    _originalMatrix.Height != _markingControl.CanvasMarkup.Matrix.Height)
                 {
-                    _orirginalMatrix = new MarkupMatrix(_markingControl.CanvasMarkup.Matrix.Width,
+                    _originalMatrix = new MarkupMatrix(_markingControl.CanvasMarkup.Matrix.Width,
                         _markingControl.CanvasMarkup.Matrix.Height);
                 }
             }
