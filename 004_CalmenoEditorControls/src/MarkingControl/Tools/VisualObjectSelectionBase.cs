@@ -114,40 +114,40 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             // applies here because TrackingSpeed is still 0. The 200.0 start value is always
             // overwritten.
             Timer = new DispatcherTimer(DispatcherPriority.Render);
-            var speed = 200.0;
+            var interval = 200.0;
             if (TrackingSpeed > 0)
             {
-                speed = 1000.0 / (50.0 * TrackingSpeed);
+                interval = 1000.0 / (50.0 * TrackingSpeed);
             }
             else
             {
-                speed = 20.0;       // Fastest.
+                interval = 20.0;       // Fastest.
             }
 
-            Timer.Interval = TimeSpan.FromMilliseconds(speed);
+            Timer.Interval = TimeSpan.FromMilliseconds(interval);
             Timer.Tick += TimerTick;
         
-            PropertyChanged += ManualMarkingTool_PropertyChanged;
+            PropertyChanged += VisualObjectSelectionBase_PropertyChanged;
         }
 
         /// <summary>
         /// Keeps the timer interval in step with TrackingSpeed, using the same formula as the
         /// constructor.
         /// </summary>
-        void ManualMarkingTool_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        void VisualObjectSelectionBase_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "TrackingSpeed")
             {
-                var speed = 200.0;
+                var interval = 200.0;
                 if (TrackingSpeed > 0)
                 {
-                    speed = 1000.0 / (50.0 * TrackingSpeed);
+                    interval = 1000.0 / (50.0 * TrackingSpeed);
                 }
                 else
                 {
-                    speed = 20.0;       // Fastest.
+                    interval = 20.0;       // Fastest.
                 }
-                Timer.Interval = TimeSpan.FromMilliseconds(speed);
+                Timer.Interval = TimeSpan.FromMilliseconds(interval);
             }
         }
 
