@@ -440,13 +440,13 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     return;
                 }
 
-                var colorImage = MarkingControl.CurrentMarkupTool.MarkingControl.CanvasMarkup.Matrix[(int) position.X, (int) position.Y];
+                var objectId = MarkingControl.CurrentMarkupTool.MarkingControl.CanvasMarkup.Matrix[(int) position.X, (int) position.Y];
                 // A cell value of 0 means no object.
-                if (colorImage != 0)
+                if (objectId != 0)
                 {
                     for (int i = 0; i < AvsProject.CurrentProject.ActiveObjects.Count; i++)
                     {
-                        if (AvsProject.CurrentProject.ActiveObjects[i].ID == colorImage)
+                        if (AvsProject.CurrentProject.ActiveObjects[i].ID == objectId)
                         {
                             AvsProject.CurrentProject.ActiveObjects.SelectedItem = AvsProject.CurrentProject.ActiveObjects[i];
                             break;
