@@ -78,8 +78,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
                 {
                     if (keyValuePair.Key is VisualObjectSelectionBase)
                     {
-                        VisualObjectSelectionBase base1 = (VisualObjectSelectionBase)keyValuePair.Key;
-                        if (base1.VisualObjectToolMode == VisualObjectToolMode.ManualTracking)
+                        VisualObjectSelectionBase selectionTool = (VisualObjectSelectionBase)keyValuePair.Key;
+                        if (selectionTool.VisualObjectToolMode == VisualObjectToolMode.ManualTracking)
                         {
                             // Hide other manual Marking tools
                             keyValuePair.Value.IsEnabled = false;
@@ -106,7 +106,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
                     // DeactivateAllTools.
                     if (keyValuePair.Key is VisualObjectSelectionBase)
                     {
-                        VisualObjectSelectionBase base1 = (VisualObjectSelectionBase)keyValuePair.Key;
+                        VisualObjectSelectionBase selectionTool = (VisualObjectSelectionBase)keyValuePair.Key;
                         if (keyValuePair.Key is SidebarSelectionTool)
                         {
                             keyValuePair.Value.IsEnabled = true;
@@ -118,7 +118,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
                         {
                             keyValuePair.Value.IsEnabled = false;
 
-                            if (base1.VisualObjectToolMode == VisualObjectToolMode.ManualTracking)
+                            if (selectionTool.VisualObjectToolMode == VisualObjectToolMode.ManualTracking)
                             {
                                 // Hide other manual Marking tools
                                 keyValuePair.Value.Visibility = Visibility.Hidden;
@@ -150,7 +150,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
                     // active one.
                     if (keyValuePair.Key is VisualObjectSelectionBase)
                     {
-                        VisualObjectSelectionBase base1 = (VisualObjectSelectionBase)keyValuePair.Key;
+                        VisualObjectSelectionBase selectionTool = (VisualObjectSelectionBase)keyValuePair.Key;
                         if (keyValuePair.Key is PopupSelectionTool)
                         {
                             keyValuePair.Value.IsEnabled = true;
@@ -162,7 +162,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
                         {
                             keyValuePair.Value.IsEnabled = false;
 
-                            if (base1.VisualObjectToolMode == VisualObjectToolMode.ManualTracking)
+                            if (selectionTool.VisualObjectToolMode == VisualObjectToolMode.ManualTracking)
                             {
                                 // Hide other manual Marking tools
                                 keyValuePair.Value.Visibility = Visibility.Hidden;
@@ -190,7 +190,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
                     // active one.
                     if (keyValuePair.Key is VisualObjectSelectionBase)
                     {
-                        VisualObjectSelectionBase base1 = (VisualObjectSelectionBase)keyValuePair.Key;
+                        VisualObjectSelectionBase selectionTool = (VisualObjectSelectionBase)keyValuePair.Key;
                         if (keyValuePair.Key is PictureSelectionTool)
                         {
                             keyValuePair.Value.IsEnabled = true;
@@ -202,7 +202,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
                         {
                             keyValuePair.Value.IsEnabled = false;
 
-                            if (base1.VisualObjectToolMode == VisualObjectToolMode.ManualTracking)
+                            if (selectionTool.VisualObjectToolMode == VisualObjectToolMode.ManualTracking)
                             {
                                 // Hide other manual Marking tools
                                 keyValuePair.Value.Visibility = Visibility.Hidden;
