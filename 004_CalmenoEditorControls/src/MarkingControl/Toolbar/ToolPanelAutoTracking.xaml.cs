@@ -17,26 +17,26 @@ namespace Calmeno.Editor.Controls.MarkingControl.Toolbar
 
         private void ButtonAutoMarkingStart_Click(object sender, RoutedEventArgs e)
         {
-            MarkupToolBase DataContextAsMarkupToolBase = (MarkupToolBase)DataContext;
-            MarkingControl markingControlAsMarkingControl = DataContextAsMarkupToolBase.MarkingControl;
+            MarkupToolBase contextTool = (MarkupToolBase)DataContext;
+            MarkingControl markingControl = contextTool.MarkingControl;
             // Tracking starts on the marking control's current tool, not the DataContext tool.
             // Either cast throws InvalidCastException if the tool is of another type.
-            AutoTrackingToolBase AutoTrackingToolBaseToBe = (AutoTrackingToolBase)markingControlAsMarkingControl.CurrentMarkupTool;
+            AutoTrackingToolBase trackingTool = (AutoTrackingToolBase)markingControl.CurrentMarkupTool;
 
-            AutoTrackingToolBaseToBe.StartTracking();
+            trackingTool.StartTracking();
         }
 
         private void ButtonAutoMarkingStop_Click(object sender, RoutedEventArgs e)
         {
-            MarkupToolBase DataContextAsMarkupToolBase = (MarkupToolBase)DataContext;
-            MarkingControl markingControlAsMarkingControl = DataContextAsMarkupToolBase.MarkingControl;
+            MarkupToolBase contextTool = (MarkupToolBase)DataContext;
+            MarkingControl markingControl = contextTool.MarkingControl;
             // This cast comes before the state change, so a tool of the wrong type throws before
             // the view is switched back to the still image.
-            AutoTrackingToolBase AutoTrackingToolBaseToBe = (AutoTrackingToolBase)markingControlAsMarkingControl.CurrentMarkupTool;
+            AutoTrackingToolBase trackingTool = (AutoTrackingToolBase)markingControl.CurrentMarkupTool;
 
-            markingControlAsMarkingControl.CurrentState = VideoState.Paused;
+            markingControl.CurrentState = VideoState.Paused;
 
-            AutoTrackingToolBaseToBe.StopMarking();
+            trackingTool.StopMarking();
         }
     }
 }
