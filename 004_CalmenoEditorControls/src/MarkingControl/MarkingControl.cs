@@ -231,7 +231,7 @@ namespace Calmeno.Editor.Controls.MarkingControl
         static void CurrentStatePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             // When tracking ends, stop the auto tracking tool
-            MarkingControl MC = d as MarkingControl;
+            MarkingControl markControl = d as MarkingControl;
 
             VideoState _oldValue = (VideoState)e.OldValue;
             VideoState _newValue = (VideoState)e.NewValue;
@@ -239,9 +239,9 @@ namespace Calmeno.Editor.Controls.MarkingControl
 
             if (_oldValue == VideoState.AutoTracking)
             {
-                if (MC.CurrentMarkupTool is AutoTrackingToolBase)
+                if (markControl.CurrentMarkupTool is AutoTrackingToolBase)
                 {
-                    (MC.CurrentMarkupTool as AutoTrackingToolBase).StopMarking();
+                    (markControl.CurrentMarkupTool as AutoTrackingToolBase).StopMarking();
                 }
             }
         }
@@ -495,13 +495,13 @@ namespace Calmeno.Editor.Controls.MarkingControl
                 if (pos.X < 0 || pos.Y < 0)return;
 
                 // The matrix is indexed [x, y], and 0 means no object at that point.
-                uint m = CanvasMarkup.Matrix[(int)pos.X,(int)pos.Y];
-                if(m != 0)
+                uint objectId = CanvasMarkup.Matrix[(int)pos.X,(int)pos.Y];
+                if(objectId != 0)
                 {
                     // The first object whose ID matches wins.
                     for(int i = 0; i < AvsProject.CurrentProject.ActiveObjects.Count; i++)
                     {
-                        if(AvsProject.CurrentProject.ActiveObjects[i].ID == m)
+                        if(AvsProject.CurrentProject.ActiveObjects[i].ID == objectId)
                         {
                             AvsProject.CurrentProject.ActiveObjects.SelectedItem = AvsProject.CurrentProject.ActiveObjects[i];
                             break;
