@@ -176,33 +176,33 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
         /// </summary>
         protected void FillRectangle(Rect rect, bool isDraw)
         {
-            int dX = (int)rect.X;
+            int startX = (int)rect.X;
             // Example: X = -3 and Width = 10 clip to X = 0 and Width = 7, which covers cells 0 to
             // 6. A rectangle entirely outside the matrix gives an empty loop.
-            if (dX < 0)
+            if (startX < 0)
             {
-                rect.Width += dX;
-                dX = 0;
+                rect.Width += startX;
+                startX = 0;
             }
 
-            int endX = dX + (int)rect.Width;
+            int endX = startX + (int)rect.Width;
             if (endX > _markingControl.CanvasMarkup.Matrix.Width)
                 endX = _markingControl.CanvasMarkup.Matrix.Width;
 
-            int dY = (int)rect.Y;
-            if (dY < 0)
+            int startY = (int)rect.Y;
+            if (startY < 0)
             {
-                rect.Height += dY;
-                dY = 0;
+                rect.Height += startY;
+                startY = 0;
             }
 
-            int endY = dY + (int)rect.Height;
+            int endY = startY + (int)rect.Height;
             if (endY > _markingControl.CanvasMarkup.Matrix.Height)
                 endY = _markingControl.CanvasMarkup.Matrix.Height;
 
-            for (int y = dY; y < endY; y++)
+            for (int y = startY; y < endY; y++)
             {
-                for (int x = dX; x < endX; x++)
+                for (int x = startX; x < endX; x++)
                 {
                     if (isDraw)
                     {
