@@ -52,14 +52,14 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
 			// Only markers of the selected object at exactly this cell match. Markers of other
 			// objects on the same cell are left alone.
-			List<Markup.Marker> foundedMarkers = _markingControl.CanvasMarkup.Matrix.Markers.FindAll(m => m.X == mousePos.X &&
+			List<Markup.Marker> foundMarkers = _markingControl.CanvasMarkup.Matrix.Markers.FindAll(m => m.X == mousePos.X &&
 			m.Y == mousePos.Y && m.IdActiveObject == _markingControl.SelectedActiveObject.ID);
 
 			if (IsEraser)
 			{
 				// FindAll returned a separate list, so removing from Markers inside this loop does
 				// not disturb the iteration.
-				foreach (Markup.Marker marker in foundedMarkers)
+				foreach (Markup.Marker marker in foundMarkers)
 				{
 					if (marker != null)
 					{
@@ -71,8 +71,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 			}
 			else
 			{
-				if (foundedMarkers.Count != 0)
-					currentMarker = foundedMarkers[0];
+				if (foundMarkers.Count != 0)
+					currentMarker = foundMarkers[0];
 
 				// A marker is placed only on a cell the matrix assigns to the selected object's
 				// ID.
