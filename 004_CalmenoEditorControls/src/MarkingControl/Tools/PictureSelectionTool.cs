@@ -281,16 +281,16 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             _markingControl.CanvasVisualObjects.DrawMarkup();
             UpdatePivots();
 
-            var d = new Dictionary<string, object>();
-            d.Add("PictureWidth", 200);
-            d.Add("PictureHeight", 200);
+            var pictureSettings = new Dictionary<string, object>();
+            pictureSettings.Add("PictureWidth", 200);
+            pictureSettings.Add("PictureHeight", 200);
             _selectedObject.PictureWidth = 200;
             _selectedObject.PictureHeight = 200;
             // For pictures in video coordinates the new size is only set on the object; no command
             // runs.
             if (_selectedObject.PictureBehaviour == EnableBehaviour.Static)
             {
-                _batchCommand.Execute(new object[] {_markingControl.CanvasMarkup.Matrix.Encode(), d});
+                _batchCommand.Execute(new object[] {_markingControl.CanvasMarkup.Matrix.Encode(), pictureSettings});
             }
         }
         #endregion
