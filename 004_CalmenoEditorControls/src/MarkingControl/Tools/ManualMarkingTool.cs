@@ -169,9 +169,9 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             if (_selectionRect.Y + shift.Y < 0)
                 shift.Y = -_selectionRect.Y;
             if (w - _selectionRect.Width < _selectionRect.X + shift.X)
-                shift.X = Convert.ToInt32(w - _selectionRect.Width - _selectionRect.X);
+                shift.X = w - _selectionRect.Width - _selectionRect.X;
             if (h - _selectionRect.Height < _selectionRect.Y + shift.Y)
-                shift.Y = Convert.ToInt32(h - _selectionRect.Height - _selectionRect.Y);
+                shift.Y = h - _selectionRect.Height - _selectionRect.Y;
         }
 
         private void CenterMouseUp(object sender, MouseButtonEventArgs e)

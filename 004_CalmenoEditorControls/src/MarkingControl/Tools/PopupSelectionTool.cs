@@ -147,7 +147,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
 				Rect rect;
 
-				Point point = e.GetPosition((IInputElement)_markingControl.CanvasVisualObjects);
+				Point point = e.GetPosition(_markingControl.CanvasVisualObjects);
 
 				// The pointer is clamped to the media element so a resize can never extend the
 				// popup past the video area.
@@ -719,7 +719,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
 
 				Rect rect;
 
-				var point = e.GetPosition((IInputElement)_markingControl.CanvasVisualObjects);
+				var point = e.GetPosition(_markingControl.CanvasVisualObjects);
 
 				rect = new Rect(_flipPointCanvasVisualObjects, point);
 

@@ -115,9 +115,9 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             if ((_selectionRect.Y + delta.Y) < 0)
                 delta.Y = -_selectionRect.Y;
             if ((matrixWidth - _selectionRect.Width) < (_selectionRect.X + delta.X))
-                delta.X = Convert.ToInt32((matrixWidth - _selectionRect.Width - _selectionRect.X));
+                delta.X = matrixWidth - _selectionRect.Width - _selectionRect.X;
             if ((matrixHeight - _selectionRect.Height) < (_selectionRect.Y + delta.Y))
-                delta.Y = Convert.ToInt32((matrixHeight - _selectionRect.Height - _selectionRect.Y));
+                delta.Y = matrixHeight - _selectionRect.Height - _selectionRect.Y;
         }
 
         protected virtual void RectangleMouseUp(object sender, MouseButtonEventArgs e)

@@ -456,7 +456,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
             VideoFile video = AvsProject.CurrentProject.Videos.SelectedItem;
             // Frame keys and VirtualEndFrame are offsets from VirtualStartFrame. Adding the two
             // gives the absolute frame one past the last tick.
-            uint endFrame = (uint)(VirtualEndFrame + VirtualStartFrame);
+            uint endFrame = VirtualEndFrame + VirtualStartFrame;
             video.CurrentVideoFrame = VirtualStartFrame;
             uint startFrame = VirtualStartFrame;
             // Taken before the fallback add below. For that single entry the else branch still
@@ -485,13 +485,13 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     { // last iter
                         if (index != 1 && i != 0)
                             startFrame = endFrame;
-                        endFrame = (uint)(VirtualEndFrame + VirtualStartFrame);
+                        endFrame = VirtualEndFrame + VirtualStartFrame;
                     }
                     else
                     {
                         if (index != 1 && i != 0)
                             startFrame = endFrame;
-                        endFrame = (uint)(VirtualStartFrame + pair.Key);
+                        endFrame = VirtualStartFrame + pair.Key;
                     }
 
                     if (endFrame > video.DurationFrames - 1)
@@ -511,7 +511,7 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                     // marking all between
                     _processMarkup.ExecuteExt2(null, startFrame, endFrame, GetMarkersList());
                     video.CurrentVideoFrame = endFrame;
-                    startFrame = (uint)(VirtualStartFrame + pair.Key);
+                    startFrame = VirtualStartFrame + pair.Key;
                     i++;
                 }
             }
