@@ -107,11 +107,9 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
                         FillPolygon();
 
                         // Сохранение маркера событие для отмены.
-                        ObjectMapList markupMatrixEncoded = 
-                            _markingControl.CanvasMarkup.Matrix.Encode();
                         // The snapshot is taken after FillPolygon, so undo records the state with
                         // the fill applied.
-                        MarkupToolBase._processMarkup.Execute(markupMatrixEncoded);
+                        MarkupToolBase._processMarkup.Execute(_markingControl.CanvasMarkup.Matrix.Encode());
 
                         _previewFigure.Visibility = Visibility.Collapsed;
                         // An empty segment list is what makes the next click start a new polygon.

@@ -564,9 +564,8 @@ namespace Calmeno.Editor.Controls.MarkingControl.Tools
         /// </summary>
         internal Point GetVideoPosition(Point p)
         {
-            var result = new Point(p.X / _markingControl.CanvasVisualObjects.ActualWidth * _markingControl.SelectedVideo.VideoWidth,
-                                   p.Y / _markingControl.CanvasVisualObjects.ActualHeight * _markingControl.SelectedVideo.VideoHeight);
-            return result;
+            return new Point(p.X / _markingControl.CanvasVisualObjects.ActualWidth * _markingControl.SelectedVideo.VideoWidth,
+                             p.Y / _markingControl.CanvasVisualObjects.ActualHeight * _markingControl.SelectedVideo.VideoHeight);
         }
 
         /// <summary>
