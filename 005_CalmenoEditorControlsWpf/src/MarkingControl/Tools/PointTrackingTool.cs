@@ -92,10 +92,10 @@ namespace Calmeno.Editor.Controls.Wpf.MarkingControl.Tools
                 TrackingSpeed = _markingControl.TrackingSpeed;
             }
 
-            var sleectedVideo = AvsProject.CurrentProject.Videos.SelectedItem;
+            var selectedVideo = AvsProject.CurrentProject.Videos.SelectedItem;
   
             // The last frame index is DurationFrames - 1.
-            if (sleectedVideo.CurrentVideoFrame >= (sleectedVideo.DurationFrames - 1))
+            if (selectedVideo.CurrentVideoFrame >= (selectedVideo.DurationFrames - 1))
             {
               StopMarking();
               return;
