@@ -25,7 +25,7 @@ namespace Calmeno.Editor
     /// </summary>
     public class VideoServiceHelper:IVideoServiceHelper
     {
-        private string MsgExpressinEncoderNeedConst = "To use this functionality you need download Expression Encoder";
+        private string MsgExpressionEncoderNeedConst = "To use this functionality you need download Expression Encoder";
 
         /// <summary>
         /// Matches ffmpeg's stderr header, for example "Duration: 00:01:40.00,".
@@ -279,8 +279,8 @@ namespace Calmeno.Editor
                 // On a tick where cancel was requested, ask for confirmation first. Answering
                 // anything but Yes clears the flag, so the question is not asked again on the next
                 // tick.
-                var reselt = ErrorWindow.ShowStaticInfoExt("You really want to cancel the conversion process?", null);
-                if (reselt != MessageBoxResult.Yes)
+                var answer = ErrorWindow.ShowStaticInfoExt("You really want to cancel the conversion process?", null);
+                if (answer != MessageBoxResult.Yes)
                 {
                     ApiHelper.MarkupResizer.IsCanceled = false;
 
@@ -332,15 +332,15 @@ namespace Calmeno.Editor
                 return;
 
             string fname = Uri.UnescapeDataString(AvsProject.CurrentProject.Videos.SelectedItem.Uri.AbsolutePath);
-            double frmateRate = (AvsProject.CurrentProject.Videos.SelectedItem.FrameRate);
+            double frameRate = (AvsProject.CurrentProject.Videos.SelectedItem.FrameRate);
             uint beginTimeMS;
             uint endTimeMS;
 
             var range = AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange;
             // Range values are frame numbers, converted to milliseconds with the item's frame
             // rate. For example, frame 250 at 25 fps gives 250 * 1000 / 25 = 10000 ms.
-            beginTimeMS = (uint)((range.Start * 1000) / frmateRate);
-            endTimeMS = (uint)(((AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange.End * 1000) / frmateRate));
+            beginTimeMS = (uint)((range.Start * 1000) / frameRate);
+            endTimeMS = (uint)(((AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange.End * 1000) / frameRate));
 
             // Both ends at 0 means no fragment is selected, so an error is shown and nothing is
             // encoded.
@@ -361,15 +361,15 @@ namespace Calmeno.Editor
                 return;
 
             string fname = Uri.UnescapeDataString(AvsProject.CurrentProject.Videos.SelectedItem.Uri.AbsolutePath);
-            double frmateRate = (AvsProject.CurrentProject.Videos.SelectedItem.FrameRate);
+            double frameRate = (AvsProject.CurrentProject.Videos.SelectedItem.FrameRate);
             uint beginTimeMS;
             uint endTimeMS;
 
             var range = AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange;
             // Frame numbers to milliseconds, as in ExecuteDeleteVideoFragment. Frame 250 at 25 fps
             // is 10000 ms.
-            beginTimeMS = (uint)((range.Start * 1000) / frmateRate);
-            endTimeMS = (uint)(((AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange.End * 1000) / frmateRate));
+            beginTimeMS = (uint)((range.Start * 1000) / frameRate);
+            endTimeMS = (uint)(((AvsProject.CurrentProject.Videos.SelectedItem.SelectedRange.End * 1000) / frameRate));
 
             if (beginTimeMS == 0 && endTimeMS == 0)
             {
@@ -517,7 +517,7 @@ namespace Calmeno.Editor
                     }
                     catch (Exception ex)
                     {
-                        MessageWindow.ShowDialog(CurrentDispather, MsgExpressinEncoderNeedConst, ExpressionEncoderLinkConst);
+                        MessageWindow.ShowDialog(CurrentDispather, MsgExpressionEncoderNeedConst, ExpressionEncoderLinkConst);
                         BugReporter.Log(ex);
                     }
                     finally
@@ -654,7 +654,7 @@ namespace Calmeno.Editor
                 }
                 catch (Exception ex)
                 {
-                    MessageWindow.ShowDialog(CurrentDispather, MsgExpressinEncoderNeedConst, ExpressionEncoderLinkConst);
+                    MessageWindow.ShowDialog(CurrentDispather, MsgExpressionEncoderNeedConst, ExpressionEncoderLinkConst);
                     BugReporter.Log(ex);
                 }
                 finally
@@ -773,7 +773,7 @@ namespace Calmeno.Editor
                     }
                     catch (Exception ex)
                     {
-                        MessageWindow.ShowDialog(CurrentDispather, MsgExpressinEncoderNeedConst, ExpressionEncoderLinkConst);
+                        MessageWindow.ShowDialog(CurrentDispather, MsgExpressionEncoderNeedConst, ExpressionEncoderLinkConst);
                         BugReporter.Log(ex);
                     }
                     finally
@@ -903,7 +903,7 @@ namespace Calmeno.Editor
                     }
                     catch (Exception ex)
                     {
-                        MessageWindow.ShowDialog(CurrentDispather, MsgExpressinEncoderNeedConst, ExpressionEncoderLinkConst);
+                        MessageWindow.ShowDialog(CurrentDispather, MsgExpressionEncoderNeedConst, ExpressionEncoderLinkConst);
                         BugReporter.Log(ex);
                     }
                     finally
@@ -918,8 +918,8 @@ namespace Calmeno.Editor
 
             if (isFlv)
             {
-                string exti = Path.GetExtension(fname);
-                var fnameConvert = fname.Replace(exti, ".flv");
+                string ext = Path.GetExtension(fname);
+                var fnameConvert = fname.Replace(ext, ".flv");
                 fname = ConvertToFlv(fname, fnameConvert, bitrate, keyFrame, abitrate, CurrentDispather);
             }
 
