@@ -136,9 +136,9 @@ namespace Calmeno.Editor
                         argument += string.Format(@" -y ""{0}""", outFname);
 
 
-                        var exinOutFname = string.Format(@"-i ""{0}"" -o ""{1}.tmp"" -c ""Calmeno Editor http://video-editor.example"" -s -k", outFname, outFname);
+                        var yamdiArguments = string.Format(@"-i ""{0}"" -o ""{1}.tmp"" -c ""Calmeno Editor http://video-editor.example"" -s -k", outFname, outFname);
 
-                        processConvert1 = new Process
+                        _ffmpegProcess = new Process
                         {
                             StartInfo = new ProcessStartInfo
                             {
@@ -150,7 +150,7 @@ namespace Calmeno.Editor
                             }
                         };
 
-                        processConvert1.ErrorDataReceived += (s, e) =>
+                        _ffmpegProcess.ErrorDataReceived += (s, e) =>
                                                                  {
                                                                      // ffmpeg sends a null line when the stream closes,
                                                                      // and blank lines carry nothing to parse.
@@ -190,37 +190,37 @@ namespace Calmeno.Editor
                                                                      }
                                                                  };
 
-                        processConvert1.Start();
+                        _ffmpegProcess.Start();
                         // Stderr must be read asynchronously once the process has started.
                         // Otherwise no ErrorDataReceived events arrive.
-                        processConvert1.BeginErrorReadLine();
-                        processConvert1.WaitForExit();
-                        processConvert1.Close();
+                        _ffmpegProcess.BeginErrorReadLine();
+                        _ffmpegProcess.WaitForExit();
+                        _ffmpegProcess.Close();
                         // Forces the bar to 100 once ffmpeg exits, since the last parsed time
                         // rarely equals the full duration exactly.
                         ApiHelper.MarkupResizer.SetProgress(100);
 
-                        processConvert2 = new Process
+                        _yamdiProcess = new Process
                         {
                             StartInfo = new ProcessStartInfo
                             {
                                 CreateNoWindow = true,
                                 UseShellExecute = false,
                                 FileName = AppDomain.CurrentDomain.BaseDirectory + "yamdi.exe",
-                                Arguments = exinOutFname,
+                                Arguments = yamdiArguments,
                             }
                         };
                         // yamdi reads the finished ffmpeg output and writes "<outFname>.tmp". The
                         // original is then deleted and the temp file takes its name, so outFname
                         // ends up holding the processed file.
-                        processConvert2.Start();
-                        processConvert2.WaitForExit();
+                        _yamdiProcess.Start();
+                        _yamdiProcess.WaitForExit();
                         File.Delete(outFname);
                         File.Move(outFname + ".tmp", outFname);
-                        processConvert1.Dispose();
-                        processConvert1 = null;
-                        processConvert2.Dispose();
-                        processConvert2 = null;
+                        _ffmpegProcess.Dispose();
+                        _ffmpegProcess = null;
+                        _yamdiProcess.Dispose();
+                        _yamdiProcess = null;
                     }
                     catch (Exception ex)
                     {
@@ -291,11 +291,11 @@ namespace Calmeno.Editor
                 // running.
                 try
                 {
-                    if (processConvert1 != null && !processConvert1.HasExited)
-                        processConvert1.Kill();
+                    if (_ffmpegProcess != null && !_ffmpegProcess.HasExited)
+                        _ffmpegProcess.Kill();
 
-                    if (processConvert2 != null && !processConvert2.HasExited)
-                        processConvert2.Kill();
+                    if (_yamdiProcess != null && !_yamdiProcess.HasExited)
+                        _yamdiProcess.Kill();
                 }
                 catch
                 {
@@ -319,8 +319,8 @@ namespace Calmeno.Editor
                 BugReporter.Log(ex);
             }
         }
-        private Process processConvert1;
-        private Process processConvert2;
+        private Process _ffmpegProcess;
+        private Process _yamdiProcess;
         private double _videoDuration = 0;
         public double _progressStep = 0;
         private bool _isStop = false;
