@@ -439,34 +439,34 @@ namespace Calmeno.Editor
                         Job job = new Job();
 
                         // Create a media item for the job.
-                        MediaItem _mediaItem = new MediaItem(fname);
+                        MediaItem mediaItem = new MediaItem(fname);
 
                         // The original track's gain is set to 0 and the overlay's to 1, so the
                         // added file provides the audio.
-                        _mediaItem.AudioGainLevel = 0;
+                        mediaItem.AudioGainLevel = 0;
 
                         // Looping and ending the overlay at the clip's duration makes an audio
                         // file shorter than the video repeat until the video ends.
-                        _mediaItem.AudioOverlayLoop = true;
-                        _mediaItem.AudioOverlayEndTime = _mediaItem.FileDuration;
-                        _mediaItem.AudioOverlayGainLevel = 1;
-                        _mediaItem.AudioOverlayFileName = aname;
+                        mediaItem.AudioOverlayLoop = true;
+                        mediaItem.AudioOverlayEndTime = mediaItem.FileDuration;
+                        mediaItem.AudioOverlayGainLevel = 1;
+                        mediaItem.AudioOverlayFileName = aname;
 
 
                         // Specify the output format.
-                        _mediaItem.OutputFormat = new WindowsMediaOutputFormat();
+                        mediaItem.OutputFormat = new WindowsMediaOutputFormat();
                         // The source profile is reused when the encoder recognises it. Otherwise a
                         // VC-1 profile at the first video stream's size and 500 kbps is used,
                         // which needs at least one video stream.
-                        if (_mediaItem.SourceVideoProfile != null)
+                        if (mediaItem.SourceVideoProfile != null)
                         {
-                            _mediaItem.OutputFormat.VideoProfile = _mediaItem.SourceVideoProfile;
+                            mediaItem.OutputFormat.VideoProfile = mediaItem.SourceVideoProfile;
                         }
                         else
                         {
-                            _mediaItem.OutputFormat.VideoProfile = new Microsoft.Expression.Encoder.Profiles.AdvancedVC1VideoProfile
+                            mediaItem.OutputFormat.VideoProfile = new Microsoft.Expression.Encoder.Profiles.AdvancedVC1VideoProfile
                                                                        {
-                                                                           Size = _mediaItem.MainMediaFile.VideoStreams[0].VideoSize,
+                                                                           Size = mediaItem.MainMediaFile.VideoStreams[0].VideoSize,
                                                                            Bitrate = new Microsoft.Expression.Encoder.Profiles.ConstantBitrate(500)
                                                                        };
                         }
@@ -475,32 +475,32 @@ namespace Calmeno.Editor
                         // follow-up FLV conversion. The output then keeps the profile's rates,
                         // with fallbacks of 500 kbps video and 128 kbps audio when the profile
                         // reports 0.
-                        bitrate = _mediaItem.OutputFormat.VideoProfile.Bitrate.BitrateValue;
+                        bitrate = mediaItem.OutputFormat.VideoProfile.Bitrate.BitrateValue;
                         if (bitrate == 0)
                             bitrate = 500;
 
                         // KeyFrameDistance is a time span and ffmpeg's -g expects a frame count.
                         // For example, 2000 ms at 25 fps gives 2000 * 25 / 1000 = 50 frames. A
                         // result of 0 falls back to 10.
-                        keyFrame = (uint)((_mediaItem.OutputFormat.VideoProfile.KeyFrameDistance.TotalMilliseconds * _mediaItem.MainMediaFile.VideoStreams[0].FrameRate) / 1000);
+                        keyFrame = (uint)((mediaItem.OutputFormat.VideoProfile.KeyFrameDistance.TotalMilliseconds * mediaItem.MainMediaFile.VideoStreams[0].FrameRate) / 1000);
                         if (keyFrame == 0)
                             keyFrame = 10;
 
-                        if (_mediaItem.SourceAudioProfile != null)
+                        if (mediaItem.SourceAudioProfile != null)
                         {
-                            _mediaItem.OutputFormat.AudioProfile = _mediaItem.SourceAudioProfile;
+                            mediaItem.OutputFormat.AudioProfile = mediaItem.SourceAudioProfile;
                         }
                         else
                         {
-                            _mediaItem.OutputFormat.AudioProfile = new Microsoft.Expression.Encoder.Profiles.WmaAudioProfile();
+                            mediaItem.OutputFormat.AudioProfile = new Microsoft.Expression.Encoder.Profiles.WmaAudioProfile();
                         }
 
-                        abitrate = _mediaItem.OutputFormat.AudioProfile.Bitrate.BitrateValue;
+                        abitrate = mediaItem.OutputFormat.AudioProfile.Bitrate.BitrateValue;
                         if (abitrate == 0)
                             abitrate = 128;
 
                         // Add the media item to the job.
-                        job.MediaItems.Add(_mediaItem);
+                        job.MediaItems.Add(mediaItem);
 
                         job.EncodeProgress += OnProgress;
 
@@ -578,42 +578,42 @@ namespace Calmeno.Editor
                     Job job = new Job();
 
                     // Create a media item for the job.
-                    MediaItem _mediaItem = new MediaItem(fname);
+                    MediaItem mediaItem = new MediaItem(fname);
 
                     // Specify the output format.
-                    _mediaItem.OutputFormat = new WindowsMediaOutputFormat();
+                    mediaItem.OutputFormat = new WindowsMediaOutputFormat();
 
-                    if (_mediaItem.SourceVideoProfile != null)
+                    if (mediaItem.SourceVideoProfile != null)
                     {
-                        _mediaItem.OutputFormat.VideoProfile = _mediaItem.SourceVideoProfile;
+                        mediaItem.OutputFormat.VideoProfile = mediaItem.SourceVideoProfile;
                     }
                     else
                     {
-                        _mediaItem.OutputFormat.VideoProfile = new Microsoft.Expression.Encoder.Profiles.AdvancedVC1VideoProfile
+                        mediaItem.OutputFormat.VideoProfile = new Microsoft.Expression.Encoder.Profiles.AdvancedVC1VideoProfile
                                                                    {
-                                                                       Size = _mediaItem.MainMediaFile.VideoStreams[0].VideoSize,
+                                                                       Size = mediaItem.MainMediaFile.VideoStreams[0].VideoSize,
                                                                        Bitrate = new Microsoft.Expression.Encoder.Profiles.ConstantBitrate(500)
                                                                    };
                     }
 
-                    bitrate = _mediaItem.OutputFormat.VideoProfile.Bitrate.BitrateValue;
+                    bitrate = mediaItem.OutputFormat.VideoProfile.Bitrate.BitrateValue;
                     if (bitrate == 0)
                         bitrate = 500;
 
-                    keyFrame = (uint)((_mediaItem.OutputFormat.VideoProfile.KeyFrameDistance.TotalMilliseconds * _mediaItem.MainMediaFile.VideoStreams[0].FrameRate) / 1000);
+                    keyFrame = (uint)((mediaItem.OutputFormat.VideoProfile.KeyFrameDistance.TotalMilliseconds * mediaItem.MainMediaFile.VideoStreams[0].FrameRate) / 1000);
                     if (keyFrame == 0)
                         keyFrame = 10;
 
-                    if (_mediaItem.SourceAudioProfile != null)
+                    if (mediaItem.SourceAudioProfile != null)
                     {
-                        _mediaItem.OutputFormat.AudioProfile = _mediaItem.SourceAudioProfile;
+                        mediaItem.OutputFormat.AudioProfile = mediaItem.SourceAudioProfile;
                     }
                     else
                     {
-                        _mediaItem.OutputFormat.AudioProfile = new Microsoft.Expression.Encoder.Profiles.WmaAudioProfile();
+                        mediaItem.OutputFormat.AudioProfile = new Microsoft.Expression.Encoder.Profiles.WmaAudioProfile();
                     }
 
-                    abitrate = _mediaItem.OutputFormat.AudioProfile.Bitrate.BitrateValue;
+                    abitrate = mediaItem.OutputFormat.AudioProfile.Bitrate.BitrateValue;
                     if (abitrate == 0)
                         abitrate = 128;
 
@@ -623,21 +623,21 @@ namespace Calmeno.Editor
                     // a 50 s result.
                     if (beginTime == TimeSpan.FromSeconds(0))
                     {
-                        _mediaItem.Sources[0].Clips[0].StartTime = endTime;
-                        _mediaItem.Sources[0].Clips[0].EndTime = _mediaItem.Sources[0].MediaFile.Duration;
+                        mediaItem.Sources[0].Clips[0].StartTime = endTime;
+                        mediaItem.Sources[0].Clips[0].EndTime = mediaItem.Sources[0].MediaFile.Duration;
                     }
                     else
                     {
-                        _mediaItem.Sources[0].Clips[0].StartTime = TimeSpan.FromSeconds(0);
-                        _mediaItem.Sources[0].Clips[0].EndTime = beginTime;
+                        mediaItem.Sources[0].Clips[0].StartTime = TimeSpan.FromSeconds(0);
+                        mediaItem.Sources[0].Clips[0].EndTime = beginTime;
                         // Clips[0] always exists for a new media item. A second clip is added for
                         // the part after the deleted range.
-                        _mediaItem.Sources[0].Clips.Add(new Clip());
-                        _mediaItem.Sources[0].Clips[1].StartTime = endTime;
-                        _mediaItem.Sources[0].Clips[1].EndTime = _mediaItem.Sources[0].MediaFile.Duration;
+                        mediaItem.Sources[0].Clips.Add(new Clip());
+                        mediaItem.Sources[0].Clips[1].StartTime = endTime;
+                        mediaItem.Sources[0].Clips[1].EndTime = mediaItem.Sources[0].MediaFile.Duration;
                     }
 
-                    job.MediaItems.Add(_mediaItem);
+                    job.MediaItems.Add(mediaItem);
 
                     job.EncodeProgress += OnProgress;
 
@@ -712,51 +712,51 @@ namespace Calmeno.Editor
                         Job job = new Job();
 
                         // Create a media item for the job.
-                        MediaItem _mediaItem = new MediaItem(fname);
+                        MediaItem mediaItem = new MediaItem(fname);
 
                         // Specify the output format.
-                        _mediaItem.OutputFormat = new WindowsMediaOutputFormat();
+                        mediaItem.OutputFormat = new WindowsMediaOutputFormat();
 
-                        if (_mediaItem.SourceVideoProfile != null)
+                        if (mediaItem.SourceVideoProfile != null)
                         {
-                            _mediaItem.OutputFormat.VideoProfile = _mediaItem.SourceVideoProfile;
+                            mediaItem.OutputFormat.VideoProfile = mediaItem.SourceVideoProfile;
                         }
                         else
                         {
-                            _mediaItem.OutputFormat.VideoProfile = new Microsoft.Expression.Encoder.Profiles.AdvancedVC1VideoProfile
+                            mediaItem.OutputFormat.VideoProfile = new Microsoft.Expression.Encoder.Profiles.AdvancedVC1VideoProfile
                                                                        {
-                                                                           Size = _mediaItem.MainMediaFile.VideoStreams[0].VideoSize,
+                                                                           Size = mediaItem.MainMediaFile.VideoStreams[0].VideoSize,
                                                                            Bitrate = new Microsoft.Expression.Encoder.Profiles.ConstantBitrate(500)
                                                                        };
                         }
 
-                        bitrate = _mediaItem.OutputFormat.VideoProfile.Bitrate.BitrateValue;
+                        bitrate = mediaItem.OutputFormat.VideoProfile.Bitrate.BitrateValue;
                         if (bitrate == 0)
                             bitrate = 500;
 
-                        keyFrame = (uint)((_mediaItem.OutputFormat.VideoProfile.KeyFrameDistance.TotalMilliseconds * _mediaItem.MainMediaFile.VideoStreams[0].FrameRate) / 1000);
+                        keyFrame = (uint)((mediaItem.OutputFormat.VideoProfile.KeyFrameDistance.TotalMilliseconds * mediaItem.MainMediaFile.VideoStreams[0].FrameRate) / 1000);
                         if (keyFrame == 0)
                             keyFrame = 10;
 
-                        if (_mediaItem.SourceAudioProfile != null)
+                        if (mediaItem.SourceAudioProfile != null)
                         {
-                            _mediaItem.OutputFormat.AudioProfile = _mediaItem.SourceAudioProfile;
+                            mediaItem.OutputFormat.AudioProfile = mediaItem.SourceAudioProfile;
                         }
                         else
                         {
-                            _mediaItem.OutputFormat.AudioProfile = new Microsoft.Expression.Encoder.Profiles.WmaAudioProfile();
+                            mediaItem.OutputFormat.AudioProfile = new Microsoft.Expression.Encoder.Profiles.WmaAudioProfile();
                         }
 
-                        abitrate = _mediaItem.OutputFormat.AudioProfile.Bitrate.BitrateValue;
+                        abitrate = mediaItem.OutputFormat.AudioProfile.Bitrate.BitrateValue;
                         if (abitrate == 0)
                             abitrate = 128;
 
                         // The single default clip is narrowed to the selection, so only
                         // [beginTime, endTime] is encoded.
-                        _mediaItem.Sources[0].Clips[0].StartTime = beginTime;
-                        _mediaItem.Sources[0].Clips[0].EndTime = endTime;
+                        mediaItem.Sources[0].Clips[0].StartTime = beginTime;
+                        mediaItem.Sources[0].Clips[0].EndTime = endTime;
 
-                        job.MediaItems.Add(_mediaItem);
+                        job.MediaItems.Add(mediaItem);
 
                         job.EncodeProgress += OnProgress;
 
@@ -839,54 +839,54 @@ namespace Calmeno.Editor
                         Job job = new Job();
 
                         // Create a media item for the job.
-                        MediaItem _mediaItem = new MediaItem(args[0]);
+                        MediaItem mediaItem = new MediaItem(args[0]);
 
                         // Specify the output format.
-                        _mediaItem.OutputFormat = new WindowsMediaOutputFormat();
+                        mediaItem.OutputFormat = new WindowsMediaOutputFormat();
 
-                        if (_mediaItem.SourceVideoProfile != null)
+                        if (mediaItem.SourceVideoProfile != null)
                         {
-                            _mediaItem.OutputFormat.VideoProfile = _mediaItem.SourceVideoProfile;
+                            mediaItem.OutputFormat.VideoProfile = mediaItem.SourceVideoProfile;
                         }
                         else
                         {
-                            _mediaItem.OutputFormat.VideoProfile = new Microsoft.Expression.Encoder.Profiles.AdvancedVC1VideoProfile
+                            mediaItem.OutputFormat.VideoProfile = new Microsoft.Expression.Encoder.Profiles.AdvancedVC1VideoProfile
                                                                        {
-                                                                           Size = _mediaItem.MainMediaFile.VideoStreams[0].VideoSize,
+                                                                           Size = mediaItem.MainMediaFile.VideoStreams[0].VideoSize,
                                                                            Bitrate = new Microsoft.Expression.Encoder.Profiles.ConstantBitrate(500)
                                                                        };
                         }
 
-                        bitrate = _mediaItem.OutputFormat.VideoProfile.Bitrate.BitrateValue;
+                        bitrate = mediaItem.OutputFormat.VideoProfile.Bitrate.BitrateValue;
                         if (bitrate == 0)
                             bitrate = 500;
 
-                        keyFrame = (uint)((_mediaItem.OutputFormat.VideoProfile.KeyFrameDistance.TotalMilliseconds * _mediaItem.MainMediaFile.VideoStreams[0].FrameRate) / 1000);
+                        keyFrame = (uint)((mediaItem.OutputFormat.VideoProfile.KeyFrameDistance.TotalMilliseconds * mediaItem.MainMediaFile.VideoStreams[0].FrameRate) / 1000);
                         if (keyFrame == 0)
                             keyFrame = 10;
 
-                        if (_mediaItem.SourceAudioProfile != null)
+                        if (mediaItem.SourceAudioProfile != null)
                         {
-                            _mediaItem.OutputFormat.AudioProfile = _mediaItem.SourceAudioProfile;
+                            mediaItem.OutputFormat.AudioProfile = mediaItem.SourceAudioProfile;
                         }
                         else
                         {
-                            _mediaItem.OutputFormat.AudioProfile = new Microsoft.Expression.Encoder.Profiles.WmaAudioProfile();
+                            mediaItem.OutputFormat.AudioProfile = new Microsoft.Expression.Encoder.Profiles.WmaAudioProfile();
                         }
 
-                        abitrate = _mediaItem.OutputFormat.AudioProfile.Bitrate.BitrateValue;
+                        abitrate = mediaItem.OutputFormat.AudioProfile.Bitrate.BitrateValue;
                         if (abitrate == 0)
                             abitrate = 128;
 
                         // Add the media item to the job.
-                        job.MediaItems.Add(_mediaItem);
+                        job.MediaItems.Add(mediaItem);
 
                         // The first file already supplied the output profiles. The remaining files
                         // are appended as further sources in argument order, and the encoded
                         // result plays them back to back.
                         for (int i = 1; i < args.Length; i++)
                         {
-                            _mediaItem.Sources.Add(new Source(args[i]));
+                            mediaItem.Sources.Add(new Source(args[i]));
                         }
                         job.EncodeProgress += OnProgress;
 
