@@ -28,7 +28,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
         private readonly DispatcherTimer _timer;
         private Capture _capture;
         private bool _allowChangeFrame = true;
-        private float _isMuted;
+        private float _volume;
 
         private IntPtr _memorySection = IntPtr.Zero;
         private IntPtr _memoryMap = IntPtr.Zero;
@@ -268,10 +268,10 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
         public override bool IsMuted
         {
             // The field holds 0 when muted and 1 when not.
-            get { return _isMuted == 0; }
+            get { return _volume == 0; }
             set
             {
-                _isMuted = value ? 0 : 1;
+                _volume = value ? 0 : 1;
             }
         }
 
