@@ -258,9 +258,9 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                 // With updateSource false, the frame is decoded only to move the capture forward.
                 if (updateSource)
                 {
-                    // Copies _pcount bytes into the view behind ImageSource, so the decoded frame
+                    // Copies _frameByteCount bytes into the view behind ImageSource, so the decoded frame
                     // must match the width and height read from MediaInfo.
-                    Marshal.Copy(image.Bytes, 0, _memoryMap, (int) _pcount);
+                    Marshal.Copy(image.Bytes, 0, _memoryMap, (int) _frameByteCount);
                     ((InteropBitmap) ImageSource).Invalidate();
                 }
             }
@@ -461,7 +461,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
             PixelFormat format = PixelFormats.Bgr24; // 24 бита 1 пиксель 
 
             // Bgr24 uses 3 bytes per pixel, so 1920 x 1080 gives 6,220,800 bytes.
-            _pcount = (uint) (VideoWidth*VideoHeight*format.BitsPerPixel/8);
+            _frameByteCount = (uint) (VideoWidth*VideoHeight*format.BitsPerPixel/8);
 
             try
             {
@@ -470,14 +470,14 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                                                    IntPtr.Zero,
                                                    0x04,
                                                    0,
-                                                   (int) _pcount,
+                                                   (int) _frameByteCount,
                                                    null);
 
                 _memoryMap = MapViewOfFile(_memorySection,
                                            (uint) 983071,
                                            0,
                                            0,
-                                           _pcount);
+                                           _frameByteCount);
 
                 // The bitmap reads its pixels from the same section, so copying into _memoryMap
                 // changes what it shows. Stride is width * 3, for example 5760 for 1920 pixels.
@@ -557,7 +557,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
         private IntPtr _memoryMap;
 
         // Размер последнего считанного кадра видеоролика в байтах.
-        private uint _pcount;
+        private uint _frameByteCount;
 
         // Вычисляемый (дробью) номер кадра, которые будет считан таймером.
         // Обеспечиваем переход на следующий кадр.

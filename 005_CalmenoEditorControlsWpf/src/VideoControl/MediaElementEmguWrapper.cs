@@ -32,7 +32,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
 
         private IntPtr _memorySection = IntPtr.Zero;
         private IntPtr _memoryMap = IntPtr.Zero;
-        private uint _pcount;
+        private uint _frameByteCount;
         private InteropBitmap _source;
         private double _currentFrameValue;
         private double _currentFrameIncrement;
@@ -412,7 +412,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                 if (frame == null) return false;
                 if (updateSource)
                 {
-                    System.Runtime.InteropServices.Marshal.Copy(frame.Bytes, 0, _memoryMap, (int) _pcount);
+                    System.Runtime.InteropServices.Marshal.Copy(frame.Bytes, 0, _memoryMap, (int) _frameByteCount);
                     // Invalidate makes WPF read the changed memory again; without it the old frame
                     // stays on screen.
                     _source.Invalidate();
@@ -510,15 +510,15 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
         {
             var pixelFormat = PixelFormats.Bgr24;
             // BGR24 uses 3 bytes per pixel, so 1920×1080 gives 6,220,800 bytes.
-            _pcount = (uint) (VideoWidth * VideoHeight * pixelFormat.BitsPerPixel / 8);
+            _frameByteCount = (uint) (VideoWidth * VideoHeight * pixelFormat.BitsPerPixel / 8);
 
             try
             {
                 // A handle of -1 means the section is backed by the paging file instead of a file
                 // on disk; 0x04 is PAGE_READWRITE.
-                _memorySection = CreateFileMapping(new IntPtr(-1), IntPtr.Zero, 0x04, 0, (int) _pcount, null);
+                _memorySection = CreateFileMapping(new IntPtr(-1), IntPtr.Zero, 0x04, 0, (int) _frameByteCount, null);
                 // 0xF001F is FILE_MAP_ALL_ACCESS, so the decoder can write through this view.
-                _memoryMap = MapViewOfFile(_memorySection, 0xF001F, 0, 0, _pcount);
+                _memoryMap = MapViewOfFile(_memorySection, 0xF001F, 0, 0, _frameByteCount);
                 // The stride is width × 3 with no padding, for example 5760 bytes for 1920 pixels,
                 // which matches the byte count above.
                 _source = Imaging.CreateBitmapSourceFromMemorySection(_memorySection, (int) VideoWidth, (int) VideoHeight,
