@@ -158,20 +158,20 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
             // evenly still average out correctly.
             _currentFrameValue += _currentFrameIncrement;
 
-            uint cframe = (uint) Math.Round(_currentFrameValue);
+            uint targetFrame = (uint) Math.Round(_currentFrameValue);
 
             // The position only moves forward, so any frames between the current frame and the
             // target are decoded in order.
-            if (cframe > CurrentFrame)
+            if (targetFrame > CurrentFrame)
             {
                 var frame = CurrentFrame;
 
-                while (cframe > frame)
+                while (targetFrame > frame)
                 {
                     frame++;
                     // Only the target frame is copied to the bitmap; the frames before it are
                     // decoded just to advance the capture.
-                    if (ReadCaptureFrame(frame == cframe)) continue;
+                    if (ReadCaptureFrame(frame == targetFrame)) continue;
                     //Gdy wystąpi błąd w odczycie klatki następuje stopowanie i restart instancji klasy capture
                     if (CurrentState != VideoState.Playing) continue;
 
