@@ -601,12 +601,12 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
         // Метод конертирует изображение, хранимое в памяти в формат, передаваемый в элемент Image.
         public static BitmapSource ToBitmapSource(IImage image)
         {
-            using (System.Drawing.Bitmap bwap = image.Bitmap)
+            using (System.Drawing.Bitmap bitmap = image.Bitmap)
             {
                 // GetHbitmap creates a GDI bitmap that must be freed with DeleteObject.
                 // CreateBitmapSourceFromHBitmap copies the pixels, so the bitmap can be deleted
                 // right after.
-                IntPtr ptr = bwap.GetHbitmap();
+                IntPtr ptr = bitmap.GetHbitmap();
 
                 BitmapSource bSrc = Imaging.CreateBitmapSourceFromHBitmap(ptr,
                                                                           IntPtr.Zero,
