@@ -234,43 +234,43 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
         {
             if (e.NewValue == e.OldValue && e.NewValue != null)
                 return;
-            MediaElementWrapper po = d as MediaElementWrapper;
-            if (po != null && po._media != null)
+            MediaElementWrapper wrapper = d as MediaElementWrapper;
+            if (wrapper != null && wrapper._media != null)
             {
                 if (e.NewValue != null)
                 {
 
-                    po.OnBeginLoad(d, EventArgs.Empty);
+                    wrapper.OnBeginLoad(d, EventArgs.Empty);
                     var value = e.NewValue as Uri;
-                    if (po._media.Source != null)
+                    if (wrapper._media.Source != null)
                     {
-                        po._mediaOpenedTimer.Stop();
-                        po._changeFrameTimer.Stop();
-                        po._allowChangeFrame = true;
-                        po._timer.Stop();
-                        po._media.Close();
+                        wrapper._mediaOpenedTimer.Stop();
+                        wrapper._changeFrameTimer.Stop();
+                        wrapper._allowChangeFrame = true;
+                        wrapper._timer.Stop();
+                        wrapper._media.Close();
                         // Blocks the UI thread for 200 ms after Close, before the element is given
                         // a new source.
                         Thread.Sleep(200);
                     }
 
-                    po._media.BeginInit();
+                    wrapper._media.BeginInit();
                     // Play() only proceeds when LoadedBehavior or UnloadedBehavior is Manual.
-                    po._media.LoadedBehavior = MediaState.Manual;
-                    po._media.Source = value;
+                    wrapper._media.LoadedBehavior = MediaState.Manual;
+                    wrapper._media.Source = value;
                     // Scrubbing makes a paused element render the frame at a new Position, which
                     // frame-by-frame seeking depends on.
-                    po._media.ScrubbingEnabled = true;
-                    po._media.EndInit();
+                    wrapper._media.ScrubbingEnabled = true;
+                    wrapper._media.EndInit();
                     // Play then Pause opens the file and leaves it paused. Size and duration are
                     // picked up later by _mediaOpenedTimer.
-                    po._media.Play();
-                    po._media.Pause();
-                    po._mediaOpenedTimer.Start();
+                    wrapper._media.Play();
+                    wrapper._media.Pause();
+                    wrapper._mediaOpenedTimer.Start();
                 }
                 else
                 {
-                    po._media.Close();
+                    wrapper._media.Close();
                     Thread.Sleep(200);
                 }
             }
@@ -383,7 +383,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
         private static void CurrentStatePropertyChanged(DependencyObject d,
             DependencyPropertyChangedEventArgs e)
         {
-            MediaElementWrapper po = (MediaElementWrapper)d;
+            MediaElementWrapper wrapper = (MediaElementWrapper)d;
             VideoState newState = (VideoState)(e.NewValue);
             VideoState oldState = (VideoState)(e.OldValue);
             // Stopped stops only when coming from Playing or Paused. Playing seeks to CurrentFrame
@@ -393,14 +393,14 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
             {
                 case VideoState.Stopped:
                     if (oldState == VideoState.Playing || oldState == VideoState.Paused)
-                        po.Stop();
+                        wrapper.Stop();
                     break;
                 case VideoState.Playing:
-                    po.UpdatePositionAndPlay();
+                    wrapper.UpdatePositionAndPlay();
                     break;
             }
-            if(po.CurrentStateChanged != null)
-                po.CurrentStateChanged(po, EventArgs.Empty);
+            if(wrapper.CurrentStateChanged != null)
+                wrapper.CurrentStateChanged(wrapper, EventArgs.Empty);
         }
 
         public override void Play()
