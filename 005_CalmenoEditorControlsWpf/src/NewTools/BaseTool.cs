@@ -109,8 +109,7 @@ namespace Calmeno.Editor.Controls.Wpf.NewTools
                 if (IsX) translateTrans.X = 0;
                 if (IsY) translateTrans.Y = 0;
 
-                var trans = new TranslateTransform(-(translateTrans.X), -(translateTrans.Y));
-                RenderTransform = trans;
+                RenderTransform = new TranslateTransform(-(translateTrans.X), -(translateTrans.Y));
             }
         }
 

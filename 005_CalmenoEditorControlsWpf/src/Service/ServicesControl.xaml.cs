@@ -54,9 +54,7 @@ namespace Calmeno.Editor.Controls.Wpf.Service
             {
                 return;
             }
-            var s = new ShowServiceDialog();
-            
-            ApiHelper.Initialize(s);
+            ApiHelper.Initialize(new ShowServiceDialog());
             
             _serviceData = new ServiceData(Dispatcher);
             DataContext = _serviceData;

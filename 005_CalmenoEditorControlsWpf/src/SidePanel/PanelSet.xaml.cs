@@ -57,8 +57,7 @@ namespace Calmeno.Editor.Controls.Wpf.SidePanel
 		}
 		private static void OnWidthPanelChanged(DependencyObject depObj, DependencyPropertyChangedEventArgs e)
 		{
-			double newValue = (double)e.NewValue;
-            (depObj as PanelSet).PanelsCanvas.Width = newValue;
+            (depObj as PanelSet).PanelsCanvas.Width = (double)e.NewValue;
 		}
 
 		#region Public Methods

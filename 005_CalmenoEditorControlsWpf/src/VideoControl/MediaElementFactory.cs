@@ -101,8 +101,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
             {
                 // Keys are unique, so at most one entry matches; a missing type yields the default
                 // pair, whose Value is null.
-                MediaElementAbstract current = _elements.Where(elem => elem.Key == type).SingleOrDefault().Value;
-                return current;
+                return _elements.Where(elem => elem.Key == type).SingleOrDefault().Value;
             }
             catch (Exception ex)
             {

@@ -447,16 +447,14 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
         }
         public override void UpdatePosition(uint currentFrame)
         {
-            TimeSpan time = TimeSpan.FromMilliseconds(ConvertToTime(currentFrame));
-            _media.Position = time;
+            _media.Position = TimeSpan.FromMilliseconds(ConvertToTime(currentFrame));
         }
         /// <summary>
         /// Устанавливает позицию видео по текущему кадру и запускает воспроизведение.
         /// </summary>
         private void UpdatePositionAndPlay()
         {
-            TimeSpan time = TimeSpan.FromMilliseconds(ConvertToTime(CurrentFrame));
-            _media.Position = time;
+            _media.Position = TimeSpan.FromMilliseconds(ConvertToTime(CurrentFrame));
             _media.Play();
         }
 
@@ -474,8 +472,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
                      new Rect(0, 0, width, height));
             }
             renderTargetBitmap.Render(drawingVisual);
-            var bitmap = new WriteableBitmap(renderTargetBitmap); 
-            return bitmap;
+            return new WriteableBitmap(renderTargetBitmap);
         }
     }
 }

@@ -932,8 +932,7 @@ namespace Calmeno.Editor
 
         public bool CheckExpressionEncoderFunctional()
         {
-            bool result = false;
-            return result;
+            return false;
         }
 
         /// <summary>
