@@ -11,9 +11,9 @@ namespace Calmeno.Editor.Controls.Wpf.Html {
 	public class ShowHtmlDialog : IHtmlEditor {
 
 		public void ShowHtmlEditor(ContentType contentType, object dataContext) {
-			var t = new Calmeno.Editor.Controls.Wpf.Html.HtmlDialog { ContentType = contentType, DataContext = dataContext };
+			var dialog = new Calmeno.Editor.Controls.Wpf.Html.HtmlDialog { ContentType = contentType, DataContext = dataContext };
 			// Blocks until the editor window closes.
-			t.ShowDialog();
+			dialog.ShowDialog();
 		}
 	}
 }
