@@ -121,10 +121,10 @@ namespace Calmeno.Editor.Controls.Wpf.Service
         public void DoLogin()
         {
             // A new command each time, filled from the boxes rather than from CurrentServiceData.
-            GetUserInfo cs = new GetUserInfo();
-            cs.ServiceData.Login = TextBoxLogin.Text;
-            cs.ServiceData.Password = TextBoxPasword.Password;
-            cs.Execute(null);
+            GetUserInfo command = new GetUserInfo();
+            command.ServiceData.Login = TextBoxLogin.Text;
+            command.ServiceData.Password = TextBoxPasword.Password;
+            command.Execute(null);
         }
 
         private void ButtonConnect_Click(object sender, RoutedEventArgs e)
