@@ -42,12 +42,12 @@ namespace Calmeno.Editor.Controls.Wpf.NewTools
         {
              ElementPanel = new DockPanel();
 
-            var but = new Button();
-            but.Width = 200;
-            but.Height = 25;
-            but.Margin = new Thickness(5);
-            but.Content = "Show 'object' SideBar on Click  Edit";
-            but.VerticalAlignment = VerticalAlignment.Bottom;
+            var button = new Button();
+            button.Width = 200;
+            button.Height = 25;
+            button.Margin = new Thickness(5);
+            button.Content = "Show 'object' SideBar on Click  Edit";
+            button.VerticalAlignment = VerticalAlignment.Bottom;
 
 
              ElementPanel = new DockPanel();
@@ -55,8 +55,8 @@ namespace Calmeno.Editor.Controls.Wpf.NewTools
              DockPanel.SetDock(MainGrid, Dock.Top);
              ElementPanel.Children.Add(MainGrid);
 
-             DockPanel.SetDock(but, Dock.Top);
-             ElementPanel.Children.Add(but);
+             DockPanel.SetDock(button, Dock.Top);
+             ElementPanel.Children.Add(button);
 
              // MainGrid is docked first, so the shape shows above the button.
              this.AddChild(ElementPanel);
@@ -77,28 +77,28 @@ namespace Calmeno.Editor.Controls.Wpf.NewTools
                 // ActualWidth reads below throw.
                 var parent = this.Parent as Canvas;
                 var mousePos = e.GetPosition(parent);
-                bool IsX = false;
-                bool IsY= false;
+                bool clampedX = false;
+                bool clampedY= false;
                 if (mousePos.X - _pos.X < 0)
                 {
                     mousePos.X = 0;
-                    IsX = true;
+                    clampedX = true;
                 }
                 if (mousePos.Y - _pos.Y < 0)
                 {
                     mousePos.Y = 0;
-                    IsY = true;
+                    clampedY = true;
                 }
 
                 if (mousePos.X - _pos.X + ShapeElement.Width > parent.ActualWidth)
                 {
                     mousePos.X = parent.ActualWidth - ShapeElement.Width;
-                    IsX = true;
+                    clampedX = true;
                 }
                 if (mousePos.Y - _pos.Y + ShapeElement.Height > parent.ActualHeight)
                 {
                     mousePos.Y = parent.ActualHeight - ShapeElement.Height;
-                    IsY = true;
+                    clampedY = true;
                 }
 
                 Canvas.SetLeft(this, mousePos.X);
@@ -106,8 +106,8 @@ namespace Calmeno.Editor.Controls.Wpf.NewTools
 
                 var translateTrans = new Point(_pos.X, _pos.Y);
 
-                if (IsX) translateTrans.X = 0;
-                if (IsY) translateTrans.Y = 0;
+                if (clampedX) translateTrans.X = 0;
+                if (clampedY) translateTrans.Y = 0;
 
                 RenderTransform = new TranslateTransform(-(translateTrans.X), -(translateTrans.Y));
             }
