@@ -15,8 +15,8 @@ namespace Calmeno.Editor.Controls.Wpf.Converters
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Unboxing needs a boxed float. A double or null throws here.
-            var val_ = (float)value;
-            if(val_ >= 0 && val_ <= 1)
+            var progress = (float)value;
+            if(progress >= 0 && progress <= 1)
             {
                 return Visibility.Visible;
             }
