@@ -185,8 +185,8 @@ namespace Calmeno.Editor.Controls.Wpf.SidePanel
 			{
 				panel.Visibility = System.Windows.Visibility.Hidden;
 			}
-			UserControl panel1 = (UserControl)this.PanelsCanvas.Children[index];
-			panel1.Visibility = System.Windows.Visibility.Visible;
+			UserControl hoveredPanel = (UserControl)this.PanelsCanvas.Children[index];
+			hoveredPanel.Visibility = System.Windows.Visibility.Visible;
 		}
 
 		void btn_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
