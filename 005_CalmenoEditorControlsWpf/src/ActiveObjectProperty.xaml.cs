@@ -54,11 +54,11 @@ namespace Calmeno.Editor.Controls.Wpf
                 // Collapsed first and reopened only on a match. A Type missing from LinkType, or
                 // Undefined, leaves the section collapsed.
                 this.ExpanderLink.IsExpanded = false;
-                foreach (KeyValueViewModel<ActiveObjectLinkType, string> temp in this.ActiveObjectPropertyLink.LinkType)
+                foreach (KeyValueViewModel<ActiveObjectLinkType, string> entry in this.ActiveObjectPropertyLink.LinkType)
                 {
-                    if (temp.Key == _activeObjectProxy.ActiveObject.Type)
+                    if (entry.Key == _activeObjectProxy.ActiveObject.Type)
                     {
-                        if (temp.Key == ActiveObjectLinkType.Empty)
+                        if (entry.Key == ActiveObjectLinkType.Empty)
                             break;
                         this.ExpanderLink.IsExpanded = true;
                         break;
@@ -69,11 +69,11 @@ namespace Calmeno.Editor.Controls.Wpf
             if (this.ActiveObjectPropertyPause.FlagExpanded)
             {
                 this.ExpanderPause.IsExpanded = false;
-                foreach (KeyValueViewModel<EnableBehaviour, string> temp in this.ActiveObjectPropertyPause.MouseBehaviourPause)
+                foreach (KeyValueViewModel<EnableBehaviour, string> entry in this.ActiveObjectPropertyPause.MouseBehaviourPause)
                 {
-                    if (temp.Key == _activeObjectProxy.ActiveObject.PauseMouseBehaviour)
+                    if (entry.Key == _activeObjectProxy.ActiveObject.PauseMouseBehaviour)
                     {
-                        if (temp.Key == EnableBehaviour.None)
+                        if (entry.Key == EnableBehaviour.None)
                             break;
                         this.ExpanderPause.IsExpanded = true;
                         break;
@@ -95,11 +95,11 @@ namespace Calmeno.Editor.Controls.Wpf
                 {
                     // No break, so every entry is checked; only the matching key can set
                     // IsExpanded.
-                    foreach (KeyValueViewModel<EnableBehaviour, string> temp in this.ActiveObjectPropertyPopup.MouseBehaviourPopup)
+                    foreach (KeyValueViewModel<EnableBehaviour, string> entry in this.ActiveObjectPropertyPopup.MouseBehaviourPopup)
                     {
-                        if (temp.Key == _activeObjectProxy.ActiveObject.PopupBehaviour)
+                        if (entry.Key == _activeObjectProxy.ActiveObject.PopupBehaviour)
                         {
-                            if (temp.Key != EnableBehaviour.None)
+                            if (entry.Key != EnableBehaviour.None)
                             {
                                 this.ExpanderPopup.IsExpanded = true;
                             }
@@ -117,11 +117,11 @@ namespace Calmeno.Editor.Controls.Wpf
                 }
                 else
                 {
-                    foreach (KeyValueViewModel<EnableBehaviour, string> temp in this.ActiveObjectPropertySidebar.MouseBehaviourSidebar)
+                    foreach (KeyValueViewModel<EnableBehaviour, string> entry in this.ActiveObjectPropertySidebar.MouseBehaviourSidebar)
                     {
-                        if (temp.Key == _activeObjectProxy.ActiveObject.SidebarBehaviour)
+                        if (entry.Key == _activeObjectProxy.ActiveObject.SidebarBehaviour)
                         {
-                            if (temp.Key != EnableBehaviour.None)
+                            if (entry.Key != EnableBehaviour.None)
                             {
                                 this.ExpanderSidebar.IsExpanded = true;
                             }
@@ -141,11 +141,11 @@ namespace Calmeno.Editor.Controls.Wpf
                     // never opened or closed here.
                     return;
                 }
-                foreach (KeyValueViewModel<EnableBehaviour, string> temp in this.ActiveObjectPropertyPicture.MouseBehaviourPicture)
+                foreach (KeyValueViewModel<EnableBehaviour, string> entry in this.ActiveObjectPropertyPicture.MouseBehaviourPicture)
                 {
-                    if (temp.Key == _activeObjectProxy.ActiveObject.PictureBehaviour)
+                    if (entry.Key == _activeObjectProxy.ActiveObject.PictureBehaviour)
                     {
-                        if (temp.Key != EnableBehaviour.None)
+                        if (entry.Key != EnableBehaviour.None)
                         {
                             this.ExpanderPicture.IsExpanded = true;
                         }
