@@ -23,7 +23,7 @@ namespace Calmeno.Editor.Controls.Wpf {
 
 		public event EventHandler VideoPause;
 
-		public event EventHandler VideoPrewFrame;
+		public event EventHandler VideoPrevFrame;
 
 		public event EventHandler VideoNextFrame;
 
@@ -65,8 +65,8 @@ namespace Calmeno.Editor.Controls.Wpf {
 		}
 
 		private void ButtonPrev_Click(object sender, RoutedEventArgs e) {
-			if (VideoPrewFrame != null)
-				VideoPrewFrame(this, EventArgs.Empty);
+			if (VideoPrevFrame != null)
+				VideoPrevFrame(this, EventArgs.Empty);
 		}
 
 		private void ButtonNext_Click(object sender, RoutedEventArgs e) {

@@ -32,7 +32,7 @@ namespace Calmeno.Editor.Controls.Wpf.VideoControl
 			ToolBarControlVideo.VideoPlay += ToolBarControlVideoVideoPlay;
 			ToolBarControlVideo.VideoPause += ToolBarControlVideoVideoPause;
 			ToolBarControlVideo.VideoNextFrame += ToolBarControlVideoVideoNextFrame;
-			ToolBarControlVideo.VideoPrewFrame += 
+			ToolBarControlVideo.VideoPrevFrame += 
                 ToolBarControlVideoVideoPrevFrame;
 			ToolBarControlVideo.VideoSoundOff += ToolBarControlVideoVideoSoundOff;
 			ToolBarControlVideo.VideoSoundOn += ToolBarControlVideoVideoSoundOn;
