@@ -171,7 +171,7 @@ namespace Calmeno.Editor.Controls.Wpf {
             set { ButtonColorOpenCVTracking.IsChecked = value; }
         }
 
-        public bool ToggleButtonCounterTracking {
+        public bool ToggleButtonContourTracking {
             get
             {
                 if (ButtonContourTracking.IsChecked != null)
@@ -290,7 +290,7 @@ namespace Calmeno.Editor.Controls.Wpf {
             ToggleButtonSelection = false;
             ToggleButtonManualTracking = false;
             ToggleButtonColorOpenCVTracking = false;
-            ToggleButtonCounterTracking = false;
+            ToggleButtonContourTracking = false;
             ToggleButtonPointTracking = false;
         }
     }
