@@ -425,7 +425,7 @@ namespace Calmeno.Editor
             if (fileExtension.Equals(".flv", StringComparison.InvariantCultureIgnoreCase))
             {
                 // меняем расширение для возможности выбора файла для convert2flv
-                fnameOut = fnameOut.Replace(".flv", ".wmv");
+                fnameOut = Path.ChangeExtension(fnameOut, ".wmv");
                 isFlv = true;
             }
 
@@ -566,7 +566,7 @@ namespace Calmeno.Editor
             if (fileExtension.Equals(".flv", StringComparison.InvariantCultureIgnoreCase))
             {
                 // меняем расширение для возможности выбора файла для convert2flv
-                fnameOut = fnameOut.Replace(".flv", ".wmv");
+                fnameOut = Path.ChangeExtension(fnameOut, ".wmv");
                 isFlv = true;
             }
             Action action = () =>
@@ -700,7 +700,7 @@ namespace Calmeno.Editor
             if (fileExtension != null && fileExtension.Equals(".flv", StringComparison.InvariantCultureIgnoreCase))
             {
                 // меняем расширение для возможности выбора файла для convert2flv
-                fnameOut = fnameOut.Replace(".flv", ".wmv");
+                fnameOut = Path.ChangeExtension(fnameOut, ".wmv");
                 isFlv = true;
             }
             Action action = () =>
@@ -818,7 +818,7 @@ namespace Calmeno.Editor
             if (fileExtension.Equals(".flv", StringComparison.InvariantCultureIgnoreCase))
             {
                 // меняем расширение для возможности выбора файла для convert2flv
-                fname = fname.Replace(".flv", ".wmv");
+                fname = Path.ChangeExtension(fname, ".wmv");
                 isFlv = true;
             }
 
