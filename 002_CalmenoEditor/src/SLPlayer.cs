@@ -100,7 +100,7 @@ namespace Calmeno.Editor
 
             // The zip work runs on a pool thread while the progress window is shown. The action
             // closes that window in finally, and EndInvoke rethrows any exception from it.
-            var r = (IAsyncResult)action.BeginInvoke(null, null);
+            var r = action.BeginInvoke(null, null);
             MarkupResizer.Show(@"Copy files...", true, true);
             action.EndInvoke(r);
 

@@ -110,7 +110,7 @@ namespace Calmeno.Editor.Api.Implementation
                 // becomes a taskbar fraction, e.g. 45 gives 0.45.
                 dlg.Dispatcher.Invoke((Action)(() => {
                     dlg.ProgressBar.Value = percent;
-                    Application.Current.MainWindow.TaskbarItemInfo.ProgressValue = (double)percent * 0.01; }));
+                    Application.Current.MainWindow.TaskbarItemInfo.ProgressValue = percent * 0.01; }));
             }
             catch (Exception e)
             {
