@@ -573,8 +573,7 @@ namespace Calmeno.Editor
 
                 string xapfilename = outputFolder + "\\" + Path.GetFileNameWithoutExtension(_currentFileName) + ".xap";
 
-                bool result = SLPlayer.EmbedAVSToXAP(xapfilename, videoName, _currentFileName);
-                if (!result) return;
+                if (!SLPlayer.EmbedAVSToXAP(xapfilename, videoName, _currentFileName)) return;
 
                 File.Copy(AppDomain.CurrentDomain.BaseDirectory + "player\\silverlight.exe", outputFolder + "\\silverlight.exe", true);
 
@@ -591,8 +590,7 @@ namespace Calmeno.Editor
                 string dataPath = outputFolder + @"\data\";
                 string filenameout = outputFolder + "\\" + Path.GetFileNameWithoutExtension(_currentFileName) + ".exe";
 
-                bool result = CopyPlayAirFiles(dataPath, outputFolder, videoName, filenameout);
-                if (!result) return;
+                if (!CopyPlayAirFiles(dataPath, outputFolder, videoName, filenameout)) return;
 
                 ErrorWindow.ShowStaticMessage(string.Format(LocalizedStrings.Message_FilesCopiedSuccessfully, filenameout), Application.Current.MainWindow);
             }

@@ -45,8 +45,7 @@ namespace Calmeno.Editor.Api.Implementation
         public WriteableBitmap CreateEmpty(int width, int height)
         {
             // Bgra32 gives one int per pixel, the layout ConvertToWriteableBitmap expects.
-            var returnValue = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgra32, null);
-            return returnValue;
+            return new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgra32, null);
         }
 
         #endregion

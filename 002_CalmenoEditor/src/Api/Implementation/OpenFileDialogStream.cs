@@ -21,8 +21,7 @@ namespace Calmeno.Editor.Api.Implementation
             {
                 // Stored before the open, so FileName is set even if opening throws.
                 _fileName = dlg.FileName;
-                var fileStream = new FileStream(dlg.FileName, FileMode.Open, FileAccess.Read);
-                return fileStream;
+                return new FileStream(dlg.FileName, FileMode.Open, FileAccess.Read);
             }
 
             // Cancel returns null and leaves FileName at the previous pick.

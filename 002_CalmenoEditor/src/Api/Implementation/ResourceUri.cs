@@ -7,8 +7,7 @@ namespace Calmeno.Editor.Api.Implementation
     {
         public Uri GetUri(string assetPath, string assemblyName)
         {
-            Uri uri = new Uri(String.Format("pack://application:,,,/{1};component/{0}", assetPath, assemblyName), UriKind.Absolute);
-            return uri;
+            return new Uri(String.Format("pack://application:,,,/{1};component/{0}", assetPath, assemblyName), UriKind.Absolute);
         }
     }
 }
