@@ -373,7 +373,7 @@ namespace Calmeno.Editor
                             }
                             double totalDay = diff.TotalDays;
 
-                            if (efq == EnumUpdateFrequency.UpdateFrequencyOnEveryLaunch || (efq == EnumUpdateFrequency.UpdateFrequencyDaily && totalDay > (int)EnumUpdateFrequency.UpdateFrequencyDaily) || (efq == EnumUpdateFrequency.UpdateFrequencyWeekly && totalDay > 7) || (efq == EnumUpdateFrequency.UpdateFrequencyMonthly && totalDay > 30) || newDay < totalDay)
+                            if (efq == EnumUpdateFrequency.UpdateFrequencyOnEveryLaunch || (efq == EnumUpdateFrequency.UpdateFrequencyDaily && totalDay > (int)EnumUpdateFrequency.UpdateFrequencyDaily) || (efq == EnumUpdateFrequency.UpdateFrequencyWeekly && totalDay > (int)EnumUpdateFrequency.UpdateFrequencyWeekly) || (efq == EnumUpdateFrequency.UpdateFrequencyMonthly && totalDay > (int)EnumUpdateFrequency.UpdateFrequencyMonthly) || newDay < totalDay)
                             {
                                 // мы должны проверить обновления
                                 result = true;
