@@ -119,27 +119,27 @@ namespace Calmeno.Editor
                 int newMajor = int.Parse(arrVersion[0]);
                 int newMinor = int.Parse(arrVersion[1]);
                 int newBuild = int.Parse(arrVersion[2]);
-                int newVersion = int.Parse(arrVersion[3]);
-                int newHashVer = arrVersion.Length;
+                int newRevision = int.Parse(arrVersion[3]);
+                int partCount = arrVersion.Length;
                 
-                if (newHashVer > 0 && currentVersion.Major < newMajor)
+                if (partCount > 0 && currentVersion.Major < newMajor)
                     return true;
 
-                if (newHashVer > 0 && newMajor < currentVersion.Major)
+                if (partCount > 0 && newMajor < currentVersion.Major)
                     return false;
 
 
-                if (newHashVer > 1 && currentVersion.Minor < newMinor)
+                if (partCount > 1 && currentVersion.Minor < newMinor)
                     return true;
 
-                if (newHashVer > 0 && newMinor < currentVersion.Minor)
+                if (partCount > 0 && newMinor < currentVersion.Minor)
                     return false;
 
 
-                if (newHashVer > 2 && currentVersion.Build < newBuild)
+                if (partCount > 2 && currentVersion.Build < newBuild)
                     return true;
 
-                if (newHashVer > 0 && newBuild < currentVersion.Build)
+                if (partCount > 0 && newBuild < currentVersion.Build)
                     return false;
             }
             catch { }
@@ -360,20 +360,20 @@ namespace Calmeno.Editor
                             DateTime lastUpdate = DateTime.Parse(xLastUpdate.Value, CultureInfo.InvariantCulture);
 
                             // проверим временной интервал
-                            EnumUpdateFrequency efq = EnumUpdateFrequency.UpdateFrequencyWeekly;
-                            Enum.TryParse(xFreqUpdate.Value, out efq);
+                            EnumUpdateFrequency frequency = EnumUpdateFrequency.UpdateFrequencyWeekly;
+                            Enum.TryParse(xFreqUpdate.Value, out frequency);
 
                             var diff = DateTime.Now - lastUpdate;
 
-                            int newDay = 0;
-                            int.TryParse(xFreqUpdate.Value, out newDay);
-                            if (newDay == 0)
+                            int frequencyDays = 0;
+                            int.TryParse(xFreqUpdate.Value, out frequencyDays);
+                            if (frequencyDays == 0)
                             {
-                                newDay = 999;
+                                frequencyDays = 999;
                             }
                             double totalDay = diff.TotalDays;
 
-                            if (efq == EnumUpdateFrequency.UpdateFrequencyOnEveryLaunch || (efq == EnumUpdateFrequency.UpdateFrequencyDaily && totalDay > (int)EnumUpdateFrequency.UpdateFrequencyDaily) || (efq == EnumUpdateFrequency.UpdateFrequencyWeekly && totalDay > (int)EnumUpdateFrequency.UpdateFrequencyWeekly) || (efq == EnumUpdateFrequency.UpdateFrequencyMonthly && totalDay > (int)EnumUpdateFrequency.UpdateFrequencyMonthly) || newDay < totalDay)
+                            if (frequency == EnumUpdateFrequency.UpdateFrequencyOnEveryLaunch || (frequency == EnumUpdateFrequency.UpdateFrequencyDaily && totalDay > (int)EnumUpdateFrequency.UpdateFrequencyDaily) || (frequency == EnumUpdateFrequency.UpdateFrequencyWeekly && totalDay > (int)EnumUpdateFrequency.UpdateFrequencyWeekly) || (frequency == EnumUpdateFrequency.UpdateFrequencyMonthly && totalDay > (int)EnumUpdateFrequency.UpdateFrequencyMonthly) || frequencyDays < totalDay)
                             {
                                 // мы должны проверить обновления
                                 result = true;
