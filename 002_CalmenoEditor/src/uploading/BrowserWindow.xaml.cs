@@ -26,8 +26,8 @@ namespace Calmeno.Editor.uploading
         private const string logoutEnConst = "/en/logout";
         private const string logoutRuConst = "/ru/logout";
         private const string logoutConst = "/logout";
-        private const string baseConst = "/en";
-        private const string base2Const = "/ru";
+        private const string baseEnConst = "/en";
+        private const string baseRuConst = "/ru";
         private readonly DispatcherTimer _timer;
         private bool logout;
 
@@ -102,8 +102,8 @@ namespace Calmeno.Editor.uploading
                 case "/":
                 case logoutConst:
                 case logoutEnConst:
-                case baseConst:
-                case base2Const:
+                case baseEnConst:
+                case baseRuConst:
                 case logoutRuConst:
                     {
                         GoToAccountPage();
