@@ -227,17 +227,17 @@ namespace Calmeno.Editor.uploading
             return false;
         }
 
-        private void EventMethod(object sender, EventArgs e)
+        private void LoginFormSubmit(object sender, EventArgs e)
         {
-            wbAddFiles.Dispatcher.Invoke(new PostDataHandler(PostData), sender as HtmlEventProxy);
+            wbAddFiles.Dispatcher.Invoke(new PostDataHandler(PostLoginForm), sender as HtmlEventProxy);
         }
 
-        private void EventMethod2(object sender, EventArgs e)
+        private void AddVideoFormSubmit(object sender, EventArgs e)
         {
-            wbAddFiles.Dispatcher.Invoke(new PostDataHandler(PostData2), sender as HtmlEventProxy);
+            wbAddFiles.Dispatcher.Invoke(new PostDataHandler(PostAddVideoForm), sender as HtmlEventProxy);
         }
 
-        private void PostData(HtmlEventProxy obj)
+        private void PostLoginForm(HtmlEventProxy obj)
         {
             if (obj == null)
             {
@@ -256,7 +256,7 @@ namespace Calmeno.Editor.uploading
             obj.Detach();
         }
 
-        private void PostData2(HtmlEventProxy obj)
+        private void PostAddVideoForm(HtmlEventProxy obj)
         {
             if (obj == null)
             {
@@ -350,7 +350,7 @@ namespace Calmeno.Editor.uploading
                 return;
             }
             panelProgress.Visibility = Visibility.Visible;
-            HtmlEventProxy.Create("onsubmit", element, EventMethod2);
+            HtmlEventProxy.Create("onsubmit", element, AddVideoFormSubmit);
             var submit = doc.getElementById("edit-submit") as HTMLInputElement;
             if (submit != null)
             {
