@@ -356,16 +356,16 @@ namespace Calmeno.Editor.uploading
             {
                 submit.click();
             }
-            var timer = 20.0;
+            var waitSeconds = 20.0;
             if (FormToMultipartPostData.LastSendBytesCount < 1000000)
             {
-                timer = 3;
+                waitSeconds = 3;
             }
             else if (FormToMultipartPostData.LastSendBytesCount < 10000000)
             {
-                timer = 10;
+                waitSeconds = 10;
             }
-            _timer.Interval = TimeSpan.FromSeconds(timer);
+            _timer.Interval = TimeSpan.FromSeconds(waitSeconds);
             _timer.Start();
         }
 
