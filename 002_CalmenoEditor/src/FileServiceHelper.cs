@@ -338,9 +338,9 @@ namespace Calmeno.Editor
                 }
             }
 
-            public static  void SaveProcess(object fileName)
+            public static  void SaveProcess(object state)
             {
-                InfoSaveAvs infoFileSave = (InfoSaveAvs) fileName;
+                InfoSaveAvs infoFileSave = (InfoSaveAvs) state;
                 Thread.CurrentThread.CurrentUICulture = infoFileSave.Culture;
 
                 infoFileSave.FileService.ProjectInfo.СurrentStatus = LocalizedStrings.Status_Save + @" " + Path.GetFileName(infoFileSave.FileName);
@@ -369,9 +369,9 @@ namespace Calmeno.Editor
                 infoFileSave.FileService.EndSaved();
             }
 
-            public static  void OpenProcess(object infoFileSave)
+            public static  void OpenProcess(object state)
             {
-                InfoSaveAvs infoFileOpen = (InfoSaveAvs) infoFileSave;
+                InfoSaveAvs infoFileOpen = (InfoSaveAvs) state;
                 Thread.CurrentThread.CurrentUICulture = infoFileOpen.Culture;
 
                 infoFileOpen.FileService.ProjectInfo.СurrentStatus = LocalizedStrings.Status_Load + @" " + Path.GetFileName(infoFileOpen.FileName);
