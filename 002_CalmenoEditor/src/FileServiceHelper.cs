@@ -738,13 +738,13 @@ namespace Calmeno.Editor
 
             private static bool CheckAdobeAirInstalled()
             {
-                string fileManager = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFilesX86);
-                fileManager = fileManager + "\\Adobe AIR";
-                if (!System.IO.Directory.Exists(fileManager))
+                string airFolderX86 = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFilesX86);
+                airFolderX86 = airFolderX86 + "\\Adobe AIR";
+                if (!System.IO.Directory.Exists(airFolderX86))
                 {
-                    string fileManager2 = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
-                    fileManager2 = fileManager2 + "\\Adobe AIR";
-                    if (!System.IO.Directory.Exists(fileManager2))
+                    string airFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
+                    airFolder = airFolder + "\\Adobe AIR";
+                    if (!System.IO.Directory.Exists(airFolder))
                     {
                         return false;
                     }
