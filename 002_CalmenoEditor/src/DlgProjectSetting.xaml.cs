@@ -68,8 +68,8 @@ namespace Calmeno.Editor
         /// </summary>
         private void buttonOk_Click(object sender, RoutedEventArgs e)
         {
-                var set1 = (SettingsProject)DataContext;
-                set1.WriteToXmlFile();
+                var settings = (SettingsProject)DataContext;
+                settings.WriteToXmlFile();
 
             LinkVideoViewControl.ChangeMediaElement(((SettingsProject)DataContext).MediaElementTypeIndex);
            
@@ -82,10 +82,10 @@ namespace Calmeno.Editor
         /// </summary>
         private void buttonCancel_Click(object sender, RoutedEventArgs e)
         {
-            var set1 = (SettingsProject)DataContext;
-            set1.ReadFromXmlFile();
+            var settings = (SettingsProject)DataContext;
+            settings.ReadFromXmlFile();
 
-            LinkVideoViewControl.ChangeMediaElement(set1.MediaElementTypeIndex);
+            LinkVideoViewControl.ChangeMediaElement(settings.MediaElementTypeIndex);
             Close();
         }
 
