@@ -40,13 +40,13 @@ namespace Calmeno.Editor
 
             // Only the file name is used, so the page refers to the XAP in its own folder. Width
             // and height fill {0} and {1}.
-            string strFullFileName = String.Format(html, videoWidth, videoHeight, Path.GetFileName(xapFile));
+            string page = String.Format(html, videoWidth, videoHeight, Path.GetFileName(xapFile));
 
             string htmlFile = PlayerTempFolder + "\\SLPlayer.html";
             using (FileStream fileStr = new FileStream(htmlFile, FileMode.Create))
             using (StreamWriter fileWriter = new StreamWriter(fileStr, Encoding.UTF8))
             {
-                fileWriter.WriteLine(strFullFileName);
+                fileWriter.WriteLine(page);
                 fileWriter.Flush();
             }
 
