@@ -60,10 +60,10 @@ namespace Calmeno.Editor
             // A null list leaves all four rows as declared in XAML, with no text and no Tag.
             if (SettingsProject.Instance.ProjectFileList != null)
             {
-                int l = SettingsProject.Instance.ProjectFileList.Count;
+                int count = SettingsProject.Instance.ProjectFileList.Count;
                 // Only list entries 0 to 3 are shown. With two entries, rows three and four
                 // collapse.
-                if (l > index)
+                if (count > index)
                 {
                     string filePath = SettingsProject.Instance.ProjectFileList[index];
                     // A null or empty entry hides the row and leaves Tag unset, so the click
