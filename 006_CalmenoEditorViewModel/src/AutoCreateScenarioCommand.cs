@@ -60,65 +60,65 @@ namespace Calmeno.Editor.ViewModel
                     switch (buffCmd[i].Type)
                     {
                         case ScenarioCommandType.PlayFile:
-                            var PlayCommand = new PlayFileCommand((Scenario)updateAutomaticScenario);
+                            var PlayCommand = new PlayFileCommand(updateAutomaticScenario);
                             PlayCommand.ExecuteFrame = buffCmd[i].ExecuteFrame;
                             PlayCommand.VideoFile = buffCmd[i].VideoFile;
                             PlayCommand.ToFrame = ((PlayFileCommand)buffCmd[i]).ToFrame;
                             PlayCommand.ToFile = ((PlayFileCommand)buffCmd[i]).ToFile;
-                            ((Scenario)updateAutomaticScenario).Commands.Add(PlayCommand);
+                            updateAutomaticScenario.Commands.Add(PlayCommand);
                             break;
                         case ScenarioCommandType.Pause:
-                            var PauseCommand = new PauseCommand((Scenario)updateAutomaticScenario);
+                            var PauseCommand = new PauseCommand(updateAutomaticScenario);
                             PauseCommand.ExecuteFrame = buffCmd[i].ExecuteFrame;
                             PauseCommand.VideoFile = buffCmd[i].VideoFile;
                             PauseCommand.Delay = ((PauseCommand)buffCmd[i]).Delay;
-                            ((Scenario)updateAutomaticScenario).Commands.Add(PauseCommand);
+                            updateAutomaticScenario.Commands.Add(PauseCommand);
                             break;
                         case ScenarioCommandType.ExecScenario:
-                            var ExecCommand = new ExecuteScenarioCommand((Scenario)updateAutomaticScenario);
+                            var ExecCommand = new ExecuteScenarioCommand(updateAutomaticScenario);
                             ExecCommand.ExecuteFrame = buffCmd[i].ExecuteFrame;
                             ExecCommand.VideoFile = buffCmd[i].VideoFile;
                             ExecCommand.ToScenario = ((ExecuteScenarioCommand)buffCmd[i]).ToScenario;
-                            ((Scenario)updateAutomaticScenario).Commands.Add(ExecCommand);
+                            updateAutomaticScenario.Commands.Add(ExecCommand);
                             break; ;
                         case ScenarioCommandType.PlaySpeed:
-                            var PlaySpeedCommand = new PlaySpeedCommand((Scenario)updateAutomaticScenario);
+                            var PlaySpeedCommand = new PlaySpeedCommand(updateAutomaticScenario);
                             PlaySpeedCommand.ExecuteFrame = buffCmd[i].ExecuteFrame;
                             PlaySpeedCommand.VideoFile = buffCmd[i].VideoFile;
                             PlaySpeedCommand.ToSpeed = ((PlaySpeedCommand)buffCmd[i]).ToSpeed;
-                            ((Scenario)updateAutomaticScenario).Commands.Add(PlaySpeedCommand);
+                            updateAutomaticScenario.Commands.Add(PlaySpeedCommand);
                             break;
                         case ScenarioCommandType.SoundOff:
-                            var soundOff = new SoundOffCommand((Scenario)updateAutomaticScenario);
+                            var soundOff = new SoundOffCommand(updateAutomaticScenario);
                             soundOff.ExecuteFrame = buffCmd[i].ExecuteFrame;
                             soundOff.VideoFile = buffCmd[i].VideoFile;
-                            ((Scenario)updateAutomaticScenario).Commands.Add(soundOff);
+                            updateAutomaticScenario.Commands.Add(soundOff);
                             break;
                         case ScenarioCommandType.SoundOn:
-                            var soundOn = new SoundOnCommand((Scenario)updateAutomaticScenario);
+                            var soundOn = new SoundOnCommand(updateAutomaticScenario);
                             soundOn.ExecuteFrame = buffCmd[i].ExecuteFrame;
                             soundOn.VideoFile = buffCmd[i].VideoFile;
-                            ((Scenario)updateAutomaticScenario).Commands.Add(soundOn);
+                            updateAutomaticScenario.Commands.Add(soundOn);
                             break;
                         case ScenarioCommandType.PlayStop:
-                            var playStop = new PlayStopCommand((Scenario)updateAutomaticScenario);
+                            var playStop = new PlayStopCommand(updateAutomaticScenario);
                             playStop.ExecuteFrame = buffCmd[i].ExecuteFrame;
                             playStop.VideoFile = buffCmd[i].VideoFile;
-                            ((Scenario)updateAutomaticScenario).Commands.Add(playStop);
+                            updateAutomaticScenario.Commands.Add(playStop);
                             break;
                         case ScenarioCommandType.GoFromPoint:
-                            var goFromPoin = new GoFromPoinCommand((Scenario)updateAutomaticScenario);
+                            var goFromPoin = new GoFromPoinCommand(updateAutomaticScenario);
                             goFromPoin.ExecuteFrame = buffCmd[i].ExecuteFrame;
                             goFromPoin.VideoFile = buffCmd[i].VideoFile;
-                            ((Scenario)updateAutomaticScenario).Commands.Add(goFromPoin);
+                            updateAutomaticScenario.Commands.Add(goFromPoin);
                             break;
                         case ScenarioCommandType.PlayCycle:
-                            var PlayCycleCommand = new PlayCycleCommand((Scenario)updateAutomaticScenario);
+                            var PlayCycleCommand = new PlayCycleCommand(updateAutomaticScenario);
                             PlayCycleCommand.ExecuteFrame = buffCmd[i].ExecuteFrame;
                             PlayCycleCommand.VideoFile = buffCmd[i].VideoFile;
                             PlayCycleCommand.ToFrame = ((PlayCycleCommand)buffCmd[i]).ToFrame;
                             PlayCycleCommand.ToFile = ((PlayCycleCommand)buffCmd[i]).ToFile;
-                            ((Scenario)updateAutomaticScenario).Commands.Add(PlayCycleCommand);
+                            updateAutomaticScenario.Commands.Add(PlayCycleCommand);
                             break;
                     }
                 }
