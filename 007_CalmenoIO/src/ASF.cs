@@ -90,7 +90,7 @@ namespace Calmeno.IO
                         throw new Exception("Invalid ASF file format");
                     }
                     byte[] avsBuff = new byte[avsSize];
-                    asfFileStream.Read((byte[])avsBuff, 0, avsBuff.Length);
+                    asfFileStream.Read(avsBuff, 0, avsBuff.Length);
 
                     return new System.IO.MemoryStream(avsBuff);
                 }
@@ -150,7 +150,7 @@ namespace Calmeno.IO
             // Reads from the current position of avs, so the caller must rewind it first.
             avs.Read(avsBuff, 0, (int)avs.Length);
 
-            avsTemp.Write((byte[])avsBuff, 0, avsBuff.Length);
+            avsTemp.Write(avsBuff, 0, avsBuff.Length);
             FileASF.WriteBlock(asf, avsBlockInfo.Offset, avsTemp, avsBlockInfo.Size);
 
 
