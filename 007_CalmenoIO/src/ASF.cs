@@ -376,9 +376,9 @@ namespace Calmeno.IO
 
             // This is the new file length: the data before the block, plus the new block, plus the
             // saved tail.
-            long newAssetOffset = blockOffset + block.Length + endBuff.Length;
+            long newLength = blockOffset + block.Length + endBuff.Length;
 
-            asfFileStream.SetLength(newAssetOffset);
+            asfFileStream.SetLength(newLength);
 
             byte[] buff = new byte[block.Length];
             block.Position = 0;
@@ -409,9 +409,9 @@ namespace Calmeno.IO
         {
             byte[] buffEnd = GetEndOfFile(asfFileStream, blockInfo.Offset + blockInfo.Size);
 
-            long newAssetOffset = asfFileStream.Length - blockInfo.Size;
+            long newLength = asfFileStream.Length - blockInfo.Size;
 
-            asfFileStream.SetLength(newAssetOffset);
+            asfFileStream.SetLength(newLength);
             asfFileStream.Position = blockInfo.Offset;
             asfFileStream.Write(buffEnd, 0, buffEnd.Length);
 
