@@ -251,9 +251,7 @@ namespace Calmeno.IO
             buff = new byte[nameSize];
             asfFileStream.Read(buff, 0, buff.Length);
 
-            string name = System.Text.Encoding.UTF8.GetString(buff, 0, buff.Length);
-
-            return name;
+            return System.Text.Encoding.UTF8.GetString(buff, 0, buff.Length);
         }
 
         /// <summary>
