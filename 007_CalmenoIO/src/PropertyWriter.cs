@@ -42,7 +42,7 @@ namespace Calmeno.IO
             {
                 bWrite.Write((ushort)headerBlock);
                 bWrite.Write(sizeParam);
-                bWrite.Write((uint)property);
+                bWrite.Write(property);
                 sizeBlock = sizeBlock + 2 + 4 + sizeParam;
             }
 
