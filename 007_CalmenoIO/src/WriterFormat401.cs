@@ -135,7 +135,7 @@ namespace Calmeno.IO
                 byte[] PopupContent = ToBytes(activeObject.PopupContent);
                 byte[] SidebarContent = ToBytes(activeObject.SidebarContent);
 
-                UInt32 chunkHeaderSize = (UInt32)HEADER_CHUNK_LENGTH;
+                UInt32 chunkHeaderSize = HEADER_CHUNK_LENGTH;
                 UInt32 fieldIDSize = 4;
                 UInt32 fieldTitleSize = (UInt32)Title.Length;
                 UInt32 fieldDescriptionSize = (UInt32)Description.Length;
@@ -315,7 +315,7 @@ namespace Calmeno.IO
                 byte[] Name = ToBytes(scenario.Name);
                 byte[] Description = ToBytes(scenario.Description);
 
-                UInt32 chunkHeaderSize = (UInt32)HEADER_CHUNK_LENGTH;
+                UInt32 chunkHeaderSize = HEADER_CHUNK_LENGTH;
                 UInt32 fieldIDSize = 4;
                 UInt32 fieldNameSize = (UInt32)Name.Length;
                 UInt32 fieldDescriptionSize = (UInt32)Description.Length;
@@ -614,7 +614,7 @@ namespace Calmeno.IO
                 // and stored as UTF-8. An empty result omits the path field.
                 byte[] Path = ToBytes(ApiHelper.UriResolver.GetFormattedUri(sr.Uri).OriginalString); // UTF8
                 
-                UInt32 chunkHeaderSize = (UInt32)HEADER_CHUNK_LENGTH;
+                UInt32 chunkHeaderSize = HEADER_CHUNK_LENGTH;
                 UInt32 fieldIDSize = 4;
                 UInt32 fieldPathSize = (UInt32)Path.Length;
                 UInt32 fieldDurationSize = 4;
@@ -739,7 +739,7 @@ namespace Calmeno.IO
 
                     // Count() and the foreach below each run the join. The written count matches
                     // the written rows only while neither collection changes in between.
-                    bw.Write((Int32)markersList.Count()); // Пишем количество активных объектов у фрейма 
+                    bw.Write(markersList.Count()); // Пишем количество активных объектов у фрейма 
                     elementMarkup += 4;
 
                     foreach (Marker marker in markersList)
