@@ -551,7 +551,7 @@ namespace Calmeno.IO
                 //запись Названия сценария
                 if (sizeBlockName != 0)
                 {
-                    writer.Write((ushort)5002);
+                    writer.Write((ushort)HeaderBlockType.Scenario_NAME);
                     writer.Write(sizeBlockName);
                     writer.Write(name);
                     blocksize += minSizeEmptyBlock + sizeBlockName;
@@ -851,7 +851,7 @@ namespace Calmeno.IO
                 blocksize += minSizeEmptyBlock + sizeBlockDuration;
                 blocksizeChild += sizeBlockDuration;
 
-                writer.Write((ushort)15005);
+                writer.Write((ushort)HeaderBlockType.Video_FRAME_RATE);
                 writer.Write(sizeBlockFrameRate);
                 writer.Write((float)item.FrameRate);
                 blocksize += minSizeEmptyBlock + sizeBlockFrameRate;
@@ -889,7 +889,7 @@ namespace Calmeno.IO
 
                 // Frame data is a nested block with its own placeholder size, patched after all
                 // coded frames are written.
-                writer.Write((ushort)15011);
+                writer.Write((ushort)HeaderBlockType.Video_FRAME_RLE_CODE);
 
                 long positionSizeBlockFrames = writer.BaseStream.Position;
                 uint blocksizechild = 0;
