@@ -97,7 +97,7 @@ namespace Calmeno.IO
 
             #region Active Objects Chunk
 
-            bw.Write((UInt16)2); // AVS_ACTIVE_OBJECTS
+            bw.Write((UInt16)HeaderBlockType.AciveObject); // AVS_ACTIVE_OBJECTS
             // Remembers where the chunk size goes. It is written as 0 now and patched after the
             // loop. The size excludes this chunk's own tag and size, but includes the Int32 count
             // and every field header.
@@ -162,7 +162,7 @@ namespace Calmeno.IO
                 chunkSize += 4;
 
                 // AVS_ACTIVE_OBJECT
-                bw.Write((UInt16)1001);
+                bw.Write((UInt16)HeaderBlockType.AciveObject_ID);
                 bw.Write(fieldIDSize);
                 bw.Write(activeObject.ID);
                 chunkSize += HEADER_CHUNK_LENGTH + fieldIDSize;
@@ -170,7 +170,7 @@ namespace Calmeno.IO
                 // AVS_ACTIVE_OBJECT_TITLE
                 if (fieldTitleSize != 0)
                 {
-                    bw.Write((UInt16)1002);
+                    bw.Write((UInt16)HeaderBlockType.AciveObject_NAME);
                     bw.Write(fieldTitleSize);
                     bw.Write(Title);
                     chunkSize += chunkHeaderSize + fieldTitleSize;
@@ -179,14 +179,14 @@ namespace Calmeno.IO
                 // AVS_ACTIVE_OBJECT_DESCRIPTION
                 if (fieldDescriptionSize != 0)
                 {
-                    bw.Write((UInt16)1003);
+                    bw.Write((UInt16)HeaderBlockType.AciveObject_DESCRIPTION);
                     bw.Write(fieldDescriptionSize);
                     bw.Write(Description);
                     chunkSize += chunkHeaderSize + fieldDescriptionSize;
                 }
 
                 // AVS_ACTIVE_OBJECT_TYPE
-                bw.Write((UInt16)1004);
+                bw.Write((UInt16)HeaderBlockType.AciveObject_LINK_TYPE);
                 bw.Write(fieldTypeSize);
                 // Frame is always stored as type 3, whatever its enum value. Every
                 // other type is stored as its enum value in 2 bytes.
@@ -239,7 +239,7 @@ namespace Calmeno.IO
                     UpdateOption(ref options, ActiveObjectLinkOptions.None, true);
                 }
 
-                bw.Write((UInt16)1006);
+                bw.Write((UInt16)HeaderBlockType.AciveObject_LINK_OPTIONS);
                 bw.Write(fieldOptionsSize);
                 bw.Write((UInt16)options);
 
@@ -248,7 +248,7 @@ namespace Calmeno.IO
                 // AVS_ACTIVE_OBJECT_URL
                 if (fieldURLSize != 0)
                 {
-                    bw.Write((UInt16)1005);
+                    bw.Write((UInt16)HeaderBlockType.AciveObject_LINK_VALUE);
                     bw.Write(fieldURLSize);
                     bw.Write(URL);
                     chunkSize += chunkHeaderSize + fieldURLSize;
@@ -257,7 +257,7 @@ namespace Calmeno.IO
                 // AVS_ACTIVE_OBJECT_POPUP
                 if (fieldPopupSize != 0)
                 {
-                    bw.Write((UInt16)1007);
+                    bw.Write((UInt16)HeaderBlockType.AciveObject_POPUP);
                     bw.Write(fieldPopupSize);
                     bw.Write(PopupContent);
                     chunkSize += chunkHeaderSize + fieldPopupSize;
@@ -266,7 +266,7 @@ namespace Calmeno.IO
                 // AVS_ACTIVE_OBJECT_SIDEBAR
                 if (fieldSidebarSize != 0)
                 {
-                    bw.Write((UInt16)1008);
+                    bw.Write((UInt16)HeaderBlockType.AciveObject_SIDEBAR);
                     bw.Write(fieldSidebarSize);
                     bw.Write(SidebarContent);
                     chunkSize += chunkHeaderSize + fieldSidebarSize;
@@ -287,7 +287,7 @@ namespace Calmeno.IO
 
             #region Scenarios Chunk
 
-            bw.Write((UInt16)3);  // AVS_SCENARIOS
+            bw.Write((UInt16)HeaderBlockType.Scenario);  // AVS_SCENARIOS
             posStart = bw.BaseStream.Position;
 
             chunkSize = 0;
@@ -334,7 +334,7 @@ namespace Calmeno.IO
 
 
                 // AVS_SCENARIO_ID
-                bw.Write((UInt16)5001);
+                bw.Write((UInt16)HeaderBlockType.Scenario_ID);
                 bw.Write(fieldIDSize);
                 bw.Write(scenario.ID);
                 chunkSize += HEADER_CHUNK_LENGTH + fieldIDSize;
@@ -344,7 +344,7 @@ namespace Calmeno.IO
                 // AVS_SCENARIO_NAME
                 if (fieldNameSize != 0)
                 {
-                    bw.Write((UInt16)5002);
+                    bw.Write((UInt16)HeaderBlockType.Scenario_NAME);
                     bw.Write(fieldNameSize);
                     bw.Write(Name);
                     chunkSize += chunkHeaderSize + fieldNameSize;
@@ -355,7 +355,7 @@ namespace Calmeno.IO
                 // AVS_SCENARIO_DESCRIPTION
                 if (fieldDescriptionSize != 0)
                 {
-                    bw.Write((UInt16)5003);
+                    bw.Write((UInt16)HeaderBlockType.Scenario_DESCRIPTION);
                     bw.Write(fieldDescriptionSize);
                     bw.Write(Description);
                     chunkSize += chunkHeaderSize + fieldDescriptionSize;
@@ -363,7 +363,7 @@ namespace Calmeno.IO
                     element += fieldDescriptionSize;
                 }
 
-                bw.Write((UInt16)5004);
+                bw.Write((UInt16)HeaderBlockType.Scenario_STARTVIDEOFILE_ID);
                 bw.Write(fieldFileSize);
                 if (scenario.FirstFile == null) scenario.FirstFile = AvsProject.CurrentProject.Videos.SelectedItem;
                 bw.Write(scenario.FirstFile != null ? scenario.FirstFile.ID : 0);
@@ -371,7 +371,7 @@ namespace Calmeno.IO
 
                 element += fieldFileSize;
 
-                bw.Write((UInt16)5005);
+                bw.Write((UInt16)HeaderBlockType.Scenario_STARTFRAME);
                 bw.Write(fieldFrameSize);
                 bw.Write(scenario.FirstFrame);
                 chunkSize += chunkHeaderSize + fieldFrameSize;
@@ -380,7 +380,7 @@ namespace Calmeno.IO
 
                 // The command block (5006) has a size that is patched later. It holds an Int32
                 // command count, then per command a UInt16 payload size followed by tagged fields.
-                bw.Write((UInt16)5006); // COMMAND CHUNK
+                bw.Write((UInt16)HeaderBlockType.Scenario_COMMANDS); // COMMAND CHUNK
 
                 UInt32 commandElement = 0;
                 Int64 posCommandElementSizeStart = bw.BaseStream.Position;
@@ -477,7 +477,7 @@ namespace Calmeno.IO
                     chunkSize += 2;
                     commandElement += 2;
                     
-                    bw.Write((UInt16)10001);
+                    bw.Write((UInt16)HeaderBlockType.ScenarioCommand_TYPE);
                     bw.Write(commandElementType);
                     // The command type is narrowed to one byte. This assumes its values fit in
                     // 0..255.
@@ -485,13 +485,13 @@ namespace Calmeno.IO
                     chunkSize += chunkHeaderSize + commandElementType;
                     commandElement += chunkHeaderSize + commandElementType;
 
-                    bw.Write((UInt16)10002);
+                    bw.Write((UInt16)HeaderBlockType.ScenarioCommand_FROM_VIDEOFILE_ID);
                     bw.Write(commandElementFile);
                     bw.Write(command.VideoFile.ID);
                     chunkSize += chunkHeaderSize + commandElementFile;
                     commandElement += chunkHeaderSize + commandElementFile;
 
-                    bw.Write((UInt16)10003);
+                    bw.Write((UInt16)HeaderBlockType.ScenarioCommand_FROM_FRAME);
                     bw.Write(commandElementFrame);
                     bw.Write(command.ExecuteFrame);
                     chunkSize += chunkHeaderSize + commandElementFrame;
@@ -500,7 +500,7 @@ namespace Calmeno.IO
                     if (commandElementToFile != 0)
                     {
                         
-                        bw.Write((UInt16)10004);
+                        bw.Write((UInt16)HeaderBlockType.ScenarioCommand_TO_VIDEOFILE_ID);
                         bw.Write(commandElementToFile);
                         if (command.Type == ScenarioCommandType.PlayFile) bw.Write(((PlayFileCommand)command).ToFile.ID);
                         if (command.Type == ScenarioCommandType.PlayCycle) bw.Write(((PlayCycleCommand)command).ToFile.ID);
@@ -511,7 +511,7 @@ namespace Calmeno.IO
 
                     if (commandElementToFrame != 0)
                     {
-                        bw.Write((UInt16)10005);
+                        bw.Write((UInt16)HeaderBlockType.ScenarioCommand_TO_FRAME);
                         bw.Write(commandElementToFrame);
                         if (command.Type == ScenarioCommandType.PlayFile) bw.Write(((PlayFileCommand)command).ToFrame);
                         if (command.Type == ScenarioCommandType.PlayCycle) bw.Write(((PlayCycleCommand)command).ToFrame);
@@ -522,7 +522,7 @@ namespace Calmeno.IO
 
                     if (commandElementSpeed != 0)
                     {
-                        bw.Write((UInt16)10006);
+                        bw.Write((UInt16)HeaderBlockType.ScenarioCommand_TO_SPEED);
                         bw.Write(commandElementSpeed);
                         bw.Write((float)((PlaySpeedCommand)command).ToSpeed);
 
@@ -532,7 +532,7 @@ namespace Calmeno.IO
 
                     if (commandElementPause != 0)
                     {
-                        bw.Write((UInt16)10007);
+                        bw.Write((UInt16)HeaderBlockType.ScenarioCommand_TO_DELEY);
                         bw.Write(commandElementPause);
                         bw.Write((UInt16)((PauseCommand)command).Delay);
 
@@ -542,7 +542,7 @@ namespace Calmeno.IO
 
                     if (commandElementScenario != 0)
                     {
-                        bw.Write((UInt16)10008);
+                        bw.Write((UInt16)HeaderBlockType.ScenarioCommand_TO_SCENARIO_ID);
                         bw.Write(commandElementScenario);
                         bw.Write(((ExecuteScenarioCommand)command).ToScenario.ID);
 
@@ -583,7 +583,7 @@ namespace Calmeno.IO
             // The calculator chunk (tag 5) has a fixed size of 4 and a single Int32 zero payload,
             // so no patching is needed. chunkSize is reset before the files chunk, so its value
             // here is not used further.
-            bw.Write((UInt16)5);
+            bw.Write((UInt16)HeaderBlockType.OtherData);
             chunkSize = 4;
             bw.Write(chunkSize);
             bw.Write(0);
@@ -592,7 +592,7 @@ namespace Calmeno.IO
 
             #region Files Chunk
 
-            bw.Write((UInt16)4);  // AVS_FILES
+            bw.Write((UInt16)HeaderBlockType.Video);  // AVS_FILES
             posStart = bw.BaseStream.Position;
 
             chunkSize = 0;
@@ -636,7 +636,7 @@ namespace Calmeno.IO
                 chunkSize += 4;
 
                 // AVS_FILE
-                bw.Write((UInt16)15001);
+                bw.Write((UInt16)HeaderBlockType.Video_ID);
                 bw.Write(fieldIDSize);
                 bw.Write(sr.ID);
                 chunkSize += HEADER_CHUNK_LENGTH + fieldIDSize;
@@ -645,56 +645,56 @@ namespace Calmeno.IO
 
                 if (fieldPathSize != 0)
                 {
-                    bw.Write((UInt16)15002);
+                    bw.Write((UInt16)HeaderBlockType.Video_URL);
                     bw.Write(fieldPathSize);
                     bw.Write(Path);
                     chunkSize += chunkHeaderSize + fieldPathSize;
                     element += fieldPathSize;
                 }
 
-                bw.Write((UInt16)15003);
+                bw.Write((UInt16)HeaderBlockType.Video_DURATION_FRAMES);
                 bw.Write(fieldDurationSize);
                 bw.Write((UInt32)sr.DurationFrames);
                 chunkSize += chunkHeaderSize + fieldDurationSize;
                 element += fieldDurationSize;
 
-                bw.Write((UInt16)15004);
+                bw.Write((UInt16)HeaderBlockType.Video_DURATION_TIME);
                 bw.Write(fieldDurationTicksSize);
                 bw.Write((UInt32)sr.Duration.Value.Ticks);
                 chunkSize += chunkHeaderSize + fieldDurationTicksSize;
                 element += fieldDurationTicksSize;
 
-                bw.Write((UInt16)15005);
+                bw.Write((UInt16)HeaderBlockType.Video_FRAME_RATE);
                 bw.Write(fieldRateSize);
                 bw.Write((float)sr.FrameRate);
                 chunkSize += chunkHeaderSize + fieldRateSize;
                 element += fieldRateSize;
 
-                bw.Write((UInt16)15006);
+                bw.Write((UInt16)HeaderBlockType.Video_WIDTH_PIX);
                 bw.Write(fieldSizeXSize);
                 bw.Write(sr.VideoWidth);
                 chunkSize += chunkHeaderSize + fieldSizeXSize;
                 element += fieldSizeXSize;
 
-                bw.Write((UInt16)15007);
+                bw.Write((UInt16)HeaderBlockType.Video_HEIGHT_PIX);
                 bw.Write(fieldSizeYSize);
                 bw.Write(sr.VideoHeight);
                 chunkSize += chunkHeaderSize + fieldSizeYSize;
                 element += fieldSizeYSize;
 
-                bw.Write((UInt16)15008);
+                bw.Write((UInt16)HeaderBlockType.Video_GRID_WIDTH);
                 bw.Write(fieldGridSizeXSize);
                 bw.Write((UInt16)sr.GridSizeX);
                 chunkSize += chunkHeaderSize + fieldGridSizeXSize;
                 element += fieldGridSizeXSize;
 
-                bw.Write((UInt16)15009);
+                bw.Write((UInt16)HeaderBlockType.Video_GRID_HEIGHT);
                 bw.Write(fieldGridSizeYSize);
                 bw.Write((UInt16)sr.GridSizeY);
                 chunkSize += chunkHeaderSize + fieldGridSizeYSize;
                 element += fieldGridSizeYSize;
 
-                bw.Write((UInt16)15010);
+                bw.Write((UInt16)HeaderBlockType.Video_GRID_SIZE_CALL);
                 bw.Write(fieldPixelSizeSize);
                 bw.Write((byte)sr.CellSize);
                 chunkSize += chunkHeaderSize + fieldPixelSizeSize;
@@ -702,7 +702,7 @@ namespace Calmeno.IO
 
                 // The markup block (15011) is written as tag, patched size, Int32 frame-range
                 // count, then per range its start frame, frame count, markers and maps.
-                bw.Write((UInt16)15011); // AVS_FILE_FRAMES_MARKUP, // void
+                bw.Write((UInt16)HeaderBlockType.Video_FRAME_RLE_CODE); // AVS_FILE_FRAMES_MARKUP, // void
 
                 UInt32 elementMarkup = 0;
                 Int64 posElementMarkupStart = bw.BaseStream.Position;
