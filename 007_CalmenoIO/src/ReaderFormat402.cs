@@ -424,7 +424,7 @@ namespace Calmeno.IO
                                     {
                                         MarkupBlock temp = new MarkupBlock();
                                         temp.Start = wr.ReadUInt16();
-                                        if (temp.Start != 0xFFFE)
+                                        if (temp.Start != MarkupBlock.EmptyBlock)
                                         {
                                             temp.End = wr.ReadUInt16();
                                         }

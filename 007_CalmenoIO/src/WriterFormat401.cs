@@ -788,7 +788,7 @@ namespace Calmeno.IO
                         {
                             bw.Write(block.Start);
                             elementMarkup += 2;
-                            if (block.Start != 65534)
+                            if (block.Start != MarkupBlock.EmptyBlock)
                             {
                                 bw.Write(block.End);
                                 elementMarkup += 2;

@@ -864,7 +864,7 @@ namespace Calmeno.IO
                             // An entry whose Start is 0xFFFE is written alone with no End, so its
                             // record is 2 bytes instead of 4. A reader has to test for this value
                             // before reading End.
-                            if (markUp.Start != 0xFFFE)
+                            if (markUp.Start != MarkupBlock.EmptyBlock)
                             {
                                 bw.Write(markUp.End);
                                 lenHData += 2;

@@ -344,7 +344,7 @@ namespace Calmeno.IO
                                 // A Start of 65534 marks a block whose End is not written, so the
                                 // reader must treat a MarkupBlock without an End attribute as this
                                 // case.
-                                if(markup.Start != 65534)
+                                if(markup.Start != MarkupBlock.EmptyBlock)
                                     WriteAttribute(xmlStream, "End", markup.End);
 
                                 xmlStream.WriteEndElement(); // MarkupBlock
