@@ -36,7 +36,7 @@ namespace Calmeno.IO
 
             AvsProject avs = new AvsProject();
 
-            BinaryReader wr = new BinaryReader(stream);
+            BinaryReader reader = new BinaryReader(stream);
             uint id_current_scenario = 0;
             HeaderBlockType type;
             uint len;
@@ -47,66 +47,66 @@ namespace Calmeno.IO
             long pos2 = 0;
             List<IdBuffer> activeObjectsIDbuffer = new List<IdBuffer>();
             List<IdBuffer> scenarioIDbuffer = new List<IdBuffer>();
-            wr.ReadByte(); wr.ReadByte(); wr.ReadInt32();
+            reader.ReadByte(); reader.ReadByte(); reader.ReadInt32();
             byte[] dataversion = new byte[3];
-            dataversion = wr.ReadBytes(3);
-            wr.ReadInt32();
+            dataversion = reader.ReadBytes(3);
+            reader.ReadInt32();
             byte[] arrAuthors = new byte[64];
-            arrAuthors = wr.ReadBytes(64);
+            arrAuthors = reader.ReadBytes(64);
             avs.Authors = ToString(arrAuthors).TrimEnd('\0');
             byte[] arrDescriptions = new byte[256];
-            arrDescriptions = wr.ReadBytes(256);
+            arrDescriptions = reader.ReadBytes(256);
             avs.Descriptions = ToString(arrDescriptions).TrimEnd('\0');
-            id_current_scenario = wr.ReadUInt32();
-            int projID = wr.ReadInt32();
+            id_current_scenario = reader.ReadUInt32();
+            int projID = reader.ReadInt32();
             if (projID != 0)
                 avs.WebProjectId = projID.ToString();
-            wr.ReadBytes(12);
+            reader.ReadBytes(12);
 
             #region Создание AO
-            type = (HeaderBlockType)wr.ReadUInt16();
-            len = wr.ReadUInt32();
-            int num = wr.ReadInt32();
+            type = (HeaderBlockType)reader.ReadUInt16();
+            len = reader.ReadUInt32();
+            int num = reader.ReadInt32();
             for (int j = 0; j < num; j++)
             {
                 ActiveObject ao = null;
-                uint lenmax = wr.ReadUInt32();
+                uint lenmax = reader.ReadUInt32();
                 uint lentemp = 0;
                 uint lenbytes = 0;
 
                 while (lentemp < lenmax)
                 {
-                    type = (HeaderBlockType)wr.ReadUInt16();
-                    lenbytes = wr.ReadUInt32();
+                    type = (HeaderBlockType)reader.ReadUInt16();
+                    lenbytes = reader.ReadUInt32();
                     lentemp += lenbytes;
 
                     switch (type)
                     {
                         case HeaderBlockType.AciveObject_ID:
-                            uint id = wr.ReadUInt32();
+                            uint id = reader.ReadUInt32();
                             ao = ActiveObject.CreateSingle(id);
                             // 4.0.2 and 4.0.3 store a close button only when it is on.
                             if (format != AvsFormatType.Format401)
                                 ao.PopupСloseButton = ao.SidebarСloseButton = false;
                             break;
                         case HeaderBlockType.AciveObject_NAME:
-                            byte[] name = ReadBlock(wr, lenbytes);
+                            byte[] name = ReadBlock(reader, lenbytes);
                             ao.Title = ToString(name);
                             break;
                         case HeaderBlockType.AciveObject_DESCRIPTION:
-                            byte[] description = ReadBlock(wr, lenbytes);
+                            byte[] description = ReadBlock(reader, lenbytes);
                             ao.Description = ToString(description);
                             break;
                         case HeaderBlockType.AciveObject_LINK_TYPE:
-                            ao.Type = (ActiveObjectLinkType)wr.ReadInt16();
+                            ao.Type = (ActiveObjectLinkType)reader.ReadInt16();
                             break;
                         case HeaderBlockType.AciveObject_LINK_OPTIONS:
-                            ActiveObjectLinkOptions options = (ActiveObjectLinkOptions)wr.ReadUInt16();
+                            ActiveObjectLinkOptions options = (ActiveObjectLinkOptions)reader.ReadUInt16();
                             if (format == AvsFormatType.Format401)
                                 SetBehaviours(ao, options);
                             break;
                         case HeaderBlockType.AciveObject_LINK_VALUE:
-                            byte[] value = ReadBlock(wr, lenbytes);
+                            byte[] value = ReadBlock(reader, lenbytes);
                             string strvalue = ToString(value);
                             switch (ao.Type)
                             {
@@ -149,152 +149,152 @@ namespace Calmeno.IO
                             }
                             break;
                         case HeaderBlockType.AciveObject_IsEternal:
-                            ao.IsEternal = wr.ReadBoolean();
+                            ao.IsEternal = reader.ReadBoolean();
                             break;
                         case HeaderBlockType.AciveObject_POPUP:
-                            byte[] popup = ReadBlock(wr, lenbytes);
+                            byte[] popup = ReadBlock(reader, lenbytes);
                             ao.PopupContent = ToString(popup);
                             break;
                         case HeaderBlockType.AciveObject_SIDEBAR:
-                            byte[] sidebar = ReadBlock(wr, lenbytes);
+                            byte[] sidebar = ReadBlock(reader, lenbytes);
                             ao.SidebarContent = ToString(sidebar);
                             break;
                         case HeaderBlockType.AciveObject_Pause:
-                            ao.PauseMouseBehaviour = (EnableBehaviour)wr.ReadByte();
+                            ao.PauseMouseBehaviour = (EnableBehaviour)reader.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_POPUP_ShowType:
-                            ao.PopupBehaviour = (EnableBehaviour)wr.ReadByte();
+                            ao.PopupBehaviour = (EnableBehaviour)reader.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_POPUP_Type:
-                            ao.PopupType = (Editor.ViewModel.ActiveObjectPopupType)wr.ReadByte();
+                            ao.PopupType = (Editor.ViewModel.ActiveObjectPopupType)reader.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_POPUP_LeftTop_X:
-                            ao.PopupLeftTopX = ReadSize(wr, lenbytes);
+                            ao.PopupLeftTopX = ReadSize(reader, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_POPUP_LeftTop_Y:
-                            ao.PopupLeftTopY = ReadSize(wr, lenbytes);
+                            ao.PopupLeftTopY = ReadSize(reader, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_POPUP_Width:
-                            ao.PopupWidth = ReadSize(wr, lenbytes);
+                            ao.PopupWidth = ReadSize(reader, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_POPUP_Height:
-                            ao.PopupHeight = ReadSize(wr, lenbytes);
+                            ao.PopupHeight = ReadSize(reader, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_POPUP_Anchor_X:
-                            ao.PopupAnchorX = ReadSize(wr, lenbytes);
+                            ao.PopupAnchorX = ReadSize(reader, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_POPUP_Anchor_Y:
-                            ao.PopupAnchorY = ReadSize(wr, lenbytes);
+                            ao.PopupAnchorY = ReadSize(reader, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_POPUP_CloseButtom:
-                            ao.PopupСloseButton = wr.ReadBoolean();
+                            ao.PopupСloseButton = reader.ReadBoolean();
                             break;
                         case HeaderBlockType.AciveObject_SIDEBAR_ShowType:
-                            ao.SidebarBehaviour = (Editor.ViewModel.EnableBehaviour)wr.ReadByte();
+                            ao.SidebarBehaviour = (Editor.ViewModel.EnableBehaviour)reader.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_SIDEBAR_SidebarLocation:
-                            ao.SidebarLocation = (ActiveObjectSidebarLocation)wr.ReadByte();
+                            ao.SidebarLocation = (ActiveObjectSidebarLocation)reader.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_SIDEBAR_SidebarSize:
-                            ao.SidebarSize = ReadSize(wr, lenbytes);
+                            ao.SidebarSize = ReadSize(reader, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_SIDEBAR_SidebarSizeType:
-                            ao.SidebarSizeType = (Editor.ViewModel.VisualObjectSizeType)wr.ReadByte();
+                            ao.SidebarSizeType = (Editor.ViewModel.VisualObjectSizeType)reader.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_SIDEBAR_SidebarTransparency:
-                            ao.SidebarTransparency = wr.ReadByte();
+                            ao.SidebarTransparency = reader.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_SIDEBAR_CloseButtom:
-                            ao.SidebarСloseButton = wr.ReadBoolean();
+                            ao.SidebarСloseButton = reader.ReadBoolean();
                             break;
                         case HeaderBlockType.AciveObject_SIDEBAR_Splitter:
-                            ao.SidebarSplitter = wr.ReadBoolean();
+                            ao.SidebarSplitter = reader.ReadBoolean();
                             break;
                         case HeaderBlockType.AciveObject_PICTURE:
-                            byte[] picture = ReadBlock(wr, lenbytes);
+                            byte[] picture = ReadBlock(reader, lenbytes);
                             ao.PictureContent = ToString(picture);
                             break;
                         case HeaderBlockType.AciveObject_PICTURE_ShowType:
-                            ao.PictureBehaviour = (EnableBehaviour)wr.ReadByte();
+                            ao.PictureBehaviour = (EnableBehaviour)reader.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_PICTURE_Width:
-                            ao.PictureWidth = ReadSize(wr, lenbytes);
+                            ao.PictureWidth = ReadSize(reader, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_PICTURE_Height:
-                            ao.PictureHeight = ReadSize(wr, lenbytes);
+                            ao.PictureHeight = ReadSize(reader, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_PICTURE_Position_X:
-                            ao.PicturePosX = ReadSize(wr, lenbytes);
+                            ao.PicturePosX = ReadSize(reader, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_PICTURE_Position_Y:
-                            ao.PicturePosY = ReadSize(wr, lenbytes);
+                            ao.PicturePosY = ReadSize(reader, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_MousePicture:
-                            byte[] mousrpicture = ReadBlock(wr, lenbytes);
+                            byte[] mousrpicture = ReadBlock(reader, lenbytes);
                             ao.MousePicture = ToString(mousrpicture);
                             break;
                         case HeaderBlockType.AciveObject_MousePicture_HotShotX:
-                            ao.MousePictureHotShotX = wr.ReadByte();
+                            ao.MousePictureHotShotX = reader.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_MousePicture_HotShotY:
-                            ao.MousePictureHotShotY = wr.ReadByte();
+                            ao.MousePictureHotShotY = reader.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_LinkInPopup:
-                            ao.LinkInPopup = wr.ReadBoolean();
+                            ao.LinkInPopup = reader.ReadBoolean();
                             if (ao.LinkInPopup)
                                 ao.LinkInPopupType = ContentLinkType.Link;
                             else
                                 ao.LinkInPopupType = ContentLinkType.Content;
                             break;
                         case HeaderBlockType.AciveObject_LinkInSidebar:
-                            ao.LinkInSidebar = wr.ReadBoolean();
+                            ao.LinkInSidebar = reader.ReadBoolean();
                             if (ao.LinkInSidebar)
                                 ao.LinkInSidebarType = ContentLinkType.Link;
                             else
                                 ao.LinkInSidebarType = ContentLinkType.Content;
                             break;
                         case HeaderBlockType.AciveObject_POPUP_SizeType:
-                            ao.PopupSizeType = (Editor.ViewModel.VisualObjectSizeType)wr.ReadByte();
+                            ao.PopupSizeType = (Editor.ViewModel.VisualObjectSizeType)reader.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_POPUP_Color:
-                            byte R_popup = wr.ReadByte();
-                            byte G_popup = wr.ReadByte();
-                            byte B_popup = wr.ReadByte();
+                            byte R_popup = reader.ReadByte();
+                            byte G_popup = reader.ReadByte();
+                            byte B_popup = reader.ReadByte();
                             ao.PopupColor = new Color() { R = R_popup, G = G_popup, B = B_popup, A = (byte)255 };
                             break;
                         case HeaderBlockType.AciveObject_SIDEBAR_Color:
-                            byte R_sidebar = wr.ReadByte();
-                            byte G_sidebar = wr.ReadByte();
-                            byte B_sidebar = wr.ReadByte();
+                            byte R_sidebar = reader.ReadByte();
+                            byte G_sidebar = reader.ReadByte();
+                            byte B_sidebar = reader.ReadByte();
                             ao.SidebarColor = new Color() { R = R_sidebar, G = G_sidebar, B = B_sidebar, A = (byte)255 };
                             break;
                         case HeaderBlockType.AciveObject_HIDDEN_OBJECT:
-                            ao.IsHiddenObject = wr.ReadBoolean();
+                            ao.IsHiddenObject = reader.ReadBoolean();
                             break;
                         case HeaderBlockType.AciveObject_HIDE_TOOLTIP:
-                            ao.HideTooltip = wr.ReadBoolean();
+                            ao.HideTooltip = reader.ReadBoolean();
                             break;
                         case HeaderBlockType.AciveObject_POPUP_NoScrolling:
-                            ao.PopupNoScrolling = wr.ReadBoolean();
+                            ao.PopupNoScrolling = reader.ReadBoolean();
                             break;
                         case HeaderBlockType.AciveObject_POPUP_DisplayTime:
-                            ao.PopupDisplayTime = wr.ReadByte();
+                            ao.PopupDisplayTime = reader.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_SIDEBAR_NoScrolling:
-                            ao.SidebarNoScrolling = wr.ReadBoolean();
+                            ao.SidebarNoScrolling = reader.ReadBoolean();
                             break;
                         case HeaderBlockType.AciveObject_SIDEBAR_DisplayTime:
-                            ao.SidebarDisplayTime = wr.ReadByte();
+                            ao.SidebarDisplayTime = reader.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_PICTURE_DisplayTime:
-                            ao.PictureDisplayTime = wr.ReadByte();
+                            ao.PictureDisplayTime = reader.ReadByte();
                             break;
                         case HeaderBlockType.AciveObject_PICTURE_CloseButton:
-                            ao.PictureСloseButton = wr.ReadBoolean();
+                            ao.PictureСloseButton = reader.ReadBoolean();
                             break;
                         default:
                             // A field this reader doesn't know: skip it by its length.
-                            wr.BaseStream.Position += lenbytes;
+                            reader.BaseStream.Position += lenbytes;
                             break;
                     }
                 }
@@ -307,56 +307,56 @@ namespace Calmeno.IO
             #endregion
 
             #region Создание Скенариев
-            type = (HeaderBlockType)wr.ReadUInt16();
-            len1 = wr.ReadUInt32();
-            pos1 = wr.BaseStream.Position;
+            type = (HeaderBlockType)reader.ReadUInt16();
+            len1 = reader.ReadUInt32();
+            pos1 = reader.BaseStream.Position;
             // пропу скание блока скенариев
-            wr.BaseStream.Position = wr.BaseStream.Position + len1;
+            reader.BaseStream.Position = reader.BaseStream.Position + len1;
             #endregion
 
             #region Создание Видеофайлов
-            type = (HeaderBlockType)wr.ReadUInt16();
-            len2 = wr.ReadUInt32();
-            wr.BaseStream.Position = wr.BaseStream.Position + len2;
+            type = (HeaderBlockType)reader.ReadUInt16();
+            len2 = reader.ReadUInt32();
+            reader.BaseStream.Position = reader.BaseStream.Position + len2;
             #endregion
 
             #region Создание Разметки
-            type = (HeaderBlockType)wr.ReadUInt16();
-            len3 = wr.ReadUInt32();
-            int numvideo = wr.ReadInt32();
+            type = (HeaderBlockType)reader.ReadUInt16();
+            len3 = reader.ReadUInt32();
+            int numvideo = reader.ReadInt32();
             for (int jj = 0; jj < numvideo; jj++)
             {
                 VideoFile video = null;
-                uint lenmax = wr.ReadUInt32();
+                uint lenmax = reader.ReadUInt32();
                 uint lentemp = 0;
                 uint lenbytes = 0;
                 while (lentemp < lenmax)
                 {
                     try
                     {
-                        type = (HeaderBlockType)wr.ReadUInt16();
+                        type = (HeaderBlockType)reader.ReadUInt16();
                     }
                     catch
                     {
                         break;
                     }
-                    lenbytes = wr.ReadUInt32();
+                    lenbytes = reader.ReadUInt32();
                     lentemp += lenbytes;
                     switch (type)
                     {
                         case HeaderBlockType.Video_ID:
-                            uint id = wr.ReadUInt32();
+                            uint id = reader.ReadUInt32();
                             video = new VideoFile(id);
                             break;
                         case HeaderBlockType.Video_URL:
-                            byte[] url = ReadBlock(wr, lenbytes);
+                            byte[] url = ReadBlock(reader, lenbytes);
                             video.Uri = UriResolver.ResolveUri(ToString(url));
                             break;
                         case HeaderBlockType.Video_DURATION_FRAMES:
-                            video.DurationFrames = wr.ReadUInt32();
+                            video.DurationFrames = reader.ReadUInt32();
                             break;
                         case HeaderBlockType.Video_DURATION_TIME:
-                            UInt32 dur = wr.ReadUInt32();
+                            UInt32 dur = reader.ReadUInt32();
                             // Duration's setter counts the frames at the rate read so far (25
                             // until the rate follows): keep the count the file holds.
                             ulong durationFrames = video.DurationFrames;
@@ -364,25 +364,25 @@ namespace Calmeno.IO
                             video.DurationFrames = durationFrames;
                             break;
                         case HeaderBlockType.Video_FRAME_RATE:
-                            video.FrameRate = (double)wr.ReadSingle();
+                            video.FrameRate = (double)reader.ReadSingle();
                             break;
                         case HeaderBlockType.Video_WIDTH_PIX:
-                            video.VideoWidth = wr.ReadUInt32();
+                            video.VideoWidth = reader.ReadUInt32();
                             break;
                         case HeaderBlockType.Video_HEIGHT_PIX:
-                            video.VideoHeight = wr.ReadUInt32();
+                            video.VideoHeight = reader.ReadUInt32();
                             break;
                         case HeaderBlockType.Video_GRID_WIDTH:
-                            UInt16 gridw = wr.ReadUInt16();
+                            UInt16 gridw = reader.ReadUInt16();
                             break;
                         case HeaderBlockType.Video_GRID_HEIGHT:
-                            UInt16 gridh = wr.ReadUInt16();
+                            UInt16 gridh = reader.ReadUInt16();
                             break;
                         case HeaderBlockType.Video_GRID_SIZE_CALL:
-                            video.CellSize = wr.ReadByte();
+                            video.CellSize = reader.ReadByte();
                             break;
                         case HeaderBlockType.Video_FRAME_RLE_CODE:
-                            int numframedata = wr.ReadInt32();
+                            int numframedata = reader.ReadInt32();
                             FrameList coderframes = new FrameList();
 
                             #region Прогресс 0.3
@@ -393,40 +393,40 @@ namespace Calmeno.IO
                             for (int i = 0; i < numframedata; i++)
                             {
                                 Frame frame = new Frame();
-                                frame.StartVideoFrame = wr.ReadUInt32();
-                                frame.CountVideoFrames = (uint)wr.ReadInt32();
+                                frame.StartVideoFrame = reader.ReadUInt32();
+                                frame.CountVideoFrames = (uint)reader.ReadInt32();
                                 #region Кодирование отдельного кадра
-                                int nummarkers = wr.ReadInt32();
+                                int nummarkers = reader.ReadInt32();
                                 for (int j = 0; j < nummarkers; j++)
                                 {
                                     Marker marker = new Marker();
-                                    marker.X = wr.ReadUInt16();
-                                    marker.Y = wr.ReadUInt16();
+                                    marker.X = reader.ReadUInt16();
+                                    marker.Y = reader.ReadUInt16();
                                     // 4.0.1 stores a marker without the id of its object.
                                     if (format != AvsFormatType.Format401)
-                                        marker.IdActiveObject = wr.ReadInt16();
+                                        marker.IdActiveObject = reader.ReadInt16();
                                     frame.ObjectMapList.Markers.Add(marker);
                                 }
                                 #endregion
-                                int num1 = wr.ReadInt32();
+                                int num1 = reader.ReadInt32();
                                 for (int j = 0; j < num1; j++)
                                 {
                                     ObjectMap map1 = new ObjectMap();
-                                    map1.ObjectId = wr.ReadUInt32();
-                                    map1.StartX = wr.ReadUInt16();
-                                    map1.StartY = wr.ReadUInt16();
-                                    map1.MinX = wr.ReadUInt16();
-                                    map1.MinY = wr.ReadUInt16();
-                                    map1.MaxX = wr.ReadUInt16();
-                                    map1.MaxY = wr.ReadUInt16();
-                                    int num2 = wr.ReadInt32();
+                                    map1.ObjectId = reader.ReadUInt32();
+                                    map1.StartX = reader.ReadUInt16();
+                                    map1.StartY = reader.ReadUInt16();
+                                    map1.MinX = reader.ReadUInt16();
+                                    map1.MinY = reader.ReadUInt16();
+                                    map1.MaxX = reader.ReadUInt16();
+                                    map1.MaxY = reader.ReadUInt16();
+                                    int num2 = reader.ReadInt32();
                                     for (int k = 0; k < num2; k++)
                                     {
                                         MarkupBlock temp = new MarkupBlock();
-                                        temp.Start = wr.ReadUInt16();
+                                        temp.Start = reader.ReadUInt16();
                                         if (temp.Start != MarkupBlock.EmptyBlock)
                                         {
-                                            temp.End = wr.ReadUInt16();
+                                            temp.End = reader.ReadUInt16();
                                         }
                                         map1.Map.Add(temp);
                                     }
@@ -452,7 +452,7 @@ namespace Calmeno.IO
                             }
                             break;
                         default:
-                            wr.BaseStream.Position += lenbytes;
+                            reader.BaseStream.Position += lenbytes;
                             break;
                     }
                 }
@@ -462,59 +462,59 @@ namespace Calmeno.IO
             #endregion
 
             #region Создание Скенариев
-            pos2 = wr.BaseStream.Position;
+            pos2 = reader.BaseStream.Position;
             // позиция на начало скенариев
-            wr.BaseStream.Position = pos1;
-            int numScenario = wr.ReadInt32();
+            reader.BaseStream.Position = pos1;
+            int numScenario = reader.ReadInt32();
             for (int ii = 0; ii < numScenario; ii++)
             {
                 Scenario scenario = null;
-                uint lenmax = wr.ReadUInt32();
+                uint lenmax = reader.ReadUInt32();
                 uint lentemp = 0;
                 uint lenbytes = 0;
                 while (lentemp < lenmax)
                 {
-                    type = (HeaderBlockType)wr.ReadUInt16();
-                    lenbytes = wr.ReadUInt32();
+                    type = (HeaderBlockType)reader.ReadUInt16();
+                    lenbytes = reader.ReadUInt32();
                     lentemp += lenbytes;
                     switch (type)
                     {
                         case HeaderBlockType.Scenario_ID:
-                            uint id = wr.ReadUInt32();
+                            uint id = reader.ReadUInt32();
                             scenario = new Scenario(id);
                             break;
                         case HeaderBlockType.Scenario_NAME:
-                            byte[] name = ReadBlock(wr, lenbytes);
+                            byte[] name = ReadBlock(reader, lenbytes);
                             scenario.Name = ToString(name);
                             break;
                         case HeaderBlockType.Scenario_DESCRIPTION:
-                            byte[] description = ReadBlock(wr, lenbytes);
+                            byte[] description = ReadBlock(reader, lenbytes);
                             scenario.Description = ToString(description);
                             break;
                         case HeaderBlockType.Scenario_STARTVIDEOFILE_ID:
-                            uint idv = wr.ReadUInt32();
+                            uint idv = reader.ReadUInt32();
                             scenario.FirstFile = GetVideo(idv, avs);
                             break;
                         case HeaderBlockType.Scenario_STARTFRAME:
-                            scenario.FirstFrame = wr.ReadUInt32();
+                            scenario.FirstFrame = reader.ReadUInt32();
                             break;
                         case HeaderBlockType.Scenario_COMMANDS:
-                            int numCommands = wr.ReadInt32();
+                            int numCommands = reader.ReadInt32();
                             for (int jj = 0; jj < numCommands; jj++)
                             {
                                 ScenarioCommands.ScenarioCommand command = null;
-                                uint lenmaxCom = wr.ReadUInt16();
+                                uint lenmaxCom = reader.ReadUInt16();
                                 uint lentempCom = 0;
                                 uint lenbytesCom = 0;
                                 while (lentempCom < lenmaxCom)
                                 {
-                                    HeaderBlockType typeCom = (HeaderBlockType)wr.ReadUInt16();
-                                    lenbytesCom = wr.ReadUInt32();
+                                    HeaderBlockType typeCom = (HeaderBlockType)reader.ReadUInt16();
+                                    lenbytesCom = reader.ReadUInt32();
                                     lentempCom += lenbytesCom;
                                     switch (typeCom)
                                     {
                                         case HeaderBlockType.ScenarioCommand_TYPE:
-                                            switch ((ScenarioCommands.ScenarioCommandType)wr.ReadByte())
+                                            switch ((ScenarioCommands.ScenarioCommandType)reader.ReadByte())
                                             {
                                                 case ScenarioCommands.ScenarioCommandType.PlayFile:
                                                     command = new ScenarioCommands.PlayFileCommand(scenario);
@@ -543,14 +543,14 @@ namespace Calmeno.IO
                                             }
                                             break;
                                         case HeaderBlockType.ScenarioCommand_FROM_VIDEOFILE_ID:
-                                            uint idfromvideos = wr.ReadUInt32();
+                                            uint idfromvideos = reader.ReadUInt32();
                                             command.VideoFile = GetVideo(idfromvideos, avs);
                                             break;
                                         case HeaderBlockType.ScenarioCommand_FROM_FRAME:
-                                            command.ExecuteFrame = wr.ReadUInt32();
+                                            command.ExecuteFrame = reader.ReadUInt32();
                                             break;
                                         case HeaderBlockType.ScenarioCommand_TO_VIDEOFILE_ID:
-                                            uint idtovideos = wr.ReadUInt32();
+                                            uint idtovideos = reader.ReadUInt32();
                                             if (command.Type == ScenarioCommands.ScenarioCommandType.PlayFile)
                                             {
                                                 ((ScenarioCommands.PlayFileCommand)command).ToFile = GetVideo(idtovideos, avs);
@@ -561,7 +561,7 @@ namespace Calmeno.IO
                                             }
                                             break;
                                         case HeaderBlockType.ScenarioCommand_TO_FRAME:
-                                            uint toframe = wr.ReadUInt32();
+                                            uint toframe = reader.ReadUInt32();
                                             if (command.Type == ScenarioCommands.ScenarioCommandType.PlayFile)
                                             {
                                                 ((ScenarioCommands.PlayFileCommand)command).ToFrame = toframe;
@@ -572,7 +572,7 @@ namespace Calmeno.IO
                                             }
                                             break;
                                         case HeaderBlockType.ScenarioCommand_TO_SPEED:
-                                            float tospeed = wr.ReadSingle();
+                                            float tospeed = reader.ReadSingle();
                                             if (command.Type == ScenarioCommands.ScenarioCommandType.PlaySpeed)
                                             {
                                                 ((ScenarioCommands.PlaySpeedCommand)command).ToSpeed = tospeed;
@@ -581,18 +581,18 @@ namespace Calmeno.IO
                                         case HeaderBlockType.ScenarioCommand_TO_DELEY:
                                             if (command.Type == ScenarioCommands.ScenarioCommandType.Pause)
                                             {
-                                                ((ScenarioCommands.PauseCommand)command).Delay = wr.ReadUInt16();
+                                                ((ScenarioCommands.PauseCommand)command).Delay = reader.ReadUInt16();
                                             }
                                             break;
                                         case HeaderBlockType.ScenarioCommand_TO_SCENARIO_ID:
                                             if (command.Type == ScenarioCommands.ScenarioCommandType.ExecScenario)
                                             {
-                                                uint idscenario = wr.ReadUInt32();
+                                                uint idscenario = reader.ReadUInt32();
                                                 scenarioIDbuffer.Add(new IdBuffer(command, idscenario));
                                             }
                                             break;
                                         default:
-                                            wr.BaseStream.Position += lenbytesCom;
+                                            reader.BaseStream.Position += lenbytesCom;
                                             break;
                                     }
                                 }
@@ -600,7 +600,7 @@ namespace Calmeno.IO
                             }
                             break;
                         default:
-                            wr.BaseStream.Position += lenbytes;
+                            reader.BaseStream.Position += lenbytes;
                             break;
                     }
                 }
@@ -615,7 +615,7 @@ namespace Calmeno.IO
             }
             #endregion
 
-            wr.BaseStream.Position = pos2;
+            reader.BaseStream.Position = pos2;
             foreach (IdBuffer item in activeObjectsIDbuffer)
             {
                 ((ActiveObject)item.Object).Scenario = GetScenario(item.Id, avs);
