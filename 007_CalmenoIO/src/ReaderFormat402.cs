@@ -408,29 +408,29 @@ namespace Calmeno.IO
                                     frame.ObjectMapList.Markers.Add(marker);
                                 }
                                 #endregion
-                                int num1 = reader.ReadInt32();
-                                for (int j = 0; j < num1; j++)
+                                int nummaps = reader.ReadInt32();
+                                for (int j = 0; j < nummaps; j++)
                                 {
-                                    ObjectMap map1 = new ObjectMap();
-                                    map1.ObjectId = reader.ReadUInt32();
-                                    map1.StartX = reader.ReadUInt16();
-                                    map1.StartY = reader.ReadUInt16();
-                                    map1.MinX = reader.ReadUInt16();
-                                    map1.MinY = reader.ReadUInt16();
-                                    map1.MaxX = reader.ReadUInt16();
-                                    map1.MaxY = reader.ReadUInt16();
-                                    int num2 = reader.ReadInt32();
-                                    for (int k = 0; k < num2; k++)
+                                    ObjectMap map = new ObjectMap();
+                                    map.ObjectId = reader.ReadUInt32();
+                                    map.StartX = reader.ReadUInt16();
+                                    map.StartY = reader.ReadUInt16();
+                                    map.MinX = reader.ReadUInt16();
+                                    map.MinY = reader.ReadUInt16();
+                                    map.MaxX = reader.ReadUInt16();
+                                    map.MaxY = reader.ReadUInt16();
+                                    int numblocks = reader.ReadInt32();
+                                    for (int k = 0; k < numblocks; k++)
                                     {
-                                        MarkupBlock temp = new MarkupBlock();
-                                        temp.Start = reader.ReadUInt16();
-                                        if (temp.Start != MarkupBlock.EmptyBlock)
+                                        MarkupBlock block = new MarkupBlock();
+                                        block.Start = reader.ReadUInt16();
+                                        if (block.Start != MarkupBlock.EmptyBlock)
                                         {
-                                            temp.End = reader.ReadUInt16();
+                                            block.End = reader.ReadUInt16();
                                         }
-                                        map1.Map.Add(temp);
+                                        map.Map.Add(block);
                                     }
-                                    frame.ObjectMapList.Add(map1.ObjectId, map1);
+                                    frame.ObjectMapList.Add(map.ObjectId, map);
                                 }
                                 coderframes.Add(frame);
                             }
