@@ -43,8 +43,8 @@ namespace Calmeno.IO
             uint len1;
             uint len2;
             uint len3;
-            long pos1 = 0;
-            long pos2 = 0;
+            long scenariosPosition = 0;
+            long endPosition = 0;
             List<IdBuffer> activeObjectsIDbuffer = new List<IdBuffer>();
             List<IdBuffer> scenarioIDbuffer = new List<IdBuffer>();
             reader.ReadByte(); reader.ReadByte(); reader.ReadInt32();
@@ -309,7 +309,7 @@ namespace Calmeno.IO
             #region Создание Скенариев
             type = (HeaderBlockType)reader.ReadUInt16();
             len1 = reader.ReadUInt32();
-            pos1 = reader.BaseStream.Position;
+            scenariosPosition = reader.BaseStream.Position;
             // пропу скание блока скенариев
             reader.BaseStream.Position = reader.BaseStream.Position + len1;
             #endregion
@@ -462,9 +462,9 @@ namespace Calmeno.IO
             #endregion
 
             #region Создание Скенариев
-            pos2 = reader.BaseStream.Position;
+            endPosition = reader.BaseStream.Position;
             // позиция на начало скенариев
-            reader.BaseStream.Position = pos1;
+            reader.BaseStream.Position = scenariosPosition;
             int numScenario = reader.ReadInt32();
             for (int ii = 0; ii < numScenario; ii++)
             {
@@ -615,7 +615,7 @@ namespace Calmeno.IO
             }
             #endregion
 
-            reader.BaseStream.Position = pos2;
+            reader.BaseStream.Position = endPosition;
             foreach (IdBuffer item in activeObjectsIDbuffer)
             {
                 ((ActiveObject)item.Object).Scenario = GetScenario(item.Id, avs);
