@@ -230,8 +230,8 @@ namespace Calmeno.IO
                             ao.PicturePosY = ReadSize(reader, lenbytes);
                             break;
                         case HeaderBlockType.AciveObject_MousePicture:
-                            byte[] mousrpicture = ReadBlock(reader, lenbytes);
-                            ao.MousePicture = ToString(mousrpicture);
+                            byte[] mousePicture = ReadBlock(reader, lenbytes);
+                            ao.MousePicture = ToString(mousePicture);
                             break;
                         case HeaderBlockType.AciveObject_MousePicture_HotShotX:
                             ao.MousePictureHotShotX = reader.ReadByte();
