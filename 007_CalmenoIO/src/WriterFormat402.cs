@@ -592,11 +592,11 @@ namespace Calmeno.IO
 
                 //запись команд 3006, блок со списком команд
                 writer.Write((ushort)HeaderBlockType.Scenario_COMMANDS);
-                uint blocksizechild = 0;
+                uint blocksizeCommands = 0;
 
-                long positionSizeBlockSrvdblock = writer.BaseStream.Position;
+                long positionSizeBlockCommands = writer.BaseStream.Position;
 
-                writer.Write(blocksizechild);
+                writer.Write(blocksizeCommands);
 
                 //записываем команды сценария
                 //перемещение любого сценария, кроме начального, подтягивается к команде на перемещение из начального сценария 
@@ -615,7 +615,7 @@ namespace Calmeno.IO
 
                 writer.Write(commands.Count);
                 blocksize += minSizeEmptyBlock + 4;
-                blocksizechild += 4;
+                blocksizeCommands += 4;
 
                 // Each command is written as a ushort record size followed by tagged fields. The
                 // type, the source video and the execute frame are always present. The target file
@@ -667,21 +667,21 @@ namespace Calmeno.IO
 
                     writer.Write(sizeNote);
                     blocksize += 2;
-                    blocksizechild += 2;
+                    blocksizeCommands += 2;
 
                     //запись типа команды
                     writer.Write((ushort)HeaderBlockType.ScenarioCommand_TYPE);
                     writer.Write(sizeBlockType);
                     writer.Write((byte)sc.Type);
                     blocksize += minSizeEmptyBlock + sizeBlockType;
-                    blocksizechild += minSizeEmptyBlock + sizeBlockType;
+                    blocksizeCommands += minSizeEmptyBlock + sizeBlockType;
 
                     //запись id видеофайла к которой производится запись
                     writer.Write((ushort)HeaderBlockType.ScenarioCommand_FROM_VIDEOFILE_ID);
                     writer.Write(sizeBlockVideoFileId);
                     writer.Write(sc.VideoFile.ID);
                     blocksize += minSizeEmptyBlock + sizeBlockVideoFileId;
-                    blocksizechild += minSizeEmptyBlock + sizeBlockVideoFileId;
+                    blocksizeCommands += minSizeEmptyBlock + sizeBlockVideoFileId;
 
                     //запись кадра исполнения
                     writer.Write((ushort)HeaderBlockType.ScenarioCommand_FROM_FRAME);
@@ -698,7 +698,7 @@ namespace Calmeno.IO
 
                     writer.Write(executeFrame);
                     blocksize += minSizeEmptyBlock + sizeBlockExecuteFrame;
-                    blocksizechild += minSizeEmptyBlock + sizeBlockExecuteFrame;
+                    blocksizeCommands += minSizeEmptyBlock + sizeBlockExecuteFrame;
 
                     //если команда, задающая перемещение в ролике, то можно записать ID блоков, в которые происходит перемещение и кадр перемещения
                     //запись id видео-файла к которому выполняется команда
@@ -709,7 +709,7 @@ namespace Calmeno.IO
                         if (sc.Type == ScenarioCommandType.PlayFile) writer.Write(((PlayFileCommand)sc).ToFile.ID);
                         if (sc.Type == ScenarioCommandType.PlayCycle) writer.Write(((PlayCycleCommand)sc).ToFile.ID);
                         blocksize += minSizeEmptyBlock + sizeBlockToFileId;
-                        blocksizechild += minSizeEmptyBlock + sizeBlockToFileId;
+                        blocksizeCommands += minSizeEmptyBlock + sizeBlockToFileId;
                     }
 
                     //запись кадра к которому выполняется команда
@@ -720,7 +720,7 @@ namespace Calmeno.IO
                         if (sc.Type == ScenarioCommandType.PlayFile) writer.Write(toFrame);
                         if (sc.Type == ScenarioCommandType.PlayCycle) writer.Write(toFrame);
                         blocksize += minSizeEmptyBlock + sizeBlockToFrame;
-                        blocksizechild += minSizeEmptyBlock + sizeBlockToFrame;
+                        blocksizeCommands += minSizeEmptyBlock + sizeBlockToFrame;
                     }
 
                     //скорость воспроизведения
@@ -730,7 +730,7 @@ namespace Calmeno.IO
                         writer.Write(sizeBlockToSpeed);
                         writer.Write((float)((PlaySpeedCommand)sc).ToSpeed);
                         blocksize += minSizeEmptyBlock + sizeBlockToSpeed;
-                        blocksizechild += minSizeEmptyBlock + sizeBlockToSpeed;
+                        blocksizeCommands += minSizeEmptyBlock + sizeBlockToSpeed;
                     }
 
                     //задержка паузы
@@ -740,7 +740,7 @@ namespace Calmeno.IO
                         writer.Write(sizeBlockPauseDelay);
                         writer.Write((ushort)((PauseCommand)sc).Delay);
                         blocksize += minSizeEmptyBlock + sizeBlockPauseDelay;
-                        blocksizechild += minSizeEmptyBlock + sizeBlockPauseDelay;
+                        blocksizeCommands += minSizeEmptyBlock + sizeBlockPauseDelay;
                     }
 
                     if (sizeBlockIdScenario != 0)
@@ -749,11 +749,11 @@ namespace Calmeno.IO
                         writer.Write(sizeBlockIdScenario);
                         writer.Write(((ExecuteScenarioCommand)sc).ToScenario.ID);
                         blocksize += minSizeEmptyBlock + sizeBlockIdScenario;
-                        blocksizechild += minSizeEmptyBlock + sizeBlockIdScenario;
+                        blocksizeCommands += minSizeEmptyBlock + sizeBlockIdScenario;
                     }
                 }
 
-                blocksizeChild += blocksizechild;
+                blocksizeChild += blocksizeCommands;
 
                 // Patches two placeholders: the whole-scenario size and the nested command-list
                 // size. The writer then returns to the end. blocksizeChild counts only the
@@ -761,8 +761,8 @@ namespace Calmeno.IO
                 positionEndBlock = writer.BaseStream.Position;
                 writer.BaseStream.Position = positionSizeBlockScenario;
                 writer.Write(blocksizeChild);
-                writer.BaseStream.Position = positionSizeBlockSrvdblock;
-                writer.Write(blocksizechild);
+                writer.BaseStream.Position = positionSizeBlockCommands;
+                writer.Write(blocksizeCommands);
                 writer.BaseStream.Position = positionEndBlock;
             }
 
@@ -892,9 +892,9 @@ namespace Calmeno.IO
                 writer.Write((ushort)HeaderBlockType.Video_FRAME_RLE_CODE);
 
                 long positionSizeBlockFrames = writer.BaseStream.Position;
-                uint blocksizechild = 0;
+                uint blocksizeFrames = 0;
 
-                writer.Write(blocksizechild);
+                writer.Write(blocksizeFrames);
 
                 //Записываем данные блоков видеофайлов
                 var frames = ClearRemovedObjects.ClearFrames(item.Frames, item.DurationFrames);
@@ -904,17 +904,17 @@ namespace Calmeno.IO
                 projInfo.ProcessLoadOrSave = 0.6f;
 
                 writer.Write(codingFrames.Count);
-                blocksizechild += 4;
+                blocksizeFrames += 4;
 
                 // Each coded frame holds a start frame, a frame count, then the marker list and
                 // the map list, each preceded by its count.
                 foreach (var frame in codingFrames)
                 {
                     writer.Write((UInt32)frame.StartVideoFrame);
-                    blocksizechild += 4;
+                    blocksizeFrames += 4;
 
                     writer.Write(frame.CountVideoFrames);
-                    blocksizechild += 4;
+                    blocksizeFrames += 4;
 
                     // Keeps only markers whose object still exists in the project. The match is on
                     // the absolute value of the marker id against the object ID cut to short, so a
@@ -925,18 +925,18 @@ namespace Calmeno.IO
                                   join activeObject in avsProject.ActiveObjects on Math.Abs(marker.IdActiveObject) equals (short)activeObject.ID
                                   select marker;
                     writer.Write(markers.Count());
-                    blocksizechild += 4;
+                    blocksizeFrames += 4;
 
                     foreach (var marker in markers)
                     {
                         writer.Write(marker.X);
-                        blocksizechild += 2;
+                        blocksizeFrames += 2;
 
                         writer.Write(marker.Y);
-                        blocksizechild += 2;
+                        blocksizeFrames += 2;
 
                         writer.Write(marker.IdActiveObject);
-                        blocksizechild += 2;
+                        blocksizeFrames += 2;
                     }
 
                     // Keeps only maps whose key matches an existing active object ID. The count
@@ -946,40 +946,40 @@ namespace Calmeno.IO
                                join activeObject in avsProject.ActiveObjects on map.Key equals activeObject.ID
                                select map.Value;
                     writer.Write(maps.Count());
-                    blocksizechild += 4;
+                    blocksizeFrames += 4;
 
                     foreach (var map in maps)
                     {
                         writer.Write(map.ObjectId);
-                        blocksizechild += 4;
+                        blocksizeFrames += 4;
 
                         writer.Write(map.StartX);
-                        blocksizechild += 2;
+                        blocksizeFrames += 2;
 
                         writer.Write(map.StartY);
-                        blocksizechild += 2;
+                        blocksizeFrames += 2;
 
                         writer.Write((UInt16)map.MinX);
-                        blocksizechild += 2;
+                        blocksizeFrames += 2;
 
                         writer.Write((UInt16)map.MinY);
-                        blocksizechild += 2;
+                        blocksizeFrames += 2;
 
                         writer.Write((UInt16)map.MaxX);
-                        blocksizechild += 2;
+                        blocksizeFrames += 2;
 
                         writer.Write((UInt16)map.MaxY);
-                        blocksizechild += 2;
+                        blocksizeFrames += 2;
 
                         // The map is cast to StretchMap here, so every map value reaching this
                         // point must be a StretchMap or the cast throws.
                         writer.Write((UInt32)((StretchMap)map).Map.Count);
-                        blocksizechild += 4;
+                        blocksizeFrames += 4;
 
                         foreach (var block in ((StretchMap)map).Map)
                         {
                             writer.Write(block.Start);
-                            blocksizechild += 2;
+                            blocksizeFrames += 2;
 
                             // An empty block is stored as its Start value only; any other block is
                             // followed by its End. A reader must check Start to know whether 2 or
@@ -987,7 +987,7 @@ namespace Calmeno.IO
                             if (block.Start != MarkupBlock.EmptyBlock)
                             {
                                 writer.Write(block.End);
-                                blocksizechild += 2;
+                                blocksizeFrames += 2;
                             }
                         }
                     }
@@ -997,9 +997,9 @@ namespace Calmeno.IO
                 // size, then patches this video's size and returns to the end of the data.
                 positionEndData = writer.BaseStream.Position;
                 writer.BaseStream.Position = positionSizeBlockFrames;
-                writer.Write(blocksizechild);
-                blocksize += minSizeEmptyBlock + blocksizechild;
-                blocksizeChild += blocksizechild;
+                writer.Write(blocksizeFrames);
+                blocksize += minSizeEmptyBlock + blocksizeFrames;
+                blocksizeChild += blocksizeFrames;
 
                 writer.BaseStream.Position = positionSizeBlockVideo;
                 writer.Write(blocksizeChild);
