@@ -303,9 +303,8 @@ namespace Calmeno.IO
             // Fixes the write order: start scenario first, then the others in list order.
             ScenarioList avsScenarios = new ScenarioList();
             avsScenarios.Add(avsProject.StartScenario);
-            foreach (Scenario _scenario in avsProject.Scenarios)
+            foreach (Scenario scenario in avsProject.Scenarios)
             {
-                Scenario scenario = _scenario;
                 avsScenarios.Add(scenario);
             }
 

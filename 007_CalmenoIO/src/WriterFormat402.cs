@@ -515,8 +515,7 @@ namespace Calmeno.IO
             Scenario scenario;
             foreach (var item in avsProject.Scenarios)
             {
-                scenario = item;
-                scenarios.Add(scenario);
+                scenarios.Add(item);
             }
 
             //формат записи сценариев блоках 3000

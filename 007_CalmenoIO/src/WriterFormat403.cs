@@ -435,8 +435,7 @@ namespace Calmeno.IO
             scenarios.Add(avsProject.StartScenario);
             foreach (var sc in avsProject.Scenarios)
             {
-                var scAdd = sc;
-                scenarios.Add(scAdd);
+                scenarios.Add(sc);
             }
 
             foreach (Scenario sc in scenarios)
