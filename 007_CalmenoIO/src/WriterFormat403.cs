@@ -43,39 +43,39 @@ namespace Calmeno.IO
 
             // файл векtorного проекта .avs
             // 0-1: такие байты в бинарный файле: 42 88
-            byte[] a = { (byte)0x2A, (byte)0x88 };
-            bw.Write(a[0]); // 42
-            bw.Write(a[1]); // 88
+            byte[] signature = { (byte)0x2A, (byte)0x88 };
+            bw.Write(signature[0]); // 42
+            bw.Write(signature[1]); // 88
             // 2-5: версия основного кода
             int versionCode = 0;
             bw.Write(versionCode); // запишем 0
             // 6-8: тип файла и его версия
-            byte[] te = { (byte)((ushort)EverestType.CalmenoVectorApp >> 8),
+            byte[] typeAndVersion = { (byte)((ushort)EverestType.CalmenoVectorApp >> 8),
                             (byte)((ushort)EverestType.CalmenoVectorApp & 0xFF),
                             (byte)FormatVersions.FormatVectorAppCurent };
-            bw.Write(te);
+            bw.Write(typeAndVersion);
             // 9-12: версия Calmeno, в которой проект был сохранён
             int ver = 0;
             bw.Write(ver);
 
             // 13-76: имя автора
-            byte[] name = new byte[64];
+            byte[] authorField = new byte[64];
             // A name longer than 64 bytes in UTF-8 is not cut off; the field is left blank.
             // Shorter names are padded with zero bytes.
-            byte[] bs = ToBytes(avsProject.Authors);
-            if (bs.Length <= name.Length)
-                for (int i = 0; i < bs.Length; i++)
-                    name[i] = bs[i];
-            bw.Write(name);
+            byte[] authorBytes = ToBytes(avsProject.Authors);
+            if (authorBytes.Length <= authorField.Length)
+                for (int i = 0; i < authorBytes.Length; i++)
+                    authorField[i] = authorBytes[i];
+            bw.Write(authorField);
             // 77-332: описание проекта
-            byte[] desc = new byte[256];
-            byte[] bm = ToBytes(avsProject.Descriptions);
+            byte[] descriptionField = new byte[256];
+            byte[] descriptionBytes = ToBytes(avsProject.Descriptions);
             // The same rule applies here with a 256-byte limit: text that is too long leaves the
             // field blank.
-            if (bm.Length <= desc.Length)
-                for (int i = 0; i < bm.Length; i++)
-                    desc[i] = bm[i];
-            bw.Write(desc);
+            if (descriptionBytes.Length <= descriptionField.Length)
+                for (int i = 0; i < descriptionBytes.Length; i++)
+                    descriptionField[i] = descriptionBytes[i];
+            bw.Write(descriptionField);
             // 333-336: ID сценария с которого начинается фильм;
             bw.Write(avsProject.StartScenario.ID);
             // 337-340: ID проекта в векторном зале
@@ -87,8 +87,8 @@ namespace Calmeno.IO
             }
             bw.Write(webProjId);
             //341-352: не используется
-            byte[] va = new byte[12];
-            bw.Write(va);
+            byte[] reserved = new byte[12];
+            bw.Write(reserved);
             //353-354: _countHeadBlocksNext (2)
             bw.Write((ushort)HeaderBlockType.AciveObject);
 
