@@ -536,62 +536,62 @@ namespace Calmeno.IO
                 lenCommands += (uint)sizeof(uint);
                 foreach (var command in list)
                 {
-                    UInt32 lenSub = 1;
-                    UInt32 lenSubOne = 4;
-                    UInt32 lenSubTwo = 4;
-                    UInt32 lenSubThree, lenSubFour, lenSubFive, lenSubSix, lenSubSeven;
+                    UInt32 lenType = 1;
+                    UInt32 lenFromFile = 4;
+                    UInt32 lenFromFrame = 4;
+                    UInt32 lenToFile, lenToFrame, lenSpeed, lenDelay, lenToScenario;
                     /// проверка типа команды (с учётом direction)
                     if (command.Type == ScenarioCommandType.PlayFile || command.Type == ScenarioCommandType.PlayCycle)
                     {
-                        lenSubThree = 4;
-                        lenSubFour = 4;
+                        lenToFile = 4;
+                        lenToFrame = 4;
                     }
                     else
                     {
-                        lenSubThree = 0;
-                        lenSubFour = 0;
+                        lenToFile = 0;
+                        lenToFrame = 0;
                     }
                     if (command.Type == ScenarioCommandType.PlaySpeed)
                     {
-                        lenSubFive = 4;
+                        lenSpeed = 4;
                     }
                     else
-                        lenSubFive = 0;
+                        lenSpeed = 0;
                     if (command.Type == ScenarioCommandType.Pause)
                     {
-                        lenSubSix = 2;
+                        lenDelay = 2;
                     }
                     else
-                        lenSubSix = 0;
+                        lenDelay = 0;
                     if (command.Type == ScenarioCommandType.ExecScenario)
                     {
-                        lenSubSeven = 4;
+                        lenToScenario = 4;
                     }
                     else
-                        lenSubSeven = 0;
+                        lenToScenario = 0;
 
                     // Payload sum for one command, excluding headers, stored as a ushort. For
                     // example, a pause gives 1 + 4 + 4 + 2 = 11, and a play-file command gives 1 +
                     // 4 + 4 + 4 + 4 = 17.
-                    UInt16 szListBlock = (ushort)(lenSub + lenSubOne + lenSubTwo + lenSubThree + lenSubFour + lenSubFive + lenSubSix + lenSubSeven);
+                    UInt16 szListBlock = (ushort)(lenType + lenFromFile + lenFromFrame + lenToFile + lenToFrame + lenSpeed + lenDelay + lenToScenario);
 
                     bw.Write(szListBlock);
                     lengthAll += 2;
                     lenCommands += 2;
                     bw.Write((ushort)HeaderBlockType.ScenarioCommand_TYPE);
-                    bw.Write(lenSub);
+                    bw.Write(lenType);
                     bw.Write((Byte)command.Type);
-                    lengthAll = lengthAll + sizeSize + lenSub;
-                    lenCommands = lenCommands + sizeSize + lenSub;
+                    lengthAll = lengthAll + sizeSize + lenType;
+                    lenCommands = lenCommands + sizeSize + lenType;
 
                     bw.Write((ushort)HeaderBlockType.ScenarioCommand_FROM_VIDEOFILE_ID);
-                    bw.Write(lenSubOne);
+                    bw.Write(lenFromFile);
                     bw.Write(command.VideoFile.ID);
-                    lengthAll = lengthAll + sizeSize + lenSubOne;
-                    lenCommands = lenCommands + sizeSize + lenSubOne;
+                    lengthAll = lengthAll + sizeSize + lenFromFile;
+                    lenCommands = lenCommands + sizeSize + lenFromFile;
 
                     bw.Write((ushort)HeaderBlockType.ScenarioCommand_FROM_FRAME);
-                    bw.Write(lenSubTwo);
+                    bw.Write(lenFromFrame);
                     var exFrameEx = command.ExecuteFrame;
                     UInt32 exFrameTo = 0;
                     if (command is PlayCycleCommand)
@@ -608,55 +608,55 @@ namespace Calmeno.IO
                         exFrameTo = tempEx;
                     }
                     bw.Write(exFrameEx);
-                    lengthAll = lengthAll + sizeSize + lenSubTwo;
-                    lenCommands = lenCommands + sizeSize + lenSubTwo;
+                    lengthAll = lengthAll + sizeSize + lenFromFrame;
+                    lenCommands = lenCommands + sizeSize + lenFromFrame;
 
-                    if (lenSubThree != 0)
+                    if (lenToFile != 0)
                     {
                         bw.Write((ushort)HeaderBlockType.ScenarioCommand_TO_VIDEOFILE_ID);
-                        bw.Write(lenSubThree);
+                        bw.Write(lenToFile);
                         if (command.Type == ScenarioCommandType.PlayFile)
                             bw.Write((command as PlayFileCommand).ToFile.ID);
                         if (command.Type == ScenarioCommandType.PlayCycle)
                             bw.Write((command as PlayCycleCommand).ToFile.ID);
-                        lengthAll = lengthAll + sizeSize + lenSubThree;
-                        lenCommands = lenCommands + sizeSize + lenSubThree;
+                        lengthAll = lengthAll + sizeSize + lenToFile;
+                        lenCommands = lenCommands + sizeSize + lenToFile;
                     }
-                    if (lenSubFour != 0)
+                    if (lenToFrame != 0)
                     {
                         bw.Write((ushort)HeaderBlockType.ScenarioCommand_TO_FRAME);
-                        bw.Write(lenSubFour);
+                        bw.Write(lenToFrame);
                         if (command.Type == ScenarioCommandType.PlayFile)
                             bw.Write(exFrameTo);
                         if (command.Type == ScenarioCommandType.PlayCycle)
                             bw.Write(exFrameTo);
-                        lengthAll = lengthAll + sizeSize + lenSubFour;
-                        lenCommands = lenCommands + sizeSize + lenSubFour;
+                        lengthAll = lengthAll + sizeSize + lenToFrame;
+                        lenCommands = lenCommands + sizeSize + lenToFrame;
                     }
-                    if (lenSubFive != 0)
+                    if (lenSpeed != 0)
                     {
                         bw.Write((ushort)HeaderBlockType.ScenarioCommand_TO_SPEED);
-                        bw.Write(lenSubFive);
+                        bw.Write(lenSpeed);
                         bw.Write((float)(command as PlaySpeedCommand).ToSpeed);
-                        lengthAll = lengthAll + sizeSize + lenSubFive;
-                        lenCommands = lenCommands + sizeSize + lenSubFive;
+                        lengthAll = lengthAll + sizeSize + lenSpeed;
+                        lenCommands = lenCommands + sizeSize + lenSpeed;
                     }
-                    if (lenSubSix != 0)
+                    if (lenDelay != 0)
                     {
                         bw.Write((ushort)HeaderBlockType.ScenarioCommand_TO_DELEY);
-                        bw.Write(lenSubSix);
+                        bw.Write(lenDelay);
                         // The delay is truncated to 16 bits, so values above 65535 wrap.
                         bw.Write((ushort)(command as PauseCommand).Delay);
-                        lengthAll = lengthAll + sizeSize + lenSubSix;
-                        lenCommands = lenCommands + sizeSize + lenSubSix;
+                        lengthAll = lengthAll + sizeSize + lenDelay;
+                        lenCommands = lenCommands + sizeSize + lenDelay;
                     }
-                    if (lenSubSeven != 0)
+                    if (lenToScenario != 0)
                     {
                         bw.Write((ushort)HeaderBlockType.ScenarioCommand_TO_SCENARIO_ID);
-                        bw.Write(lenSubSeven);
+                        bw.Write(lenToScenario);
                         bw.Write((command as ExecuteScenarioCommand).ToScenario.ID);
-                        lengthAll = lengthAll + sizeSize + lenSubSeven;
-                        lenCommands = lenCommands + sizeSize + lenSubSeven;
+                        lengthAll = lengthAll + sizeSize + lenToScenario;
+                        lenCommands = lenCommands + sizeSize + lenToScenario;
                     }
                 }
                 lenAddBlocs += lenCommands;
