@@ -442,11 +442,11 @@ namespace Calmeno.IO
             {
                 var scAdd = sc;
 
-                byte[] na = ToBytes(scAdd.Name);
-                byte[] bd = ToBytes(scAdd.Description);
+                byte[] name = ToBytes(scAdd.Name);
+                byte[] description = ToBytes(scAdd.Description);
                 UInt32 lenId = 4;
-                UInt32 lenNa = (UInt32)na.Length;
-                UInt32 lenDe = (UInt32)bd.Length;
+                UInt32 lenNa = (UInt32)name.Length;
+                UInt32 lenDe = (UInt32)description.Length;
                 UInt32 lenFirstFile = 4;
                 UInt32 lenFirstFrame = 4;
                 UInt32 lenAddBlocs = 0;
@@ -466,7 +466,7 @@ namespace Calmeno.IO
                 {
                     bw.Write((ushort)HeaderBlockType.Scenario_NAME);
                     bw.Write(lenNa);
-                    bw.Write(na);
+                    bw.Write(name);
                     lengthAll = lengthAll + sizeSize + lenNa;
                     lenAddBlocs += lenNa;
                 }
@@ -474,7 +474,7 @@ namespace Calmeno.IO
                 {
                     bw.Write((ushort)HeaderBlockType.Scenario_DESCRIPTION);
                     bw.Write(lenDe);
-                    bw.Write(bd);
+                    bw.Write(description);
                     lengthAll = lengthAll + sizeSize + lenDe;
                     lenAddBlocs += lenDe;
                 }
