@@ -797,13 +797,13 @@ namespace Calmeno.IO
                 var frames = ClearRemovedObjects.ClearFrames(vfile.Frames, vfile.DurationFrames);
                 
                 projInfo.ProcessLoadOrSave = 0.2f;
-                var framesStream = CodingMarkupFrames.Coding(frames);
+                var codingFrames = CodingMarkupFrames.Coding(frames);
                 
                 projInfo.ProcessLoadOrSave = 0.6f;
                 
-                bw.Write(framesStream.Count);
+                bw.Write(codingFrames.Count);
                 lenHData += 4;
-                foreach (var frame in framesStream)
+                foreach (var frame in codingFrames)
                 {
                     bw.Write((UInt32)frame.StartVideoFrame);
                     lenHData += 4;
