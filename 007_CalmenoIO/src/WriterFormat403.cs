@@ -127,7 +127,7 @@ namespace Calmeno.IO
                         linkIn = activeObject.ToFrameNumber.ToString();
                         break;
                 }
-                byte[] linkInButes = ToBytes(linkIn);
+                byte[] linkInBytes = ToBytes(linkIn);
                 byte[] bPopup = ToBytes(activeObject.PopupContent);
                 byte[] bSideBar = ToBytes(activeObject.SidebarContent);
                 // These two flags are always written with a length of 1, even when false.
@@ -138,7 +138,7 @@ namespace Calmeno.IO
                 UInt32 lenDescr = (UInt32)description.Length;
                 UInt32 lenActOpt = 2;
                 UInt32 leninLocOpt = 2;
-                UInt32 lenLinkInButes = (UInt32)linkInButes.Length;
+                UInt32 lenLinkInBytes = (UInt32)linkInBytes.Length;
                 UInt32 lenLinkInPopup = activeObject.LinkInPopup ? (UInt32)1 : 0;
                 UInt32 lenLinkInSidebar = activeObject.LinkInSidebar ? (UInt32)1 : 0;
                 UInt32 lenIsEternal = activeObject.IsEternal ? (UInt32)1 : 0;
@@ -213,13 +213,13 @@ namespace Calmeno.IO
                 }
                 byte[] bPictureContent = ToBytes(activeObject.PictureContent);
                 UInt32 lenPictureContent = (UInt32)bPictureContent.Length;
-                UInt32 lenBehavPicture, lenPicWidth, lenPicHeight, lenPoxX, lenPosY;
+                UInt32 lenBehavPicture, lenPicWidth, lenPicHeight, lenPosX, lenPosY;
                 if (activeObject.PictureBehaviour != EnableBehaviour.None)
                 {
                     lenBehavPicture = 1;
                     lenPicWidth = activeObject.PictureWidth != 0 ? (UInt32)4 : 0;
                     lenPicHeight = activeObject.PictureHeight != 0 ? (UInt32)4 : 0;
-                    lenPoxX = activeObject.PicturePosX != 0 ? (UInt32)4 : 0;
+                    lenPosX = activeObject.PicturePosX != 0 ? (UInt32)4 : 0;
                     lenPosY = activeObject.PicturePosY != 0 ? (UInt32)4 : 0;
                 }
                 else
@@ -227,7 +227,7 @@ namespace Calmeno.IO
                     lenBehavPicture = 0;
                     lenPicWidth = 0;
                     lenPicHeight = 0;
-                    lenPoxX = 0;
+                    lenPosX = 0;
                     lenPosY = 0;
                 }
                 UInt32 lenmousePicture = (UInt32)mousePicture.Length;
@@ -240,13 +240,13 @@ namespace Calmeno.IO
                     lenmHotShotY = 1;
 
                 // общий размер блока объекта
-                UInt32 lenBlockAll = lenId + lenTitle + lenDescr + lenActOpt + lenActOpt + lenLinkInButes
+                UInt32 lenBlockAll = lenId + lenTitle + lenDescr + lenActOpt + lenActOpt + lenLinkInBytes
                    + lenPopupContent + lenSideBarContent + lenPictureContent + lenIsEternal + lenBehavPause
                     + lenBehavPopup + lenTypeBeh + lenPopupLTX + lenPopupLTY + lenPopupWidth
                     + lenPopupHeight + lenPopupAnX + lenPopupAnY + lenPopupClsBtn + lenPopupSzType + lenPopupColor
                    + lenBehavSidebar + lenEdgeSidebar + lenSidebarSize + lenTypeSidebar + lenSidebartrans + lenSidebarClsBtn
                    + lenSidebarSplit + lenSidebarColor
-                   + lenBehavPicture + lenPicWidth + lenPicHeight + lenPoxX + lenPosY
+                   + lenBehavPicture + lenPicWidth + lenPicHeight + lenPosX + lenPosY
                    + lenmousePicture + lenmHotShotX + lenmHotShotY + lenLinkInPopup + lenLinkInSidebar
                    // the 1-byte fields written below: hidden object, hide tooltip, the popup, sidebar and
                    // picture display times, the picture close button, and the no-scroll flags when set
@@ -311,7 +311,7 @@ namespace Calmeno.IO
                 bw.Write((ushort)options);
                 lengthAll = lengthAll + sizeSize + lenActOpt;
                 // linkIn
-                PropertyWriter.Write(linkInButes, bw, HeaderBlockType.AciveObject_LINK_VALUE, lenLinkInButes, ref lengthAll);
+                PropertyWriter.Write(linkInBytes, bw, HeaderBlockType.AciveObject_LINK_VALUE, lenLinkInBytes, ref lengthAll);
                 // popup
                 PropertyWriter.Write(bPopup, bw, HeaderBlockType.AciveObject_POPUP, lenPopupContent, ref lengthAll);
                 // sideBar
@@ -385,7 +385,7 @@ namespace Calmeno.IO
                 // размер выш
                 PropertyWriter.Write((float)activeObject.PictureHeight, bw, HeaderBlockType.AciveObject_PICTURE_Height, lenPicHeight, ref lengthAll);
                 // позиция X
-                PropertyWriter.Write((float)activeObject.PicturePosX, bw, HeaderBlockType.AciveObject_PICTURE_Position_X, lenPoxX, ref lengthAll);
+                PropertyWriter.Write((float)activeObject.PicturePosX, bw, HeaderBlockType.AciveObject_PICTURE_Position_X, lenPosX, ref lengthAll);
                 // позиция У
                 PropertyWriter.Write((float)activeObject.PicturePosY, bw, HeaderBlockType.AciveObject_PICTURE_Position_Y, lenPosY, ref lengthAll);
                 // длит. картинки
