@@ -302,11 +302,11 @@ namespace Calmeno.IO
                         // the count and once for the loop.
                         WriteAttribute(xmlStream, "Count", markers.Count());
 
-                        foreach (var map in markers)
+                        foreach (var marker in markers)
                         {
                             xmlStream.WriteStartElement("Marker");
-                            WriteAttribute(xmlStream, "ObjId", map.IdActiveObject);
-                            WritePosition(xmlStream, "Position", map.X, map.Y);
+                            WriteAttribute(xmlStream, "ObjId", marker.IdActiveObject);
+                            WritePosition(xmlStream, "Position", marker.X, marker.Y);
                             xmlStream.WriteEndElement(); // Marker
                         }
                         xmlStream.WriteEndElement(); // Markers
