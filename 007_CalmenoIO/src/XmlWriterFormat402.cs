@@ -33,118 +33,118 @@ namespace Calmeno.IO
 
             // Code page 1251 is the encoding declared for the whole file; characters it cannot
             // represent are not kept as they are.
-            using (var xmlStream = new XmlTextWriter(stream, Encoding.GetEncoding(1251)))
+            using (var xmlWriter = new XmlTextWriter(stream, Encoding.GetEncoding(1251)))
             {
-                xmlStream.WriteStartElement("AvsProject");
-                xmlStream.WriteAttributeString("Version", "402");
+                xmlWriter.WriteStartElement("AvsProject");
+                xmlWriter.WriteAttributeString("Version", "402");
                 // DateTime.ToString uses the current culture, so the format of DateCreation
                 // depends on the machine that saves.
-                xmlStream.WriteAttributeString("DateCreation", DateTime.Now.ToString());
+                xmlWriter.WriteAttributeString("DateCreation", DateTime.Now.ToString());
 
                 
-                xmlStream.WriteStartElement("Header");
-                WriteElement(xmlStream, "Author", "Calmeno");
-                WriteElement(xmlStream, "Description", "");
+                xmlWriter.WriteStartElement("Header");
+                WriteElement(xmlWriter, "Author", "Calmeno");
+                WriteElement(xmlWriter, "Description", "");
                 // StartScenario must not be null, or the save throws before any object is written.
-                WriteElement(xmlStream, "StartScenarioId", avsProject.StartScenario.ID);
-                WriteElement(xmlStream, "WebProjectId", avsProject.WebProjectId);
+                WriteElement(xmlWriter, "StartScenarioId", avsProject.StartScenario.ID);
+                WriteElement(xmlWriter, "WebProjectId", avsProject.WebProjectId);
                 
-                xmlStream.WriteEndElement(); //Header
+                xmlWriter.WriteEndElement(); //Header
                 
-                xmlStream.WriteStartElement("ActiveObjects");
-                xmlStream.WriteAttributeString("Count", avsProject.ActiveObjects.Count.ToString());
+                xmlWriter.WriteStartElement("ActiveObjects");
+                xmlWriter.WriteAttributeString("Count", avsProject.ActiveObjects.Count.ToString());
                 
                 foreach (ActiveObject activeObject in avsProject.ActiveObjects)
                 {
-                    xmlStream.WriteStartElement("ActiveObject");
+                    xmlWriter.WriteStartElement("ActiveObject");
 
-                    WriteAttribute(xmlStream, "Id", activeObject.ID);
-                    xmlStream.WriteAttributeString("Name", activeObject.Title);
-                    xmlStream.WriteAttributeString("Description", activeObject.Description);
-                    WriteElement(xmlStream, "ObjectType", (ushort) activeObject.Type);
+                    WriteAttribute(xmlWriter, "Id", activeObject.ID);
+                    xmlWriter.WriteAttributeString("Name", activeObject.Title);
+                    xmlWriter.WriteAttributeString("Description", activeObject.Description);
+                    WriteElement(xmlWriter, "ObjectType", (ushort) activeObject.Type);
 
                     //Popup
                     if (activeObject.PopupBehaviour != EnableBehaviour.None)
                     {
-                        xmlStream.WriteStartElement("Popup");
+                        xmlWriter.WriteStartElement("Popup");
 
-                        xmlStream.WriteAttributeString("Type",((ushort) activeObject.PopupType).ToString());
-                        WriteElement(xmlStream, "СloseButton", activeObject.PopupСloseButton);
-                        WriteElement(xmlStream, "Behaviour", ((ushort) activeObject.PopupBehaviour).ToString());
-                        WriteElement(xmlStream, "Content", activeObject.PopupContent);
-                        WritePosition(xmlStream, "Position", activeObject.PopupLeftTopX, activeObject.PopupLeftTopY);
+                        xmlWriter.WriteAttributeString("Type",((ushort) activeObject.PopupType).ToString());
+                        WriteElement(xmlWriter, "СloseButton", activeObject.PopupСloseButton);
+                        WriteElement(xmlWriter, "Behaviour", ((ushort) activeObject.PopupBehaviour).ToString());
+                        WriteElement(xmlWriter, "Content", activeObject.PopupContent);
+                        WritePosition(xmlWriter, "Position", activeObject.PopupLeftTopX, activeObject.PopupLeftTopY);
 
-                        xmlStream.WriteStartElement("Sizes");
-                        xmlStream.WriteAttributeString("Type", ((ushort)activeObject.PopupSizeType).ToString());
-                        WriteAttribute(xmlStream, "Width", activeObject.PopupWidth);
-                        WriteAttribute(xmlStream, "Height", activeObject.PopupHeight);
-                        xmlStream.WriteEndElement();
+                        xmlWriter.WriteStartElement("Sizes");
+                        xmlWriter.WriteAttributeString("Type", ((ushort)activeObject.PopupSizeType).ToString());
+                        WriteAttribute(xmlWriter, "Width", activeObject.PopupWidth);
+                        WriteAttribute(xmlWriter, "Height", activeObject.PopupHeight);
+                        xmlWriter.WriteEndElement();
 
-                        WritePosition(xmlStream, "Anchor", activeObject.PopupAnchorX, activeObject.PopupAnchorY);
-                        WriteElement(xmlStream, "Color", activeObject.PopupColor.ToString());
+                        WritePosition(xmlWriter, "Anchor", activeObject.PopupAnchorX, activeObject.PopupAnchorY);
+                        WriteElement(xmlWriter, "Color", activeObject.PopupColor.ToString());
 
-                        xmlStream.WriteEndElement(); // Popup
+                        xmlWriter.WriteEndElement(); // Popup
                     }
 
                     //Sidebar
                     if (activeObject.SidebarBehaviour != EnableBehaviour.None)
                     {
-                        xmlStream.WriteStartElement("Sidebar");
+                        xmlWriter.WriteStartElement("Sidebar");
 
-                        WriteElement(xmlStream, "Behaviour", ((ushort)activeObject.SidebarBehaviour).ToString());
-                        WriteElement(xmlStream, "Content", activeObject.SidebarContent);
-                        WriteElement(xmlStream, "Location", activeObject.SidebarLocation);
-                        xmlStream.WriteStartElement("Size");
-                        xmlStream.WriteAttributeString("Type", ((ushort)activeObject.SidebarSizeType).ToString());
-                        xmlStream.WriteValue(activeObject.SidebarSize);
-                        xmlStream.WriteEndElement();
-                        WriteElement(xmlStream, "Transparency", activeObject.SidebarTransparency);
-                        WriteElement(xmlStream, "СloseButton", activeObject.SidebarСloseButton);
-                        WriteElement(xmlStream, "Splitter", activeObject.SidebarSplitter);
-                        WriteElement(xmlStream, "Color", activeObject.SidebarColor.ToString());
+                        WriteElement(xmlWriter, "Behaviour", ((ushort)activeObject.SidebarBehaviour).ToString());
+                        WriteElement(xmlWriter, "Content", activeObject.SidebarContent);
+                        WriteElement(xmlWriter, "Location", activeObject.SidebarLocation);
+                        xmlWriter.WriteStartElement("Size");
+                        xmlWriter.WriteAttributeString("Type", ((ushort)activeObject.SidebarSizeType).ToString());
+                        xmlWriter.WriteValue(activeObject.SidebarSize);
+                        xmlWriter.WriteEndElement();
+                        WriteElement(xmlWriter, "Transparency", activeObject.SidebarTransparency);
+                        WriteElement(xmlWriter, "СloseButton", activeObject.SidebarСloseButton);
+                        WriteElement(xmlWriter, "Splitter", activeObject.SidebarSplitter);
+                        WriteElement(xmlWriter, "Color", activeObject.SidebarColor.ToString());
 
-                        xmlStream.WriteEndElement(); // Sidebar
+                        xmlWriter.WriteEndElement(); // Sidebar
                     }
 
                     // Picture
                     if (activeObject.PictureBehaviour != EnableBehaviour.None)
                     {
-                        xmlStream.WriteStartElement("Picture");
+                        xmlWriter.WriteStartElement("Picture");
 
-                        WriteElement(xmlStream, "Behaviour", ((ushort)activeObject.PictureBehaviour).ToString());
-                        WriteElement(xmlStream, "Url", activeObject.PictureContent);
+                        WriteElement(xmlWriter, "Behaviour", ((ushort)activeObject.PictureBehaviour).ToString());
+                        WriteElement(xmlWriter, "Url", activeObject.PictureContent);
 
-                        xmlStream.WriteStartElement("Sizes");
-                        WriteAttribute(xmlStream, "Width", activeObject.PictureWidth);
-                        WriteAttribute(xmlStream, "Height", activeObject.PictureHeight);
-                        xmlStream.WriteEndElement();
+                        xmlWriter.WriteStartElement("Sizes");
+                        WriteAttribute(xmlWriter, "Width", activeObject.PictureWidth);
+                        WriteAttribute(xmlWriter, "Height", activeObject.PictureHeight);
+                        xmlWriter.WriteEndElement();
 
-                        xmlStream.WriteStartElement("Position");
-                        WriteAttribute(xmlStream, "X", activeObject.PicturePosX);
-                        WriteAttribute(xmlStream, "Y", activeObject.PicturePosY);
-                        xmlStream.WriteEndElement();
+                        xmlWriter.WriteStartElement("Position");
+                        WriteAttribute(xmlWriter, "X", activeObject.PicturePosX);
+                        WriteAttribute(xmlWriter, "Y", activeObject.PicturePosY);
+                        xmlWriter.WriteEndElement();
 
-                        WriteElement(xmlStream, "MousePicture", activeObject.MousePicture);
-                        WritePosition(xmlStream, "MousePictureHotShot", activeObject.MousePictureHotShotX, activeObject.MousePictureHotShotY);
+                        WriteElement(xmlWriter, "MousePicture", activeObject.MousePicture);
+                        WritePosition(xmlWriter, "MousePictureHotShot", activeObject.MousePictureHotShotX, activeObject.MousePictureHotShotY);
 
-                        xmlStream.WriteEndElement(); //Picture
+                        xmlWriter.WriteEndElement(); //Picture
                     }
 
-                    WriteElement(xmlStream, "PauseMouseBehaviour", ((ushort) activeObject.PauseMouseBehaviour).ToString());
-                    WriteElement(xmlStream, "LinkValue", GetLinkValue(activeObject));
-                    WriteElement(xmlStream, "IsEternal", activeObject.IsEternal);
-                    WriteElement(xmlStream, "LinkInPopup", activeObject.LinkInPopup);
-                    WriteElement(xmlStream, "LinkInSidebar", activeObject.LinkInSidebar);
+                    WriteElement(xmlWriter, "PauseMouseBehaviour", ((ushort) activeObject.PauseMouseBehaviour).ToString());
+                    WriteElement(xmlWriter, "LinkValue", GetLinkValue(activeObject));
+                    WriteElement(xmlWriter, "IsEternal", activeObject.IsEternal);
+                    WriteElement(xmlWriter, "LinkInPopup", activeObject.LinkInPopup);
+                    WriteElement(xmlWriter, "LinkInSidebar", activeObject.LinkInSidebar);
 
-                    xmlStream.WriteEndElement(); //ActiveObject
+                    xmlWriter.WriteEndElement(); //ActiveObject
                 }
 
-                xmlStream.WriteEndElement(); // ActiveObjects
+                xmlWriter.WriteEndElement(); // ActiveObjects
 
                 projInfo.ProcessLoadOrSave = 0.05f;
 
                 //Сценарии
-                xmlStream.WriteStartElement("Scenarios");
+                xmlWriter.WriteStartElement("Scenarios");
 
                 // Scenarios are copied into a ScenarioList first, and both the Count attribute and
                 // the loop read the copy, so they always agree.
@@ -155,15 +155,15 @@ namespace Calmeno.IO
                     tempScenarios.Add(scenario);
                 }
 
-                WriteAttribute(xmlStream, "Count", tempScenarios.Count);
+                WriteAttribute(xmlWriter, "Count", tempScenarios.Count);
     
                 foreach (Scenario scenario in tempScenarios)
                 {
-                    xmlStream.WriteStartElement("Scenario");
+                    xmlWriter.WriteStartElement("Scenario");
 
-                    WriteAttribute(xmlStream, "Id", scenario.ID);
-                    xmlStream.WriteAttributeString("Name", scenario.Name);
-                    xmlStream.WriteAttributeString("Description", scenario.Description);
+                    WriteAttribute(xmlWriter, "Id", scenario.ID);
+                    xmlWriter.WriteAttributeString("Name", scenario.Name);
+                    xmlWriter.WriteAttributeString("Description", scenario.Description);
 
                     // Zero is written when the scenario has no first file, so a FirstFileId of 0
                     // means none.
@@ -172,8 +172,8 @@ namespace Calmeno.IO
                     if (scenario.FirstFile != null)
                         firstFileId = scenario.FirstFile.ID;
 
-                    WriteElement(xmlStream, "FirstFileId", firstFileId);
-                    WriteElement(xmlStream, "FirstFrame", scenario.FirstFrame);
+                    WriteElement(xmlWriter, "FirstFileId", firstFileId);
+                    WriteElement(xmlWriter, "FirstFrame", scenario.FirstFrame);
 
 
                     List<ScenarioCommand> sortScenario;
@@ -184,87 +184,87 @@ namespace Calmeno.IO
                     else
                         sortScenario = scenario.Commands.ToList(); // порядок команд как в структуре
 
-                    xmlStream.WriteStartElement("ScenarioCommands");
-                    xmlStream.WriteAttributeString("Count", sortScenario.Count.ToString());
+                    xmlWriter.WriteStartElement("ScenarioCommands");
+                    xmlWriter.WriteAttributeString("Count", sortScenario.Count.ToString());
 
                     foreach (var command in sortScenario)
                     {
-                        xmlStream.WriteStartElement("Command");
-                        xmlStream.WriteAttributeString("Type", ((ushort)command.Type).ToString());
-                        xmlStream.WriteAttributeString("Name", command.Name);
+                        xmlWriter.WriteStartElement("Command");
+                        xmlWriter.WriteAttributeString("Type", ((ushort)command.Type).ToString());
+                        xmlWriter.WriteAttributeString("Name", command.Name);
                         // Every command is expected to have a VideoFile; a null one throws here
                         // and stops the save partway through.
-                        WriteElement(xmlStream, "VideoFileId", command.VideoFile.ID);
-                        WriteElement(xmlStream, "StartFrame", command.ExecuteFrame);
+                        WriteElement(xmlWriter, "VideoFileId", command.VideoFile.ID);
+                        WriteElement(xmlWriter, "StartFrame", command.ExecuteFrame);
 
                         if (command.Type == ScenarioCommandType.PlayFile)
                         {
-                            WriteElement(xmlStream, "ToVideoFileId", ((PlayFileCommand)command).ToFile.ID);
-                            WriteElement(xmlStream, "EndFrame", ((PlayFileCommand)command).ToFrame);
+                            WriteElement(xmlWriter, "ToVideoFileId", ((PlayFileCommand)command).ToFile.ID);
+                            WriteElement(xmlWriter, "EndFrame", ((PlayFileCommand)command).ToFrame);
                         }
                         if (command.Type == ScenarioCommandType.PlayCycle)
                         {
-                            WriteElement(xmlStream, "ToVideoFileId", ((PlayCycleCommand)command).ToFile.ID);
-                            WriteElement(xmlStream, "EndFrame", ((PlayCycleCommand)command).ToFrame);
+                            WriteElement(xmlWriter, "ToVideoFileId", ((PlayCycleCommand)command).ToFile.ID);
+                            WriteElement(xmlWriter, "EndFrame", ((PlayCycleCommand)command).ToFrame);
                         }
                         if (command.Type == ScenarioCommandType.PlaySpeed)
                         {
-                            WriteElement(xmlStream, "ToSpeed", ((PlaySpeedCommand)command).ToSpeed);
+                            WriteElement(xmlWriter, "ToSpeed", ((PlaySpeedCommand)command).ToSpeed);
                         }
                         if (command.Type == ScenarioCommandType.Pause)
                         {
-                            WriteElement(xmlStream, "Delay", ((PauseCommand)command).Delay);
+                            WriteElement(xmlWriter, "Delay", ((PauseCommand)command).Delay);
                         }
                         // Only these five command types write extra elements; any other type is
                         // saved with just VideoFileId and StartFrame.
                         if (command.Type == ScenarioCommandType.ExecScenario)
                         {
-                            WriteElement(xmlStream, "ToScenarioId", ((ExecuteScenarioCommand)command).ToScenario.ID);
+                            WriteElement(xmlWriter, "ToScenarioId", ((ExecuteScenarioCommand)command).ToScenario.ID);
                         }
 
-                        xmlStream.WriteEndElement(); // Command
+                        xmlWriter.WriteEndElement(); // Command
                     }
-                    xmlStream.WriteEndElement(); // ScenarioCommands
+                    xmlWriter.WriteEndElement(); // ScenarioCommands
 
-                    xmlStream.WriteEndElement(); // Scenario
+                    xmlWriter.WriteEndElement(); // Scenario
                 }
 
-                xmlStream.WriteEndElement(); // Scenarios
+                xmlWriter.WriteEndElement(); // Scenarios
 
                 projInfo.ProcessLoadOrSave = 0.15f;
 
                 //Видео
-                xmlStream.WriteStartElement("Video");
+                xmlWriter.WriteStartElement("Video");
                 // Count holds every video in the project, but files with a null Uri are skipped
                 // below, so Count can be larger than the number of VideoFile elements.
-                xmlStream.WriteAttributeString("Count", avsProject.Videos.Count.ToString());
+                xmlWriter.WriteAttributeString("Count", avsProject.Videos.Count.ToString());
                 foreach (VideoFile file in avsProject.Videos)
                 {
                     if (file.Uri == null)
                         continue;
 
-                    xmlStream.WriteStartElement("VideoFile");
-                    xmlStream.WriteAttributeString("Id", file.ID.ToString());
+                    xmlWriter.WriteStartElement("VideoFile");
+                    xmlWriter.WriteAttributeString("Id", file.ID.ToString());
 
                     // The Uri element is left out when the formatted string is empty, so a reader
                     // cannot expect it on every VideoFile.
                     string uri = UriResolver.GetFormattedUri(file.Uri).OriginalString;
                     if (!string.IsNullOrEmpty(uri))
-                        WriteElement(xmlStream, "Uri", uri);
+                        WriteElement(xmlWriter, "Uri", uri);
 
-                    WriteElement(xmlStream, "DurationFrames", (uint)file.DurationFrames);
+                    WriteElement(xmlWriter, "DurationFrames", (uint)file.DurationFrames);
                     // Duration must have a value, otherwise reading Value throws; the tick count
                     // is cut to uint, so values above uint.MaxValue lose their high bits.
-                    WriteElement(xmlStream, "DurationTimes", (uint)file.Duration.Value.Ticks);
-                    WriteElement(xmlStream, "FrameRate", file.FrameRate);
+                    WriteElement(xmlWriter, "DurationTimes", (uint)file.Duration.Value.Ticks);
+                    WriteElement(xmlWriter, "FrameRate", file.FrameRate);
 
-                    xmlStream.WriteStartElement("Size");
-                    WriteAttribute(xmlStream, "Width", file.VideoWidth);
-                    WriteAttribute(xmlStream, "Height", file.VideoHeight);
-                    xmlStream.WriteEndElement();
+                    xmlWriter.WriteStartElement("Size");
+                    WriteAttribute(xmlWriter, "Width", file.VideoWidth);
+                    WriteAttribute(xmlWriter, "Height", file.VideoHeight);
+                    xmlWriter.WriteEndElement();
 
-                    WritePosition(xmlStream, "GridSize", file.GridSizeX, file.GridSizeY);
-                    WriteElement(xmlStream, "CellSize", file.CellSize);
+                    WritePosition(xmlWriter, "GridSize", file.GridSizeX, file.GridSizeY);
+                    WriteElement(xmlWriter, "CellSize", file.CellSize);
 
                     // Frames are cleared of removed objects first and only then coded, so coding
                     // never sees entries for objects that were deleted.
@@ -279,14 +279,14 @@ namespace Calmeno.IO
 
                     projInfo.ProcessLoadOrSave = 0.6f;
 
-                    xmlStream.WriteStartElement("Frames");
-                    WriteAttribute(xmlStream, "Count", codingFrames.Count);
+                    xmlWriter.WriteStartElement("Frames");
+                    WriteAttribute(xmlWriter, "Count", codingFrames.Count);
                     foreach (Frame frame in codingFrames)
                     {
-                        xmlStream.WriteStartElement("Frame");
+                        xmlWriter.WriteStartElement("Frame");
 
-                        WriteAttribute(xmlStream, "Start", frame.StartVideoFrame);
-                        WriteAttribute(xmlStream, "Count", frame.CountVideoFrames);
+                        WriteAttribute(xmlWriter, "Start", frame.StartVideoFrame);
+                        WriteAttribute(xmlWriter, "Count", frame.CountVideoFrames);
 
                         // Marker ids can be negative; the absolute value is matched against the
                         // object id cut to short, so markers whose object is no longer in the
@@ -297,19 +297,19 @@ namespace Calmeno.IO
                             (marker, activeObject) => marker
                         );
 
-                        xmlStream.WriteStartElement("Markers");
+                        xmlWriter.WriteStartElement("Markers");
                         // Count() runs the join a second time; the sequence is enumerated once for
                         // the count and once for the loop.
-                        WriteAttribute(xmlStream, "Count", markers.Count());
+                        WriteAttribute(xmlWriter, "Count", markers.Count());
 
                         foreach (var marker in markers)
                         {
-                            xmlStream.WriteStartElement("Marker");
-                            WriteAttribute(xmlStream, "ObjId", marker.IdActiveObject);
-                            WritePosition(xmlStream, "Position", marker.X, marker.Y);
-                            xmlStream.WriteEndElement(); // Marker
+                            xmlWriter.WriteStartElement("Marker");
+                            WriteAttribute(xmlWriter, "ObjId", marker.IdActiveObject);
+                            WritePosition(xmlWriter, "Position", marker.X, marker.Y);
+                            xmlWriter.WriteEndElement(); // Marker
                         }
-                        xmlStream.WriteEndElement(); // Markers
+                        xmlWriter.WriteEndElement(); // Markers
 
                         // Only maps whose key matches an existing active object are written; the
                         // Count below is taken from this filtered sequence, not from the frame's
@@ -321,51 +321,51 @@ namespace Calmeno.IO
                             (map, activeObject) => map.Value
                         );
 
-                        xmlStream.WriteStartElement("Maps");
-                        WriteAttribute(xmlStream, "Count", maps.Count());
+                        xmlWriter.WriteStartElement("Maps");
+                        WriteAttribute(xmlWriter, "Count", maps.Count());
 
                         foreach (ObjectMap map in maps)
                         {
-                            xmlStream.WriteStartElement("Map");
+                            xmlWriter.WriteStartElement("Map");
 
-                            WriteAttribute(xmlStream, "ObjId", map.ObjectId);
-                            WritePosition(xmlStream, "Start", map.StartX, map.StartY);
-                            WritePosition(xmlStream, "Min", map.MinX, map.MinY);
-                            WritePosition(xmlStream, "Max", map.MaxX, map.MaxY);
+                            WriteAttribute(xmlWriter, "ObjId", map.ObjectId);
+                            WritePosition(xmlWriter, "Start", map.StartX, map.StartY);
+                            WritePosition(xmlWriter, "Min", map.MinX, map.MinY);
+                            WritePosition(xmlWriter, "Max", map.MaxX, map.MaxY);
 
-                            xmlStream.WriteStartElement("Markup");
-                            WriteAttribute(xmlStream, "Count", map.Map.Count);
+                            xmlWriter.WriteStartElement("Markup");
+                            WriteAttribute(xmlWriter, "Count", map.Map.Count);
 
                             foreach (MarkupBlock markup in map.Map)
                             {
-                                xmlStream.WriteStartElement("MarkupBlock");
+                                xmlWriter.WriteStartElement("MarkupBlock");
 
-                                WriteAttribute(xmlStream, "Start", markup.Start);
+                                WriteAttribute(xmlWriter, "Start", markup.Start);
                                 // A Start of 65534 marks a block whose End is not written, so the
                                 // reader must treat a MarkupBlock without an End attribute as this
                                 // case.
                                 if(markup.Start != MarkupBlock.EmptyBlock)
-                                    WriteAttribute(xmlStream, "End", markup.End);
+                                    WriteAttribute(xmlWriter, "End", markup.End);
 
-                                xmlStream.WriteEndElement(); // MarkupBlock
+                                xmlWriter.WriteEndElement(); // MarkupBlock
                             }
 
-                            xmlStream.WriteEndElement(); // Markup
-                            xmlStream.WriteEndElement(); // Map
+                            xmlWriter.WriteEndElement(); // Markup
+                            xmlWriter.WriteEndElement(); // Map
                         }
 
-                        xmlStream.WriteEndElement(); // Maps
+                        xmlWriter.WriteEndElement(); // Maps
 
-                        xmlStream.WriteEndElement(); // Frame
+                        xmlWriter.WriteEndElement(); // Frame
 
                     }
 
-                    xmlStream.WriteEndElement(); // Frames
-                    xmlStream.WriteEndElement(); // VideoFile
+                    xmlWriter.WriteEndElement(); // Frames
+                    xmlWriter.WriteEndElement(); // VideoFile
 
                 }
 
-                xmlStream.WriteEndElement();
+                xmlWriter.WriteEndElement();
             }
 
             // This is set after the using block, so 1 is reported only once the writer has been
