@@ -176,18 +176,18 @@ namespace Calmeno.IO
                     WriteElement(xmlWriter, "FirstFrame", scenario.FirstFrame);
 
 
-                    List<ScenarioCommand> sortScenario;
+                    List<ScenarioCommand> commands;
                     // Only the start scenario has its commands reordered by SortCommandScenario;
                     // every other scenario keeps the order of its command list.
                     if(scenario == avsProject.StartScenario)
-                        sortScenario = AutoCreateScenarioCommand.SortCommandScenario(scenario);
+                        commands = AutoCreateScenarioCommand.SortCommandScenario(scenario);
                     else
-                        sortScenario = scenario.Commands.ToList(); // порядок команд как в структуре
+                        commands = scenario.Commands.ToList(); // порядок команд как в структуре
 
                     xmlWriter.WriteStartElement("ScenarioCommands");
-                    xmlWriter.WriteAttributeString("Count", sortScenario.Count.ToString());
+                    xmlWriter.WriteAttributeString("Count", commands.Count.ToString());
 
-                    foreach (var command in sortScenario)
+                    foreach (var command in commands)
                     {
                         xmlWriter.WriteStartElement("Command");
                         xmlWriter.WriteAttributeString("Type", ((ushort)command.Type).ToString());
