@@ -603,15 +603,15 @@ namespace Calmeno.IO
 
             projInfo.ProcessLoadOrSave = 0.15f;
             
-            foreach (VideoFile sr in avsProject.Videos)
+            foreach (VideoFile video in avsProject.Videos)
             {
                 // A video without a file (a new project's before Add video) is left out, as
                 // 4.0.2 and 4.0.3 do.
-                if (sr.Uri == null) continue;
+                if (video.Uri == null) continue;
 
-                // The path is taken from the resolver's formatted URI, not from sr.Uri directly,
+                // The path is taken from the resolver's formatted URI, not from video.Uri directly,
                 // and stored as UTF-8. An empty result omits the path field.
-                byte[] Path = ToBytes(ApiHelper.UriResolver.GetFormattedUri(sr.Uri).OriginalString); // UTF8
+                byte[] Path = ToBytes(ApiHelper.UriResolver.GetFormattedUri(video.Uri).OriginalString); // UTF8
                 
                 UInt32 chunkHeaderSize = HEADER_CHUNK_LENGTH;
                 UInt32 fieldIDSize = 4;
@@ -637,7 +637,7 @@ namespace Calmeno.IO
                 // AVS_FILE
                 bw.Write((UInt16)HeaderBlockType.Video_ID);
                 bw.Write(fieldIDSize);
-                bw.Write(sr.ID);
+                bw.Write(video.ID);
                 chunkSize += HEADER_CHUNK_LENGTH + fieldIDSize;
                 element += fieldIDSize;
 
@@ -653,49 +653,49 @@ namespace Calmeno.IO
 
                 bw.Write((UInt16)HeaderBlockType.Video_DURATION_FRAMES);
                 bw.Write(fieldDurationSize);
-                bw.Write((UInt32)sr.DurationFrames);
+                bw.Write((UInt32)video.DurationFrames);
                 chunkSize += chunkHeaderSize + fieldDurationSize;
                 element += fieldDurationSize;
 
                 bw.Write((UInt16)HeaderBlockType.Video_DURATION_TIME);
                 bw.Write(fieldDurationTicksSize);
-                bw.Write((UInt32)sr.Duration.Value.Ticks);
+                bw.Write((UInt32)video.Duration.Value.Ticks);
                 chunkSize += chunkHeaderSize + fieldDurationTicksSize;
                 element += fieldDurationTicksSize;
 
                 bw.Write((UInt16)HeaderBlockType.Video_FRAME_RATE);
                 bw.Write(fieldRateSize);
-                bw.Write((float)sr.FrameRate);
+                bw.Write((float)video.FrameRate);
                 chunkSize += chunkHeaderSize + fieldRateSize;
                 element += fieldRateSize;
 
                 bw.Write((UInt16)HeaderBlockType.Video_WIDTH_PIX);
                 bw.Write(fieldSizeXSize);
-                bw.Write(sr.VideoWidth);
+                bw.Write(video.VideoWidth);
                 chunkSize += chunkHeaderSize + fieldSizeXSize;
                 element += fieldSizeXSize;
 
                 bw.Write((UInt16)HeaderBlockType.Video_HEIGHT_PIX);
                 bw.Write(fieldSizeYSize);
-                bw.Write(sr.VideoHeight);
+                bw.Write(video.VideoHeight);
                 chunkSize += chunkHeaderSize + fieldSizeYSize;
                 element += fieldSizeYSize;
 
                 bw.Write((UInt16)HeaderBlockType.Video_GRID_WIDTH);
                 bw.Write(fieldGridSizeXSize);
-                bw.Write((UInt16)sr.GridSizeX);
+                bw.Write((UInt16)video.GridSizeX);
                 chunkSize += chunkHeaderSize + fieldGridSizeXSize;
                 element += fieldGridSizeXSize;
 
                 bw.Write((UInt16)HeaderBlockType.Video_GRID_HEIGHT);
                 bw.Write(fieldGridSizeYSize);
-                bw.Write((UInt16)sr.GridSizeY);
+                bw.Write((UInt16)video.GridSizeY);
                 chunkSize += chunkHeaderSize + fieldGridSizeYSize;
                 element += fieldGridSizeYSize;
 
                 bw.Write((UInt16)HeaderBlockType.Video_GRID_SIZE_CALL);
                 bw.Write(fieldPixelSizeSize);
-                bw.Write((byte)sr.CellSize);
+                bw.Write((byte)video.CellSize);
                 chunkSize += chunkHeaderSize + fieldPixelSizeSize;
                 element += fieldPixelSizeSize;
 
@@ -713,8 +713,8 @@ namespace Calmeno.IO
                 projInfo.ProcessLoadOrSave = 0.2f;
 
                 // Frames are cleaned against DurationFrames before coding. The coded list, not
-                // sr.Frames, decides what is written.
-                var fcr = ClearRemovedObjects.ClearFrames(sr.Frames, sr.DurationFrames);
+                // video.Frames, decides what is written.
+                var fcr = ClearRemovedObjects.ClearFrames(video.Frames, video.DurationFrames);
                 var markupList = CodingMarkupFrames.Coding(fcr);
 
                 projInfo.ProcessLoadOrSave = 0.6f;
