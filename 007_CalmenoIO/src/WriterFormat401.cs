@@ -714,8 +714,8 @@ namespace Calmeno.IO
 
                 // Frames are cleaned against DurationFrames before coding. The coded list, not
                 // video.Frames, decides what is written.
-                var fcr = ClearRemovedObjects.ClearFrames(video.Frames, video.DurationFrames);
-                var markupList = CodingMarkupFrames.Coding(fcr);
+                var frames = ClearRemovedObjects.ClearFrames(video.Frames, video.DurationFrames);
+                var markupList = CodingMarkupFrames.Coding(frames);
 
                 projInfo.ProcessLoadOrSave = 0.6f;
 
