@@ -888,91 +888,91 @@ namespace Calmeno.IO
             return scenario.Commands.OrderBy(cmd => cmd.ExecuteFrame).ToList();
         }
 
-        private static void UpdateCommands(Scenario updateAutomaticScenario, List<ScenarioCommand> listComd)
+        private static void UpdateCommands(Scenario updateAutomaticScenario, List<ScenarioCommand> sortedCommands)
         {
             // Only scenarios marked "Automatic" are rebuilt. Any other scenario is left untouched.
             if (updateAutomaticScenario.Description == "Automatic")
             {
                 uint currentFrame = updateAutomaticScenario.FirstFrame;
 
-                List<ScenarioCommand> allBuffcmd = new List<ScenarioCommand>();
+                List<ScenarioCommand> chain = new List<ScenarioCommand>();
 
-                while (GetNextFrameCommands(ref currentFrame, listComd, allBuffcmd)) ;
+                while (GetNextFrameCommands(ref currentFrame, sortedCommands, chain)) ;
 
                 // Existing commands are replaced by fresh copies owned by this scenario, so the
                 // start scenario's command objects are never shared. Command types not listed in
                 // the switch are dropped.
                 updateAutomaticScenario.Commands.Clear();
 
-                for (int i = 0; i < allBuffcmd.Count; i++)
+                for (int i = 0; i < chain.Count; i++)
                 {
-                    switch (allBuffcmd[i].Type)
+                    switch (chain[i].Type)
                     {
                         case ScenarioCommandType.PlayFile:
                             PlayFileCommand cmd0 = new PlayFileCommand(updateAutomaticScenario);
-                            cmd0.ExecuteFrame = allBuffcmd[i].ExecuteFrame;
-                            cmd0.VideoFile = allBuffcmd[i].VideoFile;
-                            cmd0.ToFrame = ((PlayFileCommand)allBuffcmd[i]).ToFrame;
-                            cmd0.ToFile = ((PlayFileCommand)allBuffcmd[i]).ToFile;
+                            cmd0.ExecuteFrame = chain[i].ExecuteFrame;
+                            cmd0.VideoFile = chain[i].VideoFile;
+                            cmd0.ToFrame = ((PlayFileCommand)chain[i]).ToFrame;
+                            cmd0.ToFile = ((PlayFileCommand)chain[i]).ToFile;
                             updateAutomaticScenario.Commands.Add(cmd0);
                             break;
                         case ScenarioCommandType.Pause:
                             PauseCommand cmd1 = new PauseCommand(updateAutomaticScenario);
-                            cmd1.ExecuteFrame = allBuffcmd[i].ExecuteFrame;
-                            cmd1.VideoFile = allBuffcmd[i].VideoFile;
-                            cmd1.Delay = ((PauseCommand)allBuffcmd[i]).Delay;
+                            cmd1.ExecuteFrame = chain[i].ExecuteFrame;
+                            cmd1.VideoFile = chain[i].VideoFile;
+                            cmd1.Delay = ((PauseCommand)chain[i]).Delay;
                             updateAutomaticScenario.Commands.Add(cmd1);
                             break;
                         case ScenarioCommandType.ExecScenario:
                             ExecuteScenarioCommand cmd2 = new ExecuteScenarioCommand(updateAutomaticScenario);
-                            cmd2.ExecuteFrame = allBuffcmd[i].ExecuteFrame;
-                            cmd2.VideoFile = allBuffcmd[i].VideoFile;
-                            cmd2.ToScenario = ((ExecuteScenarioCommand)allBuffcmd[i]).ToScenario;
+                            cmd2.ExecuteFrame = chain[i].ExecuteFrame;
+                            cmd2.VideoFile = chain[i].VideoFile;
+                            cmd2.ToScenario = ((ExecuteScenarioCommand)chain[i]).ToScenario;
                             updateAutomaticScenario.Commands.Add(cmd2);
                             break;
                         case ScenarioCommandType.PlaySpeed:
                             PlaySpeedCommand cmd4 = new PlaySpeedCommand(updateAutomaticScenario);
-                            cmd4.ExecuteFrame = allBuffcmd[i].ExecuteFrame;
-                            cmd4.VideoFile = allBuffcmd[i].VideoFile;
-                            cmd4.ToSpeed = ((PlaySpeedCommand)allBuffcmd[i]).ToSpeed;
+                            cmd4.ExecuteFrame = chain[i].ExecuteFrame;
+                            cmd4.VideoFile = chain[i].VideoFile;
+                            cmd4.ToSpeed = ((PlaySpeedCommand)chain[i]).ToSpeed;
                             updateAutomaticScenario.Commands.Add(cmd4);
                             break;
                         case ScenarioCommandType.SoundOff:
                             SoundOffCommand cmd5 = new SoundOffCommand(updateAutomaticScenario);
-                            cmd5.ExecuteFrame = allBuffcmd[i].ExecuteFrame;
-                            cmd5.VideoFile = allBuffcmd[i].VideoFile;
+                            cmd5.ExecuteFrame = chain[i].ExecuteFrame;
+                            cmd5.VideoFile = chain[i].VideoFile;
                             updateAutomaticScenario.Commands.Add(cmd5);
                             break;
                         case ScenarioCommandType.SoundOn:
                             SoundOnCommand cmd6 = new SoundOnCommand(updateAutomaticScenario);
-                            cmd6.ExecuteFrame = allBuffcmd[i].ExecuteFrame;
-                            cmd6.VideoFile = allBuffcmd[i].VideoFile;
+                            cmd6.ExecuteFrame = chain[i].ExecuteFrame;
+                            cmd6.VideoFile = chain[i].VideoFile;
                             updateAutomaticScenario.Commands.Add(cmd6);
                             break;
                         case ScenarioCommandType.PlayStop:
                             PlayStopCommand cmd7 = new PlayStopCommand(updateAutomaticScenario);
-                            cmd7.ExecuteFrame = allBuffcmd[i].ExecuteFrame;
-                            cmd7.VideoFile = allBuffcmd[i].VideoFile;
+                            cmd7.ExecuteFrame = chain[i].ExecuteFrame;
+                            cmd7.VideoFile = chain[i].VideoFile;
                             updateAutomaticScenario.Commands.Add(cmd7);
                             break;
                         case ScenarioCommandType.GoFromPoint:
                             GoFromPoinCommand cmd8 = new GoFromPoinCommand(updateAutomaticScenario);
-                            cmd8.ExecuteFrame = allBuffcmd[i].ExecuteFrame;
-                            cmd8.VideoFile = allBuffcmd[i].VideoFile;
+                            cmd8.ExecuteFrame = chain[i].ExecuteFrame;
+                            cmd8.VideoFile = chain[i].VideoFile;
                             updateAutomaticScenario.Commands.Add(cmd8);
                             break;
                         case ScenarioCommandType.PlayCycle:
                             PlayCycleCommand cmd9 = new PlayCycleCommand(updateAutomaticScenario);
-                            cmd9.ExecuteFrame = allBuffcmd[i].ExecuteFrame;
-                            cmd9.VideoFile = allBuffcmd[i].VideoFile; 
-                            cmd9.ToFrame = ((PlayCycleCommand)allBuffcmd[i]).ToFrame;
-                            cmd9.ToFile = ((PlayCycleCommand)allBuffcmd[i]).ToFile;
+                            cmd9.ExecuteFrame = chain[i].ExecuteFrame;
+                            cmd9.VideoFile = chain[i].VideoFile; 
+                            cmd9.ToFrame = ((PlayCycleCommand)chain[i]).ToFrame;
+                            cmd9.ToFile = ((PlayCycleCommand)chain[i]).ToFile;
                             updateAutomaticScenario.Commands.Add(cmd9);
                             break;
                     }
                 }
 
-                allBuffcmd = null;
+                chain = null;
             }
         }
 
@@ -984,26 +984,26 @@ namespace Calmeno.IO
         }
 
         /// <summary>
-        /// Adds the first command after currentFrame to buffCmd and moves currentFrame on: to
+        /// Adds the first command after currentFrame to chain and moves currentFrame on: to
         /// ToFrame for PlayFile and PlayCycle, otherwise to the command's own frame. Returns false
-        /// when no command lies further on, or when the next one's frame is already in buffCmd. The
+        /// when no command lies further on, or when the next one's frame is already in chain. The
         /// frame check is what stops jump loops. For example, with FirstFrame 100 and commands at
         /// 50, 150 (PlayFile to 40) and 300, it takes 150 (current becomes 40), then 50 (current
         /// becomes 50), then stops because 150 is already buffered, giving [150, 50].
         /// </summary>
-        private static bool GetNextFrameCommands(ref uint currentFrame, List<ScenarioCommand> listComd, List<ScenarioCommand> buffCmd)
+        private static bool GetNextFrameCommands(ref uint currentFrame, List<ScenarioCommand> sortedCommands, List<ScenarioCommand> chain)
         {
-            for (int i = 0; i < listComd.Count; i++)
+            for (int i = 0; i < sortedCommands.Count; i++)
             {
-                ScenarioCommand currentCommand = listComd[i];
+                ScenarioCommand currentCommand = sortedCommands[i];
 
                 // Only frame numbers are compared, not files. Commands in another file at a later
                 // frame are also picked.
                 if (currentCommand.ExecuteFrame > currentFrame)
                 {
-                    for (int j = 0; j < buffCmd.Count; j++)
+                    for (int j = 0; j < chain.Count; j++)
                     {
-                        if (buffCmd[j].ExecuteFrame == currentCommand.ExecuteFrame)
+                        if (chain[j].ExecuteFrame == currentCommand.ExecuteFrame)
                         {
                             return false;
                         }
@@ -1013,17 +1013,17 @@ namespace Calmeno.IO
                     {
                         case ScenarioCommandType.PlayFile:
                             currentFrame = ((PlayFileCommand)currentCommand).ToFrame;
-                            buffCmd.Add(currentCommand);
+                            chain.Add(currentCommand);
                             return true;
 
                         case ScenarioCommandType.PlayCycle:
                             currentFrame = ((PlayCycleCommand)currentCommand).ToFrame;
-                            buffCmd.Add(currentCommand);
+                            chain.Add(currentCommand);
                             return true;
 
                         default:
                             currentFrame = currentCommand.ExecuteFrame;
-                            buffCmd.Add(currentCommand);
+                            chain.Add(currentCommand);
                             return true;
                     }
                 }
