@@ -94,7 +94,7 @@ namespace Calmeno.IO
 
             // 355-358: *** записываем только после полной записи
             oldPos = bw.BaseStream.Position;
-            // A zero placeholder, overwritten at 378. lengthAll counts every byte written after
+            // A zero placeholder, overwritten after the active objects. lengthAll counts every byte written after
             // this field, so the 4 bytes of the field itself are not counted.
             bw.Write(lengthAll);
 
@@ -451,7 +451,7 @@ namespace Calmeno.IO
                 UInt32 lenFirstFrame = 4;
                 UInt32 lenAddBlocs = 0;
 
-                // Each scenario begins with a 4-byte size. It is back-patched at 607 with the
+                // Each scenario begins with a 4-byte size. It is back-patched after its commands with the
                 // payload lengths of its fields and its whole command block.
                 long oldPos1 = bw.BaseStream.Position;
                 bw.Write(lenAddBlocs);
@@ -510,7 +510,7 @@ namespace Calmeno.IO
 
                 bw.Write((ushort)HeaderBlockType.Scenario_COMMANDS);
                 UInt32 lenCommands = 0;
-                // Position of the command block length. It is patched at 609 once the commands
+                // Position of the command block length. It is patched once the commands
                 // have been written.
                 long oldPos2 = bw.BaseStream.Position;
                 // занесение временного числа
@@ -530,7 +530,7 @@ namespace Calmeno.IO
 
                 bw.Write(list.Count);
                 // The command count is a tagless 4-byte value, yet 6 more bytes are added to
-                // lengthAll here. The command tag and length written at 467-471 are not counted
+                // lengthAll here. The command tag and length written above are not counted
                 // anywhere else, so they are accounted for at this point.
                 lengthAll = lengthAll + sizeSize + sizeof(UInt32);
                 lenCommands += (uint)sizeof(uint);
@@ -670,7 +670,7 @@ namespace Calmeno.IO
                 bw.BaseStream.Position = newPos;
             }
 
-            // Patch the scenario section length saved at 387. It includes the count and every
+            // Patch the scenario section length saved before the scenarios. It includes the count and every
             // scenario with its headers.
             newPos = bw.BaseStream.Position;
             bw.BaseStream.Position = oldPos;
@@ -720,7 +720,7 @@ namespace Calmeno.IO
                 UInt32 lenGridC = 1;
                 UInt32 lenAddBlocs = 0;
 
-                // Each video begins with a 4-byte size that is back-patched at 799.
+                // Each video begins with a 4-byte size that is back-patched once the video is written.
                 long oldPos1 = bw.BaseStream.Position;
                 bw.Write(lenAddBlocs);
                 lengthAll += 4;
