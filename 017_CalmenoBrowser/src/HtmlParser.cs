@@ -193,7 +193,9 @@ namespace Calmeno.Browser
                     return new HtmlNode();
                 case "font":
                 case "i":
+                case "em":
                 case "b":
+                case "strong":
                 case "u":
                     // These tags only add styling. They become Inline so FlattenInlines can fold
                     // their style into the text beneath them.
@@ -224,13 +226,13 @@ namespace Calmeno.Browser
         }
 
         /// <summary>
-        /// Expects a type attribute. Unknown types fall back to a plain HtmlNode, so the input is
-        /// not shown as a control.
+        /// An input without a type attribute is a text box, as in HTML. Unknown types fall back to
+        /// a plain HtmlNode, so the input is not shown as a control.
         /// </summary>
         private static HtmlNode CreateInput(XElement xml)
         {
             XAttribute typeAttr = xml.Attributes().FirstOrDefault(attr => attr.Name.LocalName.ToLower() == "type");
-            switch (typeAttr.Value.ToLower())
+            switch (typeAttr == null ? "text" : typeAttr.Value.ToLower())
             {
                 case "submit":
                     return new SubmitButton() ;
