@@ -246,8 +246,11 @@ namespace Calmeno.Player
                     {
                         // A relative size is a percentage of the player. For example, 50 against a
                         // player 800 wide gives 400.
-                        width = _activeObject.PopupWidth / 100.0 * _player.Width;
-                        height = _activeObject.PopupHeight / 100.0 * _player.Height;
+                        if (_activeObject.PopupWidth > 0 && _activeObject.PopupHeight > 0)
+                        {
+                            width = _activeObject.PopupWidth / 100.0 * _player.Width;
+                            height = _activeObject.PopupHeight / 100.0 * _player.Height;
+                        }
                     } break;
             }
 
