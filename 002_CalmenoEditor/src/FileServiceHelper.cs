@@ -123,6 +123,10 @@ namespace Calmeno.Editor
                 catch (Exception ex)
                 {
                     BugReporter.Log(ex);
+                    ProjectInfo.СurrentStatus = "";
+                    ProjectInfo.ProcessLoadOrSave = -1;
+                    ErrorWindow.ShowStaticError(ex.Message, Application.Current.MainWindow);
+                    return;
                 }
 
                 AvsProject.CurrentProject.IsChanged = false;
@@ -344,29 +348,41 @@ namespace Calmeno.Editor
                 Thread.CurrentThread.CurrentUICulture = infoFileSave.Culture;
 
                 infoFileSave.FileService.ProjectInfo.СurrentStatus = LocalizedStrings.Status_Save + @" " + Path.GetFileName(infoFileSave.FileName);
-                using (FileStream stream = new FileStream(infoFileSave.FileName, FileMode.Create, FileAccess.Write))
+                try
                 {
-                    switch (infoFileSave.TypeFormat)
+                    using (FileStream stream = new FileStream(infoFileSave.FileName, FileMode.Create, FileAccess.Write))
                     {
-                        case AvsFormatType.Format401:
-                            WriterFormat401.Writer(stream, AvsProject.CurrentProject);
-                            break;
-                        case AvsFormatType.Format402:
-                            WriterFormat402.Writer(stream, AvsProject.CurrentProject, infoFileSave.FileService.ProjectInfo);
-                            break;
-                        case AvsFormatType.Format403:
-                            WriterFormat403.Writer(stream, AvsProject.CurrentProject, infoFileSave.FileService.ProjectInfo);
-                            break;
-                        default:
-                            WriterFormat402.Writer(stream, AvsProject.CurrentProject, infoFileSave.FileService.ProjectInfo);
-                            break;
+                        switch (infoFileSave.TypeFormat)
+                        {
+                            case AvsFormatType.Format401:
+                                WriterFormat401.Writer(stream, AvsProject.CurrentProject);
+                                break;
+                            case AvsFormatType.Format402:
+                                WriterFormat402.Writer(stream, AvsProject.CurrentProject, infoFileSave.FileService.ProjectInfo);
+                                break;
+                            case AvsFormatType.Format403:
+                                WriterFormat403.Writer(stream, AvsProject.CurrentProject, infoFileSave.FileService.ProjectInfo);
+                                break;
+                            default:
+                                WriterFormat402.Writer(stream, AvsProject.CurrentProject, infoFileSave.FileService.ProjectInfo);
+                                break;
+                        }
                     }
+                }
+                catch (Exception ex)
+                {
+                    // The project stays changed, so its edits are not taken for saved.
+                    BugReporter.Log(ex);
+                    infoFileSave.FileService.ProjectInfo.СurrentStatus = "";
+                    infoFileSave.FileService.ProjectInfo.ProcessLoadOrSave = -1;
+                    Application.Current.Dispatcher.BeginInvoke((Action)(() => ErrorWindow.ShowStaticError(ex.Message, Application.Current.MainWindow)));
+                    return;
                 }
                 AvsProject.CurrentProject.IsChanged = false;
                 Thread.Sleep(100);
                 infoFileSave.FileService.ProjectInfo.ProcessLoadOrSave = -1;
                 infoFileSave.FileService.ProjectInfo.СurrentStatus = LocalizedStrings.Status_Saved;
-                infoFileSave.FileService.EndSaved();
+                Application.Current.Dispatcher.BeginInvoke((Action)infoFileSave.FileService.EndSaved);
             }
 
             public static  void OpenProcess(object state)
@@ -376,9 +392,23 @@ namespace Calmeno.Editor
 
                 infoFileOpen.FileService.ProjectInfo.СurrentStatus = LocalizedStrings.Status_Load + @" " + Path.GetFileName(infoFileOpen.FileName);
                 AvsProject avsfile;
-                using (FileStream stream = new FileStream(infoFileOpen.FileName, FileMode.Open))
+                try
                 {
-                    avsfile = Reader.Read(stream, infoFileOpen.FileService.ProjectInfo);
+                    using (FileStream stream = new FileStream(infoFileOpen.FileName, FileMode.Open))
+                    {
+                        avsfile = Reader.Read(stream, infoFileOpen.FileService.ProjectInfo);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // The empty project stays, under no file name, so Save can't write it over the file.
+                    BugReporter.Log(ex);
+                    infoFileOpen.FileService._currentFileName = "";
+                    infoFileOpen.FileService.ProjectInfo.СurrentStatus = "";
+                    infoFileOpen.FileService.ProjectInfo.ProcessLoadOrSave = -1;
+                    Application.Current.Dispatcher.BeginInvoke((Action)(() => infoFileOpen.FileService.EndOpened(null)));
+                    Application.Current.Dispatcher.BeginInvoke((Action)(() => ErrorWindow.ShowStaticError(ex.Message, Application.Current.MainWindow)));
+                    return;
                 }
 
                 if (avsfile != null && avsfile.Videos.Count > 0)
@@ -386,7 +416,7 @@ namespace Calmeno.Editor
 
 
                 Thread.Sleep(100);
-                infoFileOpen.FileService.EndOpened(avsfile);
+                Application.Current.Dispatcher.BeginInvoke((Action)(() => infoFileOpen.FileService.EndOpened(avsfile)));
                 infoFileOpen.FileService.ProjectInfo.СurrentStatus = LocalizedStrings.Status_Loaded;
                 infoFileOpen.FileService.ProjectInfo.ProcessLoadOrSave = -1;
             }
@@ -399,8 +429,8 @@ namespace Calmeno.Editor
                 }
                 if (IsShowAVSPlayer)
                 {
-                    ShowAVSPlayer();
                     IsShowAVSPlayer = false;
+                    ShowAVSPlayer();
                 }
 
                 _intervalTimer.IsEnabled = true;
