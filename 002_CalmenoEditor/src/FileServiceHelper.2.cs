@@ -155,8 +155,7 @@ namespace Calmeno.Editor
             Calmeno.Api.ApiHelper.UriResolver.SetBaseUri(new Uri(fileName));
             _isSaveOrOpenProject = true;
             
-            // The empty project becomes current before reading, so the selection block below works
-            // on that empty project and not on proj.
+            // The empty project is current while the file is read.
             AvsProject.CreateEmptyProject();
 
             if (_intervalTimer.IsEnabled)
@@ -173,9 +172,9 @@ namespace Calmeno.Editor
                 proj = Calmeno.IO.Reader.Read(fsOut, ProjectInfo);
             }
 
-            if (AvsProject.CurrentProject.Videos.Count > 0)
+            if (proj.Videos.Count > 0)
             {
-                AvsProject.CurrentProject.Videos.SelectedItem = AvsProject.CurrentProject.Videos[0];
+                proj.Videos.SelectedItem = proj.Videos[0];
             }
             proj.FileName = fileName;
             AvsProject.CurrentProject = proj;
@@ -327,20 +326,32 @@ namespace Calmeno.Editor
             System.Threading.Thread.CurrentThread.CurrentUICulture = info.Culture;
 
             info.FileService.ProjectInfo.СurrentStatus = LocalizedStrings.Status_Save + " " + Path.GetFileName(info.FileName);
-            using (FileStream fsOut = new FileStream(info.FileName, FileMode.Create, FileAccess.Write))
+            try
             {
-                switch (info.TypeFormat)
+                using (FileStream fsOut = new FileStream(info.FileName, FileMode.Create, FileAccess.Write))
                 {
-                    case AvsFormatType.Format401:
-                        Calmeno.IO.WriterFormat401.Writer(fsOut, AvsProject.CurrentProject);
-                        break;
-                    case AvsFormatType.Format402:
-                        Calmeno.IO.WriterFormat402.Writer(fsOut, AvsProject.CurrentProject, info.FileService.ProjectInfo);
-                        break;
-                    default:
-                        Calmeno.IO.WriterFormat402.Writer(fsOut, AvsProject.CurrentProject, info.FileService.ProjectInfo);
-                        break;
+                    switch (info.TypeFormat)
+                    {
+                        case AvsFormatType.Format401:
+                            Calmeno.IO.WriterFormat401.Writer(fsOut, AvsProject.CurrentProject);
+                            break;
+                        case AvsFormatType.Format402:
+                            Calmeno.IO.WriterFormat402.Writer(fsOut, AvsProject.CurrentProject, info.FileService.ProjectInfo);
+                            break;
+                        default:
+                            Calmeno.IO.WriterFormat402.Writer(fsOut, AvsProject.CurrentProject, info.FileService.ProjectInfo);
+                            break;
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                // The project stays changed, so its edits are not taken for saved.
+                Calmeno.Log.BugReporter.Log(ex);
+                info.FileService.ProjectInfo.СurrentStatus = "";
+                info.FileService.ProjectInfo.ProcessLoadOrSave = -1F;
+                Application.Current.Dispatcher.BeginInvoke((Action)(() => MessageBox.Show(ex.Message)));
+                return;
             }
             AvsProject.CurrentProject.IsChanged = false;
       
@@ -349,9 +360,9 @@ namespace Calmeno.Editor
             Thread.Sleep(100);
             info.FileService.ProjectInfo.ProcessLoadOrSave = -1F;
             info.FileService.ProjectInfo.СurrentStatus = LocalizedStrings.Status_Saved;
-            // EndSaved starts the DispatcherTimer and may open a player window from this pool
-            // thread.
-            info.FileService.EndSaved();
+            // EndSaved starts the DispatcherTimer and may open a player window, so it runs on the
+            // UI thread.
+            Application.Current.Dispatcher.BeginInvoke((Action)info.FileService.EndSaved);
         }
 
         /// <summary>
@@ -366,22 +377,34 @@ namespace Calmeno.Editor
             info.FileService.ProjectInfo.СurrentStatus = LocalizedStrings.Status_Load + " " + Path.GetFileName(info.FileName);
             AvsProject proj;
 
-            using (FileStream fsOut = new FileStream(info.FileName, FileMode.Open))
+            try
             {
-                proj = Calmeno.IO.Reader.Read(fsOut, info.FileService.ProjectInfo);
+                using (FileStream fsOut = new FileStream(info.FileName, FileMode.Open))
+                {
+                    proj = Calmeno.IO.Reader.Read(fsOut, info.FileService.ProjectInfo);
+                }
+            }
+            catch (Exception ex)
+            {
+                // The empty project stays, under no file name, so Save can't write it over the file.
+                Calmeno.Log.BugReporter.Log(ex);
+                info.FileService._currentFileName = "";
+                info.FileService.ProjectInfo.СurrentStatus = "";
+                info.FileService.ProjectInfo.ProcessLoadOrSave = -1;
+                Application.Current.Dispatcher.BeginInvoke((Action)(() => MessageBox.Show(ex.Message)));
+                return;
             }
 
-            // This selects the first video of the current project, which is still the empty one
-            // made in OpenProjectCurrentThread; proj itself is handed to EndOpened unchanged.
-            if (AvsProject.CurrentProject.Videos.Count > 0)
+            // The first video of the read project is selected, before handlers make it current.
+            if (proj != null && proj.Videos.Count > 0)
             {
-                AvsProject.CurrentProject.Videos.SelectedItem = AvsProject.CurrentProject.Videos[0];
+                proj.Videos.SelectedItem = proj.Videos[0];
             }
 
             Thread.Sleep(100);
             // EndOpened gets proj as the event sender, and handlers must make it current; this
-            // method never assigns AvsProject.CurrentProject.
-            info.FileService.EndOpened(proj);
+            // method never assigns AvsProject.CurrentProject. It runs on the UI thread.
+            Application.Current.Dispatcher.BeginInvoke((Action)(() => info.FileService.EndOpened(proj)));
 
             info.FileService.ProjectInfo.СurrentStatus = LocalizedStrings.Status_Loaded;
             info.FileService.ProjectInfo.ProcessLoadOrSave = -1;
