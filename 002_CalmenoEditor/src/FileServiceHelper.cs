@@ -933,6 +933,11 @@ namespace Calmeno.Editor
                         {
                             SendProject(projName);
                         }
+                        catch (Exception ex)
+                        {
+                            BugReporter.Log(ex);
+                            SendResult = AddProjectResult.UploadError;
+                        }
                         finally
                         {
                             MarkupResizer.Close();
