@@ -196,7 +196,8 @@ namespace Calmeno.Log
             if (LastUserPwdHash == null) LastUserPwdHash = string.Empty;
             XmlSettingsProgram.WriteParameters("MainSettings", "LastUserPwdHash", LastUserPwdHash);
             if (LastUserPwd == null) LastUserPwd = string.Empty;
-            XmlSettingsProgram.WriteParameters("MainSettings", "LastUserPwd", LastUserPwd);
+            // The saved password is encrypted for the Windows user (DPAPI), not kept as typed.
+            XmlSettingsProgram.WriteParameters("MainSettings", "LastUserPwd", Convert.ToBase64String(ProtectedData.Protect(System.Text.Encoding.UTF8.GetBytes(LastUserPwd), null, DataProtectionScope.CurrentUser)));
             XmlSettingsProgram.WriteParameters("MainSettings", "SavePwd", SavePwd.ToString());
 
             int _index = 1;
@@ -314,6 +315,13 @@ namespace Calmeno.Log
             if (value != null)
             {
                 this.LastUserPwd = (string)value;
+                // A file that an older editor wrote holds the password as typed, and it is kept so.
+                try
+                {
+                    this.LastUserPwd = System.Text.Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String((string)value), null, DataProtectionScope.CurrentUser));
+                }
+                catch (FormatException) { }
+                catch (CryptographicException) { }
             }
             value = XmlSettingsProgram.GetValueParameter("MainSettings", "SavePwd");
             if (value != null)
