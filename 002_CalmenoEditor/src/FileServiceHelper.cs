@@ -406,8 +406,11 @@ namespace Calmeno.Editor
                     infoFileOpen.FileService._currentFileName = "";
                     infoFileOpen.FileService.ProjectInfo.СurrentStatus = "";
                     infoFileOpen.FileService.ProjectInfo.ProcessLoadOrSave = -1;
-                    Application.Current.Dispatcher.BeginInvoke((Action)(() => infoFileOpen.FileService.EndOpened(null)));
-                    Application.Current.Dispatcher.BeginInvoke((Action)(() => ErrorWindow.ShowStaticError(ex.Message, Application.Current.MainWindow)));
+                    Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+                    {
+                        infoFileOpen.FileService.EndOpened(null);
+                        ErrorWindow.ShowStaticError(ex.Message, Application.Current.MainWindow);
+                    }));
                     return;
                 }
 
