@@ -643,9 +643,9 @@ namespace Calmeno.Editor
             BrowserWindow browserWindow = new BrowserWindow();
 
             browserWindow.PathAVCFile = _currentFileName;
-            // AbsolutePath throws for a relative Uri, so the selected video is assumed to have an
+            // LocalPath throws for a relative Uri, so the selected video is assumed to have an
             // absolute Uri.
-            browserWindow.PathVideoFile = AvsProject.CurrentProject.Videos.SelectedItem.Uri.AbsolutePath;
+            browserWindow.PathVideoFile = AvsProject.CurrentProject.Videos.SelectedItem.Uri.LocalPath;
             browserWindow.ProjectName = LocalizedStrings.StrNewProject;
             browserWindow.ShowDialog();
         }

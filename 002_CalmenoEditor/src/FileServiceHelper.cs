@@ -748,7 +748,7 @@ namespace Calmeno.Editor
                     return;
                 }
 
-                string filename = AvsProject.CurrentProject.Videos.SelectedItem.Uri.AbsolutePath;
+                string filename = AvsProject.CurrentProject.Videos.SelectedItem.Uri.LocalPath;
                 if (filename.IndexOf("%") != -1)
                 {
                     filename = filename.Replace("%20", " ");
@@ -764,7 +764,7 @@ namespace Calmeno.Editor
                 }
                 BrowserWindow WindowBrowser = new BrowserWindow {Owner = winParent};
                 WindowBrowser.PathAVCFile = _currentFileName;
-                WindowBrowser.PathVideoFile = AvsProject.CurrentProject.Videos.SelectedItem.Uri.AbsolutePath;
+                WindowBrowser.PathVideoFile = AvsProject.CurrentProject.Videos.SelectedItem.Uri.LocalPath;
                 WindowBrowser.ProjectName = LocalizedStrings.StrNewProject;
                 WindowBrowser.ShowDialog();
             }
