@@ -94,5 +94,11 @@ namespace Calmeno.Editor.Commands
                 cmd.Item2.Undo();
             }
         }
+
+        public override AvsProjectUndoableCommandBase Clone()
+        {
+            // The clone shares the children and video with this instance.
+            return new CopyCurrentFrameToEverySelectedFramesComposite { _position = _position, _selectedRange = _selectedRange, _video = _video, _internalCommands = _internalCommands };
+        }
     }
 }
