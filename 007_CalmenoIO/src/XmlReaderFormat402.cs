@@ -779,6 +779,7 @@ namespace Calmeno.IO
                         p.Frames.Add(frame);
                     }
                 }
+                avsProject.Videos.Add(p);
             }
         }
         /// <summary>
